@@ -1,0 +1,44 @@
+using System.IO;
+
+namespace Bellanor
+{
+	/// <summary>
+	/// Adventure definition read from the binary game data; the field order below is the file
+	/// layout.
+	/// </summary>
+	public class AdventureData 
+	{
+		public string uid;
+		public string parent;
+		public int difficulty;
+		public int duration;
+		public string reward1;
+		public string reward2;
+		public string reward3;
+		public string reward4;
+		public string reward5;
+		public string chest;
+		public string hash;
+
+		public string name
+		{ 
+			get { return Game.instance.text.GetAdventuresText(this); }
+		}
+
+		public void DeSerialize(BinaryReader reader)
+		{
+			uid = reader.ReadString ();
+			parent = reader.ReadString ();
+			// Difficulty is stored as a signed byte, so it ranges from -128 to 127.
+			difficulty = reader.ReadSByte ();
+			duration = reader.ReadInt32 ();
+			reward1 = reader.ReadString ();
+			reward2 = reader.ReadString ();
+			reward3 = reader.ReadString ();
+			reward4 = reader.ReadString ();
+			reward5 = reader.ReadString ();
+			chest = reader.ReadString ();
+			hash = reader.ReadString ();
+		}
+	}
+}

@@ -1,0 +1,191 @@
+using System;
+using MiniJSON;
+using System.Collections.Generic;
+
+namespace Bellanor
+{
+	public class Payments
+	{
+		public Action<string> onConsume;
+
+		private ServerCommand _cmd;
+
+		public Payments ()
+		{
+			this.isInitializing = false;
+			this.isEnabled = false;
+		}
+
+		public bool isInitializing { get; set; }
+
+		public bool isEnabled { get; set; }
+
+		public void Initialize()
+		{
+			if (!isInitializing)
+			{
+				Logger.Log(LogCategory.Payment, "Initialize");
+				this.isInitializing = true;
+				_cmd = new ServerCommand ();
+
+				// Subscribe to billing events:
+				GoogleIABManager.billingSupportedEvent += onBillingEnabled;
+				GoogleIABManager.billingNotSupportedEvent += onBillingDisabled;
+
+				GoogleIABManager.purchaseCompleteAwaitingVerificationEvent += onPurchaseVerify;
+				GoogleIABManager.purchaseSucceededEvent += onPurchaseCompleted;
+				GoogleIABManager.purchaseFailedEvent += onPurchaseFailed;
+
+				GoogleIABManager.consumePurchaseSucceededEvent += onConsumptionCompleted;
+				GoogleIABManager.consumePurchaseFailedEvent += onConsumptionFailed;
+
+				GoogleIABManager.queryInventorySucceededEvent += onQuerySucceeded;
+				GoogleIABManager.queryInventoryFailedEvent += onQueryFailed;
+
+				GoogleIAB.enableLogging(true);
+				GoogleIAB.init("YOUR_GOOGLE_PLAY_PUBLIC_KEY");
+			}
+		}
+
+		public void Purchase(string id)
+		{
+			if( isEnabled )
+			{
+				Logger.Log(LogCategory.Payment, "Purchase: id = {0}", new object[] {id});
+				GoogleIAB.purchaseProduct(id);
+			}
+		}
+
+		public void FacebookPurchase(string id) 
+		{
+			Logger.Log(LogCategory.Payment, "FacebookPurchase: id = {0}", new object[] {id});
+			string address = Game.instance.serverAddress.Replace("wss://", "https://");
+			FB.Canvas.Pay (
+				string.Format(address + "/facebook/products/{0}", id), 
+				"purchaseItem", 
+				1, 
+				1,
+				1, 
+				null, null, null, 
+				(FBResult result) => 
+			{
+				string errorMessage = string.Empty;
+				
+				if (result.Error != null)
+				{
+					errorMessage = Game.instance.text.GetText("purchase_error" + result.Error);    
+				}
+				else if (result.Text != null)
+				{
+					Dictionary<string, object> dict = MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>;
+					if (dict != null && dict.ContainsKey("error_code"))
+					{
+						errorMessage = Game.instance.text.GetText("purchase_error");
+						long errorCode = (long)dict["error_code"];
+						switch (errorCode)
+						{
+						case 1383010: // A prompt was already shown to the user
+							break;
+						default:
+							errorMessage = Game.instance.text.GetText("purchase_error") + ": " + errorCode;
+							break;
+						}
+					}
+					else 
+					{
+						// reward user
+						Game.instance.user.HasBoughtGems.Set(true);
+						Game.instance.user.OnConsumePackage(id);
+					}
+				}
+				
+				if (!string.IsNullOrEmpty(errorMessage))
+				{
+					OKPopupControl.ShowDialog(errorMessage, null, false);
+				}
+				
+			});
+		}
+
+		public void Consume(string id, string transaction_id = "")
+		{
+			if ( isEnabled )
+			{
+				Logger.Log(LogCategory.Profiler, "Consume id = {0} transaction_id = {1}", id, transaction_id);
+				GoogleIAB.consumeProduct(id);
+				Utils.Fire(onConsume, id);
+			}
+		}
+
+
+		#region Triggers
+
+		// Billing Callbacks
+		private void onBillingEnabled() 
+		{
+			isEnabled = true;
+			List<string> productIdsList = new List<string>();
+			productIdsList.AddRange (Game.instance.data.gemPackages.Keys);
+			productIdsList.AddRange (Game.instance.data.starterPackages.Keys);
+			GoogleIAB.queryInventory (productIdsList.ToArray());
+		}
+
+		private void onBillingDisabled(string message) 
+		{
+			isEnabled = false;
+
+		}
+
+		private void onQuerySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus)
+		{
+			foreach( GooglePurchase p in purchases )
+			{
+				_cmd.Send(
+					"command", "VerifyGooglePlayReceipt", 
+					"json", p.originalJson, 
+					"signature", p.signature, 
+					"payload", p.developerPayload);
+			}
+		}
+		
+		private void onQueryFailed(string message)
+		{
+
+		}
+
+		private void onPurchaseVerify(string data, string signature) 
+		{
+
+		}
+
+
+		// Purchase Callbacks
+		private void onPurchaseCompleted( GooglePurchase p ) 
+		{
+			_cmd.Send(
+				"command", "VerifyGooglePlayReceipt", 
+				"json", p.originalJson, 
+				"signature", p.signature, 
+				"payload", p.developerPayload);
+
+		}
+
+		private void onPurchaseFailed( string message, int code ) 
+		{
+
+		}
+
+
+		// Consumption Callbacks
+		private void onConsumptionCompleted( GooglePurchase p ) 
+		{
+
+		}
+
+		private void onConsumptionFailed( string message ) 
+		{
+
+		}
+		#endregion
+	}
+}

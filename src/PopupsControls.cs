@@ -1,0 +1,19 @@
+using UnityEngine;
+
+namespace Bellanor
+{
+    /// <summary>
+    /// Holds references to shared popup prefabs for other code to clone.
+    /// </summary>
+    public class PopupsControls : MonoBehaviour
+    {
+        public OKPopupControl OKPopupControl;
+        public OkCancelPopupControl OkCancelPopupControl;
+        public ErrorPopupControl ErrorPopupControl;
+        public ItemPopupControl ItemPopupControl;
+        public RecipeUnlockPopupControl RecipeUnlockPopupControl;
+        public ExceptionnalCraftPopupControl ExceptionnalCraftPopupControl;
+        public DailyGemsPopupControl DailyGemsPopupControl;
+        public PlayerLevelUpPopupControl playerLevelUpPopupControl;
+    }
+}

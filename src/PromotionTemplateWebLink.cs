@@ -1,0 +1,9 @@
+namespace Bellanor
+{
+	/// <summary>
+	/// Marker subclass that takes all behaviour from the base template.
+	/// </summary>
+	public class PromotionTemplateWebLink : PromotionTemplateControl
+	{
+	}
+}
