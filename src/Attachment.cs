@@ -1,5 +1,4 @@
 using Bellanor;
-using Hive.Multiplayer;
 using UnityEngine;
 
 using Spine;

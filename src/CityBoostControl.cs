@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using GameSparks;
-using BestHTTP;
-using SimpleJSON;
 using TMPro;
 
 namespace Bellanor

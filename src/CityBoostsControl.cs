@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using GameSparks;
-using BestHTTP;
-using SimpleJSON;
 using TMPro;
 
 namespace Bellanor

@@ -1,4 +1,3 @@
-using Opencoding.CommandHandlerSystem;
 using System;
 using System.Linq;
 using UnityEngine;

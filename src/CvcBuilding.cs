@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NetworkProto;
 using UnityEngine;
 using System.Linq;
 using System.Text;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NetworkProto;
 using UnityEngine;
 using System.Text;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Opencoding.CommandHandlers;
 using TMPro;
 using Opencoding.Console;
 using UnityEngine;

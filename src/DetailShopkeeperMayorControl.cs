@@ -1,5 +1,4 @@
 using UnityEngine;
-using BellanorSharedProject;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BellanorSharedProject;
 
 namespace Bellanor {
     /// <summary>

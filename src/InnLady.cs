@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Bellanor;
-using Bellanor.UI;
 
 namespace Bellanor
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Opencoding.Shared;
-using Opencoding.CommandHandlers;
 using UnityEngine;
 
 namespace Bellanor

@@ -1,6 +1,5 @@
 namespace Bellanor
 {
-	using Opencoding.CommandHandlerSystem;
 	using System;
 	using UnityEngine;
 	using UnityEngine.Events;

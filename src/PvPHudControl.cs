@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Linq;
 using TMPro;
-using ServerSchema;
-using CodeStage.AntiCheat.ObscuredTypes;
 
 namespace Bellanor
 {

@@ -1,4 +1,3 @@
-using Coffee.UIEffects;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -1,8 +1,5 @@
-using Coffee.UIEffects;
-using Dev;
 using System;
 using System.Collections.Generic;
-using Tayx.Graphy.Utils.NumString;
 using UnityEngine;
 
 namespace Bellanor

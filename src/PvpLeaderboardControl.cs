@@ -1,5 +1,4 @@
 using Bellanor;
-using NetworkMessages;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Bellanor;
 using UnityEngine.Events;
-using NetworkMessages;
 
 
 namespace Bellanor

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Bellanor.UFE;
 using TMPro;
 
 namespace Bellanor 

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Bellanor.UFE;
 using TMPro;
 
 namespace Bellanor 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Bellanor.Network;
 
 namespace Bellanor
 {
