@@ -18,6 +18,11 @@ namespace Bellanor
 		public string reward4;
 		public string reward5;
 		public string chest;
+		public int ex1;
+		public int ex2;
+		public int ex3;
+		public int ex4;
+		public int ex5;
 		public string hash;
 
 		public string name
@@ -38,6 +43,12 @@ namespace Bellanor
 			reward4 = reader.ReadString ();
 			reward5 = reader.ReadString ();
 			chest = reader.ReadString ();
+			// Explore clears needed before each of the five bosses.
+			ex1 = reader.ReadUInt16 ();
+			ex2 = reader.ReadUInt16 ();
+			ex3 = reader.ReadUInt16 ();
+			ex4 = reader.ReadUInt16 ();
+			ex5 = reader.ReadUInt16 ();
 			hash = reader.ReadString ();
 		}
 	}

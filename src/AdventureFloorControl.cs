@@ -54,7 +54,7 @@ namespace Bellanor
 					}
 					else
 					{
-						return floorIndex > Game.instance.user.Modifier.value[questInfo.adventureData.uid+"_max_floor"];
+						return floorIndex > (long)Game.instance.user.Modifier.value[questInfo.adventureData.uid+"_max_floor"];
 					}
 				}
 				else
@@ -70,7 +70,7 @@ namespace Bellanor
 			{
 				if(questInfo.adventureData != null)
 				{
-					return floorIndex > Game.instance.user.Modifier.value[questInfo.adventureData.uid+"_max_floor"];
+					return floorIndex > (long)Game.instance.user.Modifier.value[questInfo.adventureData.uid+"_max_floor"];
 				}
 				else
 				{

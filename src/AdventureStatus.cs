@@ -68,7 +68,7 @@ public class AdventureStatus : NetworkObject {
       if (!Game.instance.user.Modifier.value.ContainsKey(adventureData.uid + "_max_boss")) return false;
       return !isCompleted &&
           clears >= threshold &&
-          Game.instance.user.Modifier.value[adventureData.uid + "_max_boss"] >= boss;
+          System.Convert.ToInt64(Game.instance.user.Modifier.value[adventureData.uid + "_max_boss"]) >= boss;
     }
   }
 

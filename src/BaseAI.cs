@@ -15,7 +15,7 @@ namespace Bellanor {
         /// released first.
         /// </summary>
         LinkedList<NavMeshNode> _currentPath = null;
-        protected LinkedList<NavMeshNode> currentPath
+        public LinkedList<NavMeshNode> currentPath
         {
             get { return _currentPath; }
             // Releases this AI's claim before the path is replaced: the last node of a non-empty
@@ -83,6 +83,7 @@ namespace Bellanor {
         protected bool _createAiBubble = true;
         protected bool _resetAnim = true;
         protected bool _hasXpControl = true;
+        protected bool _pooled = false;
 
         eSkeletonType _restoreSkeleton = eSkeletonType.eInvalid;
 
@@ -93,7 +94,7 @@ namespace Bellanor {
 
         public GameObject xpTarget;
 
-        protected delegate void AnimCompleteAction();
+        public delegate void AnimCompleteAction();
 
         public delegate void OnAiGoOut(BaseAI ai);
         public OnAiGoOut onAiGoOut;
@@ -162,8 +163,15 @@ namespace Bellanor {
         }
 
         public virtual void MoveElsewhere() {
-            NavMeshNode goodNode = _floor.GetFreeNavNode(eFloorId.eShop, this);
+            NavMeshNode goodNode = _floor.GetFreeNavNode(GetDefaultFloor(), this);
             GoTo(goodNode);
+        }
+
+        protected virtual eFloorId GetDefaultFloor() {
+            return eFloorId.eShop;
+        }
+
+        protected virtual void PostAiAssetsLoaded() {
         }
 
         /// <summary>
@@ -210,6 +218,7 @@ namespace Bellanor {
 
             // OnStart runs after the bubble and XP control exist, since subclasses use _bubble
             // there. _frontFx and _backFx are still null during OnStart.
+            PostAiAssetsLoaded();
             OnStart();
             _frontFx = _frontSkeleton.GetComponent<AiFx>();
             _backFx = _backSkeleton.GetComponent<AiFx>();
@@ -459,7 +468,7 @@ namespace Bellanor {
         /// Non-looping clips keep only one completion action; a second before completion fails the
         /// assertion.
         /// </summary>
-        protected void PlayAnimation(string animName, bool loop = true, AnimCompleteAction action = null) {
+        public void PlayAnimation(string animName, bool loop = true, AnimCompleteAction action = null) {
             if (_backSkeleton == null || _frontSkeleton == null)
                 return;
             SkeletonAnimation animation = _backSkeleton.activeSelf ? _backAnimation : _frontAnimation;
@@ -661,7 +670,7 @@ namespace Bellanor {
         /// Visitors can be clicked once forced, once the "sell_item" tutorial flag is set, or above
         /// that tutorial's level.
         /// </summary>
-        protected bool CanClick() {
+        protected virtual bool CanClick() {
             TutorialData td = Game.instance.data.tutorials["sell_item"];
             return Game.instance.user.ForceCanClickOnVisitor || 
                 Game.instance.user.Tutorials.HasFlag(td.index) || 

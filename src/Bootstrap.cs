@@ -29,6 +29,7 @@ public class Bootstrap : MonoBehaviour {
 	/// </summary>
 	public enum ObjectCacheType {
 		ActiveIsoSorting,
+		ActiveCameraApsectRatio,
 
 		TypeCount
 	}
@@ -74,6 +75,20 @@ public class Bootstrap : MonoBehaviour {
 	}
 
 	/// <summary>
+	/// Same, and with silent the object may already be gone from the cache or the game already
+	/// shut down (objects destroyed with the scene): nothing is checked then.
+	/// </summary>
+	public static void UnRegisterObject(ObjectCacheType t, UnityEngine.Object o, bool silent) {
+		if (!silent) {
+			UnRegisterObject(t, o);
+			return;
+		}
+		if (instance != null && instance._objectCacheType != null) {
+			instance._objectCacheType[(int)t].Remove(o);
+		}
+	}
+
+	/// <summary>
 	/// Returns the live set rather than a copy, so registering or unregistering while a caller
 	/// enumerates it will throw.
 	/// </summary>
@@ -82,6 +97,38 @@ public class Bootstrap : MonoBehaviour {
 	}
 
 	public List<TextAsset> Languages;
+
+	/// <summary>
+	/// The language codes of Languages, in order: each asset's name after its last '_', '-' or
+	/// '.' (the whole name when it has none), which is what Game matches with EndsWith.
+	/// </summary>
+	public List<string> languages {
+		get {
+			List<string> codes = new List<string>();
+			if (Languages == null) {
+				return codes;
+			}
+			foreach (TextAsset asset in Languages) {
+				if (asset == null) {
+					continue;
+				}
+				string name = asset.name;
+				int cut = name.LastIndexOfAny(new char[] { '_', '-', '.' });
+				codes.Add(cut >= 0 ? name.Substring(cut + 1) : name);
+			}
+			return codes;
+		}
+	}
+
+	/// <summary>
+	/// Whether the game runs embedded in a web portal's page. This build runs as a program of its
+	/// own, never inside one of them.
+	/// </summary>
+	public static bool insideFacebookCanvas { get { return false; } }
+	public static bool insideKongregate { get { return false; } }
+	public static bool insideMiniclip { get { return false; } }
+	public static bool insideU77 { get { return false; } }
+	public static bool insideArmorGames { get { return false; } }
 
 	void Start() {
 		if (autoBoot) {

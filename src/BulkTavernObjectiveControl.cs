@@ -181,10 +181,10 @@ namespace Bellanor {
             _tradeConfirm.onExit += OnTradeExit;
         }
 
-        private void OnTradeExit(bool hasChanged) {
-            // Refreshes only when the trade changed something, then detaches so later exits do not
-            // call back.
-            if (hasChanged) UpdateUI();
+        private void OnTradeExit() {
+            // TradeConfirmation's onExit does not tell whether the trade changed anything, so it
+            // always refreshes, then detaches so later exits do not call back.
+            UpdateUI();
             _tradeConfirm.onExit -= OnTradeExit;
         }
 

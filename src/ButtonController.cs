@@ -17,6 +17,7 @@ namespace Bellanor
     public class ButtonController : UIBehaviour
     {
         public TMPro.TextMeshProUGUI            buttonText;
+        public TMPro.TextMeshProUGUI            buttonTitle;
         public Image[]                          imagesToDesaturate;
         public GameObject[]                     gameobjectsToDisable;
         public bool                             playSound;
@@ -44,6 +45,12 @@ namespace Bellanor
         /// </summary>
         public bool interactable { get { return this.button.interactable; } set { this.button.interactable = value; SetMaterial(); } }
         public string text       { get { return (buttonText != null) ? this.buttonText.text : null; } set { if (this.buttonText != null) this.buttonText.text = value; } }
+        public string title      { get { return (buttonTitle != null) ? this.buttonTitle.text : null; } set { if (this.buttonTitle != null) this.buttonTitle.text = value; } }
+        /// <summary>
+        /// Setting it also makes it the material restored when the button is interactable again.
+        /// </summary>
+        public Material textMaterial  { get { return (buttonText != null) ? this.buttonText.fontSharedMaterial : null; } set { _textNormal = value; if (this.buttonText != null && this.interactable) this.buttonText.fontSharedMaterial = value; } }
+        public Material titleMaterial { get { return (buttonTitle != null) ? this.buttonTitle.fontSharedMaterial : null; } set { if (this.buttonTitle != null) this.buttonTitle.fontSharedMaterial = value; } }
         public Sprite sprite     { get { return this.image.sprite;} set { this.image.sprite = value; } }
         public SpriteState spriteState { get { return this.button.spriteState; } set { this.button.spriteState = value; } }
         public Button.ButtonClickedEvent onClick { get { return this.button.onClick; } }

@@ -57,6 +57,22 @@ namespace Bellanor
             }
         }
 
+        /// <summary>
+        /// The sprite shown while not toggled; shown at once if the button is not toggled now.
+        /// </summary>
+        public Sprite spriteUp
+        {
+            get { return _up; }
+            set
+            {
+                _up = value;
+                if (!_isToggled && value != null)
+                {
+                    this.sprite = value;
+                }
+            }
+        }
+
         public bool isEnabled
         {
             get { return _isEnabled; }

@@ -17,6 +17,8 @@ namespace Bellanor
         public TMPro.TextMeshProUGUI  infoTextCount;
         public TMPro.TextMeshProUGUI  infoText;
         public ButtonController infoButton;
+        public ButtonController contextButton;
+        public ButtonController repairGoldButton;
 
         protected override void Start()
         {

@@ -16,6 +16,8 @@ namespace Bellanor
         public Button           contextTextButton;
         public RectTransform    hdRoot;
         public UnityEngine.UI.Image nextBubbleArrow;
+        public Animator         animator;
+        public RectTransform    contextContainer;
 
         protected override void Start()
         {

@@ -125,7 +125,7 @@ namespace Bellanor {
 		private void OnInvite() {
 			var confirm = Control.Clone(confirmPrefab, false);
 			confirm.callback += result => {
-				if(result == ConfirmSmallControl.DialogResult.Yes) {
+				if(result == ConfirmSmallControl.DialogResult.Confirm) {
 					inviteButton.interactable = false;
 					Analytics.LogEvent("City:Invite:Sent");
 					Game.instance.ServerSend(
@@ -148,7 +148,7 @@ namespace Bellanor {
 		private void OnReport() {
 			var confirm = Control.Clone(confirmPrefab, false);
 			confirm.callback += result => {
-				if(result == ConfirmSmallControl.DialogResult.Yes) {
+				if(result == ConfirmSmallControl.DialogResult.Confirm) {
 					reportButton.interactable = false;
 					Game.instance.infoPanel.PushMessage (Game.instance.text.GetText ("info_report_sent", true), InfoPanel.MessageType.Info);
 					Game.instance.chat.reportedPlayers.Add(broadcast.senderId, 0);

@@ -226,7 +226,7 @@ namespace Bellanor
                         // The chest is read when the dialog answers, not when it opens.
                         confirmControl.Init(result =>
                         {
-                            if (result == ConfirmGemsPurchaseControl.DialogResult.Accepted)
+                            if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
                             {
                                 OpenChestInternal();
                             }

@@ -74,6 +74,51 @@ namespace Bellanor
         [NetworkObjectAttributeAlias("kick")]
         public List<object> kickList;
 
+        [NetworkObjectAttributeAlias("customizations")]
+        public FieldList<CityCustomization> customizations;
+
+        [NetworkObjectAttributeAlias("emblem")]
+        public Field<long> emblem;
+
+        [NetworkObjectAttributeAlias("fame")]
+        public Field<long> fameStars;
+
+        [NetworkObjectAttributeAlias("mCoins")]
+        public Field<long> mayorCoins;
+
+        /// <summary>
+        /// When the mayor last picked an item, in ms since the epoch.
+        /// </summary>
+        [NetworkObjectAttributeAlias("mLastPick")]
+        public Field<long> mayorLastPick;
+
+        // City vs city buildings
+        [NetworkObjectAttributeAlias("cvc")]
+        public FieldList<CvcBuilding> cvc;
+
+        // Current city pve (uid, items gathered, end in ms since the epoch)
+        [NetworkObjectAttributeAlias("pveUid")]
+        public Field<string> pveUid;
+
+        [NetworkObjectAttributeAlias("pveItem")]
+        public Field<long> pveItem;
+
+        [NetworkObjectAttributeAlias("pveEnded")]
+        public Field<bool> pveEnded;
+
+        [NetworkObjectAttributeAlias("pveEnd")]
+        public Field<long> pveEnd;
+
+        [NetworkObjectAttributeAlias("pveMembers")]
+        public FieldList<CityPveMember> pveMembers;
+
+        /// <summary>
+        /// Local view state: what the player last looked at in the cvc and pve screens.
+        /// </summary>
+        public string lastCvcUnique;
+        public string lastSelectedCvc;
+        public long lastSeenPveItems;
+
         public CityImprovements improvements;
 
         public CityInvestments investments;
@@ -157,6 +202,58 @@ namespace Bellanor
             // Reset before summing, because this handler can run many times.
             this.totalInvestments = 0;
 
+            foreach (long investment in this.investments.GetEnumerable())
+            {
+                this.totalInvestments += investment;
+            }
+
+            Utils.Fire(this.onChange, this);
+        }
+
+        public bool IsCustomizationUnlocked(CityCustomizationData data)
+        {
+            return data != null && this.customizations.Any(x => x.uid == data.uid);
+        }
+
+        public bool IsCustomizationEquiped(CityCustomizationData data)
+        {
+            return data != null && this.customizations.Any(x => x.uid == data.uid && x.active);
+        }
+
+        public CityMember GetMemberFromName(string memberName)
+        {
+            return this.members.FirstOrDefault(x => x.name == memberName);
+        }
+
+        /// <summary>
+        /// Fills a city that is not the player's (city finder) from its own data: the city, its
+        /// investments by family and its improvement uids; no user modifier is involved.
+        /// </summary>
+        public void UpdateForeignCity(Dictionary<string, object> city, Dictionary<string, object> investments, List<object> improvements)
+        {
+            this.UpdateFrom(city);
+
+            if (this.investments == null)
+            {
+                this.investments = new CityInvestments();
+            }
+            if (this.improvements == null)
+            {
+                this.improvements = new CityImprovements();
+            }
+            if (this.notifications == null)
+            {
+                this.notifications = new List<CityNotification>();
+            }
+
+            this.investments.UpdateFrom(new Dictionary<string, object>() { { "investments", investments ?? new Dictionary<string, object>() } });
+            this.improvements.UpdateFrom(new Dictionary<string, object>() { { "improvements", improvements ?? new List<object>() } });
+            this._currentImprovementsUid = null;
+            this._nextImprovementsUid = null;
+            this._mayorId = null;
+            this._mayorName = null;
+
+            this.totalInvestments = 0;
             foreach (long investment in this.investments.GetEnumerable())
             {
                 this.totalInvestments += investment;

@@ -104,7 +104,7 @@ namespace Bellanor
             _createCityPopupControl.callback += (result) =>
             {
 
-                if (result.action == TextInputPopupControl.Action.Accepted)
+                if (result.action == TextInputPopupControl.Result.Action.Accept)
                 {
                     // A town that already has a name leads to CreateCity, and one without a name
                     // leads to RenameCity.

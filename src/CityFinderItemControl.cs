@@ -127,7 +127,7 @@ namespace Bellanor
             Game.instance.text.GetText("join"),
             result =>
             {
-              if (result == ConfirmPopupControl.DialogResult.add)
+              if (result == ConfirmPopupControl.DialogResult.Confirm)
               {
                 ServerCommand command = new ServerCommand();
                 command.Send("command", "JoinCity", "cityId", city.id);

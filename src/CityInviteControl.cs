@@ -86,7 +86,7 @@ namespace Bellanor
             Game.instance.text.GetText("join"),
             result =>
             {
-              if (result == ConfirmPopupControl.DialogResult.add)
+              if (result == ConfirmPopupControl.DialogResult.Confirm)
               {
                 // Both buttons are disabled until the server replies, so the invite cannot be
                 // answered twice.

@@ -154,6 +154,33 @@ namespace Bellanor {
 		public int cityJoinCooldown;
 		public int autoCraftPrice;
 		public int autoCraftPriceOnce;
+		public float boss1Mult;
+		public float boss2Mult;
+		public float boss3Mult;
+		public float boss4Mult;
+		public float boss5Mult;
+		public float explore1Mult;
+		public float explore2Mult;
+		public float explore3Mult;
+		public float explore4Mult;
+		public float explore5Mult;
+		public float questDifficultyPower;
+		public int cityCustomizationLevels;
+		public int cityEmblems;
+		public long cityMayorPickCooldown;
+		public float cityMayorPickDiscount;
+		public float promotionFirstTimeGem;
+		public float promotionStarterPriceMultiplicator;
+		public int pvpArenaBagWins;
+		public int pvpArenaFreeLives;
+		public int pvpMaxArena;
+		public float pvpSearchCostPower;
+		public int pvpSeasonResetElo;
+		public int pvpTotalRewardedRanks;
+		public int pvpNoIconRanking;
+		public int pvpEpicRanking;
+		public int transmuterDailyTransactions;
+		public float videoAdQuestTimeReduction;
 
 		// Default Constructor
 		public ConstantsData() {
@@ -323,8 +350,36 @@ namespace Bellanor {
 			this.difficultyXpMultiplierPerLevel = reader.ReadSingle();
 			this.cityJoinCooldown = reader.ReadInt32();
 			this.autoCraftPrice = reader.ReadInt32();
-			// Last field of the record; the next table, if any, starts right after it.
 			this.autoCraftPriceOnce = reader.ReadInt32();
+			// Boss and explore difficulty, city, promotion, PvP and transmuter constants; the
+			// last field of the record, the next table starts right after it.
+			this.boss1Mult = reader.ReadSingle();
+			this.boss2Mult = reader.ReadSingle();
+			this.boss3Mult = reader.ReadSingle();
+			this.boss4Mult = reader.ReadSingle();
+			this.boss5Mult = reader.ReadSingle();
+			this.explore1Mult = reader.ReadSingle();
+			this.explore2Mult = reader.ReadSingle();
+			this.explore3Mult = reader.ReadSingle();
+			this.explore4Mult = reader.ReadSingle();
+			this.explore5Mult = reader.ReadSingle();
+			this.questDifficultyPower = reader.ReadSingle();
+			this.cityCustomizationLevels = reader.ReadInt32();
+			this.cityEmblems = reader.ReadInt32();
+			this.cityMayorPickCooldown = reader.ReadInt64();
+			this.cityMayorPickDiscount = reader.ReadSingle();
+			this.promotionFirstTimeGem = reader.ReadSingle();
+			this.promotionStarterPriceMultiplicator = reader.ReadSingle();
+			this.pvpArenaBagWins = reader.ReadInt32();
+			this.pvpArenaFreeLives = reader.ReadInt32();
+			this.pvpMaxArena = reader.ReadInt32();
+			this.pvpSearchCostPower = reader.ReadSingle();
+			this.pvpSeasonResetElo = reader.ReadInt32();
+			this.pvpTotalRewardedRanks = reader.ReadInt32();
+			this.pvpNoIconRanking = reader.ReadInt32();
+			this.pvpEpicRanking = reader.ReadInt32();
+			this.transmuterDailyTransactions = reader.ReadInt32();
+			this.videoAdQuestTimeReduction = reader.ReadSingle();
 		}
 	}
 }

@@ -339,7 +339,7 @@ namespace Bellanor
                     popup.data = data;
                     popup.callback = (PaySlotUnlockControl.DialogResult result) =>
                     {
-                        if(result == PaySlotUnlockControl.DialogResult.Coins)
+                        if(result == PaySlotUnlockControl.DialogResult.Gold)
                         {
                             _command.Send("command", "UnlockNextSlot", "useGems", false, "gemsPrediction", 0, "kind", User.UNLOCK_SLOT_CRAFT);
                         }
@@ -376,7 +376,7 @@ namespace Bellanor
                 {
                     // Collecting is refused when the inventory is at or above the storage_capacity
                     // modifier.
-                    if (Game.instance.user.InventoryCount >= Game.instance.user.Modifier.value["storage_capacity"])
+                    if (Game.instance.user.InventoryCount >= (long)Game.instance.user.Modifier.value["storage_capacity"])
                     {
                         GameObject go = GameObject.Find("InfoPanel");
                         go.GetComponent<InfoPanel>().PushMessage(Game.instance.text.GetText("warning_inventory_full"), InfoPanel.MessageType.Error);
@@ -443,7 +443,7 @@ namespace Bellanor
                 popup.data = this.slot;
                 popup.callback = (PaySpeedUpControl.DialogResult result) =>
                 {
-                    if (result == PaySpeedUpControl.DialogResult.Gems)
+                    if (result == PaySpeedUpControl.DialogResult.Instant)
                     {
                         long gemCost = this.slot.instantGemCost;
                         Game.instance.ServerSend(new object[]{

@@ -99,7 +99,7 @@ namespace Bellanor
             popup.data = this.slots;
             popup.callback = (PaySpeedUpControl.DialogResult result) =>
             {
-                if (result == PaySpeedUpControl.DialogResult.Gems)
+                if (result == PaySpeedUpControl.DialogResult.Instant)
                 {
                     var allGemCost = new List<Dictionary<string, object>>();
                     long sumGemsUsed = 0;

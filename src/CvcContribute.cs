@@ -410,7 +410,7 @@ namespace Bellanor
                     var dialog = Clone(contributeBonusPrefab);
                     dialog.callback += result =>
                     {
-                        if (result == CvcContributeBonusControl.DialogResult.OK)
+                        if (result == CvcContributeBonusControl.DialogResult.Confirm)
                         {
                             InitiateContribute();
                         }
@@ -517,7 +517,7 @@ namespace Bellanor
             dialog.cvcInfo = _cvcInfo;
             dialog.callback += result =>
             {
-                if (result == CvcContributePurchaseSlotControl.DialogResult.OK)
+                if (result == CvcContributePurchaseSlotControl.DialogResult.Confirm)
                 {
                     // Only sends the purchase. The set counts shown here update later through
                     // OnCvcChange.

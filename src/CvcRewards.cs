@@ -197,7 +197,7 @@ namespace Bellanor
 			{
 				switch(result)
 				{
-					case CvcLeaderboardPrizesControl.DialogResult.Claim:
+					case CvcLeaderboardPrizesControl.DialogResult.Confirm:
 						_command.Send("command", "CvcClaimLeaderboardPrizes","uid", _cvcInfo.cvcData.uid);
 						// Added on every claim, so repeated claims from one window stack the
 						// handler and it runs more than once per response.

@@ -62,10 +62,10 @@ namespace Bellanor
 
 			var i = 0;
 			// Any existing child is taken as the full row set, so rewardsMap must hold keys 0 to
-			// rewards.Length - 1 or the lookup throws.
+			// rewards.Count - 1 or the lookup throws.
 			if (control.transform.childCount > 0)
 			{
-				for (int j = 0; j < cInfo.cvcData.rewards.Length; j++)
+				for (int j = 0; j < cInfo.cvcData.rewards.Count; j++)
 				{
 					var data = new CvcRewardsControl.Info(this.cInfo, i);
 					{
@@ -76,7 +76,7 @@ namespace Bellanor
 			}
 			else
 			{
-				for (int j = 0; j < cInfo.cvcData.rewards.Length; j++)
+				for (int j = 0; j < cInfo.cvcData.rewards.Count; j++)
 				{
 					var control = Clone<CvcRewardsControl>(this.prefab, false);
 					control.transform.SetParent(this.control);

@@ -1061,7 +1061,7 @@ namespace Bellanor
 	                (
 		                result =>
 		                {
-			                if (result == ConfirmGemsPurchaseControl.DialogResult.Yes)
+			                if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
 			                {
 				                Analytics.LogEvent(string.Format("Building:{0}:Investment:Gems:{1}", (improvementData.uid), cost));
 				                Analytics.LogEvent(string.Format("Gems:Purchase:BuildingInvestment:{0}:{1}:{2}", Game.instance.data.FindImprovementName(improvementData), improvementData.uid, cost));

@@ -112,7 +112,7 @@ namespace Bellanor
 					// A refusal is only logged; the popup stays open.
 					confirmControl.Init((result) => {
 
-						if (result == ConfirmGemsPurchaseControl.DialogResult.OK) {
+						if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm) {
 							ExecuteRepair();
 						} else {
 							Analytics.LogEvent(string.Format("Gems:ConfirmFlow:ConfirmPopup:Refused:ItemRepair:{0}", gemsPrediction));

@@ -234,7 +234,7 @@ namespace Bellanor
                             long modifiedValue = 0L;
                             if (ii.ModifiedResources.value.ContainsKey(pair.Key))
                             {
-                                modifiedValue += ii.ModifiedResources.value[pair.Key];
+                                modifiedValue += (long)ii.ModifiedResources.value[pair.Key];
                             }
                             if (modifiedValue + pair.Value > 0)
                             {
@@ -253,7 +253,7 @@ namespace Bellanor
                             long modifiedValue1 = 0L;
                             if (ii.ModifiedResources.value.ContainsKey(ii.itemData.item1))
                             {
-                                modifiedValue1 += ii.ModifiedResources.value[ii.itemData.item1];
+                                modifiedValue1 += (long)ii.ModifiedResources.value[ii.itemData.item1];
                             }
                             // This row is shown only when the base count plus its modifier is
                             // positive. It follows the same rule as the resource rows.
@@ -288,7 +288,7 @@ namespace Bellanor
                             long modifiedValue2 = 0L;
                             if (ii.ModifiedResources.value.ContainsKey(ii.itemData.item2))
                             {
-                                modifiedValue2 += ii.ModifiedResources.value[ii.itemData.item2];
+                                modifiedValue2 += (long)ii.ModifiedResources.value[ii.itemData.item2];
                             }
                             if (modifiedValue2 + ii.itemData.i2c > 0)
                             {

@@ -304,7 +304,7 @@ namespace Bellanor
 				// Anchored to the power panel's content, because only the power types ever set a
 				// description.
 				TooltipControl tooltipControl = Control.Clone<TooltipControl>(tooltipPrefab, false);
-				tooltipControl.Init(unlockMasterRecipeItemContent, _tooltipDescription, null);
+				tooltipControl.Init(unlockMasterRecipeItemContent, _tooltipDescription);
 			}
 		}
 	}

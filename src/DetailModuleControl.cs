@@ -486,7 +486,7 @@ namespace Bellanor
 						{
 							switch (result)
 							{
-								case MissingDisciplinePopupControl.DialogResult.OK:
+								case MissingDisciplinePopupControl.DialogResult.Confirm:
 									CloseView();
 									break;
 							}

@@ -421,7 +421,7 @@ namespace Bellanor
 
             confirmWin.Init(title, body, Game.instance.text.GetText("fire_employee", true), (ConfirmPopupControl.DialogResult result) =>
                                                                                  {
-                if (result == ConfirmPopupControl.DialogResult.Primary)
+                if (result == ConfirmPopupControl.DialogResult.Confirm)
                 {
                     fireButton.interactable = false;
 

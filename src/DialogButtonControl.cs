@@ -113,7 +113,7 @@ namespace Bellanor
             }
         }
 
-        public void Init(string topText, string[] icons = null, string[] backgrounds = null, bool isBottomTextPercentage = false, DialogPercentageBarControl.Mode mode = DialogPercentageBarControl.Mode.SLIDER, float sliderMin = 0, float sliderMax = 1, float sliderValue = 0, bool wholeNumbers = false)
+        public void Init(string topText, string[] icons = null, string[] backgrounds = null, bool isBottomTextPercentage = false, DialogPercentageBarControl.Mode mode = DialogPercentageBarControl.Mode.Slider, float sliderMin = 0, float sliderMax = 1, float sliderValue = 0, bool wholeNumbers = false)
         {
             this.topText.text = topText;
             _icons = icons;

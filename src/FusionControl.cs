@@ -39,6 +39,16 @@ namespace Bellanor
             COMPLETION,
         }
 
+        /// <summary>
+        /// One possible fusion result and its chance.
+        /// </summary>
+        public class OutputInfo
+        {
+            public int quality;
+            public ItemData itemData;
+            public double probability;
+        }
+
         public TMPro.TextMeshProUGUI topTitle;
         public TMPro.TextMeshProUGUI ingredientsText;
         public TMPro.TextMeshProUGUI resultText;
@@ -84,6 +94,13 @@ namespace Bellanor
         public ButtonController clearButton;
 
         public ItemControl itemControlPrefab;
+
+        /// <summary>
+        /// Toggled for a mythic (enchanting) fusion, where the plain charm cannot be used.
+        /// </summary>
+        public ButtonToggleController mythicButton;
+
+        string _charmUid;
 
         //-----------------------------------------------------
         Slot _slot;
@@ -539,6 +556,156 @@ namespace Bellanor
             }
 
             WindowManager.instance.RemoveCurrentFullScreenWindow();
+        }
+
+        /// <summary>
+        /// The best quality among the ingredients (the slot's, or the local picks); 0 when there
+        /// are none.
+        /// </summary>
+        public int highestQuality
+        {
+            get
+            {
+                int highest = 0;
+                foreach (int quality in IngredientQualities())
+                {
+                    highest = Math.Max(highest, quality);
+                }
+                return highest;
+            }
+        }
+
+        List<int> IngredientQualities()
+        {
+            var qualities = new List<int>();
+            if (slot != null)
+            {
+                for (int i = 0; i < 5; i++)
+                {
+                    qualities.Add((int)slot.FusionItems[i].Quality);
+                }
+            }
+            else
+            {
+                foreach (var ingredient in new InventoryItemProxy[] { ingredient1, ingredient2, ingredient3, ingredient4, ingredient5 })
+                {
+                    if (ingredient != null)
+                    {
+                        qualities.Add(ingredient.Quality);
+                    }
+                }
+            }
+            return qualities;
+        }
+
+        /// <summary>
+        /// The chance that the result is one quality above the best ingredient: the share of the
+        /// best quality in the quality weights (each repeat doubles a weight, as in the
+        /// prediction).
+        /// </summary>
+        public float GetSuccessRate()
+        {
+            var qualityCount = new Dictionary<int, float>();
+            foreach (int quality in IngredientQualities())
+            {
+                qualityCount[quality] = qualityCount.ContainsKey(quality) ? qualityCount[quality] * 2.0f : 2.0f;
+            }
+
+            float total = 0.0f;
+            foreach (var count in qualityCount)
+            {
+                total += count.Value;
+            }
+
+            int highest = highestQuality;
+            if (total <= 0.0f || !qualityCount.ContainsKey(highest))
+            {
+                return 0.0f;
+            }
+
+            return qualityCount[highest] / total;
+        }
+
+        /// <summary>
+        /// Rate added by fusion modifiers. This data version has no modifier table (ConstantsData
+        /// only carries the fusion weights), so nothing is added.
+        /// </summary>
+        public float GetModifierRate()
+        {
+            return 0.0f;
+        }
+
+        /// <summary>
+        /// The rate the selected charm adds for the next quality up; 0 without a charm.
+        /// </summary>
+        public float GetCharmRate()
+        {
+            if (string.IsNullOrEmpty(_charmUid))
+            {
+                return 0.0f;
+            }
+            return GetCharmRateIncrease(highestQuality + 1, _charmUid);
+        }
+
+        /// <summary>
+        /// The rate a charm adds when aiming at quality (1 to 16); 0 for an unknown charm or
+        /// quality.
+        /// </summary>
+        public float GetCharmRateIncrease(int quality, string uid)
+        {
+            CharmsData charm;
+            if (uid == null || !Game.instance.data.charms.TryGetValue(uid, out charm))
+            {
+                return 0.0f;
+            }
+
+            switch (quality)
+            {
+                case 1: return charm.quality1RateIncrease;
+                case 2: return charm.quality2RateIncrease;
+                case 3: return charm.quality3RateIncrease;
+                case 4: return charm.quality4RateIncrease;
+                case 5: return charm.quality5RateIncrease;
+                case 6: return charm.quality6RateIncrease;
+                case 7: return charm.quality7RateIncrease;
+                case 8: return charm.quality8RateIncrease;
+                case 9: return charm.quality9RateIncrease;
+                case 10: return charm.quality10RateIncrease;
+                case 11: return charm.quality11RateIncrease;
+                case 12: return charm.quality12RateIncrease;
+                case 13: return charm.quality13RateIncrease;
+                case 14: return charm.quality14RateIncrease;
+                case 15: return charm.quality15RateIncrease;
+                case 16: return charm.quality16RateIncrease;
+            }
+            return 0.0f;
+        }
+
+        public string selectedCharm
+        {
+            get { return _charmUid; }
+        }
+
+        public void SelectCharm(string uid)
+        {
+            _charmUid = uid;
+            if (this != null)
+            {
+                UpdateUI();
+            }
+        }
+
+        public void UnselectCharm()
+        {
+            if (_charmUid != null)
+            {
+                _charmUid = null;
+                // Also called while the charm screen closes, possibly after this window is gone.
+                if (this != null)
+                {
+                    UpdateUI();
+                }
+            }
         }
 
         public void AddIngredient1()

@@ -17,6 +17,10 @@ namespace Bellanor
         private const string BUILDING_LEVEL_UP = "BuildingFxLevelUp";
         private const string BUILDING_ALMOST_COMPLETE = "BuildingFxAlmostComplete";
         private const string BUILDING_ROOT = "FxRoot";
+        // Target names of the energy counter (player HUD) and of the CvC building's domination
+        // points, registered by FxTarget components named so in their prefabs.
+        private const string ENERGY_TARGET_NAME = "Energy";
+        private const string DOMINATION_POINTS_TARGET_NAME = "DominationPoints";
 
         /// <summary>
         /// Pool key is prefab name plus id, so one prefab gets a separate pool per id (for example
@@ -121,6 +125,30 @@ namespace Bellanor
             Game.instance.assets.SetTextureFromSprite(sprite,fx.particleSystem.renderer.material);
         }
 
+        public void StoreItem(RectTransform sourceTransform, Sprite sprite)
+        {
+            StoreItem(string.Empty, sourceTransform, sprite);
+        }
+
+        /// <summary>
+        /// A contributed item flies from its list row to the CvC building's domination points, as
+        /// StoreItem does to the chest. Nothing plays while no domination points target is enabled.
+        /// </summary>
+        public void DominationPoints(RectTransform sourceTransform, Sprite sprite)
+        {
+            var fxTarget = GetFxTarget (DOMINATION_POINTS_TARGET_NAME);
+            if (fxTarget == null)
+                return;
+
+            var fx = AllocFxFromPool ("CollectItemFx", string.Empty);
+            fxTarget.RegisterEmitter (fx, null);
+
+            fx.manipulators[0].transform.transform = fxTarget.transform;
+            fx.transform.position = sourceTransform.transform.position;
+
+            Game.instance.assets.SetTextureFromSprite(sprite, fx.particleSystem.renderer.material);
+        }
+
         public void GiveXp(string name, RectTransform sourceTransform, RectTransform targetTransform)
         {
             var fx =  AllocFxFromPool ("CollectXpWorkerFx", string.Empty);
@@ -155,6 +183,33 @@ namespace Bellanor
             fx.transform.position = new Vector3(worldPos.x, worldPos.y, fxTarget.transform.position.z - 1.0f);
 
             fx.gameObject.SetActive(true); 
+        }
+
+        /// <summary>
+        /// Same screen-space conversion as the gem burst, to the energy counter through the base
+        /// canvas camera; one particle per energy point. Nothing plays while no energy target is
+        /// enabled.
+        /// </summary>
+        public void EnergyFxToTarget(int numEnergy, Vector3 pos, Camera camera)
+        {
+            var fxTarget = GetFxTarget (ENERGY_TARGET_NAME);
+            if (fxTarget == null || numEnergy <= 0)
+                return;
+
+            Vector3 screenPos = camera.WorldToScreenPoint(pos);
+            Camera myCamera = WindowManager.instance.baseCanvas.worldCamera;
+            Vector3 worldPos = myCamera.ScreenToWorldPoint(screenPos);
+
+            var fx = AllocFxFromPool ("CollectEnergyFx", "Energy");
+            fx.particleCount = numEnergy;
+
+            fxTarget.RegisterEmitter (fx);
+
+            fx.manipulators[0].transform.transform = fxTarget.transform;
+            // One unit in front of the target on z so the particles draw over it.
+            fx.transform.position = new Vector3(worldPos.x, worldPos.y, fxTarget.transform.position.z - 1.0f);
+
+            fx.gameObject.SetActive(true);
         }
 
         /// <summary>

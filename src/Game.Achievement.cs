@@ -104,6 +104,10 @@ namespace Bellanor {
 		public Field<long> timePlayed;
 		[NetworkObjectAttributeAlias("lc")]
 		public Field<long> loginCount;
+		[NetworkObjectAttributeAlias("pvpr")]
+		public Field<long> pvpSeasonRank;
+		[NetworkObjectAttributeAlias("pvpb")]
+		public Field<long> pvpBattles;
 		[NetworkObjectAttributeAlias("apls")]
 		public Field<long> appealScore;
 

@@ -64,6 +64,21 @@ namespace Bellanor
 			Disconnected
 		}
 
+		/// <summary>
+		/// Whether the connection is kept alive: DISCONNECTED lets it idle, anything above pings
+		/// the server every five minutes. Callers that need the link kept during a pause raise it
+		/// by one and lower it after (the value counts them).
+		/// </summary>
+		public enum ServerDisconnectMode
+		{
+			DISCONNECTED = 0,
+			CONNECTED = 1
+		}
+
+		public const string KEEP_ALIVE_COMMAND = "KeepAlive";
+
+		public ServerDisconnectMode disconnectMode { get; set; }
+
 		Scheduler _gameScheduler;
 		public Scheduler gameScheduler { get { return _gameScheduler; } }
 
@@ -148,6 +163,77 @@ namespace Bellanor
 		private Payments _paymentsManager;
 		public Payments paymentsManager { get { return _paymentsManager; } }
 
+		AdNetworks _adNetworksManager;
+		public AdNetworks adNetworksManager { get { return _adNetworksManager; } }
+
+		StartUpManager _startUpManager = new StartUpManager();
+		public StartUpManager startUpManager { get { return _startUpManager; } }
+
+		Machine _keepAliveMachine;
+
+		/// <summary>
+		/// The font of the scene's FontHolder, for names written in an asian script.
+		/// </summary>
+		public Font asianFont
+		{
+			get
+			{
+				FontHolder holder = GameObject.FindObjectOfType<FontHolder>();
+				return holder != null ? holder.asianFont : null;
+			}
+		}
+
+		/// <summary>
+		/// Without text: whether the game's language is Japanese, Korean or Chinese. With text:
+		/// whether it holds characters of those scripts.
+		/// </summary>
+		public bool IsAsianLanguage(string text = null)
+		{
+			if (text == null)
+			{
+				string lang = _currentLanguage ?? _defaultLanguage;
+				return lang != null && (lang.StartsWith("ja") || lang.StartsWith("ko") || lang.StartsWith("zh"));
+			}
+
+			foreach (char c in text)
+			{
+				if ((c >= '\u3040' && c <= '\u30FF') ||	// kana
+					(c >= '\u3400' && c <= '\u4DBF') ||	// CJK extension A
+					(c >= '\u4E00' && c <= '\u9FFF') ||	// CJK ideographs
+					(c >= '\uAC00' && c <= '\uD7AF') ||	// hangul syllables
+					(c >= '\u1100' && c <= '\u11FF') ||	// hangul jamo
+					(c >= '\u3130' && c <= '\u318F') ||	// hangul compatibility jamo
+					(c >= '\uFF00' && c <= '\uFFEF'))		// full width forms
+					return true;
+			}
+			return false;
+		}
+
+		City _visitingCity;
+
+		/// <summary>
+		/// The city on screen: the one being visited, else the player's own.
+		/// </summary>
+		public City currentCity
+		{
+			get
+			{
+				if (_visitingCity != null)
+					return _visitingCity;
+				return _user != null ? _user.City : null;
+			}
+		}
+
+		public void StartVisitCity(City city)
+		{
+			_visitingCity = city;
+		}
+
+		public void StopVisitCity()
+		{
+			_visitingCity = null;
+		}
+
 		public static bool IsFinalVersion()
 		{
 			if (Bootstrap.instance.buildSettings.IsDevVersion())
@@ -175,9 +261,15 @@ namespace Bellanor
 			_instance._inputManager = GameObject.FindObjectOfType<InputManager>();
 			_instance._gameScheduler = new Scheduler();
 			_instance._paymentsManager = new Payments();
+			_instance._adNetworksManager = GameObject.FindObjectOfType<AdNetworks>();
+			if (_instance._adNetworksManager == null)
+				_instance._adNetworksManager = Bootstrap.instance.gameObject.AddComponent<AdNetworks>();
 
 			_instance.gameScheduler.RegisterUpdate(_instance.ServerUpdate, Scheduler.Priority.ServerEvent);
 			_instance.gameScheduler.RegisterUpdate(_instance.UpdateFsm, Scheduler.Priority.Fsm);
+			_instance.gameScheduler.RegisterUpdate(_instance._startUpManager.Update, Scheduler.Priority.Ui);
+			_instance._keepAliveMachine = new Machine("KeepAlive");
+			_instance._keepAliveMachine.TransitionTo<StateServerKeepAliveOff>();
 			_instance.recentUnlockManager = new RecentUnlockManager();
 
             WindowManager.Init();
@@ -243,6 +335,11 @@ namespace Bellanor
 				_gameMachine.Stop();
 				_gameMachine.Dispose();
 				_gameMachine = null;
+
+				_startUpManager.Reset();
+				_keepAliveMachine.Stop();
+				_keepAliveMachine.Dispose();
+				_keepAliveMachine = null;
 			}
 
             base.Dispose(diposing);
@@ -378,6 +475,21 @@ namespace Bellanor
 		{
 			if (_gameMachine.started)
 				_gameMachine.Update();
+
+			if (_keepAliveMachine != null && _keepAliveMachine.started)
+				_keepAliveMachine.Update();
+		}
+
+		/// <summary>
+		/// Tells the server the player is still there (it answers with an empty reply). Only a
+		/// signed-in, connected game sends it.
+		/// </summary>
+		public void KeepAlive()
+		{
+			if (_serverState != ServerSocketState.Connected || _user == null || string.IsNullOrEmpty(_user.Id))
+				return;
+
+			ServerSend("command", KEEP_ALIVE_COMMAND);
 		}
 
 		/** WebSocket **/
@@ -508,6 +620,11 @@ namespace Bellanor
 		public bool ServerIsDevVersion
 		{
 			get{ return _serverVersion == null || _serverVersion.EndsWith(".00000"); }
+		}
+
+		public bool ServerIsDevelopment
+		{
+			get { return ServerIsDevVersion; }
 		}
 
 		public void Update()
@@ -920,6 +1037,7 @@ namespace Bellanor
         {
 			Debug.Assert(_user == null);
 			_user = new User();
+			disconnectMode = ServerDisconnectMode.CONNECTED;
 			Utils.Fire(OnConnected, this, e);
 		}
 
@@ -930,6 +1048,8 @@ namespace Bellanor
 		/// </summary>
 		private void InternalOnDisconnected(Bellanor.Game.ServerDisconnectedEvent e)
         {
+            disconnectMode = ServerDisconnectMode.DISCONNECTED;
+
             if (e.previousState == Game.ServerSocketState.Connected && !e.volontary &&
                 e.code != Game.ServerDisconnectedEvent.DISCONNECTED_DUPLICATE &&
                 e.code != Game.ServerDisconnectedEvent.DISCONNECTED_ACCOUNT_LOCKED)
@@ -976,6 +1096,9 @@ namespace Bellanor
 				_user.Shutdown();
 				_user = null;
 			}
+
+			_visitingCity = null;
+			_startUpManager.Reset();
 
 			_destroyImmediate = false;
         }

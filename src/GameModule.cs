@@ -183,7 +183,8 @@ namespace Bellanor
         {
             New,
             NewLimbo,
-            Normal
+            Normal,
+            Preview
         }
 
         private State _state = State.Normal;

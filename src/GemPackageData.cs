@@ -6,6 +6,7 @@ namespace Bellanor {
 		public int gems;
 		public int days;
 		public string usd;
+		public int kreds;
 		public string hash;
 
 		// Default Constructor
@@ -20,6 +21,7 @@ namespace Bellanor {
 			this.gems = reader.ReadInt32();
 			this.days = reader.ReadInt32();
 			this.usd = reader.ReadString();
+			this.kreds = reader.ReadInt32();
 			this.hash = reader.ReadString();
 		}
 	}

@@ -91,7 +91,7 @@ namespace Bellanor
                                              Game.instance.text.GetText("confirm"),
                                              result =>
                                              {
-                                                 if(result == ConfirmPopupControl.DialogResult.Ok)
+                                                 if(result == ConfirmPopupControl.DialogResult.Confirm)
                                                  {
                                                      // Inside the Facebook canvas the Facebook purchase
                                                      // path is used. Otherwise the regular one is used,

@@ -9,6 +9,16 @@ namespace Bellanor
 	[NetworkEventMetaData]
 	public class GemsChangeEvent : NetworkEvent
 	{
+		/// <summary>
+		/// Why gems were given outside a purchase (the transaction popup's wording).
+		/// </summary>
+		public enum TxType
+		{
+			SupportTx,
+			InviteRewardTx,
+			TapJoy
+		}
+
 		[NetworkEventAttributeAlias("gems")]
 		public long gems;
 

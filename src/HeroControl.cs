@@ -16,7 +16,12 @@ namespace Bellanor
         /// </summary>
         public enum Mode {
             Inspector,
-            Selector
+            Selector,
+            eViewHeroes,
+            PvPSelector,
+            LeaderSelector,
+            FollowerSelector,
+            TeamRedeploy
         };
 
         // Exposed

@@ -29,6 +29,17 @@ namespace Bellanor
         public ButtonController clickCatcher;
         public Action onClosing;
 
+        /// <summary>
+        /// How the hero is presented: Card is the full-screen card opened by ViewHeroDescription.
+        /// </summary>
+        public enum Mode
+        {
+            Detail,
+            Card
+        }
+
+        public Mode mode { get; set; }
+
         private Customer _hero;
         private SkeletonAnimation _skeletonAnim;
         private float _idleTimerAnim = 0;

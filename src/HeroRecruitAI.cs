@@ -86,7 +86,7 @@ namespace Bellanor
 			}
 		}
 
-		public override bool CanClick()
+		protected override bool CanClick()
 		{
 			return _canClick;
 		}

@@ -93,6 +93,12 @@ namespace Bellanor
 			get { return Game.instance.text.GetImprovementsText(this); }
 		}
 
+		// Every level of a building shares its family's art.
+		public string assetName
+		{
+			get { return family; }
+		}
+
 		public void DeSerialize(BinaryReader reader)
 		{
 			uid = reader.ReadString ();

@@ -20,6 +20,8 @@ namespace Bellanor
 		public Type type;
 		public string unlock;
 		public long max;
+		// Level of the improvement that grants it.
+		public long unlockedAt;
 
 		public ImprovementUnlockData(Type type, string unlock, long max) {
 			this.type = type;

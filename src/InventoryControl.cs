@@ -18,6 +18,12 @@ namespace Bellanor
 			Visitor,
 			Trade,
 			Fusion,
+			None,
+			Blueprint,
+			QuestTrade,
+			Repair,
+			TradeCity,
+			Transmuter,
 		}
 
 		public Mode mode { get; set; }

@@ -34,6 +34,49 @@ namespace Bellanor
 
         public System.Action RefreshCallback;
 
+        // Rows of the trade filter lists (TradeItemsFiltersControl), shared so a choice stays
+        // between screens. Row 0 is "show all" and starts selected; level row n covers item levels
+        // n*10-9..n*10 up to the highest item level of the static data (built on first read, once
+        // the data is loaded); quality row n is quality n-1, one per quality style.
+        static TradeFilterData[] _levelFilterDatas;
+        static TradeFilterData[] _qualityFilterDatas;
+
+        public static TradeFilterData[] levelFilterDatas
+        {
+            get
+            {
+                if (_levelFilterDatas == null)
+                {
+                    var items = Game.instance.data.itemList;
+                    int maxLevel = (items != null && items.Count > 0) ? items.Max(x => x.level) : 0;
+                    _levelFilterDatas = BuildFilterDatas(TradeItemsFilterControl.FilterType.Level, Math.Max(1, (maxLevel + 9) / 10));
+                }
+                return _levelFilterDatas;
+            }
+        }
+
+        public static TradeFilterData[] qualityFilterDatas
+        {
+            get
+            {
+                if (_qualityFilterDatas == null)
+                {
+                    _qualityFilterDatas = BuildFilterDatas(TradeItemsFilterControl.FilterType.Quality, StylesUtils.MATERIAL_NOTIF_ITEM_QUALITIES.Count);
+                }
+                return _qualityFilterDatas;
+            }
+        }
+
+        static TradeFilterData[] BuildFilterDatas(TradeItemsFilterControl.FilterType filterType, int rows)
+        {
+            var datas = new TradeFilterData[rows + 1];
+            for (int i = 0; i <= rows; i++)
+            {
+                datas[i] = new TradeFilterData(filterType, i, i == 0);
+            }
+            return datas;
+        }
+
         protected override void Start()
         { 
             base.Start();

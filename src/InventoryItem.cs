@@ -293,7 +293,7 @@ namespace Bellanor
                     string disciplineCapacity = discipline + "_capacity";
                     // The slower of the user's rate and capacity for a discipline limits the
                     // speed, so the smaller value is used.
-                    float fastestTime = Math.Min(Game.instance.user.Modifier.value[discipline], Game.instance.user.Modifier.value[disciplineCapacity]);
+                    float fastestTime = Math.Min(Convert.ToSingle(Game.instance.user.Modifier.value[discipline]), Convert.ToSingle(Game.instance.user.Modifier.value[disciplineCapacity]));
                     if (totalDisciplineAmount > 0)
                     {
                         if (fastestTime > 0)
@@ -453,6 +453,59 @@ namespace Bellanor
                 case QUALITY4: return Q4.value;
                 case QUALITY5: return Q5.value;
             }
+        }
+
+        /// <summary>
+        /// The best quality a fill of quantity items starting at minQuality takes, going up one
+        /// quality at a time as the lower stacks run out; minQuality when it holds enough. If the
+        /// item does not hold enough at all, the highest quality holding any.
+        /// </summary>
+        public int GetHighestQuality(long minQuality, long quantity)
+        {
+            long needed = quantity;
+            int highest = (int)minQuality;
+            for (int quality = (int)minQuality; quality < QUALITYCOUNT; ++quality)
+            {
+                long held = GetQuantityForQuality(quality);
+                if (held <= 0)
+                    continue;
+
+                highest = quality;
+                needed -= held;
+                if (needed <= 0)
+                    break;
+            }
+            return highest;
+        }
+
+        /// <summary>
+        /// Makes an empty item (no quantity) for a uid the player does not hold yet, with its
+        /// proxies, so lookups by (uid, quality) find it. With addToInventory it also joins the
+        /// player's inventory (listeners are told); without, only the proxies exist.
+        /// </summary>
+        public static InventoryItem InitInventoryItem(string uid, bool addToInventory = true)
+        {
+            User user = Game.instance.user;
+            InventoryItem item = user.FindInventoryItemByUid(uid);
+            if (item == null)
+            {
+                item = new InventoryItem();
+                item.UpdateFrom(new Dictionary<string, object>() { { "uid", uid } });
+                if (addToInventory)
+                    user.Inventory.Add(item);
+            }
+
+            foreach (int quality in QUALITIES)
+            {
+                if (user.FindInventoryItemProxyByUid(uid, quality) == null)
+                {
+                    var proxy = new InventoryItemProxy(item, quality);
+                    user.InventoryProxyIndex.Add(new KeyValuePair<string, long>(uid, quality), proxy);
+                    user.InventoryProxy.Add(proxy);
+                }
+            }
+
+            return item;
         }
 
         public void AddQuantityForQuality(long quantity, long quality)
@@ -865,7 +918,7 @@ namespace Bellanor
                 {
                     // A discipline counts as missing when either its rate or its capacity is zero.
                     // The craftingTime getter treats this same case as uncraftable.
-                    if (Game.instance.user.Modifier.value[pair.Key] == 0 || Game.instance.user.Modifier.value[pair.Key + "_capacity"] == 0)
+                    if (Convert.ToInt64(Game.instance.user.Modifier.value[pair.Key]) == 0 || Convert.ToInt64(Game.instance.user.Modifier.value[pair.Key + "_capacity"]) == 0)
                     {
                         missingDisciplines.Add(pair.Key);
                     }
@@ -1205,7 +1258,7 @@ namespace Bellanor
                     // uses the equip multipliers, not the price multipliers.
                     return (long)Math.Round(power);
                 }
-                return InventoryItem.itemData.power;
+                return (long)Math.Round(InventoryItem.itemData.power);
             }
         }
 
@@ -1237,6 +1290,19 @@ namespace Bellanor
             get
             {
                 return InventoryItem.CalculateRepairCost(this);
+            }
+        }
+
+        /// <summary>
+        /// Gold to repair this item: brokenItemBasePercentage of its price at this quality,
+        /// rounded up.
+        /// </summary>
+        public long RepairGoldCost
+        {
+            get
+            {
+                long price = InventoryItem.FindItemPriceByQuality(InventoryItem.itemData, Quality);
+                return (long)Math.Ceiling(price * Game.instance.data.Constants.brokenItemBasePercentage);
             }
         }
         #endregion

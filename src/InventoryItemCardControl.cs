@@ -86,12 +86,35 @@ namespace Bellanor {
       public Customer hero;
       public Visitor visitor;
       public bool forceAutoCraft;
+      /// <summary>
+      /// The object the card is shown for, besides hero and visitor (none in the current screens).
+      /// </summary>
+      public object context;
+      /// <summary>
+      /// Repair mode: whether the item is picked for repair.
+      /// </summary>
+      public bool repair;
+      /// <summary>
+      /// Transmuter mode: the trade the card offers.
+      /// </summary>
+      public TransmuterCardsControl.TransmuterCard transmuterCard;
+      /// <summary>
+      /// Transmuter mode: set on the card last picked in the list.
+      /// </summary>
+      public bool isTransmuterSelected;
 
       public CardInfo(InventoryControl.Mode mode, object data, Customer hero, Visitor visitor) {
         this.mode = mode;
         this.data = data;
         this.hero = hero;
         this.visitor = visitor;
+      }
+
+      public CardInfo(InventoryControl.Mode mode, object data, Customer hero, Visitor visitor, object context, bool forceAutoCraft, TransmuterCardsControl.TransmuterCard transmuterCard)
+        : this(mode, data, hero, visitor) {
+        this.context = context;
+        this.forceAutoCraft = forceAutoCraft;
+        this.transmuterCard = transmuterCard;
       }
     }
 
@@ -305,7 +328,7 @@ namespace Bellanor {
             long resourcesToCraftQuantity = 0;
             // The shown need is the base amount plus any modifier. Base 5 with modifier -2 shows
             // 3. If the total is 0 or less, the requirement is left out.
-            if (inventoryItem.ModifiedResources.value.ContainsKey(pair.Key)) resourcesToCraftQuantity += inventoryItem.ModifiedResources.value[pair.Key];
+            if (inventoryItem.ModifiedResources.value.ContainsKey(pair.Key)) resourcesToCraftQuantity += (long)inventoryItem.ModifiedResources.value[pair.Key];
 
             if (resourcesToCraftQuantity + pair.Value > 0) {
               InventoryItemRequirementControl control = Control.Clone(resourcePrefab);
@@ -319,7 +342,7 @@ namespace Bellanor {
 
           if (!string.IsNullOrEmpty(inventoryItem.itemData.item1)) {
             long quantity = 0;
-            if (inventoryItem.ModifiedResources.value.ContainsKey(inventoryItem.itemData.item1)) quantity += inventoryItem.ModifiedResources.value[inventoryItem.itemData.item1];
+            if (inventoryItem.ModifiedResources.value.ContainsKey(inventoryItem.itemData.item1)) quantity += (long)inventoryItem.ModifiedResources.value[inventoryItem.itemData.item1];
             if (quantity + inventoryItem.itemData.i1c > 0) {
               InventoryItemRequirementControl control = Control.Clone(resourcePrefab);
               control.applyColor = mode == InventoryControl.Mode.Craft;
@@ -333,7 +356,7 @@ namespace Bellanor {
           }
           if (!string.IsNullOrEmpty(inventoryItem.itemData.item2)) {
             long quantity = 0;
-            if (inventoryItem.ModifiedResources.value.ContainsKey(inventoryItem.itemData.item2)) quantity += inventoryItem.ModifiedResources.value[inventoryItem.itemData.item2];
+            if (inventoryItem.ModifiedResources.value.ContainsKey(inventoryItem.itemData.item2)) quantity += (long)inventoryItem.ModifiedResources.value[inventoryItem.itemData.item2];
             if (quantity + inventoryItem.itemData.i2c > 0) {
               InventoryItemRequirementControl control = Control.Clone(resourcePrefab);
               control.applyColor = mode == InventoryControl.Mode.Craft;
@@ -358,7 +381,7 @@ namespace Bellanor {
               foreach (KeyValuePair<string, long> pair in inventoryItem.Disciplines) {
                 // A missing discipline with a modifier of 0 or less is reported as a missing
                 // worker. Otherwise the module that provides it is named.
-                if (pair.Key == discipline && Game.instance.user.Modifier.value[pair.Key] <= 0) {
+                if (pair.Key == discipline && (long)Game.instance.user.Modifier.value[pair.Key] <= 0) {
                   needWorker = true;
                   break;
                 }

@@ -13,7 +13,8 @@ namespace Bellanor
 		public enum Size
 		{
 			Regular = 0,
-			Icon
+			Icon,
+			Small
 		}
 
 		public enum Mode
@@ -193,6 +194,95 @@ namespace Bellanor
 		}
 
 		/// <summary>
+		/// The loader of the item's sprite.
+		/// </summary>
+		public SpriteLoader itemImage
+		{
+			get
+			{
+				return itemSpriteImage;
+			}
+		}
+
+		private bool _hasEffects = true;
+		/// <summary>
+		/// False shows no quality effect.
+		/// </summary>
+		public bool hasEffects
+		{
+			get
+			{
+				return _hasEffects;
+			}
+			set
+			{
+				if (_hasEffects != value)
+				{
+					_hasEffects = value;
+					if (data != null)
+					{
+						UpdateFX();
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// A blueprint is shown as a recipe.
+		/// </summary>
+		public bool isBlueprint
+		{
+			get
+			{
+				return mode == Mode.Recipe;
+			}
+			set
+			{
+				mode = value ? Mode.Recipe : Mode.Regular;
+			}
+		}
+
+		private bool _isHalfDesaturated;
+		public bool isHalfDesaturated
+		{
+			get
+			{
+				return _isHalfDesaturated;
+			}
+			set
+			{
+				if (_isHalfDesaturated != value)
+				{
+					_isHalfDesaturated = value;
+					if (data != null)
+					{
+						UpdateGlow();
+					}
+				}
+			}
+		}
+
+		private bool _isMaskable = true;
+		/// <summary>
+		/// Whether the item's graphics are clipped by a mask above them.
+		/// </summary>
+		public bool isMaskable
+		{
+			get
+			{
+				return _isMaskable;
+			}
+			set
+			{
+				_isMaskable = value;
+				foreach (UnityEngine.UI.MaskableGraphic graphic in GetComponentsInChildren<UnityEngine.UI.MaskableGraphic>(true))
+				{
+					graphic.maskable = value;
+				}
+			}
+		}
+
+		/// <summary>
 		/// Example: a 128 by 200 rect gives 128 * 0.390625 = 50 in regular mode and 30 in recipe
 		/// mode.
 		/// </summary>
@@ -215,6 +305,7 @@ namespace Bellanor
 						rc = 0.48f;
 						break;
 					case Size.Icon:
+					case Size.Small:
 						rc = 1.4f;
 						break;
 				}
@@ -323,6 +414,8 @@ namespace Bellanor
 			_size = Size.Regular;
 			_style = Style.Regular;
 			_fxSize = FxSize.Regular;
+			_hasEffects = true;
+			_isHalfDesaturated = false;
 			data = null;
 		}
 
@@ -364,6 +457,7 @@ namespace Bellanor
 						itemSpriteImage.LoadAsync(imageName, string.Format("{0}_icon", imageName));
 						break;
 					case Size.Icon:
+					case Size.Small:
 						itemSpriteImage.LoadAsync(string.Format("{0}_icon", imageName), string.Empty);
 						break;
 				}
@@ -381,6 +475,7 @@ namespace Bellanor
 								recipeImage.LoadAsync("recipe");
 								break;
 							case Size.Icon:
+							case Size.Small:
 								recipeImage.LoadAsync("recipe_small");
 								break;
 						}
@@ -420,6 +515,7 @@ namespace Bellanor
 								shadowSpriteImage.LoadAsync(imageName, string.Format("{0}_icon", imageName));
 								break;
 							case Size.Icon:
+							case Size.Small:
 								shadowSpriteImage.LoadAsync(string.Format("{0}_icon", imageName), string.Empty);
 								break;
 						}
@@ -503,6 +599,7 @@ namespace Bellanor
 									glow.samplingOffset = 3;
 									break;
 								case Size.Icon:
+								case Size.Small:
 									glow.samplingOffset = 1;
 									break;
 							}
@@ -519,6 +616,11 @@ namespace Bellanor
 				glow.saturation = 0;
 				glow.samplingType = UIGlow.SamplingType.None;
 			}
+
+			if (_isHalfDesaturated)
+			{
+				glow.saturation = -0.5f;
+			}
 		}
 
 		private void UpdateFX()
@@ -528,6 +630,11 @@ namespace Bellanor
 			// Old effects are always destroyed first so quality or style changes never stack
 			// effects.
 			Utils.DestroyChildren(qualityFxContent, true);
+
+			if (!_hasEffects)
+			{
+				return;
+			}
 
 			switch (style)
 			{

@@ -140,7 +140,7 @@ namespace Bellanor
 						ItemData unlockedItem = Game.instance.data.Items[unlock.bonus];
 						// Shows the quality of whichever of the item's two components matches the
 						// unlocked item.
-						clone.quality = _ii.itemData.item1 == unlockedItem.uid ? _ii.itemData.i1q : _ii.itemData.i2q;
+						clone.quality = (int)(_ii.itemData.item1 == unlockedItem.uid ? _ii.itemData.i1q : _ii.itemData.i2q);
 						clone.data = unlockedItem;
 					}
 				}

@@ -9,6 +9,7 @@ namespace Bellanor {
 		public List<List<int>> d;
 		public List<List<int>> s;
 		public List<List<int>> e;
+		public Dictionary<string, int> origin;
 
 		// Default Constructor
 		public LayoutRawData() {
@@ -100,6 +101,15 @@ namespace Bellanor {
 						}
 					}
 					this.e.Add( __var___ );
+				}
+			}
+			{
+				// The grid origin as named Int16 coordinates ("x", "y"), after the six grids.
+				int originCount = reader.ReadUInt16();
+				this.origin = new Dictionary<string, int>( originCount );
+				for( int __i__ = 0; __i__ < originCount; __i__ += 1 ) {
+					string key = reader.ReadString();
+					this.origin[key] = reader.ReadInt16();
 				}
 			}
 		}

@@ -235,7 +235,7 @@ namespace Bellanor
                     refillConfirm.Init(
                         (result) =>
                         {
-                            if (result == ConfirmGemsPurchaseControl.DialogResult.Yes)
+                            if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
                             {
                                 // Disabled until the row is rebuilt; UpdateUI after the response
                                 // restores the normal state.

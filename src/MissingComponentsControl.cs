@@ -310,7 +310,7 @@ namespace Bellanor
                 unlockConfirm.Init(
                     (result) =>
                     {
-                        if (result == ConfirmGemsPurchaseControl.DialogResult.Yes)
+                        if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
                         {
                             Game.instance.ServerSend("command", "UnlockSlotAutoCraft", "slot", slot.Index, "gemsPrediction", Game.instance.data.Constants.autoCraftPrice);
                             // Hidden as soon as the request is sent; slot.Auto changes through

@@ -402,7 +402,7 @@ namespace Bellanor
 
                     confirmRefillWindow.Init((ConfirmGemsPurchaseControl.DialogResult result) =>
                     {
-                        if (result == ConfirmGemsPurchaseControl.DialogResult.Yes)
+                        if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
                         {
                             // Hidden at once so the refill cannot be sent twice before the server
                             // reply triggers a redraw.
@@ -434,7 +434,7 @@ namespace Bellanor
 
             confirmWindow.Init(labelTop, labelMessage, labelOk, (ConfirmPopupControl.DialogResult result) =>
               {
-                  if (result == ConfirmPopupControl.DialogResult.Yes)
+                  if (result == ConfirmPopupControl.DialogResult.Confirm)
                   {
                       gm.OnLimboClick();
                       Game.instance.soundManager.PlaySound(eSoundId.eSFX_GenericItemRelease);

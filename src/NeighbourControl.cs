@@ -81,7 +81,7 @@ namespace Bellanor
                     popup.acceptButton.text = Game.instance.text.GetText("invite", true);
                     popup.callback += (TextInputPopupControl.Result result) =>
                     {
-                        if (result.action == TextInputPopupControl.Action.Ok)
+                        if (result.action == TextInputPopupControl.Result.Action.Accept)
                         {
                             Analytics.LogEvent("City:Invite:Sent");
                             // The name is lower-cased before sending, so "Bob" and "bob" send the

@@ -51,7 +51,7 @@ namespace Bellanor {
 		}
 
 		private void OnBroadcast(Chat.Broadcast broadcast) {
-			if(broadcast.targetType != Chat.Target.Global) {
+			if(broadcast.targetType != (long)Chat.Target.World) {
 				// Only acts once the count exceeds the limit, so up to maxNotification + 1 toasts
 				// can be visible at once.
 				if(notificationControl.Count > maxNotification) {

@@ -434,7 +434,7 @@ namespace Bellanor
 				confirmPurchasePrefab.gameObject.SetActive(true);
 				confirmPurchasePrefab.Init((ConfirmGemsPurchaseControl.DialogResult result) =>
 				{
-					if (result == ConfirmGemsPurchaseControl.DialogResult.Buy)
+					if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
 					{
 						// Analytics tags use the slot type only in Slot mode; every other mode,
 						// including Slots, is tagged Quest.
@@ -493,7 +493,7 @@ namespace Bellanor
 			                    Game.instance.text.GetText("yes"),
 			                    (ConfirmPopupControl.DialogResult result) =>
 			                    {
-									if (result == ConfirmPopupControl.DialogResult.Yes)
+									if (result == ConfirmPopupControl.DialogResult.Confirm)
 									{
 										Utils.Fire(callback, DialogResult.CancelSlot);
 										Close();

@@ -8,6 +8,11 @@ namespace Bellanor
 	{
 		public Action<string> onConsume;
 
+		/// <summary>
+		/// A purchase failed: (int)PaymentsManager.PurchaseResult, message.
+		/// </summary>
+		public Action<int, string> onError;
+
 		private ServerCommand _cmd;
 
 		public Payments ()
@@ -19,6 +24,68 @@ namespace Bellanor
 		public bool isInitializing { get; set; }
 
 		public bool isEnabled { get; set; }
+
+		/// <summary>
+		/// A purchase was started and has not completed or failed yet.
+		/// </summary>
+		public bool isInTransaction { get; private set; }
+
+		/// <summary>
+		/// The price to show for a package. The store's own prices are never received here, so
+		/// it is the package's dollar price put in format ("${0:0.00}"), or its kreds on
+		/// Kongregate.
+		/// </summary>
+		public string GetPrice(string id, string usd, long kreds, string format)
+		{
+			if (Bootstrap.insideKongregate)
+			{
+				return Utils.FormatNumber(kreds);
+			}
+
+			double value;
+			if (TryParseUsd(usd, out value))
+			{
+				return string.Format(System.Globalization.CultureInfo.InvariantCulture, format, value);
+			}
+			return usd;
+		}
+
+		/// <summary>
+		/// The store's price of a product as a plain number, or null when the store has not given
+		/// one (callers then use GetFormattedPrice).
+		/// </summary>
+		public string GetProductPrice(string id, string usd)
+		{
+			string price;
+			return _storePrices.TryGetValue(id, out price) ? price : null;
+		}
+
+		public string GetProductCurrencySymbol(string id, string defaultSymbol)
+		{
+			string symbol;
+			return _storeCurrencySymbols.TryGetValue(id, out symbol) ? symbol : defaultSymbol;
+		}
+
+		public string GetFormattedPrice(string id, string usd)
+		{
+			double value;
+			if (TryParseUsd(usd, out value))
+			{
+				return string.Format(System.Globalization.CultureInfo.InvariantCulture, "${0:0.00}", value);
+			}
+			return usd;
+		}
+
+		static bool TryParseUsd(string usd, out double value)
+		{
+			return double.TryParse(usd, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
+		}
+
+		/// <summary>
+		/// Prices the store reported, by product id (none until a store answers).
+		/// </summary>
+		Dictionary<string, string> _storePrices = new Dictionary<string, string>();
+		Dictionary<string, string> _storeCurrencySymbols = new Dictionary<string, string>();
 
 		public void Initialize()
 		{
@@ -52,6 +119,7 @@ namespace Bellanor
 			if( isEnabled )
 			{
 				Logger.Log(LogCategory.Payment, "Purchase: id = {0}", new object[] {id});
+				isInTransaction = true;
 				GoogleIAB.purchaseProduct(id);
 			}
 		}
@@ -59,6 +127,7 @@ namespace Bellanor
 		public void FacebookPurchase(string id) 
 		{
 			Logger.Log(LogCategory.Payment, "FacebookPurchase: id = {0}", new object[] {id});
+			isInTransaction = true;
 			string address = Game.instance.serverAddress.Replace("wss://", "https://");
 			FB.Canvas.Pay (
 				string.Format(address + "/facebook/products/{0}", id), 
@@ -70,6 +139,7 @@ namespace Bellanor
 				(FBResult result) => 
 			{
 				string errorMessage = string.Empty;
+				isInTransaction = false;
 				
 				if (result.Error != null)
 				{
@@ -162,6 +232,7 @@ namespace Bellanor
 		// Purchase Callbacks
 		private void onPurchaseCompleted( GooglePurchase p ) 
 		{
+			isInTransaction = false;
 			_cmd.Send(
 				"command", "VerifyGooglePlayReceipt", 
 				"json", p.originalJson, 
@@ -172,6 +243,9 @@ namespace Bellanor
 
 		private void onPurchaseFailed( string message, int code ) 
 		{
+			isInTransaction = false;
+			Logger.Log(LogCategory.Payment, "Purchase failed: {0} ({1})", message, code);
+			Utils.Fire(onError, (int)PaymentsManager.PurchaseResult.Error, message);
 
 		}
 

@@ -74,6 +74,105 @@ namespace Bellanor
 			}
 		}
 
+		private int _shortMenu = 0;
+		private int _showGemsMode = 0;
+		private int _showGoldMode = 0;
+		private bool _showGems = false;
+		private bool _forceShowInventory = false;
+		private bool _forceShowSettingsAndRankings = false;
+
+		/// <summary>
+		/// Counter of the screens that want the short header (each open adds one, each close
+		/// takes one): while above zero, the shortcut buttons and the inventory are hidden and the
+		/// gold and gems counters only show when asked for.
+		/// </summary>
+		public int shortMenu
+		{
+			get { return _shortMenu; }
+			set { _shortMenu = value; UpdateMenuMode(); }
+		}
+
+		/// <summary>
+		/// Counter of the screens that want the gems counter in the short header.
+		/// </summary>
+		public int showGemsMode
+		{
+			get { return _showGemsMode; }
+			set { _showGemsMode = value; UpdateMenuMode(); }
+		}
+
+		/// <summary>
+		/// Counter of the screens that want the gold counter in the short header.
+		/// </summary>
+		public int showGoldMode
+		{
+			get { return _showGoldMode; }
+			set { _showGoldMode = value; UpdateMenuMode(); }
+		}
+
+		/// <summary>
+		/// Shows the gems counter whatever the header mode.
+		/// </summary>
+		public bool showGems
+		{
+			get { return _showGems; }
+			set { _showGems = value; UpdateMenuMode(); }
+		}
+
+		public bool isShowingGems
+		{
+			get { return _shortMenu <= 0 || _showGemsMode > 0 || _showGems; }
+		}
+
+		public bool forceShowInventory
+		{
+			get { return _forceShowInventory; }
+			set { _forceShowInventory = value; UpdateMenuMode(); }
+		}
+
+		public bool forceShowSettingsAndRankings
+		{
+			get { return _forceShowSettingsAndRankings; }
+			set { _forceShowSettingsAndRankings = value; UpdateMenuMode(); }
+		}
+
+		/// <summary>
+		/// Shows or hides the whole header. There is no show animation, so animate changes
+		/// nothing: the header switches at once.
+		/// </summary>
+		public void ShowUI(bool show, bool animate)
+		{
+			gameObject.SetActive(show);
+
+			if (show)
+			{
+				UpdateMenuMode();
+			}
+		}
+
+		private void UpdateMenuMode()
+		{
+			bool full = _shortMenu <= 0;
+
+			SetVisible(textGold, full || _showGoldMode > 0);
+			SetVisible(textGems, isShowingGems);
+			SetVisible(buttonGems, isShowingGems);
+
+			SetVisible(inventoryHudControl, full || _forceShowInventory);
+			SetVisible(buttonPlayer, full);
+			SetVisible(buttonEnergy, full);
+			SetVisible(buttonSettings, full || _forceShowSettingsAndRankings);
+			SetVisible(buttonRankings, full || _forceShowSettingsAndRankings);
+		}
+
+		private static void SetVisible(Component c, bool visible)
+		{
+			if (c != null && c.gameObject.activeSelf != visible)
+			{
+				c.gameObject.SetActive(visible);
+			}
+		}
+
 		protected override void Start()
 		{
 			base.Start();
@@ -178,7 +277,7 @@ namespace Bellanor
 			{
 				EnergyRefillControl ctrl = Clone<EnergyRefillControl>(energyRefillPrefab);
 				ctrl.callback += delegate (EnergyRefillControl.DialogResult result){
-					if(result == EnergyRefillControl.DialogResult.Yes)
+					if(result == EnergyRefillControl.DialogResult.Refill)
 					{
 						ViewDialog viewDialog = Game.instance.views.GetView<ViewDialog>();
 

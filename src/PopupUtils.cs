@@ -568,7 +568,7 @@ namespace Bellanor {
 				if (onUnlocked != null) {
 					// onUnlocked is hooked to the next slot's Locked change, so the callback runs
 					// after the server confirms the unlock, not when the button is tapped.
-					Game.instance.user.Slots[sUnlockCount].Locked.onChange += (object sender, CallbackArg<bool> e) => {
+					Game.instance.user.Slots[sUnlockCount].Locked.onChange += (object sender, CallbackArg e) => {
 						Utils.Fire(onUnlocked);
 					};
 				}
@@ -593,7 +593,7 @@ namespace Bellanor {
 				Game.instance.soundManager.PlaySound(eSoundId.eSFX_CollectGems);
 				Game.instance.ServerSend("command", "UnlockNextSlot", "useGems", true, "gemsPrediction", slotData.gems, "kind", "slots");
 				if (onUnlocked != null) {
-					Game.instance.user.Slots[sUnlockCount].Locked.onChange += (object sender, CallbackArg<bool> e) => {
+					Game.instance.user.Slots[sUnlockCount].Locked.onChange += (object sender, CallbackArg e) => {
 						Utils.Fire(onUnlocked);
 					};
 				}

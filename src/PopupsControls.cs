@@ -15,5 +15,13 @@ namespace Bellanor
         public ExceptionnalCraftPopupControl ExceptionnalCraftPopupControl;
         public DailyGemsPopupControl DailyGemsPopupControl;
         public PlayerLevelUpPopupControl playerLevelUpPopupControl;
+        public AlertPopupControl AlertPopupPrefab;
+        public OfferWallPopupControl OfferWallPopupControl;
+        public TradeConfirmation tradeConfirmationPrefab;
+        public PvpSeasonRewardsControl pvpSeasonRewardsPrefab;
+        public PvpSeasonRewardPopupControl pvpSeasonRewardsPopup;
+        public PvpHonorChangedControl pvpHonorChangedPrefab;
+        public PvPResultPopupControl pvpResultPopupPrefab;
+        public CvCDomResultPopupControl cvcDomResultPopupPrefab;
     }
 }

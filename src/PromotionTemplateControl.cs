@@ -145,7 +145,7 @@ namespace Bellanor
 							// running and not yet due.
 							var doneQuestsCount = Game.instance.user.Quests.Where(x => x.State == "done").Count();
 							if (doneQuestsCount > 0 ||
-								(Game.instance.user.Bulk != null && Game.instance.user.Bulk.localCompleteAt > System.DateTime.Now && Game.instance.user.Bulk.currentState != Bulk.State.Idle))
+								(Game.instance.user.Bulk != null && Game.instance.user.Bulk.localCompleteAt > System.DateTime.Now && Game.instance.user.Bulk.currentState != Bulk.State.None))
 							{
 								var blankView = Game.instance.views.ViewCreate(menuType);
 								blankView.ViewShow();

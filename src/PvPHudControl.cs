@@ -313,7 +313,7 @@ namespace Bellanor
 
                 confirmControl.Init((result) =>
                 {
-                    if (result == ConfirmGemsPurchaseControl.DialogResult.Yes)
+                    if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
                     {
                         // The streak is reset before the paid run is requested and the search
                         // starts, so the new run starts from zero.
@@ -343,7 +343,7 @@ namespace Bellanor
                 dom_confirmControl.gameObject.SetActive(true);
                 dom_confirmControl.Init((result) =>
                 {
-                    if (result == ConfirmGemsPurchaseControl.DialogResult.Yes)
+                    if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
                     {
                         // The handler is added for each confirmed purchase and removed in its
                         // first response, so each purchase gets one search.

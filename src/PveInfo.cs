@@ -285,7 +285,7 @@ namespace Bellanor
         public bool IsTierUnlocked(long tier)
         {
             // Tiers above the user's "pve_max" modifier are locked.
-            return tier <= Game.instance.user.Modifier.value["pve_max"];
+            return tier <= (long)Game.instance.user.Modifier.value["pve_max"];
         }
 
         /// <summary>

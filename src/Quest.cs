@@ -31,6 +31,8 @@ namespace Bellanor
 		public long Index;
 		[NetworkObjectAttributeAlias("locked")]
 		public Field<bool> Locked;
+		[NetworkObjectAttributeAlias("premium")]
+		public Field<bool> Premium;
 
 		[NetworkObjectAttributeAlias("uid")]
 		public Field<string> Uid;
@@ -125,6 +127,19 @@ namespace Bellanor
 			return questData.level + questData.difficulty;
 		}
 		
+		/// <summary>
+		/// Score of the floor the player fights next in an adventure: the one after the bosses
+		/// already beaten (floor 1 without progress), at most the last floor.
+		/// </summary>
+		public static long GetAdventureScore(AdventureData adventureData)
+		{
+			long floor = 1;
+			AdventureStatus status = Game.instance.user != null ? Game.instance.user.FindAdventureStatusByUid(adventureData.uid) : null;
+			if (status != null)
+				floor = Math.Min(status.boss.value + 1, Game.instance.data.Constants.maximumAdventureFloors);
+			return GetAdventureScore(adventureData, Math.Max(1, floor));
+		}
+
 		public static long GetAdventureScore(AdventureData adventureData, long floor)
 		{
 			AdventureRewardData ard = Game.instance.data.FindAdventureRewardData(adventureData.uid, floor);			

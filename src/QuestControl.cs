@@ -345,7 +345,7 @@ namespace Bellanor
                 // The gem cost from the slot data is sent as gemsPrediction with a gem purchase; a
                 // coin purchase sends 0.
                 clone.callback = delegate (PaySlotUnlockControl.DialogResult result) {
-                    if (result == PaySlotUnlockControl.DialogResult.Coin)
+                    if (result == PaySlotUnlockControl.DialogResult.Gold)
                     {
                         _command.Send(
                             "command", "UnlockNextSlot",
@@ -389,7 +389,7 @@ namespace Bellanor
 
             // The current floor may be higher than the new adventure's unlocked maximum. If so, it
             // is clamped and the matching floor button is toggled.
-            if (_questInfo.floor > Game.instance.user.Modifier.value[_questInfo.adventureData.uid + "_max_floor"])
+            if (_questInfo.floor > (long)Game.instance.user.Modifier.value[_questInfo.adventureData.uid + "_max_floor"])
             {
                 _questInfo.floor.value = (long)Game.instance.user.Modifier.value[_questInfo.adventureData.uid + "_max_floor"];
 
@@ -428,7 +428,7 @@ namespace Bellanor
 
             _questInfo.data = _adventuresList[_currentAdventureIndex];
 
-            if (_questInfo.floor > Game.instance.user.Modifier.value[_questInfo.adventureData.uid + "_max_floor"])
+            if (_questInfo.floor > (long)Game.instance.user.Modifier.value[_questInfo.adventureData.uid + "_max_floor"])
             {
                 _questInfo.floor.value = (long)Game.instance.user.Modifier.value[_questInfo.adventureData.uid + "_max_floor"];
 

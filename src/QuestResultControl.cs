@@ -240,7 +240,7 @@ public class QuestResultControl : Control
 		{
 			healConfirm.gameObject.SetActive(true);
 			healConfirm.Init((result) => {
-				if(result == ConfirmGemsPurchaseControl.DialogResult.Confirmed)
+				if(result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
 				{
 					// The button is disabled straight after confirming so the same request is not
 					// sent twice. Update sets it again every frame from the remaining costs.
@@ -294,7 +294,7 @@ public class QuestResultControl : Control
 		{
 			repairConfirm.gameObject.SetActive(true);
 			repairConfirm.Init((result) => {
-				if(result == ConfirmGemsPurchaseControl.DialogResult.Confirmed)
+				if(result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
 				{
 					repairAll.interactable = false;
 					var data = new List<Dictionary<string, object>>();

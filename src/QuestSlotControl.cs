@@ -255,7 +255,7 @@ namespace Bellanor
                 p.data = quest;
                 p.callback = (PaySpeedUpControl.DialogResult result) =>
                 {
-                    if (result == PaySpeedUpControl.DialogResult.Gems)
+                    if (result == PaySpeedUpControl.DialogResult.Instant)
                     {
                         var prediction = quest.instantGemCost;
                         _command.Send("command", "FinishQuest", "quest", quest.Index, "gemsPrediction", prediction);

@@ -87,7 +87,7 @@ namespace Bellanor
             p.data = quests;
             p.callback = (PaySpeedUpControl.DialogResult result) =>
             {
-                if (result == PaySpeedUpControl.DialogResult.Gems)
+                if (result == PaySpeedUpControl.DialogResult.Instant)
                 {
                     List<Dictionary<string, object>> quests_done = new List<Dictionary<string, object>>();
                     long prediction = 0;

@@ -318,7 +318,7 @@ namespace Bellanor
                                 Game.instance.text.GetText("confirm"),
                             result =>
                             {
-                                if (result == ConfirmPopupControl.DialogResult.Affirmative)
+                                if (result == ConfirmPopupControl.DialogResult.Confirm)
                                 {
                                     // The unequip command goes before the equip command, so the
                                     // slot is empty when the new item arrives.

@@ -20,6 +20,12 @@ namespace Bellanor
 
 		public List<INetworkEvent> respondEvents { get; private set; }
 
+		/// <summary>
+		/// When set, Send goes out even while a call is pending; the pending call's reply is then
+		/// ignored and only the newest one is reported.
+		/// </summary>
+		public bool ignorePrevCall { get; set; }
+
 		public ServerCommand ()
 		{
 		}
@@ -27,8 +33,11 @@ namespace Bellanor
 		// Returns ackId. -1 returns if failed
 		public int Send(params object[] data)
 		{
-			if (!_isInCall)
+			if (!_isInCall || ignorePrevCall)
 			{
+				if (_isInCall)
+					Game.instance.onWebSocketAcknowledged -= OnServerResponse;
+
 				_isInCall = true;
 				_ackId = Game.instance.ServerSend(data);
 				Game.instance.onWebSocketAcknowledged += OnServerResponse;
@@ -50,6 +59,22 @@ namespace Bellanor
 				Utils.Fire(onServerResponseEvent);
 
 				this.respondEvents = null;
+			}
+		}
+
+		/// <summary>
+		/// Drops the response listeners and forgets a pending call, so its reply reaches no one
+		/// and the command can be sent again.
+		/// </summary>
+		public void ClearCallbacks()
+		{
+			onServerResponseEvent = null;
+
+			if (_isInCall)
+			{
+				_isInCall = false;
+				if (Game.instance != null)
+					Game.instance.onWebSocketAcknowledged -= OnServerResponse;
 			}
 		}
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections.Generic;
 
 namespace Bellanor
 {
@@ -9,6 +10,17 @@ namespace Bellanor
 	/// </summary>
 	public class SettingsManager : MonoBehaviour
 	{
+		/// <summary>
+		/// The on/off options of the game options screen, each backed by one of the settings
+		/// below.
+		/// </summary>
+		public enum GameOption
+		{
+			Fullscreen,
+			CraftVision,
+			Multicraft,
+		}
+
 		bool _fullscreenEnabled = false;
 
 		// Events
@@ -35,6 +47,57 @@ namespace Bellanor
 		{
 			set;
 			get;
+		}
+
+		/// <summary>
+		/// Whether each option is on, read from the settings now. Craft vision is on when it is
+		/// not disabled.
+		/// </summary>
+		public Dictionary<GameOption, bool> gameOptionToggles
+		{
+			get
+			{
+				Dictionary<GameOption, bool> toggles = new Dictionary<GameOption, bool>();
+				toggles[GameOption.Fullscreen] = fullscreenEnabled;
+				toggles[GameOption.CraftVision] = !craftVisionDisabled;
+				toggles[GameOption.Multicraft] = multicraftEnabled;
+				return toggles;
+			}
+		}
+
+		public Dictionary<GameOption, string> gameOptionDescriptions
+		{
+			get
+			{
+				Dictionary<GameOption, string> descriptions = new Dictionary<GameOption, string>();
+				descriptions[GameOption.Fullscreen] = Game.instance.text.GetText("settings_fullscreen_description");
+				descriptions[GameOption.CraftVision] = Game.instance.text.GetText("settings_craft_vision_description");
+				descriptions[GameOption.Multicraft] = Game.instance.text.GetText("settings_multicraft_description");
+				return descriptions;
+			}
+		}
+
+		/// <summary>
+		/// Turns an option on or off through the matching setting, which stores it.
+		/// </summary>
+		public void UpdateGameOption (GameOption option, bool enabled)
+		{
+			switch (option)
+			{
+				case GameOption.Fullscreen:
+					if (fullscreenEnabled != enabled)
+					{
+						ToggleFullscreen();
+						Utils.Fire(onFullScreenChange);
+					}
+					break;
+				case GameOption.CraftVision:
+					UpdateCraftVision(!enabled);
+					break;
+				case GameOption.Multicraft:
+					UpdateMulticraft(enabled);
+					break;
+			}
 		}
 
 		public void UpdateCookies ()

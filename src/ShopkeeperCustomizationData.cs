@@ -9,6 +9,7 @@ namespace Bellanor {
 		public int level;
 		public string assetName;
 		public bool fullHead;
+		public string hasIcon;
 		public string hash;
 
 		// Default Constructor
@@ -28,6 +29,8 @@ namespace Bellanor {
 			this.assetName = reader.ReadString();
 			// Any nonzero byte counts as true.
 			this.fullHead = reader.ReadByte() != 0;
+			// "x" when the customization has its own card icon.
+			this.hasIcon = reader.ReadString();
 			this.hash = reader.ReadString();
 		}
 	}

@@ -53,6 +53,9 @@ namespace Bellanor
 		
 		public Shopkeeper shopKeeper;
 
+		// Set once Start has cached the parts and drawn them (PveOverviewControl waits on it).
+		public bool isInit;
+
 		/// <summary>
 		/// With no explicit shopkeeper it follows the current shop user and counts only "f" as
 		/// female; otherwise anything other than "m" counts as female.
@@ -167,6 +170,8 @@ namespace Bellanor
 
 			// Reapplies the last alpha so pieces and materials match after setup.
 			SetColor(_color);
+
+			isInit = true;
 		}
 
 		void OnDestroy()

@@ -41,6 +41,11 @@ namespace Bellanor
 		public Field<long> Quality;		
 		[NetworkObjectAttributeAlias("locked")]
 		public Field<bool>   Locked;
+		[NetworkObjectAttributeAlias("premium")]
+		public Field<bool> Premium;
+		
+		// The upgrade context popup was shown for this slot in this session.
+		public bool hasSeenContextPopup;
 		
 		[NetworkObjectAttributeAlias("auto")]
 		public Field<bool> Auto;

@@ -24,7 +24,7 @@ namespace Bellanor
             }
             else
             {
-                foreach (var obj in Bootstrap.instance.GetObjects(Bootstrap.ObjectCacheType.ActiveIsoSorting))
+                foreach (IsoSorting obj in Bootstrap.instance.GetObjects(Bootstrap.ObjectCacheType.ActiveIsoSorting))
                 {
                     if (obj.CanSort)
                         _childsToSort.Add(obj);

@@ -136,6 +136,8 @@ namespace Bellanor
 			_ambianceMusicBanks[eMusicId.eMusic_QuestSuccess]		= "MU_Gameplay_Feedback_BackFromQuest_Success";
 			_ambianceMusicBanks[eMusicId.eMusic_QuestFailure]		= "MU_Gameplay_Feedback_BackFromQuest_Failure";
 			_ambianceMusicBanks[eMusicId.eMusic_StartQuest]			= "MU_Gameplay_Feedback_SendToQuest";
+			_ambianceMusicBanks[eMusicId.eMusic_PvpBattlePreparation]	= "MU_Gameplay_PvP_Preparation";
+			_ambianceMusicBanks[eMusicId.eMusic_PvpBattle]			= "MU_Gameplay_PvP_Battle";
 
             _SoundBusBank[SoundManager.eSoundBusId.eSoundBus1] = "soundBus1";
             _SoundBusBank[SoundManager.eSoundBusId.eSoundBus2] = "soundBus2";
@@ -237,11 +239,14 @@ namespace Bellanor
 			
 		}
 
-		public void PlayMusicWithPriority(eMusicId id, eMusicPriority priority)
+		/// <summary>
+		/// Returns the started music (null when audio is off), so the caller can stop it.
+		/// </summary>
+		public PlaySoundResult PlayMusicWithPriority(eMusicId id, eMusicPriority priority)
 		{
 			if ( disableAll || !initialized)
 			{
-				return;
+				return null;
 			}
 
 			// A higher-priority call stops the running music first; a lower-priority call still
@@ -257,7 +262,8 @@ namespace Bellanor
 				currentMusic = MasterAudio.PlaySound(_ambianceMusicBanks[id], 1, null, 0, null, false, false);
 				currentPriority = priority;
 			}
-			
+
+			return currentMusic;
 		}
         /// <summary>
         /// Steps the wrapped MasterAudio coroutine one frame at a time and runs onComplete once it

@@ -10,7 +10,9 @@ namespace Bellanor
 		public enum ExpiresType{
 			Unknown,
 			Consumable,
-			TimeLimited
+			TimeLimited,
+			WindowLimited,
+			DelayedRelease
 		}
 		
 		public string uid;					//Unity Identifier string (for searching a store and matching with a receipt)
@@ -26,6 +28,7 @@ namespace Bellanor
 		public string blueprints;				//Comma sperated list of processor blueprint IDs
 		public string modules;					//Comma sperated list of processor module IDs
 		public string customizations;			//Place holder
+		public int kreds;						//Price in the portal currency
 		public string hash;
 		
 		static Dictionary<string, int> ly;
@@ -135,6 +138,7 @@ namespace Bellanor
 			this.blueprints = reader.ReadString();
 			this.modules = reader.ReadString();
 			this.customizations = reader.ReadString();
+			this.kreds = reader.ReadInt32();
 			this.hash = reader.ReadString();
 		}
 	}//End StarterPackageData

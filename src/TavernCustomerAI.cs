@@ -617,7 +617,7 @@ namespace Bellanor
 		{
 			// While the xp control is showing, the level-up hint stays as it is;
 			// OnXpControlStateChange calls back here once that control hides.
-			if (_workerXpControl == null || _workerXpControl.state == WorkerXpControl.ControlState.Hide)
+			if (_workerXpControl == null || _workerXpControl.state == WorkerXpControl.ControlState.Deactivated)
 			{
 				// A positive free value shows the level-up hint.
 				if (_worker != null && (long)_worker.free > 0L)
@@ -637,7 +637,7 @@ namespace Bellanor
 			{
 				_workerLevelUpControl.FadeOut();
 			}
-			if (_workerXpControl.state == WorkerXpControl.ControlState.Hide)
+			if (_workerXpControl.state == WorkerXpControl.ControlState.Deactivated)
 			{
 				OnWorkerChange();
 			}

@@ -49,6 +49,8 @@ namespace Bellanor
 		public long      Index;
 		[NetworkObjectAttributeAlias("locked")]
 		public Field<bool>   Locked;
+		[NetworkObjectAttributeAlias("premium")]
+		public Field<bool> Premium;
 		
 		[NetworkObjectAttributeAlias("creation")]
 		public Field<long> Creation;

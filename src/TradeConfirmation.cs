@@ -181,7 +181,7 @@ namespace Bellanor {
             // Show pop-up.
             confirmControl.gameObject.SetActive(true);
             confirmControl.Init(result => {
-              if (result == ConfirmGemsPurchaseControl.DialogResult.Yes) {
+              if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm) {
                 Analytics.LogEvent($"Gems:Purchase:Trade:{cost}");
                 Analytics.LogEvent($"Gems:ConfirmFlow:ConfirmPopup:Confirmed:Trade:{cost}");
                 goldButton.interactable = false;
@@ -280,7 +280,7 @@ namespace Bellanor {
             string.Empty,
             Game.instance.text.GetText("fulfill"),
             result => {
-              if (result == ConfirmPopupControl.DialogResult.Yes) {
+              if (result == ConfirmPopupControl.DialogResult.Confirm) {
                 if (useGems) {
                   Game.instance.soundManager.PlaySound(eSoundId.eSFX_CollectGems);
                 } else {

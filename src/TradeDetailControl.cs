@@ -739,7 +739,7 @@ namespace Bellanor
 					Game.instance.text.GetText("yes"),
 					result =>
 					{
-						if (result == ConfirmPopupControl.DialogResult.OK)
+						if (result == ConfirmPopupControl.DialogResult.Confirm)
 						{
 							// The choice is cleared before sending so the next refresh does not
 							// show the cancelled item.

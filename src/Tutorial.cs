@@ -9,6 +9,17 @@ namespace Bellanor
 /// </summary>
 public class Tutorial : MonoBehaviour
 {
+	/// <summary>
+	/// Bits of Tutorials.Flag1 with a meaning of their own. Bit 0 belongs to flag 0, which no
+	/// tutorial sets, so it is set only by Tutorials.SetAllFlags (skip all).
+	/// </summary>
+	[System.Flags]
+	public enum TutorialMask : long
+	{
+		NONE = 0,
+		TUTORIAL_SKIPPED = 1L << 0,
+	}
+
 	public Tutorial tutorialIntroPrefab;
 	private Tutorial _tutorialIntro;
 
@@ -19,6 +30,8 @@ public class Tutorial : MonoBehaviour
 	public string goal;
 
 	public bool canStartOverFullScreen;
+	// The pointer also targets objects outside the current UI layer.
+	public bool ignoreCurrentLayerHighlight;
 	public bool forceBlockInput;
 
 	public bool autoFinishIfNoGoal;

@@ -158,6 +158,157 @@ namespace Bellanor
         [NetworkObjectAttributeAlias("canJoinCityIn")]
         public FieldTime canJoinCityLocalAt;
 
+        // Charms
+        [NetworkObjectAttributeAlias("charms")]
+        public FieldList<Charm> charms;
+
+        // Fusion slots
+        [NetworkObjectAttributeAlias("fusions")]
+        public FieldList<Slot> Fusions;
+
+        // Module upgrade slot
+        [NetworkObjectAttributeAlias("moduleUpgrade")]
+        public Slot ModuleUpgrade;
+
+        // Adventures progress
+        [NetworkObjectAttributeAlias("advStatus")]
+        public FieldList<AdventureStatus> AdventureStatuses;
+
+        // Saved hero teams
+        [NetworkObjectAttributeAlias("savedTeams")]
+        public FieldList<Team> SavedTeams;
+
+        [NetworkObjectAttributeAlias("settings")]
+        public Settings Settings;
+
+        [NetworkObjectAttributeAlias("shopCust")]
+        public ShopCustomizations ShopCustomizations;
+
+        [NetworkObjectAttributeAlias("promotions")]
+        public Promotions Promotions;
+
+        [NetworkObjectAttributeAlias("whatsNew")]
+        public FieldList<Promotion> WhatsNew;
+
+        [NetworkObjectAttributeAlias("liveOps")]
+        public LiveOps LiveOps;
+
+        [NetworkObjectAttributeAlias("bulk")]
+        public Bulk Bulk;
+
+        [NetworkObjectAttributeAlias("dailyGoal")]
+        public DailyGoal dailyGoal;
+
+        [NetworkObjectAttributeAlias("subscription")]
+        public Subscription subscription;
+
+        // PvP
+        [NetworkObjectAttributeAlias("pvpTeam")]
+        public FieldList<PvPTeamMember> PvPTeam;
+
+        [NetworkObjectAttributeAlias("pvpElo")]
+        public Field<long> PvPElo;
+
+        [NetworkObjectAttributeAlias("pvpSeason")]
+        public Field<long> PvPSeason;
+
+        [NetworkObjectAttributeAlias("pvpPrevClaimed")]
+        public Field<long> PvpPreviousSeasonPrizesClaimed;
+
+        [NetworkObjectAttributeAlias("pvpStreak")]
+        public Field<long> PvPStreak;
+
+        [NetworkObjectAttributeAlias("pvpLives")]
+        public Field<long> PvPLives;
+
+        [NetworkObjectAttributeAlias("pvpRuns")]
+        public Field<long> PvPRuns;
+
+        [NetworkObjectAttributeAlias("pvpBag")]
+        public Field<long> PvPBag;
+
+        [NetworkObjectAttributeAlias("pvpBagsWon")]
+        public Field<long> PvPBagsWon;
+
+        [NetworkObjectAttributeAlias("pvpBagsToWin")]
+        public Field<long> PvPBagsToWin;
+
+        [NetworkObjectAttributeAlias("pvpSearch")]
+        public Field<long> PvPSearch;
+
+        // when the next free ranked run is available
+        [NetworkObjectAttributeAlias("pvpStartIn")]
+        public FieldTime PvPStartAt;
+
+        [NetworkObjectAttributeAlias("pvpTarget")]
+        public PvPTarget PvPTarget;
+
+        [NetworkObjectAttributeAlias("pvpTargetCasual")]
+        public PvPTarget PvPTargetCasual;
+
+        // last honor change not yet shown to the player
+        public PvpEloChangeEvent PvPUnseenChanges;
+
+        // rank read from the leaderboard
+        public int currentPvPRank;
+
+        // Transmuter
+        [NetworkObjectAttributeAlias("tExItem")]
+        public Field<string> transmuterExchangeItem;
+
+        [NetworkObjectAttributeAlias("tDaily")]
+        public Field<long> transmuterDailyTransCount;
+
+        [NetworkObjectAttributeAlias("tSubFree")]
+        public Field<long> transmuterSubscriptionFreeExchangeCount;
+
+        // Blueprint fragments
+        [NetworkObjectAttributeAlias("bpf")]
+        public Field<long> bluePrintFragments;
+
+        // first gems purchase bonus still available
+        [NetworkObjectAttributeAlias("firstGems")]
+        public Field<bool> firstGems;
+
+        // the last purchase used the first gems bonus
+        [NetworkObjectAttributeAlias("wasFirstGems")]
+        public bool wasFirstGems;
+
+        [NetworkObjectAttributeAlias("sfGems")]
+        public Field<bool> specialFountainGems;
+
+        // Ads
+        [NetworkObjectAttributeAlias("adLimit")]
+        public long dailyAdViewLimit;
+
+        [NetworkObjectAttributeAlias("adStreak")]
+        public long watchedAdsStreak;
+
+        // ms since epoch
+        [NetworkObjectAttributeAlias("adFirst")]
+        public long firstWatchedAdTime;
+
+        [NetworkObjectAttributeAlias("offerWall")]
+        public bool OfferWallEnabled;
+
+        // linked accounts
+        [NetworkObjectAttributeAlias("deviceId")]
+        public string DeviceId;
+
+        [NetworkObjectAttributeAlias("googlePlayId")]
+        public string GooglePlayId;
+
+        [NetworkObjectAttributeAlias("gameCenterId")]
+        public string GameCenterId;
+
+        [NetworkObjectAttributeAlias("steamId")]
+        public string SteamId;
+
+        [NetworkObjectAttributeAlias("kongregateId")]
+        public string KongregateId;
+
+        public bool IsTransitionningToCity = false;
+
         // NETWORK TO CSV (used to calculate the number of items in inventory for storage size)
         public Field<long> PredictedCount; // predicte with sell requests
         public Field<long> InventoryCount; // current inventory
@@ -194,6 +345,10 @@ namespace Bellanor
         public bool ForceModulePosition = false;
         public bool ForceModuleFreeGems = false;
         public bool ForceModuleFlip = true;
+
+        public bool ForceCanStartPvPBattle = false;
+        public bool ForceShowFacebookInvitationRewards = false;
+        public bool ShowTutorialGemPackage = false;
 
         public string ForceBuildingClick; // click this module when able to click on another
         public string ForceSelectQuestReward;
@@ -235,6 +390,13 @@ namespace Bellanor
                 slot.Init();
             }
 
+            foreach (var fusion in Fusions)
+            {
+                fusion.Init();
+            }
+
+            ModuleUpgrade.Init();
+
             Game.instance.soundManager.InitSoundManager();
             Game.instance.settingsManager.UpdateCookies();
             Game.instance.persistentData.Init();
@@ -266,6 +428,13 @@ namespace Bellanor
             {
                 slot.Shutdown();
             }
+
+            foreach (var fusion in Fusions)
+            {
+                fusion.Shutdown();
+            }
+
+            ModuleUpgrade.Shutdown();
 
             Roulette.Shutdown();
 
@@ -343,7 +512,7 @@ namespace Bellanor
             return Inventory.SingleOrDefault(x => x.Uid == itemUid);
         }
 
-        public InventoryItemProxy FindInventoryItemProxyByUid(string itemUid, long quality)
+        public InventoryItemProxy FindInventoryItemProxyByUid(string itemUid, long quality = 0)
         {
             KeyValuePair<string, long> key = new KeyValuePair<string, long>(itemUid, quality);
 
@@ -357,7 +526,7 @@ namespace Bellanor
             }
         }
 
-        public InventoryItemProxy FindInventoryItemProxy(string itemUid, long minQuality, long minQuantity)
+        public InventoryItemProxy FindInventoryItemProxy(string itemUid, long minQuality, long minQuantity = 1)
         {
             // Searches upward from the requested quality to 5 and returns the lowest quality
             // holding at least minQuantity, so a higher-quality stack can satisfy a lower-quality
@@ -373,6 +542,99 @@ namespace Bellanor
                 }
             }
             return null;
+        }
+
+        public Charm FindCharmByUid(string uid)
+        {
+            return charms.SingleOrDefault(x => x.uid == uid);
+        }
+
+        public AdventureStatus FindAdventureStatusByUid(string uid)
+        {
+            return AdventureStatuses.SingleOrDefault(x => x.uid == uid);
+        }
+
+        public Slot FindFusionByIndex(long index)
+        {
+            return Fusions.SingleOrDefault(x => x.Index == index);
+        }
+
+        public Team FindSavedTeamByIndex(long index)
+        {
+            return SavedTeams.SingleOrDefault(x => x.Index == index);
+        }
+
+        /// <summary>
+        /// Index of the highest PvP rank whose honor threshold the elo reaches (0 below the
+        /// first).
+        /// </summary>
+        public int GetPvpRankByElo(long elo)
+        {
+            var levels = Game.instance.data.pvpEloLevels;
+            int rank = 0;
+            for (int i = 0; i < levels.Count; ++i)
+            {
+                if (elo >= levels[i].elo)
+                    rank = i;
+            }
+            return rank;
+        }
+
+        /// <summary>
+        /// Gems to make the next slot of a kind ("slots", "quests", "trades", "fusions") premium:
+        /// the auto-craft price once per premium slot the player already has of that kind, plus
+        /// one.
+        /// </summary>
+        public long GetNextAutoSlotPrice(string slotType)
+        {
+            long premiumCount = 0;
+            if (slotType == UNLOCK_SLOT_CRAFT)
+                premiumCount = Slots.Count(x => x.Premium);
+            else if (slotType == UNLOCK_SLOT_QUEST)
+                premiumCount = Quests.Count(x => x.Premium);
+            else if (slotType == UNLOCK_SLOT_TRADE)
+                premiumCount = Trades.Count(x => x.Premium);
+            else if (slotType == "fusions")
+                premiumCount = Fusions.Count(x => x.Premium);
+
+            return Game.instance.data.Constants.autoCraftPrice * (premiumCount + 1);
+        }
+
+        /// <summary>
+        /// Cancelling a craft is offered once the selling tutorial is behind the player.
+        /// </summary>
+        public bool CanCancelCraft()
+        {
+            TutorialData tut = Game.instance.data.tutorials["sell_item"];
+            return Level > tut.level || Tutorials.HasFlag(tut.index) || Tutorials.HasBeenSkipped();
+        }
+
+        public bool HasDonePvPBattle()
+        {
+            return AchievementStats.pvpBattles > 0;
+        }
+
+        public bool HasSelectedPvPPower()
+        {
+            return Customers.Any(x => x.PvpPower > 0);
+        }
+
+        /// <summary>
+        /// City vs city is shown to members of a named city.
+        /// </summary>
+        public bool CanSeeCvc
+        {
+            get { return City != null && !string.IsNullOrEmpty(City.name.value) && UnlockedCity(); }
+        }
+
+        public bool CanSeeDaily
+        {
+            get { return Level >= 5 || Tutorials.HasBeenSkipped(); }
+        }
+
+        public bool CanSeeLiveOps
+        {
+            get { return Level >= 2; }
         }
 
         public Employee FindNextEmployeeToUnlock()

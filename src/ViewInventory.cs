@@ -16,6 +16,12 @@ namespace Bellanor {
 
     public bool isFusion = false;
 
+    // City vs City contribution (CvcContributeItemControl): the plain inventory, limited to
+    // itemRestriction, whose taps go to onInventoryItemProxySelected; with updateCardAfterSelection
+    // the cards are rebuilt after each pick so the picked item's lowered Quantity shows.
+    public bool isCityVsCity = false;
+    public bool updateCardAfterSelection = false;
+
     public InventoryControl inventoryControlPrefab = null;
     private InventoryControl inventoryControl = null;
 
@@ -86,8 +92,11 @@ namespace Bellanor {
       // leaves the previous mode in place.
       if (isFusion)
         inventoryControl.mode = InventoryControl.Mode.Fusion;
-      else if (contextObject == null)
+      else if (contextObject == null) {
         inventoryControl.mode = InventoryControl.Mode.Inventory;
+        if (isCityVsCity)
+          inventoryControl.itemRestriction = itemRestriction;
+      }
       else if (slot != null)
         inventoryControl.mode = InventoryControl.Mode.Craft;
       else if (hero != null) {
@@ -128,7 +137,7 @@ namespace Bellanor {
         // return.
         confirmControl.quality.fontSharedMaterial = confirmControl.qualityMaterials[currentHighestQuality];
         confirmControl.Init(Game.instance.text.GetText("using_higher_quality_top"), string.Empty, Game.instance.text.GetText("craft"), delegate(ConfirmPopupControl.DialogResult result) {
-          if (result == ConfirmPopupControl.DialogResult.Yes) {
+          if (result == ConfirmPopupControl.DialogResult.Confirm) {
             SendCraftItem(ii, useGems, useAuto);
           }
         }, null, null);
@@ -349,6 +358,10 @@ namespace Bellanor {
         }
       } else if (inventoryControl.mode == InventoryControl.Mode.Visitor && controlData.data is InventoryItemProxy) {
         Utils.Fire(onInventoryItemProxySelected, controlData.data as InventoryItemProxy);
+      } else if (isCityVsCity && inventoryControl.mode == InventoryControl.Mode.Inventory && controlData.data is InventoryItemProxy) {
+        Utils.Fire(onInventoryItemProxySelected, controlData.data as InventoryItemProxy);
+        if (updateCardAfterSelection)
+          inventoryControl.inventoryCards.RefreshItems();
       } else if (inventoryControl.mode == InventoryControl.Mode.Inventory && controlData.data is InventoryItemProxy) {
         if (Game.instance.user.CanViewItemInfo()) {
           var iip = controlData.data as InventoryItemProxy;

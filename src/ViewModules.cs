@@ -105,7 +105,7 @@ namespace Bellanor
 						// closed before the player answers.
 						lConfirm.Init((ConfirmGemsPurchaseControl.DialogResult result) =>
 						              {
-											if (result == ConfirmGemsPurchaseControl.DialogResult.YES)
+											if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
 											{
 												ViewModules viewModules = Game.instance.views.GetView<ViewModules>();
 												if(viewModules != null)

@@ -35,6 +35,23 @@ namespace Bellanor {
       set;
     }
 
+    // Set by PveControl (the city PvE event) and ViewPveProgress (redeploy after the progress
+    // graph); QuestControl has no PvE setup yet, so nothing reads them here.
+    public PveInfo pveInfo {
+      get;
+      set;
+    }
+
+    public bool isFromPveControl {
+      get;
+      set;
+    }
+
+    public bool redeployed {
+      get;
+      set;
+    }
+
     private ServerCommand _command = new ServerCommand();
 
     protected override void OnViewInit() {

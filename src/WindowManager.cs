@@ -23,6 +23,18 @@ namespace Bellanor {
 		public GameObject debugConsoleInputBlocker;
 
 		/// <summary>
+		/// Set on devices whose screen has a notch; HandleNotch* then move the given rects inward.
+		/// </summary>
+		public bool shouldHandleNotch;
+
+		/// <summary>
+		/// Aspect ratio the cameras are letterboxed to (0: the whole screen), unless
+		/// openAspectRatio is set.
+		/// </summary>
+		public float forceApsctRatio;
+		public bool openAspectRatio;
+
+		/// <summary>
 		/// Current camera used by popup or full screen stack.
 		/// </summary>
 		/// <value>The current camera.</value>
@@ -42,6 +54,11 @@ namespace Bellanor {
 			set {
 				stacksManager.disableClose = value;
 			}
+		}
+
+		public bool disableBackground {
+			get { return stacksManager.disableBackground; }
+			set { stacksManager.disableBackground = value; }
 		}
 
 		static WindowManager _instance = null;
@@ -122,8 +139,9 @@ namespace Bellanor {
 		/// </summary>
 		/// <param name="control">Control.</param>
 		/// <param name="ignoreBlur">Should we disable the background blur effect.</param>
-		public void SetFullScreenWindow(Control control, bool ignoreBlur = false) {
-			GameModule.UnselectCurrent(true);
+		public void SetFullScreenWindow(Control control, bool ignoreBlur = false, bool ignoreUnselect = false) {
+			if (!ignoreUnselect)
+				GameModule.UnselectCurrent(true);
 			stacksManager.fullscreenStack.AddWindow(control, ignoreBlur);
 			lastSetControl = control;
 		}
@@ -135,22 +153,24 @@ namespace Bellanor {
         /// <param name="control">Control.</param>
         /// <param name="ignoreBlur">Should we disable the background blur effect.</param>
         /// <param name="ignoreUnselect">If set to <c>true</c> the current selection is kept.</param>
-        public void SetPopupWindow(Control control, bool ignoreBlur = false, bool ignoreUnselect = false) {
+        public void SetPopupWindow(Control control, bool ignoreBlur = false, bool ignoreUnselect = false, bool link = true) {
 			// Unlike the full-screen case, the window is stacked before the current selection is
 			// cleared, and clearing can be skipped.
 			stacksManager.popupStack.AddWindow(control, ignoreBlur);
             if(!ignoreUnselect)
 			    GameModule.UnselectCurrent(true);
-			lastSetControl = control;
+			if (link)
+				lastSetControl = control;
 		}
 
 		/// <summary>
 		/// Does not update lastSetControl, so that keeps pointing at the last popup or full-screen
 		/// window.
 		/// </summary>
-		public void SetSystemPopupWindow(Control control, bool ignoreBlur = false) {
+		public void SetSystemPopupWindow(Control control, bool ignoreBlur = false, bool ignoreUnselect = false) {
 			stacksManager.systemStack.AddWindow(control, ignoreBlur);
-			GameModule.UnselectCurrent(true);
+			if (!ignoreUnselect)
+				GameModule.UnselectCurrent(true);
 		}
 
 		public void RemoveCurrentFullScreenWindow() {
@@ -175,6 +195,21 @@ namespace Bellanor {
 		public void DestroyAll() {
 			stacksManager.popupStack.RemoveAllWindow();
 			stacksManager.fullscreenStack.RemoveAllWindow();
+		}
+
+		/// <summary>
+		/// Moves the rect by (x, y) so it clears the notch.
+		/// </summary>
+		public void HandleNotchAnchorPos(float x, float y, RectTransform rectTransform) {
+			rectTransform.anchoredPosition += new Vector2(x, y);
+		}
+
+		/// <summary>
+		/// Insets the rect's left edge by left and its right edge by right.
+		/// </summary>
+		public void HandleNotchAnchorOffset(float left, float right, RectTransform rectTransform) {
+			rectTransform.offsetMin += new Vector2(left, 0f);
+			rectTransform.offsetMax += new Vector2(right, 0f);
 		}
 
 		/// <summary>

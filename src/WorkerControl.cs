@@ -113,7 +113,7 @@ namespace Bellanor
 						// path sends zero.
 						m_Command.Send("command", "UnlockNextSlot", "useGems", true, "gemsPrediction", data.gems, "kind", User.UNLOCK_SLOT_EMPLOYEE);
 					}
-					else if (result == PaySlotUnlockControl.DialogResult.Blocks)
+					else if (result == PaySlotUnlockControl.DialogResult.Gold)
 					{
 						m_Command.Send("command", "UnlockNextSlot", "useGems", false, "gemsPrediction", 0, "kind", User.UNLOCK_SLOT_EMPLOYEE);
 					}

@@ -28,7 +28,7 @@ namespace Bellanor
 			bool started = !Game.instance.views.IsInTransition()
 				&& string.IsNullOrEmpty(Game.instance.user.City.name)
 				&& Game.instance.gameMachine.InIn<StateCity>()
-				&& WindowManager.instance.currentLayer == WindowManager.Layer.NONE
+				&& WindowManager.instance.currentLayer == WindowStacksManager.UILayer.None
 				&& Game.instance.user.Tutorials.HasFlag(city.index);
 			if (started)
 			{

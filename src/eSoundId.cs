@@ -1,0 +1,58 @@
+namespace Bellanor
+{
+	/// <summary>
+	/// Sound effects; SoundManager maps each to its bank name. eSFX_GenericClick is 0, so a
+	/// button whose sound was never set plays the generic click; eInvalidSoundId means none.
+	/// </summary>
+	public enum eSoundId
+	{
+		eInvalidSoundId = -1,
+		eSFX_GenericClick = 0,
+		eSFX_AchievementUnlock,
+		eSFX_BattleReady,
+		eSFX_Bubble,
+		eSFX_BuildingLevelup,
+		eSFX_CardListClose,
+		eSFX_CardListOpen,
+		eSFX_CharacterEquip,
+		eSFX_CharacterLevelup,
+		eSFX_ChatNotification,
+		eSFX_ChestOpen,
+		eSFX_CollectCoins,
+		eSFX_CollectGems,
+		eSFX_CollectQuestReward,
+		eSFX_CompleteQuest,
+		eSFX_Compliment,
+		eSFX_CraftingComplete,
+		eSFX_CraftingStart,
+		eSFX_DialogDiscount,
+		eSFX_DialogSuggest,
+		eSFX_DialogSurcharge,
+		eSFX_DialogTransaction,
+		eSFX_FireWorker,
+		eSFX_GenericItemRelease,
+		eSFX_GenericItemSelect,
+		eSFX_GoCity,
+		eSFX_GoShop,
+		eSFX_GoTavern,
+		eSFX_GoTrade,
+		eSFX_HeroXpTweener,
+		eSFX_HireWorker,
+		eSFX_InvalidOperation,
+		eSFX_MenuClose,
+		eSFX_MenuOpen,
+		eSFX_MissionLocations,
+		eSFX_ModuleComplete,
+		eSFX_ModuleStart,
+		eSFX_PveOpen,
+		eSFX_PvpFailure,
+		eSFX_PvpVictory,
+		eSFX_ResourceCollect,
+		eSFX_RouletteTick,
+		eSFX_SaleNotification,
+		eSFX_ShopSelections,
+		eSFX_StartQuest,
+		eSFX_TavernHeroSelect,
+		eSFX_TutorialComplete,
+	}
+}

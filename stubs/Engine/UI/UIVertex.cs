@@ -1,0 +1,12 @@
+// Stand-in for Unity's UnityEngine.UIVertex: one vertex of a UI mesh as handed to a CanvasRenderer.
+namespace UnityEngine
+{
+	public struct UIVertex
+	{
+		public Vector3 position;
+		public Vector3 normal;
+		public Color32 color;
+		public Vector2 uv0;
+		public Vector2 uv1;
+	}
+}

@@ -1,0 +1,171 @@
+// Stand-in for UnityEngine.Animator (Unity engine Mecanim animator). The animator controllers (state machines) are
+// art that is not here: parameters are kept, Play sets the current state; without a controller no transition runs.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+	public sealed class Animator : Behaviour
+	{
+		[NonSerialized]
+		private Dictionary<int, object> m_Parameters = new Dictionary<int, object>();
+		private string m_StateName;
+		private float m_StateStart;
+		private float m_StateOffset;
+
+		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+		public float speed { get; set; } = 1f;
+		public bool applyRootMotion { get; set; }
+		public AnimatorUpdateMode updateMode { get; set; }
+		public AnimatorCullingMode cullingMode { get; set; }
+		public bool isInitialized { get { return runtimeAnimatorController != null; } }
+		public int layerCount { get { return 1; } }
+
+		/// <summary>Unity's name hash: the CRC-32 of the UTF-8 name.</summary>
+		public static int StringToHash(string name)
+		{
+			uint c = 0xFFFFFFFF;
+			foreach (byte b in Encoding.UTF8.GetBytes(name ?? ""))
+			{
+				c ^= b;
+				for (int k = 0; k < 8; k++)
+					c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1;
+			}
+			return (int)(c ^ 0xFFFFFFFF);
+		}
+
+		public void SetTrigger(string name) { m_Parameters[StringToHash(name)] = true; }
+		public void SetTrigger(int id) { m_Parameters[id] = true; }
+		public void ResetTrigger(string name) { m_Parameters[StringToHash(name)] = false; }
+		public void ResetTrigger(int id) { m_Parameters[id] = false; }
+		public void SetBool(string name, bool value) { m_Parameters[StringToHash(name)] = value; }
+		public void SetBool(int id, bool value) { m_Parameters[id] = value; }
+		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+		public bool GetBool(int id) { return m_Parameters.TryGetValue(id, out object v) && v is bool b && b; }
+		public void SetInteger(string name, int value) { m_Parameters[StringToHash(name)] = value; }
+		public void SetInteger(int id, int value) { m_Parameters[id] = value; }
+		public int GetInteger(string name) { return m_Parameters.TryGetValue(StringToHash(name), out object v) && v is int i ? i : 0; }
+		public void SetFloat(string name, float value) { m_Parameters[StringToHash(name)] = value; }
+		public void SetFloat(int id, float value) { m_Parameters[id] = value; }
+		public float GetFloat(string name) { return m_Parameters.TryGetValue(StringToHash(name), out object v) && v is float f ? f : 0f; }
+
+		public void Play(string stateName)
+		{
+			Play(stateName, -1, float.NegativeInfinity);
+		}
+
+		public void Play(string stateName, int layer)
+		{
+			Play(stateName, layer, float.NegativeInfinity);
+		}
+
+		public void Play(string stateName, int layer, float normalizedTime)
+		{
+			m_StateName = stateName;
+			m_StateStart = Time.time;
+			m_StateOffset = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
+		}
+
+		/// <summary>By hash: the state name is not known, only its hash is kept (0 replays the current state).</summary>
+		public void Play(int stateNameHash, int layer, float normalizedTime)
+		{
+			if (stateNameHash != 0 || m_StateName == null)
+				m_StateName = "#" + stateNameHash;
+			m_StateStart = Time.time;
+			m_StateOffset = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
+		}
+
+		public void Play(int stateNameHash)
+		{
+			Play(stateNameHash, -1, float.NegativeInfinity);
+		}
+
+		public void CrossFade(string stateName, float transitionDuration)
+		{
+			Play(stateName);
+		}
+
+		public void Rebind()
+		{
+			m_Parameters.Clear();
+			m_StateName = null;
+		}
+
+		public void Update(float deltaTime)
+		{
+		}
+
+		/// <summary>The current state: the one last played (none: an empty state info).</summary>
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			if (m_StateName == null)
+				return new AnimatorStateInfo();
+			return new AnimatorStateInfo(m_StateName, m_StateOffset + (Time.time - m_StateStart) * speed);
+		}
+
+		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
+		{
+			return new AnimatorStateInfo();
+		}
+
+		public bool IsInTransition(int layerIndex)
+		{
+			return false;
+		}
+	}
+
+	public struct AnimatorStateInfo
+	{
+		private readonly string m_Name;
+		private readonly float m_Time;
+
+		internal AnimatorStateInfo(string name, float time)
+		{
+			m_Name = name;
+			m_Time = time;
+		}
+
+		private int NameHash(string prefix)
+		{
+			if (m_Name == null)
+				return 0;
+			if (m_Name.StartsWith("#", StringComparison.Ordinal) && int.TryParse(m_Name.Substring(1), out int h))
+				return h;
+			return Animator.StringToHash(prefix + m_Name);
+		}
+
+		public bool IsName(string name)
+		{
+			if (m_Name == null || name == null)
+				return false;
+			int h = Animator.StringToHash(name);
+			return name == m_Name || name == "Base Layer." + m_Name || h == NameHash("") || h == NameHash("Base Layer.");
+		}
+
+		public bool IsTag(string tag) { return false; }
+		public int fullPathHash { get { return NameHash("Base Layer."); } }
+		public int nameHash { get { return fullPathHash; } }
+		public int shortNameHash { get { return NameHash(""); } }
+		public int tagHash { get { return 0; } }
+		/// <summary>A state without a clip has no length: it has run to its end (1) once entered.</summary>
+		public float normalizedTime { get { return m_Name == null ? 0f : Math.Max(1f, m_Time); } }
+		public float length { get { return 0f; } }
+		public float speed { get { return 1f; } }
+		public bool loop { get { return false; } }
+	}
+
+	public enum AnimatorUpdateMode
+	{
+		Normal = 0,
+		AnimatePhysics = 1,
+		UnscaledTime = 2
+	}
+
+	public enum AnimatorCullingMode
+	{
+		AlwaysAnimate = 0,
+		CullUpdateTransforms = 1,
+		CullCompletely = 2
+	}
+}

@@ -1,0 +1,37 @@
+// Stand-in for UnityEngine's exceptions (Unity engine errors).
+using System;
+
+namespace UnityEngine
+{
+	public class UnityException : Exception
+	{
+		public UnityException()
+		{
+		}
+
+		public UnityException(string message)
+			: base(message)
+		{
+		}
+	}
+
+	public class MissingReferenceException : Exception
+	{
+		public MissingReferenceException()
+		{
+		}
+
+		public MissingReferenceException(string message)
+			: base(message)
+		{
+		}
+	}
+
+	public class MissingComponentException : Exception
+	{
+		public MissingComponentException(string message)
+			: base(message)
+		{
+		}
+	}
+}

@@ -1,0 +1,102 @@
+// Stand-in for UnityEngine.Input (Unity engine input). No device: the host may press keys and mouse buttons
+// with Input.Press; a press lasts one frame (Down on it, Up on the next).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Input
+	{
+		private static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> s_PressNext = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> s_ReleaseNext = new HashSet<KeyCode>();
+
+		public static Vector3 mousePosition { get; set; }
+		public static Touch[] touches { get { return new Touch[0]; } }
+		public static int touchCount { get { return 0; } }
+		public static bool touchSupported { get { return false; } }
+		public static bool mousePresent { get { return true; } }
+		public static bool multiTouchEnabled { get; set; }
+		public static string inputString { get; private set; } = "";
+		public static bool anyKey { get { return s_Held.Count > 0; } }
+		public static bool anyKeyDown { get { return s_Down.Count > 0; } }
+
+		/// <summary>Host: press a key (or KeyCode.Mouse0.. for mouse buttons) for one frame from the next frame on.</summary>
+		public static void Press(KeyCode key)
+		{
+			s_PressNext.Add(key);
+		}
+
+		internal static void BeginFrame()
+		{
+			s_Down.Clear();
+			s_Up.Clear();
+			foreach (KeyCode k in s_ReleaseNext)
+			{
+				s_Held.Remove(k);
+				s_Up.Add(k);
+			}
+			s_ReleaseNext.Clear();
+			foreach (KeyCode k in s_PressNext)
+			{
+				s_Held.Add(k);
+				s_Down.Add(k);
+				s_ReleaseNext.Add(k);
+			}
+			s_PressNext.Clear();
+		}
+
+		internal static void EndFrame()
+		{
+		}
+
+		internal static void ResetInput()
+		{
+			s_Held.Clear();
+			s_Down.Clear();
+			s_Up.Clear();
+			s_PressNext.Clear();
+			s_ReleaseNext.Clear();
+			mousePosition = Vector3.zero;
+		}
+
+		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
+		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
+		public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
+		public static bool GetKey(string name) { return false; }
+		public static bool GetKeyDown(string name) { return false; }
+		public static bool GetKeyUp(string name) { return false; }
+		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
+		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
+		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
+		public static bool GetButton(string name) { return false; }
+		public static bool GetButtonDown(string name) { return false; }
+		public static bool GetButtonUp(string name) { return false; }
+		public static float GetAxis(string name) { return 0f; }
+		public static float GetAxisRaw(string name) { return 0f; }
+
+		public static Touch GetTouch(int index)
+		{
+			throw new System.IndexOutOfRangeException("Index out of bounds.");
+		}
+	}
+
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public TouchPhase phase { get; set; }
+		public int tapCount { get; set; }
+	}
+
+	public enum TouchPhase
+	{
+		Began = 0,
+		Moved = 1,
+		Stationary = 2,
+		Ended = 3,
+		Canceled = 4
+	}
+}

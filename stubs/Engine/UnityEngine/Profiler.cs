@@ -1,0 +1,41 @@
+// Stand-in for UnityEngine.Profiler (Unity 5.x engine profiler, pre-5.5 namespace): memory figures of this process.
+using System;
+using System.Diagnostics;
+
+namespace UnityEngine
+{
+	public static class Profiler
+	{
+		public static bool enabled { get; set; }
+
+		public static uint GetMonoUsedSize()
+		{
+			return (uint)Math.Min(GC.GetTotalMemory(false), uint.MaxValue);
+		}
+
+		public static uint GetMonoHeapSize()
+		{
+			return (uint)Math.Min(GC.GetGCMemoryInfo().HeapSizeBytes, uint.MaxValue);
+		}
+
+		public static uint GetTotalReservedMemory()
+		{
+			return (uint)Math.Min(Process.GetCurrentProcess().VirtualMemorySize64, uint.MaxValue);
+		}
+
+		public static uint GetTotalAllocatedMemory()
+		{
+			return (uint)Math.Min(Process.GetCurrentProcess().WorkingSet64, uint.MaxValue);
+		}
+
+		[Conditional("ENABLE_PROFILER")]
+		public static void BeginSample(string name)
+		{
+		}
+
+		[Conditional("ENABLE_PROFILER")]
+		public static void EndSample()
+		{
+		}
+	}
+}

@@ -1,0 +1,4 @@
+using Xunit;
+
+// The engine stand-in keeps one scene and one clock: tests that run frames must not overlap.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
