@@ -146,6 +146,7 @@ namespace Bellanor
 		{
 			RouletteItemData roulette  = new RouletteItemData();
 			roulette.type   = item.type;
+			roulette.weight = item.weight;
 
 			switch (item.type)
 			{

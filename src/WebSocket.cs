@@ -44,8 +44,8 @@ namespace Bellanor
 				throw new InvalidOperationException(string.Format("{0}: already connected or connecting", _name));
 
 			_socket = new WebSocketSharp.WebSocket(_url);
-			_socket.Log.Level = WebSocketSharp.LogLevel.Warn;
 			_socket.Log.Output = Log;
+			_socket.Log.Level = WebSocketSharp.LogLevel.Warn;
 			_socket.OnOpen += SocketOnOpen;
 			_socket.OnClose += SocketOnClose;
 			_socket.OnMessage += SocketOnMessage;

@@ -87,7 +87,7 @@ namespace StandIn
 
 			_server = new WebSocketServer(IPAddress.Loopback, _port);
 			_server.Log.Level = LogLevel.Fatal;
-			_server.AddWebSocketService<Session>("/", () => new Session(this));
+			_server.AddWebSocketService<Session>("/", session => session.owner = this);
 			_server.Start();
 			Print("listening on {0}", url);
 			return this;
@@ -295,11 +295,11 @@ namespace StandIn
 		/// </summary>
 		class Session : WebSocketBehavior
 		{
-			readonly StandInServer _owner;
+			StandInServer _owner;
 
-			public Session(StandInServer owner)
+			public StandInServer owner
 			{
-				_owner = owner;
+				set { _owner = value; }
 			}
 
 			protected override void OnOpen()

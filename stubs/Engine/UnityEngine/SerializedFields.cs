@@ -323,7 +323,8 @@ namespace UnityEngine
 			{
 				if (owner == null || IsPrefabName(name))
 					return new GameObject(name, null, true) { m_Placeholder = true };
-				return new GameObject(name, owner.m_Transform, false);
+				// Inside a placeholder prefab (unknown content) a child is of unknown content too.
+				return new GameObject(name, owner.m_Transform, false) { m_Placeholder = owner.m_Placeholder };
 			}
 			if (typeof(Component).IsAssignableFrom(t))
 			{
