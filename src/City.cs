@@ -831,7 +831,7 @@ namespace Bellanor
                 }
             }
 
-            if (isOfflineMerge && Game.instance.user.City.kickList != null && Game.instance.user.City.kickList.Contains(Game.instance.user.Id))
+            if (isOfflineMerge && Game.instance.user.City.kickList.Contains(Game.instance.user.Id))
             {
                 notifications.Add(new CityNotification()
                 {

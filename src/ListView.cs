@@ -221,8 +221,10 @@ namespace Bellanor {
 
 		/// <summary>
 		/// Without an item prefab, an item whose data class is nested in a concrete ObjectControl
-		/// (the XCardControl.CardInfo pattern) is shown by that control, from a template kept
-		/// inactive under the list.
+		/// (the XCardControl.CardInfo pattern) is shown by that control; any other item by the
+		/// control the list's owner is named after (ModuleCardsControl lists ModuleCardControl,
+		/// CitySlotsControl lists CitySlotControl). The control comes from a template kept inactive
+		/// under the list.
 		/// </summary>
 		ObjectControl TemplateFor(object item) {
 			if (item == null) {
@@ -231,6 +233,10 @@ namespace Bellanor {
 
 			Type type = item.GetType().DeclaringType;
 			if (type == null || type.IsAbstract || !typeof(ObjectControl).IsAssignableFrom(type)) {
+				type = OwnerItemType();
+			}
+
+			if (type == null) {
 				return null;
 			}
 
@@ -246,6 +252,37 @@ namespace Bellanor {
 			_templates[type] = template;
 
 			return template;
+		}
+
+		/// <summary>
+		/// The concrete ObjectControl named after the nearest Control above the list with the
+		/// plural dropped ("XsControl" gives "XControl"), or null.
+		/// </summary>
+		Type OwnerItemType() {
+			for (Transform parent = transform.parent; parent != null; parent = parent.parent) {
+				Control[] owners = parent.GetComponents<Control>();
+				if (owners.Length == 0) {
+					continue;
+				}
+
+				Control owner = owners[0];
+
+				Type ownerType = owner.GetType();
+				const string SUFFIX = "sControl";
+				if (!ownerType.Name.EndsWith(SUFFIX, StringComparison.Ordinal)) {
+					return null;
+				}
+
+				string name = ownerType.Name.Substring(0, ownerType.Name.Length - SUFFIX.Length) + "Control";
+				Type type = ownerType.Assembly.GetType(ownerType.Namespace + "." + name);
+				if (type == null || type.IsAbstract || !typeof(ObjectControl).IsAssignableFrom(type)) {
+					return null;
+				}
+
+				return type;
+			}
+
+			return null;
 		}
 
 		void RemoveAt(int index) {

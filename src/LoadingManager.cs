@@ -394,7 +394,7 @@ namespace Bellanor
 				LoadingHandle handle = new LoadingHandle(name, type);
 				if (!_placeholders.TryGetValue(handle, out asset) || asset == null)
 				{
-					asset = SerializedFields.Placeholder(type, name);
+					asset = Resources.Load(name, type);
 					if (asset == null)
 						return LoadResult.NotFound;
 					_placeholders[handle] = asset;

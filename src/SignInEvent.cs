@@ -114,8 +114,10 @@ namespace Bellanor
 		{
 			var newCity = new City();
 			if (city != null)
+			{
 				newCity.UpdateFrom(city);
-			newCity.initNotifications = notifications;
+				newCity.initNotifications = notifications;
+			}
 			Game.instance.user.City = newCity;
 		}
 

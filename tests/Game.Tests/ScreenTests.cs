@@ -567,5 +567,22 @@ namespace Game.Tests
 			Frames();
 			Assert.Equal("", MyExceptions());
 		}
+
+		[Fact]
+		public void ModulesListShowsACardPerEntryUnderItsFilters()
+		{
+			// As NavigationControl.OnModules opens it; its list has no item prefab set.
+			View view = game.views.ViewCreate<ViewModules>();
+			view.ViewShow();
+			Frames();
+			ModuleCardsControl cards = UnityEngine.Object.FindObjectOfType<ModuleCardsControl>();
+			int listed = cards != null ? cards.listView.ItemCount : -1;
+			string mine = string.Join("\n", EngineLoop.Exceptions.Where(e => ThrownIn(e, new[] { "ModuleCardsControl", "ListView" })));
+			if (game.views.GetView<ViewModules>() != null)
+				game.views.GetView<ViewModules>().ViewClose();
+			Frames();
+			Assert.True(mine == "", mine);
+			Assert.True(listed > 0, "cards listed: " + listed);
+		}
 	}
 }

@@ -53,6 +53,7 @@ namespace UnityEngine
 			GameObject go = new GameObject(src.name, parent, false);
 			go.m_ActiveSelf = src.m_ActiveSelf;
 			go.m_Placeholder = src.m_Placeholder;
+			go.m_UnknownChildren = src.m_UnknownChildren;
 			go.tag = src.tag;
 			go.layer = src.layer;
 			map[src] = go;

@@ -18,6 +18,10 @@ namespace UnityEngine
 		/// <summary>A placeholder prefab of unknown content (or its clone): GetComponent adds what is asked.</summary>
 		[NonSerialized]
 		internal bool m_Placeholder;
+		/// <summary>An object made for a serialized component field (content beyond that component unknown): Transform.Find
+		/// adds a missing named child on demand, as the real object would have had it.</summary>
+		[NonSerialized]
+		internal bool m_UnknownChildren;
 		[NonSerialized]
 		private string m_Tag = "Untagged";
 		[NonSerialized]

@@ -346,7 +346,7 @@ namespace UnityEngine
 					if (found != null)
 						return found;
 				}
-				GameObject child = new GameObject(name, owner.m_Transform, false);
+				GameObject child = new GameObject(name, owner.m_Transform, false) { m_UnknownChildren = true };
 				return EngineLoop.AddComponent(child, ct, depth + 1, null);
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(t))

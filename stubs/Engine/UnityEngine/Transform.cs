@@ -126,7 +126,8 @@ namespace UnityEngine
 				c.SetParent(null, true);
 		}
 
-		/// <summary>A child by name or by path ("a/b"), inactive ones included.</summary>
+		/// <summary>A child by name or by path ("a/b"), inactive ones included. On a placeholder of unknown content (or an
+		/// object made for a component field) a missing child is added blank on demand, of unknown content itself.</summary>
 		public Transform Find(string name)
 		{
 			if (name == null)
@@ -145,6 +146,8 @@ namespace UnityEngine
 						break;
 					}
 				}
+				if (next == null && (t.m_GameObject.m_Placeholder || t.m_GameObject.m_UnknownChildren) && !t.m_GameObject.m_Destroyed)
+					next = new GameObject(part, t, false) { m_Placeholder = true }.m_Transform;
 				if (next == null)
 					return null;
 				t = next;
