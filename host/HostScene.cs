@@ -16,6 +16,7 @@ namespace Host
 	public static class HostScene
 	{
 		public const string DATA_FOLDER = "data";
+		public const string VIEWS_FOLDER = "views";
 
 		const string LANGUAGE_PREFIX = "language_";
 		const string DEFAULT_LANGUAGE = "en";
@@ -23,7 +24,8 @@ namespace Host
 		/// <summary>
 		/// Creates the scene under persistentDataPath (Application.persistentDataPath) with the
 		/// language texts of dataFolder (data/language_XX.bytes; English first, it is the
-		/// fallback). Returns the Bootstrap; it boots the game on the first frame.
+		/// fallback) and the prefabs' views (data/views). Returns the Bootstrap; it boots the game
+		/// on the first frame.
 		/// </summary>
 		public static Bootstrap Build(string dataFolder, string persistentDataPath)
 		{
@@ -31,6 +33,7 @@ namespace Host
 				throw new DirectoryNotFoundException(string.Format("no data folder {0}", dataFolder));
 
 			EngineLoop.PersistentDataPath = Path.GetFullPath(persistentDataPath);
+			Views.Folder = Path.Combine(dataFolder, VIEWS_FOLDER);
 			UnityEngine.Debug.isDebugBuild = true;
 
 			// As Unity loads a scene: every object is made with its serialized values first, and

@@ -19,7 +19,6 @@ namespace Bellanor {
 		List<object> _items = new List<object>();
 		List<ObjectControl> _controls = new List<ObjectControl>();
 		Dictionary<ObjectControl, Action> _selectionHooks = new Dictionary<ObjectControl, Action>();
-		Dictionary<Type, ObjectControl> _templates = new Dictionary<Type, ObjectControl>();
 		object _selectedObject;
 		bool _updatingSelection;
 
@@ -68,10 +67,7 @@ namespace Bellanor {
 		public void InsertItem(object item, int index) {
 			index = Mathf.Clamp(index, 0, _items.Count);
 
-			ObjectControl control = CreateItemControl(item);
-			if (control == null) {
-				return;
-			}
+			ObjectControl control = CreateItemControl();
 
 			_items.Insert(index, item);
 			_controls.Insert(index, control);
@@ -205,84 +201,12 @@ namespace Bellanor {
 			}
 		}
 
-		ObjectControl CreateItemControl(object item) {
-			ObjectControl prefab = _itemPrefab != null ? _itemPrefab : TemplateFor(item);
-			if (prefab == null) {
-				Debug.LogError("ListView " + name + ": no item prefab for " + item);
-				return null;
-			}
-
-			ObjectControl control = Control.Clone(prefab, true);
+		ObjectControl CreateItemControl() {
+			ObjectControl control = Control.Clone(_itemPrefab, true);
 			control.SetParent(itemRoot);
 			control.transform.localScale = Vector3.one;
 
 			return control;
-		}
-
-		/// <summary>
-		/// Without an item prefab, an item whose data class is nested in a concrete ObjectControl
-		/// (the XCardControl.CardInfo pattern) is shown by that control; any other item by the
-		/// control the list's owner is named after (ModuleCardsControl lists ModuleCardControl,
-		/// CitySlotsControl lists CitySlotControl). The control comes from a template kept inactive
-		/// under the list.
-		/// </summary>
-		ObjectControl TemplateFor(object item) {
-			if (item == null) {
-				return null;
-			}
-
-			Type type = item.GetType().DeclaringType;
-			if (type == null || type.IsAbstract || !typeof(ObjectControl).IsAssignableFrom(type)) {
-				type = OwnerItemType();
-			}
-
-			if (type == null) {
-				return null;
-			}
-
-			ObjectControl template;
-			if (_templates.TryGetValue(type, out template) && template != null) {
-				return template;
-			}
-
-			GameObject go = new GameObject(type.Name);
-			go.SetActive(false);
-			go.transform.SetParent(transform, false);
-			template = (ObjectControl)go.AddComponent(type);
-			_templates[type] = template;
-
-			return template;
-		}
-
-		/// <summary>
-		/// The concrete ObjectControl named after the nearest Control above the list with the
-		/// plural dropped ("XsControl" gives "XControl"), or null.
-		/// </summary>
-		Type OwnerItemType() {
-			for (Transform parent = transform.parent; parent != null; parent = parent.parent) {
-				Control[] owners = parent.GetComponents<Control>();
-				if (owners.Length == 0) {
-					continue;
-				}
-
-				Control owner = owners[0];
-
-				Type ownerType = owner.GetType();
-				const string SUFFIX = "sControl";
-				if (!ownerType.Name.EndsWith(SUFFIX, StringComparison.Ordinal)) {
-					return null;
-				}
-
-				string name = ownerType.Name.Substring(0, ownerType.Name.Length - SUFFIX.Length) + "Control";
-				Type type = ownerType.Assembly.GetType(ownerType.Namespace + "." + name);
-				if (type == null || type.IsAbstract || !typeof(ObjectControl).IsAssignableFrom(type)) {
-					return null;
-				}
-
-				return type;
-			}
-
-			return null;
 		}
 
 		void RemoveAt(int index) {

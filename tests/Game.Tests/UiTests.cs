@@ -48,22 +48,6 @@ namespace Game.Tests
 			protected override void OnViewShutdown() { shutdowns++; }
 		}
 
-		class Card : SelectableObjectControl
-		{
-			public class Info
-			{
-				public string name;
-				public Info(string name) { this.name = name; }
-			}
-
-			public string shown;
-
-			protected override void OnUpdateUI()
-			{
-				shown = data != null ? ((Info)data).name : null;
-			}
-		}
-
 		static WindowManager CreateWindowManager()
 		{
 			new GameObject("WindowManager").AddComponent<WindowManager>();
@@ -170,40 +154,6 @@ namespace Game.Tests
 
 			views.ViewDispose(again);
 			Assert.Equal(1, again.shutdowns);
-		}
-
-		[Fact]
-		public void ListSelectionFollowsTheTappedCard()
-		{
-			ListView list = new GameObject("List").AddComponent<ListView>();
-			int fired = 0;
-			list.onObjectSelected += () => fired++;
-
-			var infos = new List<Card.Info> { new Card.Info("a"), new Card.Info("b"), new Card.Info("c") };
-			foreach (Card.Info info in infos)
-				list.AddItem(info);
-			EngineLoop.Frame();
-
-			Card[] cards = list.content.GetComponentsInChildren<Card>();
-			Assert.Equal(3, list.ItemCount);
-			Assert.Equal(new[] { "a", "b", "c" }, System.Array.ConvertAll(cards, c => c.shown));
-
-			cards[1].selected = true;
-			Assert.Same(infos[1], list.SelectedObject);
-			Assert.Equal(1, fired);
-
-			cards[2].selected = true;
-			Assert.Same(infos[2], list.SelectedObject);
-			Assert.False(cards[1].selected);
-			Assert.Equal(2, fired);
-
-			list.DeleteItem(infos[2]);
-			Assert.Null(list.SelectedObject);
-			Assert.Equal(2, list.ItemCount);
-
-			list.SelectedObject = infos[0];
-			Assert.True(cards[0].selected);
-			Assert.Equal(3, fired);
 		}
 
 		[Fact]

@@ -23,6 +23,7 @@ namespace UnityEngine.Events
 
 		public void Invoke()
 		{
+			InvokePersistent();
 			foreach (Delegate call in PrepareInvoke())
 			{
 				((UnityAction)call)();
@@ -45,6 +46,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0)
 		{
+			InvokePersistent();
 			foreach (Delegate call in PrepareInvoke())
 			{
 				((UnityAction<T0>)call)(arg0);

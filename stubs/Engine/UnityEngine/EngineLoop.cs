@@ -299,8 +299,9 @@ namespace UnityEngine
 		// ---- components and life cycle ----
 
 		/// <summary>Adds a component: required components first, serialization defaults (SerializedFields.FillDefaults),
-		/// then Awake/OnEnable if the object is active in the scene. beforeFill runs between creation and defaults.</summary>
-		internal static Component AddComponent(GameObject go, Type type, int depth, Action<Component> beforeFill)
+		/// then Awake/OnEnable if the object is active in the scene. beforeFill runs between creation and defaults; spec is
+		/// the owner's view of the object (Views), applied with the type's own view.</summary>
+		internal static Component AddComponent(GameObject go, Type type, int depth, Action<Component> beforeFill, System.Text.Json.Nodes.JsonObject spec = null)
 		{
 			if (go == null || go.m_Destroyed)
 				throw new MissingReferenceException("The object of type 'GameObject' has been destroyed but you are still trying to access it.");
@@ -335,7 +336,7 @@ namespace UnityEngine
 			{
 				s_Pending.Add(c);
 				beforeFill?.Invoke(c);
-				SerializedFields.Fill(c, depth);
+				SerializedFields.Fill(c, depth, spec);
 			}
 			finally
 			{

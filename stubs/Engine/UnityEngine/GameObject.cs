@@ -15,7 +15,8 @@ namespace UnityEngine
 		/// <summary>True for assets (placeholder prefabs and their children): outside the scene, never updated.</summary>
 		[NonSerialized]
 		internal bool m_IsAsset;
-		/// <summary>A placeholder prefab of unknown content (or its clone): GetComponent adds what is asked.</summary>
+		/// <summary>A placeholder prefab of unknown content (or its clone): GetComponent adds an engine or plug-in component
+		/// asked for (its art).</summary>
 		[NonSerialized]
 		internal bool m_Placeholder;
 		/// <summary>An object made for a serialized component field (content beyond that component unknown): Transform.Find
@@ -174,7 +175,7 @@ namespace UnityEngine
 			if (m_Destroyed || !typeof(Component).IsAssignableFrom(type))
 				return null;
 			Type concrete = SerializedFields.Concrete(type);
-			if (concrete == null)
+			if (concrete == null || !SerializedFields.GrowsOnDemand(concrete))
 				return null;
 			return EngineLoop.AddComponent(this, concrete, 0, null);
 		}

@@ -1,10 +1,12 @@
 // Stand-in for the Unity engine's serialization rules: which fields are serialized, the defaults a loaded
-// scene/prefab gives them (never null; blank placeholder assets for missing art), and the copy Instantiate makes.
+// scene/prefab gives them (never null; blank placeholder assets for missing art), the content its view gives (Views),
+// and the copy Instantiate makes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text.Json.Nodes;
 
 namespace UnityEngine
 {
@@ -46,10 +48,12 @@ namespace UnityEngine
 		private static readonly Dictionary<Type, FieldInfo[]> s_Serialized = new Dictionary<Type, FieldInfo[]>();
 		private static readonly Dictionary<Type, FieldInfo[]> s_Copied = new Dictionary<Type, FieldInfo[]>();
 		private static readonly Dictionary<(Type, string), Component> s_Prefabs = new Dictionary<(Type, string), Component>();
+		private static readonly Dictionary<JsonObject, Component> s_SpecPrefabs = new Dictionary<JsonObject, Component>(ReferenceEqualityComparer.Instance);
 
 		internal static void ResetCaches()
 		{
 			s_Prefabs.Clear();
+			s_SpecPrefabs.Clear();
 		}
 
 		// ---- rules ----
@@ -170,7 +174,7 @@ namespace UnityEngine
 		/// get placeholders: children named after the field, placeholder prefabs for *prefab* fields, blank assets.</summary>
 		public static void FillDefaults(Object target)
 		{
-			Fill(target, 0);
+			Fill(target, 0, null);
 		}
 
 		/// <summary>Most placeholder objects one top-level fill may create (a guard against huge reference webs);
@@ -181,17 +185,36 @@ namespace UnityEngine
 		private static int s_Created;
 		private static bool s_BudgetWarned;
 
-		internal static void Fill(Object target, int depth)
+		/// <summary>Defaults, then the content of the object's view: spec (the owner's view of the object) first, then
+		/// the view of the target's type.</summary>
+		internal static void Fill(Object target, int depth, JsonObject spec)
 		{
-			GameObject owner = target is Component c ? c.gameObject : null;
+			Component component = target as Component;
+			GameObject owner = component != null ? component.gameObject : null;
 			if (s_FillNesting++ == 0)
 			{
 				s_Created = 0;
 				s_BudgetWarned = false;
 			}
+			JsonObject view = component != null ? Views.For(target.GetType()) : null;
+			List<JsonObject> specs = new List<JsonObject>();
+			if (spec != null)
+				specs.Add(spec);
+			if (view != null)
+				specs.Add(view);
+			// An asset's own view (a file of its own, not a part of the owner's) resolves from the asset too.
+			JsonObject assetView = spec != null && spec.Parent == null ? spec : null;
+			object previous = view != null ? Views.Begin(view, component) : null;
+			object previousAsset = assetView != null ? Views.Begin(assetView, component) : null;
 			try
 			{
-				FillObject(target, owner, depth, true);
+				FillObject(target, owner, depth, true, specs);
+				if (owner != null && specs.Count > 0)
+					ApplyObject(owner, component, specs, depth);
+				if (assetView != null)
+					Views.End(assetView, previousAsset);
+				if (view != null)
+					Views.End(view, previous);
 			}
 			finally
 			{
@@ -214,18 +237,38 @@ namespace UnityEngine
 		/// <summary>Strings "", arrays/lists empty, [Serializable] classes new; no object references (ScriptableObject.CreateInstance).</summary>
 		internal static void FillPlain(object target)
 		{
-			FillObject(target, null, 0, false);
+			FillObject(target, null, 0, false, null);
 		}
 
-		private static void FillObject(object obj, GameObject owner, int depth, bool references)
+		private static bool TryGet(List<JsonObject> specs, string key, out JsonNode node)
+		{
+			if (specs != null)
+			{
+				foreach (JsonObject spec in specs)
+				{
+					if (spec.TryGetPropertyValue(key, out node))
+						return true;
+				}
+			}
+			node = null;
+			return false;
+		}
+
+		private static void FillObject(object obj, GameObject owner, int depth, bool references, List<JsonObject> specs)
 		{
 			foreach (FieldInfo f in SerializedFieldsOf(obj.GetType()))
 			{
 				object v = f.GetValue(obj);
 				object nv;
+				bool viewed = TryGet(specs, f.Name, out JsonNode node);
 				try
 				{
-					nv = DefaultFor(f.FieldType, v, f.Name, owner, depth, references);
+					if (viewed && Views.IsRef(node))
+					{
+						Views.Defer(node, f.FieldType, o => f.SetValue(obj, o));
+						continue;
+					}
+					nv = viewed ? ViewValue(f.FieldType, v, f.Name, owner, depth, node) : DefaultFor(f.FieldType, v, f.Name, owner, depth, references);
 				}
 				catch (Exception e)
 				{
@@ -247,7 +290,7 @@ namespace UnityEngine
 			{
 				if (current != null || !references || depth >= MaxDepth || !Budget())
 					return current;
-				return ReferencePlaceholder(t, name, owner, depth);
+				return ReferencePlaceholder(t, name, owner, depth, null);
 			}
 			if (t.IsArray)
 			{
@@ -275,7 +318,7 @@ namespace UnityEngine
 			{
 				if (t.Assembly == s_EngineAssembly || current == null)
 					return current;
-				FillObject(current, owner, depth + 1, references);
+				FillObject(current, owner, depth + 1, references, null);
 				return current;
 			}
 			if (!IsSerializableType(t))
@@ -289,8 +332,171 @@ namespace UnityEngine
 					return null;
 				current = New(ct);
 			}
-			FillObject(current, owner, depth + 1, references);
+			FillObject(current, owner, depth + 1, references, null);
 			return current;
+		}
+
+		/// <summary>The value a view gives a member (Views lists the forms).</summary>
+		private static object ViewValue(Type t, object current, string name, GameObject owner, int depth, JsonNode node)
+		{
+			if (node == null)
+				return t.IsValueType ? current : null;
+			if (typeof(Events.UnityEventBase).IsAssignableFrom(t))
+			{
+				Events.UnityEventBase e = (Events.UnityEventBase)(current ?? New(t));
+				Views.AddCalls(e, node);
+				return e;
+			}
+			if (node is JsonValue value)
+				return Literal(t, value);
+			if (typeof(Object).IsAssignableFrom(t))
+				return ReferencePlaceholder(t, name, owner, depth, node.AsObject());
+			if (node is JsonArray items)
+			{
+				Type e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+				IList list = t.IsArray ? Array.CreateInstance(e, items.Count) : (IList)Activator.CreateInstance(t);
+				for (int i = 0; i < items.Count; i++)
+				{
+					int index = i;
+					string element = items[i] is JsonObject o && o["name"] != null ? (string)o["name"] : name + i;
+					object v = null;
+					if (Views.IsRef(items[i]))
+						Views.Defer(items[i], e, r => list[index] = r);
+					else
+						v = ViewValue(e, null, element, owner, depth + 1, items[i]);
+					if (t.IsArray)
+						list[i] = v;
+					else
+						list.Add(v);
+				}
+				return list;
+			}
+			if (current == null)
+				current = New(Substitutes.TryGetValue(t, out Type sub) ? sub : t);
+			FillObject(current, owner, depth + 1, true, new List<JsonObject> { node.AsObject() });
+			if (t.Assembly == s_EngineAssembly)
+				SetMembers(current, node.AsObject(), owner, depth);
+			return current;
+		}
+
+		private static object Literal(Type t, JsonValue value)
+		{
+			System.Text.Json.JsonElement el = value.GetValue<System.Text.Json.JsonElement>();
+			if (t == typeof(string))
+				return el.GetString();
+			if (t.IsEnum)
+				return el.ValueKind == System.Text.Json.JsonValueKind.String ? Enum.Parse(t, el.GetString()) : Enum.ToObject(t, el.GetInt64());
+			if (t == typeof(bool))
+				return el.GetBoolean();
+			return Convert.ChangeType(el.GetDouble(), t, System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>The view's members that are not serialized fields of the object (an engine component's properties,
+		/// another component's fields): set on the first object that has a public member of that name.</summary>
+		private static void SetMembers(object target, JsonObject spec, GameObject owner, int depth)
+		{
+			HashSet<string> serialized = new HashSet<string>();
+			foreach (FieldInfo f in SerializedFieldsOf(target.GetType()))
+				serialized.Add(f.Name);
+			foreach (KeyValuePair<string, JsonNode> member in spec)
+			{
+				if (Views.IsReserved(member.Key) || serialized.Contains(member.Key))
+					continue;
+				object holder = target;
+				MemberInfo m = PublicMember(target.GetType(), member.Key);
+				if (m == null && owner != null)
+				{
+					foreach (Component c in owner.m_Components)
+					{
+						holder = c;
+						m = PublicMember(c.GetType(), member.Key);
+						if (m != null)
+							break;
+					}
+				}
+				if (m == null)
+					throw new ArgumentException("view: no member " + member.Key + " on " + (owner != null ? owner.name : target.GetType().Name));
+				SetMember(holder, m, member.Value, owner, depth);
+			}
+		}
+
+		private static MemberInfo PublicMember(Type t, string name)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public);
+			if (f != null)
+				return f;
+			PropertyInfo p = t.GetProperty(name, BindingFlags.Instance | BindingFlags.Public);
+			return p != null && p.GetIndexParameters().Length == 0 ? p : null;
+		}
+
+		private static void SetMember(object holder, MemberInfo m, JsonNode node, GameObject owner, int depth)
+		{
+			FieldInfo f = m as FieldInfo;
+			PropertyInfo p = m as PropertyInfo;
+			Type t = f != null ? f.FieldType : p.PropertyType;
+			Action<object> set = v => { if (f != null) f.SetValue(holder, v); else p.SetValue(holder, v); };
+			if (Views.IsRef(node))
+			{
+				Views.Defer(node, t, set);
+				return;
+			}
+			object current = f != null ? f.GetValue(holder) : p.GetValue(holder);
+			object v = ViewValue(t, current, m.Name, owner, depth, node);
+			if (!(typeof(Events.UnityEventBase).IsAssignableFrom(t) && ReferenceEquals(v, current)))
+				set(v);
+		}
+
+		/// <summary>The rest of an object's view: its other components, its children, its state and the members that
+		/// are not the primary component's serialized fields.</summary>
+		private static void ApplyObject(GameObject go, Component primary, List<JsonObject> specs, int depth)
+		{
+			foreach (JsonObject spec in specs)
+			{
+				if (spec["components"] is JsonArray components)
+				{
+					foreach (JsonNode name in components)
+					{
+						Type type = Views.TypeNamed((string)name);
+						if (go.FindComponent(type) == null)
+							EngineLoop.AddComponent(go, type, depth, null);
+					}
+				}
+			}
+			foreach (JsonObject spec in specs)
+			{
+				if (spec["children"] is JsonObject children)
+				{
+					foreach (KeyValuePair<string, JsonNode> child in children)
+					{
+						Transform t = Child(go.m_Transform, child.Key);
+						ApplyObject(t.m_GameObject, null, new List<JsonObject> { child.Value.AsObject() }, depth + 1);
+					}
+				}
+				if (spec["active"] is JsonNode active)
+					go.m_ActiveSelf = (bool)active;
+				if (spec["name"] is JsonNode name)
+					go.name = (string)name;
+				SetMembers((object)primary ?? go, spec, go, depth);
+			}
+		}
+
+		/// <summary>The child of that name (made if missing: the view says it is there).</summary>
+		private static Transform Child(Transform parent, string path)
+		{
+			foreach (string part in path.Split('/'))
+			{
+				Transform next = null;
+				foreach (Transform c in parent.m_Children)
+				{
+					if (c.name == part)
+					{
+						next = c;
+						break;
+					}
+				}
+				parent = next ?? new GameObject(part, parent, false).m_Transform;
+			}
+			return parent;
 		}
 
 		internal static object New(Type t)
@@ -317,37 +523,56 @@ namespace UnityEngine
 			return n.EndsWith("prefab", StringComparison.Ordinal) || n.EndsWith("prefabs", StringComparison.Ordinal);
 		}
 
-		private static Object ReferencePlaceholder(Type t, string name, GameObject owner, int depth)
+		/// <summary>A component grows on demand on an object of unknown content (missing art) only if it is art: an engine
+		/// or plug-in component. The game's own scripts on a prefab are its content, which its view gives.</summary>
+		internal static bool GrowsOnDemand(Type t)
 		{
+			return t.Assembly == s_EngineAssembly || t.Assembly.GetName().Name == "Plugins";
+		}
+
+		private static Object ReferencePlaceholder(Type t, string name, GameObject owner, int depth, JsonObject spec)
+		{
+			bool asset = owner == null || (IsPrefabName(name) && !(spec != null && spec["inPlace"] is JsonNode inPlace && (bool)inPlace));
+			Transform parent = owner == null ? null : spec != null && spec["under"] != null ? Child(owner.m_Transform, (string)spec["under"]) : owner.m_Transform;
+			if (spec != null && spec["name"] != null)
+				name = (string)spec["name"];
 			if (t == typeof(GameObject))
 			{
-				if (owner == null || IsPrefabName(name))
-					return new GameObject(name, null, true) { m_Placeholder = true };
-				// Inside a placeholder prefab (unknown content) a child is of unknown content too.
-				return new GameObject(name, owner.m_Transform, false) { m_Placeholder = owner.m_Placeholder };
+				GameObject go = asset ? new GameObject(name, null, true) { m_Placeholder = true } : new GameObject(name, parent, false) { m_Placeholder = owner.m_Placeholder };
+				if (spec != null)
+					ApplyObject(go, null, new List<JsonObject> { spec }, depth);
+				return go;
 			}
 			if (typeof(Component).IsAssignableFrom(t))
 			{
-				Type ct = Concrete(t);
+				Type ct = spec != null && spec["type"] != null ? Views.TypeNamed((string)spec["type"]) : Concrete(t);
 				if (ct == null)
 					return null;
 				if (typeof(Transform).IsAssignableFrom(ct))
 				{
-					GameObject go = owner == null || IsPrefabName(name) ? new GameObject(name, null, true) : new GameObject(name, owner.m_Transform, false);
+					GameObject go = asset ? new GameObject(name, null, true) : new GameObject(name, parent, false);
+					if (spec != null)
+						ApplyObject(go, null, new List<JsonObject> { spec }, depth);
 					return go.m_Transform;
 				}
-				if (owner == null || IsPrefabName(name))
-					return PrefabFor(ct, ct.Name, depth);
+				if (asset)
+				{
+					Component prefab = PrefabFor(ct, ct.Name, spec);
+					// A prefab does not hold itself: a field of its own prefab's type is unset, as in Unity.
+					if (owner != null && prefab != null && Root(prefab.m_GameObject) == Root(owner))
+						return null;
+					return prefab;
+				}
 				// Recursion guard: a script type already on this object or an ancestor is referenced, not created again.
 				// Engine widgets (Button, Image, Text...) fill no fields, so they cannot recurse: always a child.
-				for (Transform p = ct.Assembly == s_EngineAssembly ? null : owner.m_Transform; p != null; p = p.m_Parent)
+				for (Transform p = ct.Assembly == s_EngineAssembly || spec != null ? null : owner.m_Transform; p != null; p = p.m_Parent)
 				{
 					Component found = p.m_GameObject.FindComponent(t);
 					if (found != null)
 						return found;
 				}
-				GameObject child = new GameObject(name, owner.m_Transform, false) { m_UnknownChildren = true };
-				return EngineLoop.AddComponent(child, ct, depth + 1, null);
+				GameObject child = new GameObject(name, parent, false) { m_UnknownChildren = true };
+				return EngineLoop.AddComponent(child, ct, depth + 1, null, spec);
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(t))
 			{
@@ -355,35 +580,58 @@ namespace UnityEngine
 					return null;
 				ScriptableObject so = (ScriptableObject)New(t);
 				so.name = name;
-				FillObject(so, null, depth + 1, true);
+				FillObject(so, null, depth + 1, true, spec != null ? new List<JsonObject> { spec } : null);
 				return so;
 			}
 			return Placeholder(t, name);
 		}
 
-		/// <summary>A placeholder prefab (an asset GameObject outside the scene) holding the component; one per type and name
-		/// (fields use the type's name, so every field of one type shares one prefab, as a real prefab is shared).</summary>
-		private static Component PrefabFor(Type t, string name, int depth)
+		private static GameObject Root(GameObject go)
 		{
+			Transform t = go.m_Transform;
+			while (t.m_Parent != null)
+				t = t.m_Parent;
+			return t.m_GameObject;
+		}
+
+		/// <summary>A placeholder prefab (an asset GameObject outside the scene) holding the component, made from its own
+		/// root; one per type and name (fields use the type's name, so every field of one type shares one prefab, as a
+		/// real prefab is shared), or one per view spec when the owner's view describes it.</summary>
+		private static Component PrefabFor(Type t, string name, JsonObject spec)
+		{
+			if (spec != null)
+			{
+				if (s_SpecPrefabs.TryGetValue(spec, out Component made) && made != null)
+					return made;
+				return EngineLoop.AddComponent(new GameObject(name, null, true), t, 0, c => s_SpecPrefabs[spec] = c, spec);
+			}
 			var key = (t, name);
 			if (s_Prefabs.TryGetValue(key, out Component cached) && cached != null)
 				return cached;
 			GameObject go = new GameObject(name, null, true);
-			return EngineLoop.AddComponent(go, t, depth + 1, c => s_Prefabs[key] = c);
+			return EngineLoop.AddComponent(go, t, 0, c => s_Prefabs[key] = c);
 		}
 
 		/// <summary>A blank asset of the type (missing art): Sprite, Texture2D, Material, TextAsset, Font, AudioClip,
 		/// Shader, AnimationClip, Mesh... or a placeholder prefab for GameObject/component types. A placeholder prefab
-		/// GameObject (and its clones) stands for a prefab whose content is unknown: a component asked of it with
-		/// GetComponent is added blank on demand, as the real prefab would have had it.</summary>
+		/// GameObject (and its clones) stands for a prefab whose content is unknown: an engine or plug-in component asked
+		/// of it with GetComponent is added blank on demand, as the real prefab would have had it (its art); a view
+		/// naming the asset gives its root script.</summary>
 		public static Object Placeholder(Type t, string name)
 		{
 			if (t == typeof(GameObject))
-				return new GameObject(name, null, true) { m_Placeholder = true };
+			{
+				GameObject go = new GameObject(name, null, true) { m_Placeholder = true };
+				JsonObject view = null;
+				Type root = name != null ? Views.ForAsset(name, out view) : null;
+				if (root != null)
+					EngineLoop.AddComponent(go, root, 0, null, view);
+				return go;
+			}
 			if (typeof(Component).IsAssignableFrom(t))
 			{
 				Type ct = Concrete(t);
-				return ct == null ? null : PrefabFor(ct, name ?? ct.Name, 0);
+				return ct == null ? null : PrefabFor(ct, name ?? ct.Name, null);
 			}
 			if (Substitutes.TryGetValue(t, out Type sub))
 				t = sub;
@@ -399,7 +647,7 @@ namespace UnityEngine
 			else if (typeof(ScriptableObject).IsAssignableFrom(t))
 			{
 				ScriptableObject so = (ScriptableObject)New(t);
-				FillObject(so, null, 1, true);
+				FillObject(so, null, 1, true, null);
 				o = so;
 			}
 			else
