@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine.Animator (Unity engine Mecanim animator). The animator controllers (state machines) are
 // art that is not here: parameters are kept, Play sets the current state; without a controller no transition runs.
+// A controller a view gives runs from its entry state while the object is active: a state leads on to its next
+// state after its length, a trigger enters the state it names, and a state may set the object's active state.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -14,7 +16,19 @@ namespace UnityEngine
 		private float m_StateStart;
 		private float m_StateOffset;
 
-		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+		private static readonly List<Animator> s_Running = new List<Animator>();
+		private RuntimeAnimatorController m_Controller;
+
+		public Animator()
+		{
+			s_Running.Add(this);
+		}
+
+		public RuntimeAnimatorController runtimeAnimatorController
+		{
+			get { return m_Controller; }
+			set { m_Controller = value; }
+		}
 		public float speed { get; set; } = 1f;
 		public bool applyRootMotion { get; set; }
 		public AnimatorUpdateMode updateMode { get; set; }
@@ -35,8 +49,58 @@ namespace UnityEngine
 			return (int)(c ^ 0xFFFFFFFF);
 		}
 
-		public void SetTrigger(string name) { m_Parameters[StringToHash(name)] = true; }
-		public void SetTrigger(int id) { m_Parameters[id] = true; }
+		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+		public void SetTrigger(int id)
+		{
+			m_Parameters[id] = true;
+			RuntimeAnimatorController.State s = m_Controller != null ? Array.Find(m_Controller.states, x => x.trigger != null && StringToHash(x.trigger) == id) : null;
+			if (s != null)
+			{
+				m_Parameters[id] = false;
+				Enter(s.name);
+			}
+		}
+
+		private void Enter(string state)
+		{
+			Play(state);
+			RuntimeAnimatorController.State s = m_Controller.Find(state);
+			if (s != null && s.hasActive)
+				gameObject.SetActive(s.active);
+		}
+
+		internal static void Reset()
+		{
+			s_Running.Clear();
+		}
+
+		/// <summary>Each frame: the running controllers start at their entry, and states past their length lead on.</summary>
+		internal static void Tick()
+		{
+			foreach (Animator a in s_Running.ToArray())
+			{
+				if (a.m_Destroyed)
+				{
+					s_Running.Remove(a);
+					continue;
+				}
+				if (a.m_Controller == null || a.m_Controller.states.Length == 0)
+					continue;
+				if (!a.isActiveAndEnabled)
+				{
+					a.m_StateName = null;
+					continue;
+				}
+				if (a.m_StateName == null)
+				{
+					a.Enter(a.m_Controller.entry);
+					continue;
+				}
+				RuntimeAnimatorController.State s = a.m_Controller.Find(a.m_StateName);
+				if (s != null && s.next != null && (Time.time - a.m_StateStart) * a.speed >= s.length)
+					a.Enter(s.next);
+			}
+		}
 		public void ResetTrigger(string name) { m_Parameters[StringToHash(name)] = false; }
 		public void ResetTrigger(int id) { m_Parameters[id] = false; }
 		public void SetBool(string name, bool value) { m_Parameters[StringToHash(name)] = value; }

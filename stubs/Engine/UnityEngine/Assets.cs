@@ -122,9 +122,31 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>An animator controller (art, here as far as a view gives it): the state entered first, and states that
+	/// lead on to the next after their length, are entered by a trigger from any state, and may switch the object's
+	/// active state (an animated IsActive).</summary>
 	public class RuntimeAnimatorController : Object
 	{
+		[Serializable]
+		public class State
+		{
+			public string name;
+			public float length;
+			public string next;
+			public string trigger;
+			public bool hasActive;
+			public bool active;
+		}
+
+		public string entry;
+		public State[] states = new State[0];
+
 		public AnimationClip[] animationClips { get { return new AnimationClip[0]; } }
+
+		internal State Find(string name)
+		{
+			return Array.Find(states, s => s.name == name);
+		}
 	}
 
 	public sealed class PhysicsMaterial2D : Object

@@ -109,6 +109,7 @@ namespace UnityEngine
 			}
 			RunInvokes();
 			RunCoroutines(false);
+			Animator.Tick();
 			foreach (MonoBehaviour b in behaviours)
 			{
 				if (b.m_Started && IsRunning(b))
@@ -150,6 +151,7 @@ namespace UnityEngine
 			Time.ResetTime();
 			Random.Reseed(Random.DefaultSeed);
 			Input.ResetInput();
+			Animator.Reset();
 			SerializedFields.ResetCaches();
 			Resources.ResetCache();
 			Shader.ResetCache();

@@ -583,7 +583,10 @@ namespace UnityEngine
 				FillObject(so, null, depth + 1, true, spec != null ? new List<JsonObject> { spec } : null);
 				return so;
 			}
-			return Placeholder(t, name);
+			Object blank = Placeholder(t, name);
+			if (spec != null)
+				SetMembers(blank, spec, null, depth);
+			return blank;
 		}
 
 		private static GameObject Root(GameObject go)
