@@ -86,7 +86,7 @@ namespace UnityEngine
 				}
 				if (a.m_Controller == null || a.m_Controller.states.Length == 0)
 					continue;
-				if (!a.isActiveAndEnabled)
+				if (!a.isActiveAndEnabled || a.m_GameObject.m_IsAsset)
 				{
 					a.m_StateName = null;
 					continue;
