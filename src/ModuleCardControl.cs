@@ -253,7 +253,7 @@ namespace Bellanor
 			if (_cardPrefab != null)
 			{
 				_cardPrefab.transform.SetParent(moduleImagePrefabRoot, false);
-				_moduleSpriteLoader = _cardPrefab.GetComponentInChildren<SpriteRendererLoader>();
+				_moduleSpriteLoader = _cardPrefab.GetComponentInChildren<SpriteRendererLoader>(true);
 				_moduleSpriteLoader.onSetSprite += OnModuleLoaded;
 				_moduleSpriteLoader.LoadAsync();
 				moduleImage.gameObject.SetActive(false);

@@ -189,6 +189,7 @@ namespace Bellanor
 			_floor.Init(LoadLayout((int)_shopUser.ShopLevel.value));
 
 			CreateCamera();
+			CreateGround();
 			CreateMoveArrows();
 			CreateTiles();
 			CreatePainters();
@@ -369,6 +370,20 @@ namespace Bellanor
 			_isoCamera.bounds = new Rect(center.x - width * 0.5f, center.y - height * 0.5f, width, height);
 			_isoCamera.SetZoom(height * 0.6f);
 			cameraObject.transform.position = new Vector3(center.x, center.y, -100f);
+		}
+
+		/// <summary>
+		/// The ground around and under the shop, behind everything the camera shows: a tap on it
+		/// (Grass) drops the selected module, installing a new one.
+		/// </summary>
+		void CreateGround()
+		{
+			GameObject ground = new GameObject("Grass");
+			ground.transform.SetParent(_floor.transform, false);
+			ground.transform.position = new Vector3(_isoCamera.bounds.center.x, _isoCamera.bounds.center.y, 20f);
+			BoxCollider2D area = ground.AddComponent<BoxCollider2D>();
+			area.size = new Vector2(_isoCamera.bounds.width, _isoCamera.bounds.height);
+			ground.AddComponent<Grass>();
 		}
 
 		/// <summary>
