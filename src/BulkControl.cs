@@ -37,8 +37,7 @@ namespace Bellanor {
 				OnExit();
 				return;
 			}
-			bulk.state.onChange += OnBulkChange;
-			bulk.uid.onChange += OnBulkChange;
+			bulk.callbackContext.onChanges += OnBulkChange;
 			Show();
 		}
 
@@ -47,12 +46,11 @@ namespace Bellanor {
 			exitButton.onClick.RemoveListener(OnExit);
 			collectButton.onClick.RemoveListener(OnCollect);
 			if (Game.instance != null && Game.instance.user != null && bulk != null) {
-				bulk.state.onChange -= OnBulkChange;
-				bulk.uid.onChange -= OnBulkChange;
+				bulk.callbackContext.onChanges -= OnBulkChange;
 			}
 		}
 
-		private void OnBulkChange(object sender, CallbackArg e) {
+		private void OnBulkChange(object sender, CallbackArgs e) {
 			// An offer answered (accepted or postponed) ends this window.
 			if (_shownState == Bulk.State.Visit && bulk.currentState != Bulk.State.Visit) {
 				OnExit();
