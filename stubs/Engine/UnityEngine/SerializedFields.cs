@@ -400,7 +400,8 @@ namespace UnityEngine
 				serialized.Add(f.Name);
 			foreach (KeyValuePair<string, JsonNode> member in spec)
 			{
-				if (Views.IsReserved(member.Key) || serialized.Contains(member.Key))
+				// "name" names an object; on a plain class (an animator controller's state) it is a member.
+				if ((Views.IsReserved(member.Key) && (member.Key != "name" || target is Object)) || serialized.Contains(member.Key))
 					continue;
 				object holder = target;
 				MemberInfo m = PublicMember(target.GetType(), member.Key);
