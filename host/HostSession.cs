@@ -1,17 +1,29 @@
 // The host does Unity's part: this runs the frames (Unity's player loop, through the engine
-// stand-in) and carries out the typed lines a player's hand would: a tap, typing into a field,
-// waiting, looking at the screen.
-//   click PATH        tap the UI object (a path or its tail, as the screen prints it)
+// stand-in) and carries out the typed lines a player's hand would: a tap, a key, a long press, a
+// drag, typing into a field, waiting, looking at the screen.
+//   click PATH        tap the object (a path or its tail, as the screen prints it; a world object
+//                     too): press, one frame, release, one frame
+//   button N [PATH]   the same with mouse button N (0 left, 1 right, 2 middle); without PATH over
+//                     no object
+//   doubletap PATH    two taps, a frame apart
+//   hold PATH SECONDS press the object, keep it pressed that long of game time, release
+//   drag PATH TO [SECONDS]  press the object, (keep it pressed SECONDS, default one frame,) move
+//                     the pointer in steps to TO, release. TO is another object's path or X Y: a
+//                     point in the pressed object's space (world coordinates for a world object)
+//   key NAME          press the key (a KeyCode name: Escape, Return...) for one frame
 //   type PATH TEXT    type TEXT into the input field (the whole rest of the line; "" for nothing)
 //   wait SECONDS      let that much game time pass
 //   screen            print the screen (the active UI as text)
 //   quit              end (the game gets OnApplicationQuit)
-// A PATH holding spaces is written in double quotes. Lines starting with # are comments.
+// A PATH holding spaces is written in double quotes. Lines starting with # are comments. A press
+// gives what Unity's input gives: the pointer handlers of the object, Input's mouse button and
+// Input.mousePosition (world objects are seen through the current world camera).
 using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using Bellanor;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -19,6 +31,8 @@ namespace Host
 {
 	public class HostSession
 	{
+		const int DRAG_STEPS = 10;
+
 		readonly TextWriter _output;
 		readonly bool _realTime;
 		readonly Stopwatch _clock = Stopwatch.StartNew();
@@ -122,8 +136,64 @@ namespace Host
 					string path = TakePath(ref rest);
 					if (path.Length == 0)
 						Fail("usage: click PATH");
-					else if (!UiHost.Click(path))
-						Fail(string.Format("click {0}: no such active object, or it took no tap", path));
+					else
+						Tap(path, 0);
+					break;
+				}
+				case "button":
+				{
+					int button;
+					string number = TakePath(ref rest);
+					string path = TakePath(ref rest);
+					if (!int.TryParse(number, NumberStyles.Integer, CultureInfo.InvariantCulture, out button) || button < 0 || button > 2)
+						Fail("usage: button N [PATH] (N 0, 1 or 2)");
+					else if (path.Length > 0)
+						Tap(path, button);
+					else
+					{
+						UiHost.PressNothing(button);
+						Frame();
+						Frame();
+					}
+					break;
+				}
+				case "doubletap":
+				{
+					string path = TakePath(ref rest);
+					if (path.Length == 0)
+						Fail("usage: doubletap PATH");
+					else if (Tap(path, 0))
+						Tap(path, 0);
+					break;
+				}
+				case "hold":
+				{
+					string path = TakePath(ref rest);
+					float seconds;
+					if (path.Length == 0 || !TryNumber(rest, out seconds) || seconds < 0f)
+						Fail("usage: hold PATH SECONDS");
+					else if (Press(path, 0))
+					{
+						RunSeconds(seconds);
+						UiHost.Release();
+						Frame();
+					}
+					break;
+				}
+				case "drag":
+					Drag(rest);
+					break;
+				case "key":
+				{
+					KeyCode key;
+					if (!Enum.TryParse(rest, true, out key) || !Enum.IsDefined(typeof(KeyCode), key))
+						Fail("usage: key NAME (a KeyCode name: Escape, Return...)");
+					else
+					{
+						Input.Press(key);
+						Frame();
+						Frame();
+					}
 					break;
 				}
 				case "type":
@@ -154,11 +224,104 @@ namespace Host
 					quit = true;
 					break;
 				default:
-					Fail("unknown line; say click PATH | type PATH TEXT | wait SECONDS | screen | quit");
+					Fail("unknown line; say click PATH | button N [PATH] | doubletap PATH | hold PATH SECONDS | drag PATH TO [SECONDS] | key NAME | type PATH TEXT | wait SECONDS | screen | quit");
 					break;
 			}
 			ReportExceptions();
 			_output.Flush();
+		}
+
+		/// <summary>
+		/// Presses the object at the path with mouse button N; false (and says so) when there is no
+		/// such object. A press nothing takes, or taken by a non-interactable object, is said too.
+		/// </summary>
+		bool Press(string path, int button)
+		{
+			SeeWorld();
+			GameObject pressed;
+			if (!UiHost.Press(path, button, out pressed))
+			{
+				Fail(string.Format("{0}: no such active object, or UI input is off", path));
+				return false;
+			}
+			if (pressed == null || !UiHost.TakesPress(pressed))
+				Fail(string.Format("{0}: it took no press", path));
+			return true;
+		}
+
+		/// <summary>
+		/// The world is seen through the game's current world camera (in Unity, the raycaster on it).
+		/// </summary>
+		static void SeeWorld()
+		{
+			IsoCamera world = IsoCamera.currentIsoCam;
+			UiHost.worldCamera = world != null ? world.camera : null;
+		}
+
+		/// <summary>
+		/// A tap: press, a frame, release, a frame.
+		/// </summary>
+		bool Tap(string path, int button)
+		{
+			if (!Press(path, button))
+				return false;
+			Frame();
+			UiHost.Release();
+			Frame();
+			return true;
+		}
+
+		/// <summary>
+		/// drag PATH TO_PATH [SECONDS] or drag PATH X Y [SECONDS]: press, keep pressed SECONDS (one
+		/// frame by default), move the pointer to the target in steps of a frame, release, a frame.
+		/// </summary>
+		void Drag(string rest)
+		{
+			string path = TakePath(ref rest);
+			SeeWorld();
+			GameObject target = UiHost.Find(path);
+			string[] words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			float x, y;
+			Vector2 to;
+			string after;
+			if (words.Length >= 2 && TryNumber(words[0], out x) && TryNumber(words[1], out y))
+			{
+				to = target != null ? UiHost.ToScreen(target, new Vector3(x, y, 0f)) : Vector2.zero;
+				after = words.Length > 2 ? words[2] : string.Empty;
+			}
+			else
+			{
+				GameObject toObject = UiHost.Find(TakePath(ref rest));
+				if (toObject == null)
+				{
+					Fail("usage: drag PATH TO_PATH [SECONDS] | drag PATH X Y [SECONDS] (TO_PATH an active object)");
+					return;
+				}
+				to = UiHost.ScreenPoint(toObject);
+				after = rest.Trim();
+			}
+			float seconds = EngineLoop.Step;
+			if (path.Length == 0 || (after.Length > 0 && (!TryNumber(after, out seconds) || seconds < 0f)))
+			{
+				Fail("usage: drag PATH TO_PATH [SECONDS] | drag PATH X Y [SECONDS]");
+				return;
+			}
+			if (!Press(path, 0))
+				return;
+			RunSeconds(seconds);
+			Vector2 from = Input.mousePosition;
+			for (int i = 1; i <= DRAG_STEPS && !quit; i++)
+			{
+				UiHost.MovePointer(Vector2.Lerp(from, to, (float)i / DRAG_STEPS));
+				Frame();
+			}
+			UiHost.Release();
+			Frame();
+		}
+
+		static bool TryNumber(string text, out float value)
+		{
+			return float.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 		}
 
 		public void PrintScreen()

@@ -1,5 +1,6 @@
-// The stand-in's own host entry points (no Unity counterpart): what the host needs to tap a UI object, type into
-// an input field and print the active UI as text. A path is the object's names joined by '/' from its root; when
+// The stand-in's own host entry points (no Unity counterpart): what the host needs to tap a UI object, press, move
+// and release the pointer on a UI or world object (as Unity's input module gives it), type into an input field and
+// print the active UI as text. A path is the object's names joined by '/' from its root; when
 // siblings share a name, the second and later ones carry "[2]", "[3]"... A query names an active object by its
 // whole path or by a tail of it ("Popup/Ok" finds "Canvas/Popup/Ok"), the first one depth first.
 using System;
@@ -151,21 +152,87 @@ namespace UnityEngine.UI
 		}
 
 		/// <summary>
-		/// A tap on the object, as Unity's touch input gives it: pointer enter up the hierarchy, the selection moves
-		/// (deselecting what was selected), pointer down to the nearest handler upwards, pointer up, click when the
-		/// press and release handler are the same object, pointer exit. Returns the object that took the press.
+		/// The camera world objects (those under no Canvas) are pressed through, as the raycaster on it does in Unity;
+		/// the host sets it. Camera.main when none.
 		/// </summary>
-		private static GameObject Tap(GameObject target)
+		public static Camera worldCamera { get; set; }
+
+		// The pointer while pressed (one: the mouse, or a finger), the object it went down on, and whether the press
+		// also holds a mouse button of UnityEngine.Input.
+		private static PointerEventData s_Pointer;
+		private static GameObject s_PointerTarget;
+		private static bool s_PointerInput;
+
+		private static bool IsUi(GameObject go)
+		{
+			for (Transform t = go.transform; t != null; t = t.parent)
+			{
+				if (t.gameObject.GetComponents<Canvas>().Length > 0)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// A point given in the space of the object to the screen: a UI object's space is the screen (the stand-in lays
+		/// UI out in screen units), a world object's is the world, seen through worldCamera.
+		/// </summary>
+		public static Vector2 ToScreen(GameObject reference, Vector3 point)
+		{
+			Camera cam = worldCamera != null ? worldCamera : Camera.main;
+			if (IsUi(reference) || cam == null)
+			{
+				return new Vector2(point.x, point.y);
+			}
+			Vector3 s = cam.WorldToScreenPoint(point);
+			return new Vector2(s.x, s.y);
+		}
+
+		/// <summary>The screen point of the object (its position).</summary>
+		public static Vector2 ScreenPoint(GameObject go)
+		{
+			return ToScreen(go, go.transform.position);
+		}
+
+		private static bool HasCollider(GameObject go)
+		{
+			foreach (Collider2D c in go.GetComponents<Collider2D>())
+			{
+				if (c != null && c.isActiveAndEnabled)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// The pointer goes down on the object with mouse button 0, 1 or 2, as Unity's input module gives it: pointer
+		/// enter up the hierarchy, the selection moves (deselecting what was selected), pointer down to the nearest
+		/// handler upwards, a potential drag; an object with a Collider2D gets OnMouseDown. With input, Input's mouse
+		/// button is held from the next frame on and Input.mousePosition is the object's screen point. Returns the
+		/// object that took the press.
+		/// </summary>
+		private static GameObject PressObject(GameObject target, int button, bool input)
 		{
 			var data = new PointerEventData(EventSystem.current);
-			Vector3 p = target.transform.position;
-			data.position = new Vector2(p.x, p.y);
+			data.position = ScreenPoint(target);
 			data.pressPosition = data.position;
 			data.delta = Vector2.zero;
-			data.button = PointerEventData.InputButton.Left;
+			data.button = (PointerEventData.InputButton)button;
 			data.eligibleForClick = true;
 			data.useDragThreshold = true;
-			data.pointerId = 0;
+			data.pointerId = input ? -1 - button : 0;
+			s_Pointer = data;
+			s_PointerTarget = target;
+			s_PointerInput = input;
+			if (input)
+			{
+				Input.mousePosition = new Vector3(data.position.x, data.position.y, 0f);
+				Input.Hold(KeyCode.Mouse0 + button);
+			}
 
 			// Enter every object from the target up to its root.
 			for (Transform t = target.transform; t != null; t = t.parent)
@@ -203,22 +270,152 @@ namespace UnityEngine.UI
 				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
 			}
 
-			// Release on the same place.
-			ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerUpHandler);
-			GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
-			if (pressed != null && pressed == clickHandler && data.eligibleForClick)
+			if (input && HasCollider(target))
 			{
-				ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerClickHandler);
+				target.SendMessage("OnMouseDown", null, SendMessageOptions.DontRequireReceiver);
+			}
+			return pressed;
+		}
+
+		/// <summary>
+		/// Presses the active object at the path with mouse button 0 (left), 1 (right) or 2 (middle) and keeps it
+		/// pressed until Release; pressed is the object that took the press (null: none). Input's mouse button is held
+		/// from the next frame on, the pointer on the object. False when there is no such object or UI input is off
+		/// (every EventSystem disabled).
+		/// </summary>
+		public static bool Press(string path, int button, out GameObject pressed)
+		{
+			pressed = null;
+			if (EventSystem.inputBlocked)
+			{
+				return false;
+			}
+			GameObject target = Find(path);
+			if (target == null)
+			{
+				return false;
+			}
+			Release();
+			pressed = PressObject(target, button, true);
+			return true;
+		}
+
+		/// <summary>Whether the object that took a press takes it: it has no Selectable or an interactable one.</summary>
+		public static bool TakesPress(GameObject pressed)
+		{
+			bool hasSelectable;
+			bool interactable = AnyInteractable(pressed, out hasSelectable);
+			return !hasSelectable || interactable;
+		}
+
+		/// <summary>
+		/// Moves the pressed pointer to the screen point, as Unity's input module does each frame: past the drag
+		/// threshold the drag begins (the press stops being a click), then each move is a drag. Input.mousePosition
+		/// follows.
+		/// </summary>
+		public static void MovePointer(Vector2 screen)
+		{
+			PointerEventData data = s_Pointer;
+			if (data == null)
+			{
+				return;
+			}
+			data.delta = screen - data.position;
+			data.position = screen;
+			if (s_PointerInput)
+			{
+				Input.mousePosition = new Vector3(screen.x, screen.y, 0f);
+			}
+			if (data.pointerDrag == null)
+			{
+				return;
+			}
+			if (!data.dragging)
+			{
+				float threshold = EventSystem.current != null ? EventSystem.current.pixelDragThreshold : 5f;
+				if (data.useDragThreshold && (data.pressPosition - data.position).sqrMagnitude < threshold * threshold)
+				{
+					return;
+				}
+				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
+				data.dragging = true;
+			}
+			if (data.pointerPress != data.pointerDrag)
+			{
+				ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+				data.eligibleForClick = false;
+				data.pointerPress = null;
+				data.rawPointerPress = null;
+			}
+			ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+		}
+
+		/// <summary>
+		/// Lets the pointer go: pointer up, click when the press and release handler are the same object and no drag
+		/// took the press, end of drag, OnMouseUp (and OnMouseUpAsButton) for an object with a Collider2D, pointer exit
+		/// (a touch ends by leaving). Input's mouse button is up on the next frame.
+		/// </summary>
+		public static void Release()
+		{
+			PointerEventData data = s_Pointer;
+			GameObject target = s_PointerTarget;
+			bool input = s_PointerInput;
+			if (data == null)
+			{
+				return;
+			}
+			s_Pointer = null;
+			s_PointerTarget = null;
+			if (input)
+			{
+				Input.Release(KeyCode.Mouse0 + (int)data.button);
+			}
+
+			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+			GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+			if (data.pointerPress != null && data.pointerPress == clickHandler && data.eligibleForClick)
+			{
+				ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
 			}
 			data.eligibleForClick = false;
 			data.pointerPress = null;
 			data.rawPointerPress = null;
+			if (data.pointerDrag != null && data.dragging)
+			{
+				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
+			}
 			data.dragging = false;
 			data.pointerDrag = null;
+
+			if (input && target != null && HasCollider(target))
+			{
+				target.SendMessage("OnMouseUp", null, SendMessageOptions.DontRequireReceiver);
+				target.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
+			}
 
 			// A touch ends by leaving.
 			ExecuteEvents.ExecuteHierarchy(data.pointerEnter, data, ExecuteEvents.pointerExitHandler);
 			data.pointerEnter = null;
+		}
+
+		/// <summary>
+		/// A mouse button pressed and let go over no object (the pointer stays where it is): Input alone sees it.
+		/// </summary>
+		public static void PressNothing(int button)
+		{
+			Release();
+			Input.Press(KeyCode.Mouse0 + button);
+		}
+
+		/// <summary>
+		/// A tap on the object at once, pointer events alone (Input sees no button). Returns the object that took the
+		/// press.
+		/// </summary>
+		private static GameObject Tap(GameObject target)
+		{
+			Release();
+			GameObject pressed = PressObject(target, 0, false);
+			Release();
 			return pressed;
 		}
 

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Input (Unity engine input). No device: the host may press keys and mouse buttons
-// with Input.Press; a press lasts one frame (Down on it, Up on the next).
+// Stand-in for UnityEngine.Input (Unity engine input). No device: the host presses keys and mouse buttons with
+// Input.Press (for one frame: Down on it, Up on the next) or Input.Hold and Input.Release (Down on the next frame,
+// held until released, Up on the frame after the release), and sets mousePosition.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,6 +12,7 @@ namespace UnityEngine
 		private static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> s_PressNext = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> s_ReleaseNext = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> s_Holding = new HashSet<KeyCode>();
 
 		public static Vector3 mousePosition { get; set; }
 		public static Touch[] touches { get { return new Touch[0]; } }
@@ -28,6 +30,23 @@ namespace UnityEngine
 			s_PressNext.Add(key);
 		}
 
+		/// <summary>Host: press a key or mouse button from the next frame on and keep it held until Release.</summary>
+		public static void Hold(KeyCode key)
+		{
+			s_PressNext.Add(key);
+			s_Holding.Add(key);
+		}
+
+		/// <summary>Host: let go of a key held with Hold; it is up on the next frame (after its Down frame, if that
+		/// has not run yet).</summary>
+		public static void Release(KeyCode key)
+		{
+			if (s_Holding.Remove(key) && !s_PressNext.Contains(key))
+			{
+				s_ReleaseNext.Add(key);
+			}
+		}
+
 		internal static void BeginFrame()
 		{
 			s_Down.Clear();
@@ -42,7 +61,10 @@ namespace UnityEngine
 			{
 				s_Held.Add(k);
 				s_Down.Add(k);
-				s_ReleaseNext.Add(k);
+				if (!s_Holding.Contains(k))
+				{
+					s_ReleaseNext.Add(k);
+				}
 			}
 			s_PressNext.Clear();
 		}
@@ -58,6 +80,7 @@ namespace UnityEngine
 			s_Up.Clear();
 			s_PressNext.Clear();
 			s_ReleaseNext.Clear();
+			s_Holding.Clear();
 			mousePosition = Vector3.zero;
 		}
 
