@@ -273,7 +273,8 @@ namespace Host
 
 		/// <summary>
 		/// drag PATH TO_PATH [SECONDS] or drag PATH X Y [SECONDS]: press, keep pressed SECONDS (one
-		/// frame by default), move the pointer to the target in steps of a frame, release, a frame.
+		/// frame by default), move the pointer to the target in steps of a frame, release (over
+		/// TO_PATH's object, or over the object dragged), a frame.
 		/// </summary>
 		void Drag(string rest)
 		{
@@ -283,6 +284,7 @@ namespace Host
 			string[] words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			float x, y;
 			Vector2 to;
+			GameObject over = null;
 			string after;
 			if (words.Length >= 2 && TryNumber(words[0], out x) && TryNumber(words[1], out y))
 			{
@@ -298,6 +300,7 @@ namespace Host
 					return;
 				}
 				to = UiHost.ScreenPoint(toObject);
+				over = toObject;
 				after = rest.Trim();
 			}
 			float seconds = EngineLoop.Step;
@@ -315,7 +318,7 @@ namespace Host
 				UiHost.MovePointer(Vector2.Lerp(from, to, (float)i / DRAG_STEPS));
 				Frame();
 			}
-			UiHost.Release();
+			UiHost.Release(over);
 			Frame();
 		}
 

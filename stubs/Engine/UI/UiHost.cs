@@ -351,11 +351,12 @@ namespace UnityEngine.UI
 		}
 
 		/// <summary>
-		/// Lets the pointer go: pointer up, click when the press and release handler are the same object and no drag
-		/// took the press, end of drag, OnMouseUp (and OnMouseUpAsButton) for an object with a Collider2D, pointer exit
-		/// (a touch ends by leaving). Input's mouse button is up on the next frame.
+		/// Lets the pointer go over the object (null: the one pressed): pointer up, click when the press and release
+		/// handler are the same object and no drag took the press, end of drag, OnMouseUp (and OnMouseUpAsButton over
+		/// the object pressed) for an object with a Collider2D, pointer exit (a touch ends by leaving). Input's mouse
+		/// button is up on the next frame.
 		/// </summary>
-		public static void Release()
+		public static void Release(GameObject over = null)
 		{
 			PointerEventData data = s_Pointer;
 			GameObject target = s_PointerTarget;
@@ -363,6 +364,10 @@ namespace UnityEngine.UI
 			if (data == null)
 			{
 				return;
+			}
+			if (over == null)
+			{
+				over = target;
 			}
 			s_Pointer = null;
 			s_PointerTarget = null;
@@ -372,7 +377,7 @@ namespace UnityEngine.UI
 			}
 
 			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
-			GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+			GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
 			if (data.pointerPress != null && data.pointerPress == clickHandler && data.eligibleForClick)
 			{
 				ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
@@ -390,7 +395,10 @@ namespace UnityEngine.UI
 			if (input && target != null && HasCollider(target))
 			{
 				target.SendMessage("OnMouseUp", null, SendMessageOptions.DontRequireReceiver);
-				target.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
+				if (over == target)
+				{
+					target.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
+				}
 			}
 
 			// A touch ends by leaving.
