@@ -26,11 +26,15 @@ namespace Bellanor {
 		protected override void Start() {
 			base.Start();
 			_command.ignorePrevCall = true;
+			// A card is marked selected when its confirmation closes (the cards stay disabled
+			// meanwhile): the list is fetched again.
+			listView.onObjectSelected += RefreshItems;
 			RefreshItems();
 		}
 
 		protected override void OnDestroy() {
 			base.OnDestroy();
+			listView.onObjectSelected -= RefreshItems;
 			_command.ClearCallbacks();
 		}
 
