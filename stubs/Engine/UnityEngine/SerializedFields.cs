@@ -182,6 +182,8 @@ namespace UnityEngine
 		public static int MaxPlaceholdersPerFill = 20000;
 
 		private static int s_FillNesting;
+		// The objects whose view is adding its components now (those components' fills apply only its field values).
+		private static readonly List<(GameObject, JsonObject)> s_Applying = new List<(GameObject, JsonObject)>();
 		private static int s_Created;
 		private static bool s_BudgetWarned;
 
@@ -209,6 +211,8 @@ namespace UnityEngine
 			try
 			{
 				FillObject(target, owner, depth, true, specs);
+				if (owner != null)
+					specs.RemoveAll(x => s_Applying.Contains((owner, x)));
 				if (owner != null && specs.Count > 0)
 					ApplyObject(owner, component, specs, depth);
 				if (assetView != null)
@@ -395,9 +399,13 @@ namespace UnityEngine
 		/// another component's fields): set on the first object that has a public member of that name.</summary>
 		private static void SetMembers(object target, JsonObject spec, GameObject owner, int depth)
 		{
+			// Serialized fields took their view values when their component was filled.
 			HashSet<string> serialized = new HashSet<string>();
-			foreach (FieldInfo f in SerializedFieldsOf(target.GetType()))
-				serialized.Add(f.Name);
+			foreach (object filled in owner != null && target is Object ? (IEnumerable)owner.m_Components : new[] { target })
+			{
+				foreach (FieldInfo f in SerializedFieldsOf(filled.GetType()))
+					serialized.Add(f.Name);
+			}
 			foreach (KeyValuePair<string, JsonNode> member in spec)
 			{
 				// "name" names an object; on a plain class (an animator controller's state) it is a member.
@@ -455,12 +463,15 @@ namespace UnityEngine
 			{
 				if (spec["components"] is JsonArray components)
 				{
+					// A component the view adds takes the view's values for its own fields.
+					s_Applying.Add((go, spec));
 					foreach (JsonNode name in components)
 					{
 						Type type = Views.TypeNamed((string)name);
 						if (go.FindComponent(type) == null)
-							EngineLoop.AddComponent(go, type, depth, null);
+							EngineLoop.AddComponent(go, type, depth, null, spec);
 					}
+					s_Applying.Remove((go, spec));
 				}
 			}
 			foreach (JsonObject spec in specs)
