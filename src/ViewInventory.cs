@@ -168,8 +168,8 @@ namespace Bellanor {
       currentSlot.BeginCrafting("item", ii.Uid, 0, craftingTime, craftingTime / 1000, true);
       if (useAuto) {
         currentSlot.UsingAuto.Set(true);
-        if (useAuto) {
-          // Gems are charged locally for auto mode, ahead of the server's answer.
+        if (useGems) {
+          // A paid one-time auto craft is charged locally, ahead of the server's answer.
           Game.instance.user.Gems.Set(Game.instance.user.Gems - Game.instance.data.Constants.autoCraftPriceOnce);
         }
       }
