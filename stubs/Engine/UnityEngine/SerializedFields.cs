@@ -532,7 +532,7 @@ namespace UnityEngine
 
 		private static Object ReferencePlaceholder(Type t, string name, GameObject owner, int depth, JsonObject spec)
 		{
-			bool asset = owner == null || (IsPrefabName(name) && !(spec != null && spec["inPlace"] is JsonNode inPlace && (bool)inPlace));
+			bool asset = owner == null || (spec != null && spec["inPlace"] is JsonNode inPlace ? !(bool)inPlace : IsPrefabName(name));
 			Transform parent = owner == null ? null : spec != null && spec["under"] != null ? Child(owner.m_Transform, (string)spec["under"]) : owner.m_Transform;
 			if (spec != null && spec["name"] != null)
 				name = (string)spec["name"];

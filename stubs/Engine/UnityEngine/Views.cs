@@ -13,7 +13,8 @@
 //   "children"        {NAME: spec}: child objects the code finds by name or climbs through
 //   "type"            the concrete component type made for a field of a base type (a list's item prefab)
 //   "under"           for a field: the container child (path) the object stands under
-//   "inPlace": true   for a *Prefab field: the object is a child of the owner, used in place, not an asset
+//   "inPlace": true   for a *Prefab field: the object is a child of the owner, used in place, not an asset;
+//                     false: an asset (a prefab the code clones) for a field or element of any name
 //   "active"          the object's own active state
 //   "name"            the object's name
 //   "assets"          (a view's root only) names of loaded assets whose root carries this type ('*' matches any text, '?' a character)
