@@ -58,7 +58,17 @@ namespace Bellanor
 			// starts a new batch instead of growing the one being raised.
 			var batch = new CallbackArgs(_pending);
 			_pending = new List<CallbackArg>();
-			Utils.Fire(onChanges, _owner ?? this, batch);
+			EventHandler<CallbackArgs> listeners = onChanges;
+			if (listeners == null)
+				return;
+			// A listener that an earlier one removed during this batch (a list card released by a
+			// refresh) is not called any more.
+			foreach (EventHandler<CallbackArgs> listener in listeners.GetInvocationList())
+			{
+				EventHandler<CallbackArgs> current = onChanges;
+				if (current != null && Array.IndexOf(current.GetInvocationList(), listener) >= 0)
+					listener(_owner ?? this, batch);
+			}
 		}
 	}
 }

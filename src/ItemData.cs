@@ -6,7 +6,8 @@ namespace Bellanor
 	/// Item (recipe) definition read from the binary game data; the field order below is the file
 	/// layout. One int per resource (StaticData.RESOURCES) and per crafting discipline
 	/// (Worker.DISCIPLINES but mastery) holds the amount the recipe needs; InventoryItem reads them
-	/// by name.
+	/// by name; lN is the crafted count that reaches item level N (DetailItemControl reads them by
+	/// name).
 	/// </summary>
 	public class ItemData
 	{
@@ -45,6 +46,11 @@ namespace Bellanor
 		public int jewelry;
 		public int enchanting;
 		public int tinkering;
+		public int l1;
+		public int l2;
+		public int l3;
+		public int l4;
+		public int l5;
 		public string hash;
 
 		public string name
@@ -94,6 +100,11 @@ namespace Bellanor
 			jewelry = reader.ReadInt32();
 			enchanting = reader.ReadInt32();
 			tinkering = reader.ReadInt32();
+			l1 = reader.ReadInt32();
+			l2 = reader.ReadInt32();
+			l3 = reader.ReadInt32();
+			l4 = reader.ReadInt32();
+			l5 = reader.ReadInt32();
 			hash = reader.ReadString();
 		}
 	}
