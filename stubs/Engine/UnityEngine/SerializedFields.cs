@@ -627,7 +627,10 @@ namespace UnityEngine
 				GameObject go = new GameObject(name, null, true) { m_Placeholder = true };
 				JsonObject view = null;
 				Type root = name != null ? Views.ForAsset(name, out view) : null;
-				if (root != null)
+				// An asset whose root carries only a Transform (a table of children) takes its own view's children.
+				if (root == typeof(Transform) && view != null)
+					ApplyObject(go, null, new List<JsonObject> { view }, 0);
+				else if (root != null)
 					EngineLoop.AddComponent(go, root, 0, null, view);
 				return go;
 			}

@@ -1,7 +1,8 @@
 // Stand-in for the content of the game's prefabs and scene objects, which Unity loads from files that are not here
 // (no Unity counterpart as an API). A view, data/views/TYPE.json, is the content of the prefab or scene object whose
 // root component is TYPE, as far as the code reads it (DESIGN.md, "Views"); data/views/TYPE.NAME.json is the content
-// of the asset NAME (one of several prefabs of one type, loaded by name), applied over TYPE.json. SerializedFields
+// of the asset NAME (one of several prefabs of one type, loaded by name), applied over TYPE.json. An asset whose root
+// carries only a Transform (a table of named children) has its view in data/views/Transform.NAME.json. SerializedFields
 // applies them when it makes an object of that type or loads that asset. A view is an object spec:
 //   FIELD: VALUE      a member of the object's components (serialized field, or a public field/property of an
 //                     engine component): a literal (number, string, bool, enum name); for an object reference an
