@@ -127,6 +127,11 @@ namespace Bellanor
 			_soundBanks[eSoundId.eSFX_GoTavern]					= "SFX_HUD_TavernIcon";
 			_soundBanks[eSoundId.eSFX_GoTrade]					= "SFX_HUD_BalanceIcon";
 			_soundBanks[eSoundId.eSFX_GoShop]					= "SFX_HUD_ShopIcon";
+			_soundBanks[eSoundId.eSFX_RouletteTick]				= "SFX_HUD_Roulette_Tick";
+			_soundBanks[eSoundId.eSFX_BattleReady]				= "SFX_Gameplay_PvP_BattleReady";
+			_soundBanks[eSoundId.eSFX_PvpVictory]				= "SFX_Gameplay_PvP_Victory";
+			_soundBanks[eSoundId.eSFX_PvpFailure]				= "SFX_Gameplay_PvP_Failure";
+			_soundBanks[eSoundId.eSFX_PveOpen]					= "SFX_HUD_Pve_Open";
 
 			// Music banks
             _ambianceMusicBanks[eMusicId.eMusic_City]               = "SFX_Ambiance_WorldMap_LP";
