@@ -463,7 +463,8 @@ namespace Bellanor
 		public AdventureData FindAdventure(string uid) { return Find(_adventures, uid); }
 
 		/// <summary>
-		/// Floors count from 0; floor n pays the adventure's reward n+1 (the last one past the
+		/// Floors count from 1 (QuestInfo, the floor buttons, the tavern card's reward slots);
+		/// floor n pays the adventure's reward n (the first one below floor 1, the last past the
 		/// fifth).
 		/// </summary>
 		public AdventureRewardData FindAdventureRewardData(string uid, long floor)
@@ -472,7 +473,7 @@ namespace Bellanor
 			if (adventure == null)
 				return null;
 			string[] rewards = { adventure.reward1, adventure.reward2, adventure.reward3, adventure.reward4, adventure.reward5 };
-			int index = (int)Math.Max(0, Math.Min(floor, rewards.Length - 1));
+			int index = (int)Math.Max(0, Math.Min(floor - 1, rewards.Length - 1));
 			return ParseAdventureReward(rewards[index]);
 		}
 
