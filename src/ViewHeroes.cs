@@ -6,7 +6,8 @@ using UnityEngine;
 namespace Bellanor {
 	/// <summary>
 	/// The heroes list full screen. With an onHeroSelected listener it is a picker (Selector mode,
-	/// the excluded heroes left out); without one it is the plain heroes screen (Inspector mode).
+	/// the excluded heroes left out); without one it is the plain heroes screen (Inspector mode),
+	/// where a picked hero's detail opens.
 	/// The HeroControl closes the view when it is destroyed.
 	/// </summary>
 	public class ViewHeroes : View {
@@ -48,7 +49,19 @@ namespace Bellanor {
 			}
 		}
 
+		/// <summary>
+		/// A picker hands the picked hero to its listener; the plain heroes screen opens the hero's
+		/// detail, as the workers screen (ViewWorkers) does for a worker.
+		/// </summary>
 		private void OnHeroSelected(HeroCardControl.CardInfo cardInfo) {
+			if (_heroControl.mode == HeroControl.Mode.Inspector) {
+				if (cardInfo != null && cardInfo.data is Customer) {
+					ViewDetail view = Game.instance.views.ViewCreate<ViewDetail>();
+					view.hero = cardInfo.data as Customer;
+					view.ViewShow();
+				}
+				return;
+			}
 			Utils.Fire<HeroCardControl.CardInfo>(onHeroSelected, cardInfo);
 		}
 	}
