@@ -164,9 +164,12 @@ namespace Bellanor
 
 		/// <summary>
 		/// Dialog lines are stored under their own keys; format turns their "\n" into line breaks.
+		/// A line that is not there is empty, which ends a numbered dialog (TavernControl).
 		/// </summary>
 		public string GetDialogsText(string key, bool format = false)
 		{
+			if (!HasText(key))
+				return string.Empty;
 			return GetText(key, false, format);
 		}
 	}
