@@ -400,7 +400,8 @@ namespace UnityEngine
 				serialized.Add(f.Name);
 			foreach (KeyValuePair<string, JsonNode> member in spec)
 			{
-				if (Views.IsReserved(member.Key) || serialized.Contains(member.Key))
+				// The view's own keys ("name", "type"...) are members only of a plain object that has them (an animator state).
+				if ((Views.IsReserved(member.Key) && (target is Object || PublicMember(target.GetType(), member.Key) == null)) || serialized.Contains(member.Key))
 					continue;
 				object holder = target;
 				MemberInfo m = PublicMember(target.GetType(), member.Key);
