@@ -408,8 +408,8 @@ namespace UnityEngine
 			}
 			foreach (KeyValuePair<string, JsonNode> member in spec)
 			{
-				// "name" names an object; on a plain class (an animator controller's state) it is a member.
-				if ((Views.IsReserved(member.Key) && (member.Key != "name" || target is Object)) || serialized.Contains(member.Key))
+				// The view's own keys ("name", "type"...) are members only of a plain object that has them (an animator state).
+				if ((Views.IsReserved(member.Key) && (target is Object || PublicMember(target.GetType(), member.Key) == null)) || serialized.Contains(member.Key))
 					continue;
 				object holder = target;
 				MemberInfo m = PublicMember(target.GetType(), member.Key);
