@@ -109,7 +109,7 @@ namespace Game.Tests
 			Assert.Equal(data.heroLevels[data.heroLevels.Count - 1].xp, data.GetHeroLevel(1000).xp);
 
 			Assert.Equal(QuestRewardData.Type.Item, data.FindQuestRewardData("garreth02").type);
-			Assert.Equal(AdventureRewardData.Type.Gold, data.FindAdventureRewardData("cave", 1).type);
+			Assert.Equal(AdventureRewardData.Type.Gold, data.FindAdventureRewardData("cave", 2).type);
 			Assert.Equal(new[] { "carpenter", "blacksmith", "tailor" }, StaticData.WORKERS);
 		}
 
