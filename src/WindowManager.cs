@@ -79,8 +79,8 @@ namespace Bellanor {
 		}
 
 		/// <summary>
-		/// Must run before instance is used; Update does nothing until then, and Shutdowm clears it
-		/// again.
+		/// Must run before instance is used; Update does nothing until then. Shutdowm closes the
+		/// windows and keeps the instance: the views still remove theirs as they shut down after it.
 		/// </summary>
 		public static void Init() {
 			_instance = FindObjectOfType<WindowManager>();
@@ -91,8 +91,6 @@ namespace Bellanor {
 
 		public static void Shutdowm() {
 			_instance.DestroyAll();
-
-			_instance = null;
 		}
 
 		void Update() {
