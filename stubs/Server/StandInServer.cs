@@ -1,9 +1,9 @@
 // Stand-in for the game server: a plain WebSocket server on 127.0.0.1 that lets the client's code
 // run. It speaks the client's wire format (a client message is a JSON object with "command"; a
 // reply is {"events":[{"event":NAME,"data":{...}}]}, a push also carries "isLoop":true), prints
-// each command, answers Authorize with a SignInEvent carrying the player file, answers every other
-// command with the events the replies file lists for its name (none: an empty reply, so the
-// client's send queue goes on) and sends pushes it is given. It computes no game rule.
+// each command, answers each command with the events the replies file lists for its name, else
+// Authorize with a SignInEvent carrying the player file and any other command with an empty reply
+// (so the client's send queue goes on), and sends pushes it is given. It computes no game rule.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -183,18 +183,17 @@ namespace StandIn
 				handler(command, message);
 
 			JsonArray events = new JsonArray();
-			if (command == AUTHORIZE_COMMAND)
+			JsonArray listed = RepliesFor(command);
+			if (listed != null)
+			{
+				events = (JsonArray)listed.DeepClone();
+			}
+			else if (command == AUTHORIZE_COMMAND)
 			{
 				var signIn = new JsonObject();
 				signIn["event"] = SIGN_IN_EVENT;
 				signIn["data"] = LoadPlayer();
 				events.Add(signIn);
-			}
-			else
-			{
-				JsonArray listed = RepliesFor(command);
-				if (listed != null)
-					events = (JsonArray)listed.DeepClone();
 			}
 
 			Print("< {0}", events.Count == 0 ? "(empty reply)" : EventNames(events));
