@@ -244,7 +244,7 @@ public class Bootstrap : MonoBehaviour {
 
 		_connectionErrorPopup = Bellanor.OKPopupControl.ShowDialog(popupText, delegate {
 			_connectionErrorPopup = null;
-		});
+		}, true);
 		_connectionErrorPopup.topTitle.text = topTitle;
 		_connectionErrorPopup.okButton.gameObject.SetActive(shouldShowAction);
 		return _connectionErrorPopup;

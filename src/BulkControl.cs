@@ -39,6 +39,9 @@ namespace Bellanor {
 			}
 			bulk.state.onChange += OnBulkChange;
 			bulk.uid.onChange += OnBulkChange;
+			bulk.item1.onChange += OnBulkChange;
+			bulk.item2.onChange += OnBulkChange;
+			bulk.item3.onChange += OnBulkChange;
 			Show();
 		}
 
@@ -49,6 +52,9 @@ namespace Bellanor {
 			if (Game.instance != null && Game.instance.user != null && bulk != null) {
 				bulk.state.onChange -= OnBulkChange;
 				bulk.uid.onChange -= OnBulkChange;
+				bulk.item1.onChange -= OnBulkChange;
+				bulk.item2.onChange -= OnBulkChange;
+				bulk.item3.onChange -= OnBulkChange;
 			}
 		}
 

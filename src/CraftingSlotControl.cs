@@ -483,6 +483,8 @@ namespace Bellanor
         private void OnStoreItemServerResponseEvent()
         {
             _command.onServerResponseEvent -= OnStoreItemServerResponseEvent;
+            // The reply's inventory change holds the stored item: the prediction is over.
+            Game.instance.user.PredictedCount.Set(Game.instance.user.PredictedCount - 1);
             var layout = Game.instance.views.GetLayout<LayoutWorkshop>();
 
             // XP effects play only if the stored slot was actually emptied and the workshop layout

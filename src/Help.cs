@@ -1,15 +1,20 @@
-// Plain stand-in for the game's own wrapper around the Helpshift support SDK (FAQ, contact-us
-// conversation, rate-the-app reminder). That SDK is an outside support service and is not part of
-// this build, so each call only logs that the support SDK is not available.
+using System.Collections.Generic;
+using UnityEngine;
+using Helpshift;
+
 namespace Bellanor
 {
 	/// <summary>
-	/// Entry point of the help centre buttons (HelpControl, SettingsControl). Each call would open the
-	/// matching support SDK screen; without the SDK it logs and nothing opens.
+	/// The game's own wrapper around the Helpshift support SDK, behind the help centre buttons
+	/// (HelpControl, SettingsControl): the FAQ, a conversation with support and the rate-the-app
+	/// alert. The SDK is installed on first use; the FAQ and the conversation carry the player
+	/// (id, name) and the details support asks about (level, gold, gems, city, version).
 	/// </summary>
 	public class Help
 	{
 		private static Help _instance;
+
+		private HelpshiftSdk _sdk;
 
 		public static Help instance
 		{
@@ -21,24 +26,55 @@ namespace Bellanor
 			}
 		}
 
+		private HelpshiftSdk sdk
+		{
+			get
+			{
+				if (_sdk == null)
+				{
+					// The keys are in the SDK's own configuration.
+					_sdk = HelpshiftSdk.getInstance();
+					_sdk.install();
+				}
+				return _sdk;
+			}
+		}
+
 		public void onShowFAQsClick()
 		{
-			LogUnavailable("FAQs");
+			sdk.showFAQs(PlayerConfig());
 		}
 
 		public void onShowConversationClick()
 		{
-			LogUnavailable("conversation");
+			sdk.showConversation(PlayerConfig());
 		}
 
 		public void onShowReviewReminderClick()
 		{
-			LogUnavailable("review reminder");
+			sdk.showAlertToRateApp("market://details?id=" + Application.identifier);
 		}
 
-		private static void LogUnavailable(string screen)
+		/// <summary>
+		/// Signs the player in to support and gives the details shown beside the questions.
+		/// </summary>
+		private Dictionary<string, object> PlayerConfig()
 		{
-			Logger.Log(LogCategory.Game, "Help: cannot show {0}: support SDK not available in this build", screen);
+			Dictionary<string, object> config = new Dictionary<string, object>();
+			User user = Game.instance.user;
+			if (user == null)
+				return config;
+
+			sdk.login(user.Id, user.PlayerName.value, null);
+
+			Dictionary<string, object> metadata = new Dictionary<string, object>();
+			metadata["level"] = (long)user.Level;
+			metadata["gold"] = (long)user.Gold;
+			metadata["gems"] = (long)user.Gems;
+			metadata["city"] = user.City != null ? user.City.name.value : string.Empty;
+			metadata["version"] = Bootstrap.instance.buildSettings.GetVersion();
+			config[HelpshiftSdk.HSCUSTOMMETADATAKEY] = metadata;
+			return config;
 		}
 	}
 }

@@ -4,8 +4,8 @@ using TMPro;
 namespace Bellanor {
 	/// <summary>
 	/// The inventory button of the player HUD with the stock count against the storage capacity
-	/// (red when full). It opens the inventory; it is locked (no opening) while a chest is being
-	/// opened.
+	/// (red when full), and the effect target where collected items fly ("Chest"). It opens the
+	/// inventory; it is locked (no opening) while a chest is being opened.
 	/// </summary>
 	public class InventoryHudControl : Control {
 		public ButtonController inventoryButton;
@@ -26,6 +26,8 @@ namespace Bellanor {
 		protected override void Start() {
 			base.Start();
 			inventoryButton.onClick.AddListener(OnInventory);
+			// Collected items fly to the inventory button.
+			gameObject.AddComponent<FxTarget>().SetTargetName(FxTarget.CHEST_TARGET_NAME);
 			Game.instance.user.InventoryCount.onChange += OnCountChange;
 			UpdateUI();
 		}

@@ -1,6 +1,7 @@
 using System;
 using MiniJSON;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Bellanor
 {
@@ -31,9 +32,8 @@ namespace Bellanor
 		public bool isInTransaction { get; private set; }
 
 		/// <summary>
-		/// The price to show for a package. The store's own prices are never received here, so
-		/// it is the package's dollar price put in format ("${0:0.00}"), or its kreds on
-		/// Kongregate.
+		/// The price to show for a package: the package's dollar price put in format
+		/// ("${0:0.00}"), or its kreds on Kongregate.
 		/// </summary>
 		public string GetPrice(string id, string usd, long kreds, string format)
 		{
@@ -82,7 +82,7 @@ namespace Bellanor
 		}
 
 		/// <summary>
-		/// Prices the store reported, by product id (none until a store answers).
+		/// Prices the store reported (its inventory query), by product id.
 		/// </summary>
 		Dictionary<string, string> _storePrices = new Dictionary<string, string>();
 		Dictionary<string, string> _storeCurrencySymbols = new Dictionary<string, string>();
@@ -208,6 +208,14 @@ namespace Bellanor
 
 		private void onQuerySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus)
 		{
+			// The store's price of each product: the number, and the symbol of its formatted
+			// price ("4,99 €" gives "€").
+			foreach (GoogleSkuInfo sku in skus)
+			{
+				_storePrices[sku.productId] = (sku.priceAmountMicros / 1000000.0).ToString();
+				_storeCurrencySymbols[sku.productId] = new string(sku.price.Where(c => !char.IsDigit(c) && c != '.' && c != ',' && !char.IsWhiteSpace(c)).ToArray());
+			}
+
 			foreach( GooglePurchase p in purchases )
 			{
 				_cmd.Send(

@@ -1,5 +1,3 @@
-using System;
-
 namespace Bellanor
 {
 	/// <summary>
@@ -32,33 +30,25 @@ namespace Bellanor
 			if (string.IsNullOrEmpty(reward))
 				return data;
 
-			string[] recipe = reward.Split('|');
-			if (recipe.Length == 2)
+			CvcRewardData parsed = CvcData.ParseReward(reward);
+			switch (parsed.type)
 			{
-				data.type = Type.Recipe;
-				data.uid = recipe[0];
-				data.qty = 1;
-				return data;
+				case CvcRewardData.Type.Gold:
+					data.type = Type.Gold;
+					break;
+				case CvcRewardData.Type.Gems:
+					data.type = Type.Gems;
+					break;
+				case CvcRewardData.Type.Item:
+					data.type = Type.Item;
+					break;
+				case CvcRewardData.Type.Recipe:
+					data.type = Type.Recipe;
+					break;
 			}
-
-			string[] item = reward.Split(':');
-			if (item.Length == 2)
-			{
-				string[] values = item[1].Split(',');
-				data.type = Type.Item;
-				data.uid = item[0];
-				data.quality = Convert.ToInt64(values[0]);
-				data.qty = values.Length > 1 ? Convert.ToInt64(values[1]) : 1;
-				return data;
-			}
-
-			string[] currency = reward.Split(',');
-			if (currency.Length == 2)
-			{
-				data.type = currency[0] == "gems" ? Type.Gems : Type.Gold;
-				data.uid = currency[0];
-				data.qty = Convert.ToInt64(currency[1]);
-			}
+			data.uid = parsed.uid ?? string.Empty;
+			data.quality = parsed.quality;
+			data.qty = data.type == Type.Recipe ? 1 : parsed.quantity;
 			return data;
 		}
 	}

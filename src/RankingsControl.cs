@@ -6,16 +6,6 @@ namespace Bellanor
 {
 	public class RankingsControl : Control
 	{
-		/// <summary>
-		/// The rankings: "Rankings:Users:Richest", "Rankings:Users:Trader", "Rankings:Cities:Networth".
-		/// </summary>
-		public enum Ranking
-		{
-			Richest,
-			Trader,
-			Networth
-		}
-
 		public static bool isCurrentlyActive;
 
 		public ButtonController exitButton;

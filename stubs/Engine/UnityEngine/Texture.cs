@@ -235,15 +235,10 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>A real baseline JPEG of the pixels (quality 75, as Unity's default).</summary>
+		/// <summary>Nothing is drawn here, so there is no image to encode: no bytes.</summary>
 		public byte[] EncodeToJPG()
 		{
-			return EncodeToJPG(75);
-		}
-
-		public byte[] EncodeToJPG(int quality)
-		{
-			return JpegEncoder.Encode(Pixels(), m_Width, m_Height, quality);
+			return new byte[0];
 		}
 
 		private static void WriteInt(byte[] b, int at, int v)

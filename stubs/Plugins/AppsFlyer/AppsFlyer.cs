@@ -1,5 +1,5 @@
 // Stands in for the AppsFlyer install-attribution SDK (global static AppsFlyer): it keeps the key and
-// the customer id it is given and reports nothing anywhere.
+// the customer id it is given and reports nothing anywhere, launches and in-app events alike.
 public static class AppsFlyer
 {
 	static string _devKey;
@@ -27,5 +27,12 @@ public static class AppsFlyer
 	public static void setCustomerUserID(string id)
 	{
 		_customerUserId = id;
+	}
+
+	/// <summary>
+	/// An in-app event with its values; reported nowhere.
+	/// </summary>
+	public static void trackRichEvent(string eventName, System.Collections.Generic.Dictionary<string, string> eventValues)
+	{
 	}
 }

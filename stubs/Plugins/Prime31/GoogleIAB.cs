@@ -110,5 +110,9 @@ namespace Prime31
 	/// <summary>A product's store listing (never listed here).</summary>
 	public class GoogleSkuInfo
 	{
+		public string productId { get; private set; }
+		/// <summary>The formatted price, with its currency symbol.</summary>
+		public string price { get; private set; }
+		public long priceAmountMicros { get; private set; }
 	}
 }
