@@ -97,10 +97,11 @@ namespace Bellanor
 
                 Analytics.LogEvent("Social:Invite:Accepted");
 
+                // The window closes once the reply has dropped this invitation: closing it now
+                // would destroy this row before its reply handler runs.
                 _command.onServerResponseEvent += OnServerResponse;
+                _command.onServerResponseEvent += OnAccepted;
                 _command.Send("command", "AcceptCityInvite", "cityId", tokens[0], "score", tokens[2]);
-
-                WindowManager.instance.RemoveCurrentFullScreenWindow();
               }
             }
          );
@@ -133,6 +134,12 @@ namespace Bellanor
       this.refuseButton.interactable = true;
       _command.onServerResponseEvent -= OnServerResponse;
       Game.instance.user.invitations.Remove(invitation);
+    }
+
+    private void OnAccepted()
+    {
+      _command.onServerResponseEvent -= OnAccepted;
+      WindowManager.instance.RemoveCurrentFullScreenWindow();
     }
   }
 }

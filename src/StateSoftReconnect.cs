@@ -76,7 +76,8 @@ namespace Bellanor
                 else if (Game.instance.serverState == Game.ServerSocketState.Connected)
                 {
                     // A reconnected socket goes through the full login state, since the user was
-                    // shut down above.
+                    // shut down above; the reconnecting popup has done its part.
+                    WindowManager.instance.RemovePopupWindow(_popUpControl);
                     Game.instance.gameMachine.TransitionTo<StateLogin>();
                 }
             }
