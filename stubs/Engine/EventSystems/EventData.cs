@@ -12,16 +12,6 @@ namespace UnityEngine.EventSystems
 		{
 			m_Used = false;
 		}
-
-		public virtual void Use()
-		{
-			m_Used = true;
-		}
-
-		public virtual bool used
-		{
-			get { return m_Used; }
-		}
 	}
 
 	public class BaseEventData : AbstractEventData
@@ -31,18 +21,6 @@ namespace UnityEngine.EventSystems
 		public BaseEventData(EventSystem eventSystem)
 		{
 			m_EventSystem = eventSystem;
-		}
-
-		public GameObject selectedObject
-		{
-			get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-			set
-			{
-				if (m_EventSystem != null)
-				{
-					m_EventSystem.SetSelectedGameObject(value, this);
-				}
-			}
 		}
 	}
 

@@ -10,13 +10,6 @@ namespace UnityEngine.EventSystems
 		private static readonly List<EventSystem> s_EventSystems = new List<EventSystem>();
 		private static readonly List<EventSystem> s_AllEventSystems = new List<EventSystem>();
 
-		[SerializeField]
-		private GameObject m_FirstSelected;
-		[SerializeField]
-		private bool m_sendNavigationEvents = true;
-		[SerializeField]
-		private int m_DragThreshold = 5;
-
 		[System.NonSerialized]
 		private GameObject m_CurrentSelected;
 		[System.NonSerialized]
@@ -52,32 +45,9 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		public bool sendNavigationEvents
-		{
-			get { return m_sendNavigationEvents; }
-			set { m_sendNavigationEvents = value; }
-		}
-
-		public int pixelDragThreshold
-		{
-			get { return m_DragThreshold; }
-			set { m_DragThreshold = value; }
-		}
-
-		public GameObject firstSelectedGameObject
-		{
-			get { return m_FirstSelected; }
-			set { m_FirstSelected = value; }
-		}
-
 		public GameObject currentSelectedGameObject
 		{
 			get { return m_CurrentSelected; }
-		}
-
-		public bool alreadySelecting
-		{
-			get { return m_SelectionGuard; }
 		}
 
 		private BaseEventData baseEventDataCache

@@ -26,9 +26,6 @@ namespace UnityEngine.EventSystems
 		private static readonly EventFunction<IPointerUpHandler> s_PointerUpHandler = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
 		private static readonly EventFunction<IPointerClickHandler> s_PointerClickHandler = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
 		private static readonly EventFunction<IInitializePotentialDragHandler> s_InitializePotentialDragHandler = (h, d) => h.OnInitializePotentialDrag(ValidateEventData<PointerEventData>(d));
-		private static readonly EventFunction<IBeginDragHandler> s_BeginDragHandler = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
-		private static readonly EventFunction<IDragHandler> s_DragHandler = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
-		private static readonly EventFunction<IEndDragHandler> s_EndDragHandler = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
 		private static readonly EventFunction<ISelectHandler> s_SelectHandler = (h, d) => h.OnSelect(d);
 		private static readonly EventFunction<IDeselectHandler> s_DeselectHandler = (h, d) => h.OnDeselect(d);
 
@@ -38,9 +35,6 @@ namespace UnityEngine.EventSystems
 		public static EventFunction<IPointerUpHandler> pointerUpHandler { get { return s_PointerUpHandler; } }
 		public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return s_PointerClickHandler; } }
 		public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag { get { return s_InitializePotentialDragHandler; } }
-		public static EventFunction<IBeginDragHandler> beginDragHandler { get { return s_BeginDragHandler; } }
-		public static EventFunction<IDragHandler> dragHandler { get { return s_DragHandler; } }
-		public static EventFunction<IEndDragHandler> endDragHandler { get { return s_EndDragHandler; } }
 		public static EventFunction<ISelectHandler> selectHandler { get { return s_SelectHandler; } }
 		public static EventFunction<IDeselectHandler> deselectHandler { get { return s_DeselectHandler; } }
 

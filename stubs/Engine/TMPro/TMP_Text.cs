@@ -159,20 +159,6 @@ namespace TMPro
 			}
 		}
 
-		public bool havePropertiesChanged
-		{
-			get { return m_havePropertiesChanged; }
-			set
-			{
-				if (m_havePropertiesChanged == value)
-				{
-					return;
-				}
-				m_havePropertiesChanged = value;
-				SetAllDirty();
-			}
-		}
-
 		/// <summary>Regenerates the text mesh now; here that settles the pending property changes.</summary>
 		public virtual void ForceMeshUpdate()
 		{

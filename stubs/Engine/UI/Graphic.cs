@@ -22,8 +22,6 @@ namespace UnityEngine.UI
 		[System.NonSerialized]
 		private RectTransform m_RectTransform;
 		[System.NonSerialized]
-		private CanvasRenderer m_CanvasRenderer;
-		[System.NonSerialized]
 		private bool m_VertsDirty;
 		[System.NonSerialized]
 		private bool m_MaterialDirty;
@@ -95,24 +93,6 @@ namespace UnityEngine.UI
 				}
 				return m_RectTransform;
 			}
-		}
-
-		public CanvasRenderer canvasRenderer
-		{
-			get
-			{
-				if (m_CanvasRenderer == null)
-				{
-					m_CanvasRenderer = GetComponent<CanvasRenderer>();
-				}
-				return m_CanvasRenderer;
-			}
-		}
-
-		/// <summary>True while a change waits for a redraw (never cleared: nothing is drawn).</summary>
-		internal bool isDirty
-		{
-			get { return m_VertsDirty || m_MaterialDirty || m_LayoutDirty; }
 		}
 
 		public virtual void SetAllDirty()

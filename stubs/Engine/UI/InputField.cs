@@ -84,16 +84,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public Graphic placeholder
-		{
-			get { return m_Placeholder; }
-			set
-			{
-				m_Placeholder = value;
-				UpdateLabel();
-			}
-		}
-
 		public CharacterValidation characterValidation
 		{
 			get { return m_CharacterValidation; }
@@ -105,12 +95,6 @@ namespace UnityEngine.UI
 		{
 			get { return m_CharacterLimit; }
 			set { m_CharacterLimit = Math.Max(0, value); }
-		}
-
-		public LineType lineType
-		{
-			get { return m_LineType; }
-			set { m_LineType = value; }
 		}
 
 		public bool multiLine

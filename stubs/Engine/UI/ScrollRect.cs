@@ -51,12 +51,6 @@ namespace UnityEngine.UI
 			set { m_Vertical = value; }
 		}
 
-		public RectTransform viewport
-		{
-			get { return m_Viewport; }
-			set { m_Viewport = value; }
-		}
-
 		public ScrollRectEvent onValueChanged
 		{
 			get
@@ -70,20 +64,9 @@ namespace UnityEngine.UI
 			set { m_OnValueChanged = value; }
 		}
 
-		public Vector2 velocity
-		{
-			get { return m_Velocity; }
-			set { m_Velocity = value; }
-		}
-
 		private RectTransform viewRect
 		{
 			get { return m_Viewport != null ? m_Viewport : transform as RectTransform; }
-		}
-
-		public void StopMovement()
-		{
-			m_Velocity = Vector2.zero;
 		}
 
 		private static float Min(RectTransform rt, int axis)
@@ -206,11 +189,6 @@ namespace UnityEngine.UI
 				return;
 			}
 			m_Dragging = false;
-		}
-
-		internal bool dragging
-		{
-			get { return m_Dragging; }
 		}
 	}
 }

@@ -15,8 +15,6 @@ namespace UnityEngine.UI
 		[SerializeField]
 		private float m_Value;
 		[SerializeField]
-		private float m_Size = 0.2f;
-		[SerializeField]
 		private int m_NumberOfSteps = 0;
 		[SerializeField]
 		private ScrollEvent m_OnValueChanged = new ScrollEvent();
@@ -33,26 +31,6 @@ namespace UnityEngine.UI
 				return val;
 			}
 			set { Set(value, true); }
-		}
-
-		public float size
-		{
-			get { return m_Size; }
-			set { m_Size = Mathf.Clamp01(value); }
-		}
-
-		public int numberOfSteps
-		{
-			get { return m_NumberOfSteps; }
-			set
-			{
-				if (m_NumberOfSteps == value)
-				{
-					return;
-				}
-				m_NumberOfSteps = value;
-				Set(m_Value, true);
-			}
 		}
 
 		public ScrollEvent onValueChanged

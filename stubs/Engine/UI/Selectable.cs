@@ -125,11 +125,6 @@ namespace UnityEngine.UI
 			set { targetGraphic = value; }
 		}
 
-		protected SelectionState currentSelectionState
-		{
-			get { return m_CurrentSelectionState; }
-		}
-
 		private bool isPointerInside
 		{
 			get { return m_IsPointerInside; }
@@ -345,16 +340,6 @@ namespace UnityEngine.UI
 		{
 			hasSelection = false;
 			EvaluateAndTransitionToSelectionState(eventData);
-		}
-
-		/// <summary>Makes this the EventSystem's selected object.</summary>
-		public virtual void Select()
-		{
-			if (EventSystem.current == null || EventSystem.current.alreadySelecting)
-			{
-				return;
-			}
-			EventSystem.current.SetSelectedGameObject(gameObject);
 		}
 	}
 }

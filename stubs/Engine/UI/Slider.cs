@@ -35,12 +35,6 @@ namespace UnityEngine.UI
 		[SerializeField]
 		private SliderEvent m_OnValueChanged = new SliderEvent();
 
-		public Direction direction
-		{
-			get { return m_Direction; }
-			set { m_Direction = value; }
-		}
-
 		public float minValue
 		{
 			get { return m_MinValue; }

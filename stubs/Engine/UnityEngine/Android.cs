@@ -19,14 +19,7 @@ namespace UnityEngine
 
 		public void Call(string methodName, params object[] args) { }
 		public T Call<T>(string methodName, params object[] args) { return default(T); }
-		public void CallStatic(string methodName, params object[] args) { }
 		public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
-		public T Get<T>(string fieldName) { return default(T); }
-		public void Set<T>(string fieldName, T val) { }
-		public T GetStatic<T>(string fieldName) { return default(T); }
-		public void SetStatic<T>(string fieldName, T val) { }
-		public IntPtr GetRawObject() { return IntPtr.Zero; }
-		public IntPtr GetRawClass() { return IntPtr.Zero; }
 
 		public void Dispose()
 		{
@@ -48,16 +41,6 @@ namespace UnityEngine
 		public AndroidJavaProxy(string javaInterface)
 		{
 			this.javaInterface = new AndroidJavaClass(javaInterface);
-		}
-
-		public AndroidJavaProxy(AndroidJavaClass javaInterface)
-		{
-			this.javaInterface = javaInterface;
-		}
-
-		public virtual AndroidJavaObject Invoke(string methodName, object[] args)
-		{
-			return null;
 		}
 	}
 

@@ -16,27 +16,7 @@ namespace UnityEngine
 		}
 
 		public float length { get { return m_Length; } }
-		public float frameRate { get; set; } = 60f;
 		public WrapMode wrapMode { get; set; }
-		public bool legacy { get; set; } = true;
-		public bool empty { get { return m_Length <= 0f; } }
-		public Bounds localBounds { get; set; }
-
-		/// <summary>Sets the clip's length (the stand-in has no curves; its length is all that matters).</summary>
-		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
-		{
-			if (curve != null && curve.length > 0)
-				m_Length = Math.Max(m_Length, curve[curve.length - 1].time);
-		}
-
-		public void ClearCurves()
-		{
-			m_Length = 0f;
-		}
-
-		public void SampleAnimation(GameObject go, float time)
-		{
-		}
 	}
 
 	public sealed class AnimationState
@@ -63,7 +43,6 @@ namespace UnityEngine
 		public float weight { get; set; }
 		public WrapMode wrapMode { get; set; }
 		public int layer { get; set; }
-		public AnimationBlendMode blendMode { get; set; }
 
 		public bool enabled
 		{
@@ -120,12 +99,6 @@ namespace UnityEngine
 			set { time = value * length; }
 		}
 
-		public float normalizedSpeed
-		{
-			get { float l = length; return l > 0f ? m_Speed / l : 0f; }
-			set { speed = value * length; }
-		}
-
 		internal bool Loops
 		{
 			get
@@ -174,12 +147,7 @@ namespace UnityEngine
 		private AnimationClip m_Clip;
 		private List<AnimationClip> m_Clips = new List<AnimationClip>();
 		private List<string> m_ClipNames = new List<string>();
-
-		public AnimationClip clip { get { return m_Clip; } set { m_Clip = value; } }
-		public bool playAutomatically { get; set; } = true;
 		public WrapMode wrapMode { get; set; }
-		public bool animatePhysics { get; set; }
-		public AnimationCullingType cullingType { get; set; }
 
 		private List<AnimationState> States()
 		{
@@ -231,12 +199,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool IsPlaying(string name)
-		{
-			AnimationState s = Find(name);
-			return s != null && s.enabled;
-		}
-
 		public bool Play()
 		{
 			return Play(PlayMode.StopSameLayer);
@@ -279,11 +241,6 @@ namespace UnityEngine
 			return PlayQueued(animation, QueueMode.CompleteOthers, PlayMode.StopSameLayer);
 		}
 
-		public AnimationState PlayQueued(string animation, QueueMode queue)
-		{
-			return PlayQueued(animation, queue, PlayMode.StopSameLayer);
-		}
-
 		/// <summary>Plays at once (PlayNow) or after the playing clips (CompleteOthers: their remaining time is skipped
 		/// into the new state's start, so the total time is the same).</summary>
 		public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode)
@@ -310,11 +267,6 @@ namespace UnityEngine
 			Blend(animation, 1f, 0.3f);
 		}
 
-		public void Blend(string animation, float targetWeight)
-		{
-			Blend(animation, targetWeight, 0.3f);
-		}
-
 		public void Blend(string animation, float targetWeight, float fadeLength)
 		{
 			AnimationState s = Find(animation);
@@ -323,21 +275,6 @@ namespace UnityEngine
 			s.weight = targetWeight;
 			if (!s.enabled)
 				s.Start();
-		}
-
-		public void CrossFade(string animation)
-		{
-			Play(animation, PlayMode.StopSameLayer);
-		}
-
-		public void CrossFade(string animation, float fadeLength)
-		{
-			Play(animation, PlayMode.StopSameLayer);
-		}
-
-		public void CrossFade(string animation, float fadeLength, PlayMode mode)
-		{
-			Play(animation, mode);
 		}
 
 		public void Stop()
@@ -351,23 +288,6 @@ namespace UnityEngine
 			AnimationState s = Find(name);
 			if (s != null)
 				s.Stop();
-		}
-
-		public void Rewind()
-		{
-			foreach (AnimationState s in States())
-				s.time = 0f;
-		}
-
-		public void Rewind(string name)
-		{
-			AnimationState s = Find(name);
-			if (s != null)
-				s.time = 0f;
-		}
-
-		public void Sample()
-		{
 		}
 
 		private AnimationState AddState(AnimationClip clip, string name)
@@ -390,16 +310,6 @@ namespace UnityEngine
 			AddState(clip, newName);
 		}
 
-		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame)
-		{
-			AddClip(clip, newName);
-		}
-
-		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame)
-		{
-			AddClip(clip, newName);
-		}
-
 		public void RemoveClip(string clipName)
 		{
 			States().RemoveAll(s => s.name == clipName);
@@ -413,45 +323,15 @@ namespace UnityEngine
 			}
 		}
 
-		public void RemoveClip(AnimationClip clip)
-		{
-			States().RemoveAll(s => s.clip == clip);
-			for (int i = m_Clips.Count - 1; i >= 0; i--)
-			{
-				if (m_Clips[i] == clip)
-				{
-					m_ClipNames.RemoveAt(i);
-					m_Clips.RemoveAt(i);
-				}
-			}
-		}
-
 		public AnimationClip GetClip(string name)
 		{
 			AnimationState s = Find(name);
 			return s != null ? s.clip : null;
 		}
 
-		public int GetClipCount()
-		{
-			return m_Clips.Count;
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			return States().ToArray().GetEnumerator();
 		}
-	}
-
-	public enum AnimationBlendMode
-	{
-		Blend = 0,
-		Additive = 1
-	}
-
-	public enum AnimationCullingType
-	{
-		AlwaysAnimate = 0,
-		BasedOnRenderers = 1
 	}
 }

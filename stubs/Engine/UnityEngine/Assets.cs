@@ -1,4 +1,4 @@
-// Stand-in for small UnityEngine asset types: TextAsset, Font, AudioClip, Mesh, RuntimeAnimatorController, PhysicsMaterial2D.
+// Stand-in for small UnityEngine asset types: TextAsset, Font, Mesh, RuntimeAnimatorController.
 using System;
 using System.Text;
 
@@ -10,11 +10,6 @@ namespace UnityEngine
 
 		public TextAsset()
 			: this(new byte[0])
-		{
-		}
-
-		public TextAsset(string text)
-			: this(Encoding.UTF8.GetBytes(text ?? ""))
 		{
 		}
 
@@ -38,25 +33,6 @@ namespace UnityEngine
 		public Font()
 		{
 		}
-
-		public Font(string name)
-		{
-			this.name = name;
-		}
-
-		public Material material { get; set; }
-		public int fontSize { get { return 16; } }
-		public bool dynamic { get { return true; } }
-		public int lineHeight { get { return 16; } }
-	}
-
-	public sealed class AudioClip : Object
-	{
-		public float length { get; internal set; }
-		public int samples { get { return 0; } }
-		public int channels { get { return 1; } }
-		public int frequency { get { return 44100; } }
-		public bool LoadAudioData() { return true; }
 	}
 
 	public sealed class Mesh : Object
@@ -65,25 +41,12 @@ namespace UnityEngine
 		private Vector2[] m_Uv = new Vector2[0];
 		private int[] m_Triangles = new int[0];
 		private Vector3[] m_Normals = new Vector3[0];
-		private Color[] m_Colors = new Color[0];
 		private Bounds m_Bounds;
 
 		public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); } }
 		public Vector2[] uv { get { return (Vector2[])m_Uv.Clone(); } set { m_Uv = (Vector2[])(value ?? new Vector2[0]).Clone(); } }
 		public int[] triangles { get { return (int[])m_Triangles.Clone(); } set { m_Triangles = (int[])(value ?? new int[0]).Clone(); } }
 		public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = (Vector3[])(value ?? new Vector3[0]).Clone(); } }
-		public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = (Color[])(value ?? new Color[0]).Clone(); } }
-		public int vertexCount { get { return m_Vertices.Length; } }
-		public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
-
-		public void Clear()
-		{
-			m_Vertices = new Vector3[0];
-			m_Uv = new Vector2[0];
-			m_Triangles = new int[0];
-			m_Normals = new Vector3[0];
-			m_Colors = new Color[0];
-		}
 
 		public void RecalculateBounds()
 		{
@@ -100,36 +63,9 @@ namespace UnityEngine
 			}
 			m_Bounds = new Bounds((min + max) * 0.5f, max - min);
 		}
-
-		public void RecalculateNormals()
-		{
-			Vector3[] n = new Vector3[m_Vertices.Length];
-			for (int i = 0; i + 2 < m_Triangles.Length; i += 3)
-			{
-				int a = m_Triangles[i], b = m_Triangles[i + 1], c = m_Triangles[i + 2];
-				Vector3 f = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-				n[a] += f;
-				n[b] += f;
-				n[c] += f;
-			}
-			for (int i = 0; i < n.Length; i++)
-				n[i] = n[i].normalized;
-			m_Normals = n;
-		}
-
-		public void MarkDynamic()
-		{
-		}
 	}
 
 	public class RuntimeAnimatorController : Object
 	{
-		public AnimationClip[] animationClips { get { return new AnimationClip[0]; } }
-	}
-
-	public sealed class PhysicsMaterial2D : Object
-	{
-		public float friction { get; set; }
-		public float bounciness { get; set; }
 	}
 }

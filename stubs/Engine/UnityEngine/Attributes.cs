@@ -30,13 +30,6 @@ namespace UnityEngine
 			m_Type0 = requiredComponent;
 			m_Type1 = requiredComponent2;
 		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-			m_Type2 = requiredComponent3;
-		}
 	}
 
 	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
@@ -49,18 +42,6 @@ namespace UnityEngine
 	{
 	}
 
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class AddComponentMenu : Attribute
-	{
-		public AddComponentMenu(string menuName)
-		{
-		}
-
-		public AddComponentMenu(string menuName, int order)
-		{
-		}
-	}
-
 	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
 	public sealed class CreateAssetMenuAttribute : Attribute
 	{
@@ -71,7 +52,6 @@ namespace UnityEngine
 
 	public abstract class PropertyAttribute : Attribute
 	{
-		public int order { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = true)]
@@ -111,57 +91,6 @@ namespace UnityEngine
 		public SpaceAttribute(float height)
 		{
 			this.height = height;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true)]
-	public class TooltipAttribute : PropertyAttribute
-	{
-		public readonly string tooltip;
-
-		public TooltipAttribute(string tooltip)
-		{
-			this.tooltip = tooltip;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true)]
-	public class TextAreaAttribute : PropertyAttribute
-	{
-		public TextAreaAttribute()
-		{
-		}
-
-		public TextAreaAttribute(int minLines, int maxLines)
-		{
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true)]
-	public sealed class MultilineAttribute : PropertyAttribute
-	{
-		public MultilineAttribute()
-		{
-		}
-
-		public MultilineAttribute(int lines)
-		{
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-	public sealed class ContextMenu : Attribute
-	{
-		public ContextMenu(string itemName)
-		{
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class ContextMenuItemAttribute : PropertyAttribute
-	{
-		public ContextMenuItemAttribute(string name, string function)
-		{
 		}
 	}
 }

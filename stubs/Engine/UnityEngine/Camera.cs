@@ -17,14 +17,7 @@ namespace UnityEngine
 		public bool orthographic { get; set; } = true;
 		public float orthographicSize { get; set; } = 5f;
 		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
-		public float depth { get; set; }
-		public int cullingMask { get; set; } = -1;
-		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-		public RenderTexture targetTexture { get; set; }
 
 		public Rect pixelRect
 		{
@@ -47,17 +40,6 @@ namespace UnityEngine
 						return c;
 				}
 				return null;
-			}
-		}
-
-		public static Camera current { get { return null; } }
-
-		public static Camera[] allCameras
-		{
-			get
-			{
-				s_Cameras.RemoveAll(c => c == null);
-				return s_Cameras.FindAll(c => c.isActiveAndEnabled && !c.gameObject.m_IsAsset).ToArray();
 			}
 		}
 
@@ -104,46 +86,6 @@ namespace UnityEngine
 		public Vector3 WorldToScreenPoint(Vector3 w)
 		{
 			return ViewportToScreenPoint(WorldToViewportPoint(w));
-		}
-
-		public Ray ScreenPointToRay(Vector3 s)
-		{
-			Vector3 origin = ScreenToWorldPoint(new Vector3(s.x, s.y, nearClipPlane));
-			Vector3 far = ScreenToWorldPoint(new Vector3(s.x, s.y, farClipPlane));
-			return new Ray(origin, far - origin);
-		}
-
-		public void Render()
-		{
-		}
-	}
-
-	public enum CameraClearFlags
-	{
-		Skybox = 1,
-		Color = 2,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
-	}
-
-	public struct Ray
-	{
-		private Vector3 m_Origin;
-		private Vector3 m_Direction;
-
-		public Ray(Vector3 origin, Vector3 direction)
-		{
-			m_Origin = origin;
-			m_Direction = direction.normalized;
-		}
-
-		public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
-		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-
-		public Vector3 GetPoint(float distance)
-		{
-			return m_Origin + m_Direction * distance;
 		}
 	}
 }

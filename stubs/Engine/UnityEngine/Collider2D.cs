@@ -6,9 +6,7 @@ namespace UnityEngine
 {
 	public class Collider2D : Behaviour
 	{
-		public bool isTrigger { get; set; }
 		public Vector2 offset { get; set; }
-		public PhysicsMaterial2D sharedMaterial { get; set; }
 
 		internal virtual Rect LocalRect { get { return new Rect(offset.x, offset.y, 0f, 0f); } }
 
@@ -25,13 +23,6 @@ namespace UnityEngine
 				return bo;
 			}
 		}
-
-		public virtual bool OverlapPoint(Vector2 point)
-		{
-			Vector3 local = transform.InverseTransformPoint(new Vector3(point.x, point.y, 0f));
-			Rect r = LocalRect;
-			return local.x >= r.xMin && local.x <= r.xMax && local.y >= r.yMin && local.y <= r.yMax;
-		}
 	}
 
 	public sealed class BoxCollider2D : Collider2D
@@ -44,16 +35,6 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class CircleCollider2D : Collider2D
-	{
-		public float radius { get; set; } = 0.5f;
-
-		internal override Rect LocalRect
-		{
-			get { return new Rect(offset.x - radius, offset.y - radius, radius * 2f, radius * 2f); }
-		}
-	}
-
 	public sealed class PolygonCollider2D : Collider2D
 	{
 		private Vector2[] m_Points = new Vector2[0];
@@ -62,18 +43,6 @@ namespace UnityEngine
 		{
 			get { return (Vector2[])m_Points.Clone(); }
 			set { m_Points = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
-		}
-
-		public int pathCount { get { return 1; } }
-
-		public Vector2[] GetPath(int index)
-		{
-			return points;
-		}
-
-		public void SetPath(int index, Vector2[] points)
-		{
-			this.points = points;
 		}
 
 		internal override Rect LocalRect
@@ -91,28 +60,5 @@ namespace UnityEngine
 				return new Rect(min + offset, max - min);
 			}
 		}
-
-		public override bool OverlapPoint(Vector2 point)
-		{
-			if (m_Points.Length < 3)
-				return false;
-			Vector3 l = transform.InverseTransformPoint(new Vector3(point.x, point.y, 0f));
-			Vector2 p = new Vector2(l.x, l.y) - offset;
-			bool inside = false;
-			for (int i = 0, j = m_Points.Length - 1; i < m_Points.Length; j = i++)
-			{
-				Vector2 a = m_Points[i], b = m_Points[j];
-				if ((a.y > p.y) != (b.y > p.y) && p.x < (b.x - a.x) * (p.y - a.y) / (b.y - a.y) + a.x)
-					inside = !inside;
-			}
-			return inside;
-		}
-	}
-
-	public sealed class Rigidbody2D : Component
-	{
-		public Vector2 velocity { get; set; }
-		public bool isKinematic { get; set; }
-		public float gravityScale { get; set; } = 1f;
 	}
 }

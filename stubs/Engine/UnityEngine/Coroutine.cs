@@ -43,23 +43,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		private readonly float m_WaitUntil;
-
-		public WaitForSecondsRealtime(float time)
-		{
-			m_WaitUntil = Time.realtimeSinceStartup + time;
-		}
-
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_WaitUntil; } }
-	}
-
 	public sealed class WaitForEndOfFrame : YieldInstruction
-	{
-	}
-
-	public sealed class WaitForFixedUpdate : YieldInstruction
 	{
 	}
 
@@ -79,43 +63,10 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		private readonly Func<bool> m_Predicate;
-
-		public WaitUntil(Func<bool> predicate)
-		{
-			m_Predicate = predicate;
-		}
-
-		public override bool keepWaiting { get { return !m_Predicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		private readonly Func<bool> m_Predicate;
-
-		public WaitWhile(Func<bool> predicate)
-		{
-			m_Predicate = predicate;
-		}
-
-		public override bool keepWaiting { get { return m_Predicate(); } }
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool m_IsDone = true;
 
 		public bool isDone { get { return m_IsDone; } }
-		public float progress { get { return m_IsDone ? 1f : 0f; } }
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
-
-		public event Action<AsyncOperation> completed
-		{
-			add { if (m_IsDone) value(this); }
-			remove { }
-		}
 	}
 }

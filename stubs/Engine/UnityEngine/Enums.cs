@@ -46,13 +46,6 @@ namespace UnityEngine
 		BoldAndItalic = 3
 	}
 
-	public enum ScaleMode
-	{
-		StretchToFill = 0,
-		ScaleAndCrop = 1,
-		ScaleToFit = 2
-	}
-
 	public enum TextureFormat
 	{
 		Alpha8 = 1,
@@ -65,32 +58,6 @@ namespace UnityEngine
 		DXT5 = 12,
 		RGBA4444 = 13,
 		BGRA32 = 14
-	}
-
-	public enum FilterMode
-	{
-		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
-	}
-
-	public enum TextureWrapMode
-	{
-		Repeat = 0,
-		Clamp = 1
-	}
-
-	[Flags]
-	public enum EventModifiers
-	{
-		None = 0,
-		Shift = 1,
-		Control = 2,
-		Alt = 4,
-		Command = 8,
-		Numeric = 16,
-		CapsLock = 32,
-		FunctionKey = 64
 	}
 
 	public enum RuntimePlatform
@@ -141,48 +108,6 @@ namespace UnityEngine
 	{
 		RequireReceiver = 0,
 		DontRequireReceiver = 1
-	}
-
-	[Flags]
-	public enum HideFlags
-	{
-		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
-		HideAndDontSave = 61
-	}
-
-	public enum ScreenOrientation
-	{
-		Unknown = 0,
-		Portrait = 1,
-		PortraitUpsideDown = 2,
-		LandscapeLeft = 3,
-		Landscape = 3,
-		LandscapeRight = 4,
-		AutoRotation = 5
-	}
-
-	public enum NetworkReachability
-	{
-		NotReachable = 0,
-		ReachableViaCarrierDataNetwork = 1,
-		ReachableViaLocalAreaNetwork = 2
-	}
-
-	public enum SystemLanguage
-	{
-		Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7,
-		Danish = 8, Dutch = 9, English = 10, Estonian = 11, Faroese = 12, Finnish = 13, French = 14, German = 15,
-		Greek = 16, Hebrew = 17, Icelandic = 19, Indonesian = 20, Italian = 21, Japanese = 22, Korean = 23,
-		Latvian = 24, Lithuanian = 25, Norwegian = 26, Polish = 27, Portuguese = 28, Romanian = 29, Russian = 30,
-		SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35, Thai = 36, Turkish = 37,
-		Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42, Hungarian = 18
 	}
 
 	public enum KeyCode

@@ -26,12 +26,4 @@ namespace UnityEngine
 		{
 		}
 	}
-
-	public class MissingComponentException : Exception
-	{
-		public MissingComponentException(string message)
-			: base(message)
-		{
-		}
-	}
 }

@@ -25,11 +25,6 @@ namespace UnityEngine
 			name = source.name;
 		}
 
-		public Material(string contents)
-		{
-			m_Shader = Shader.Find("Sprites/Default");
-		}
-
 		public Shader shader
 		{
 			get { return m_Shader; }
@@ -37,13 +32,6 @@ namespace UnityEngine
 		}
 
 		public int renderQueue { get; set; } = 3000;
-		public int passCount { get { return 1; } }
-
-		public string[] shaderKeywords
-		{
-			get { return m_Keywords.ToArray(); }
-			set { m_Keywords = new List<string>(value ?? new string[0]); }
-		}
 
 		public Color color
 		{
@@ -73,25 +61,15 @@ namespace UnityEngine
 		{
 			return name != null && m_Properties.TryGetValue(name, out object v) && v is T t ? t : fallback;
 		}
-
-		public bool HasProperty(string name) { return m_Properties.ContainsKey(name); }
 		public void SetFloat(string name, float value) { m_Properties[name] = value; }
-		public float GetFloat(string name) { return Get(name, 0f); }
-		public void SetInt(string name, int value) { m_Properties[name] = (float)value; }
-		public int GetInt(string name) { return (int)Get(name, 0f); }
 		public void SetColor(string name, Color value) { m_Properties[name] = value; }
 		public Color GetColor(string name) { return Get(name, name == "_Color" ? Color.white : Color.clear); }
-		public void SetVector(string name, Vector4 value) { m_Properties[name] = value; }
-		public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
 		public void SetTexture(string name, Texture value) { m_Properties[name] = value; }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 		public void SetTextureOffset(string name, Vector2 value) { m_Properties[name + "_ST_offset"] = value; }
 		public Vector2 GetTextureOffset(string name) { return Get(name + "_ST_offset", Vector2.zero); }
 		public void SetTextureScale(string name, Vector2 value) { m_Properties[name + "_ST_scale"] = value; }
 		public Vector2 GetTextureScale(string name) { return Get(name + "_ST_scale", Vector2.one); }
-		public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
 
 		public void CopyPropertiesFromMaterial(Material mat)
 		{

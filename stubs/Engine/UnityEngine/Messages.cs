@@ -44,11 +44,6 @@ namespace UnityEngine
 			return found;
 		}
 
-		internal static bool Has(MonoBehaviour target, string name)
-		{
-			return Find(target.GetType(), name, 0) != null;
-		}
-
 		/// <summary>Calls the message; an IEnumerator result is started as a coroutine (as Unity does for Start).
 		/// An exception is logged and swallowed, as Unity does. Returns whether a receiver existed.</summary>
 		internal static bool Send(MonoBehaviour target, string name, object arg = null, bool hasArg = false)
@@ -68,15 +63,6 @@ namespace UnityEngine
 			MethodInfo m = Find(target.GetType(), name, 0);
 			if (m != null)
 				Invoke(target, m, null);
-		}
-
-		/// <summary>Calls a method by name and returns its result (for StartCoroutine(string)).</summary>
-		internal static object CallForResult(MonoBehaviour target, string name, object arg)
-		{
-			MethodInfo m = Find(target.GetType(), name, arg != null ? 1 : 0);
-			if (m == null)
-				return null;
-			return Invoke(target, m, arg);
 		}
 
 		private static object Invoke(object target, MethodInfo m, object arg)

@@ -18,13 +18,6 @@ namespace UnityEngine
 		[NonSerialized]
 		internal bool m_HasCoroutines;
 
-		public bool useGUILayout { get; set; }
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
-
 		// ---- coroutines ----
 
 		/// <summary>Runs the routine up to its first yield now, then once a frame (after Update) as its yields say.</summary>
@@ -40,43 +33,10 @@ namespace UnityEngine
 			return EngineLoop.StartCoroutine(this, routine, null);
 		}
 
-		public Coroutine StartCoroutine(string methodName)
-		{
-			return StartCoroutine(methodName, null);
-		}
-
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			IEnumerator routine = Messages.CallForResult(this, methodName, value) as IEnumerator;
-			if (routine == null)
-			{
-				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-				return null;
-			}
-			if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy)
-				return null;
-			return EngineLoop.StartCoroutine(this, routine, methodName);
-		}
-
-		public Coroutine StartCoroutine_Auto(IEnumerator routine)
-		{
-			return StartCoroutine(routine);
-		}
-
 		public void StopCoroutine(Coroutine routine)
 		{
 			if (routine != null && routine.m_Owner == this)
 				routine.Stop();
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			EngineLoop.StopCoroutines(this, c => c.m_Routine == routine);
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			EngineLoop.StopCoroutines(this, c => c.m_MethodName == methodName);
 		}
 
 		public void StopAllCoroutines()
@@ -90,31 +50,6 @@ namespace UnityEngine
 		public void Invoke(string methodName, float time)
 		{
 			EngineLoop.AddInvoke(this, methodName, time, -1f);
-		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-		}
-
-		public void CancelInvoke()
-		{
-			EngineLoop.CancelInvokes(this, null);
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			EngineLoop.CancelInvokes(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return EngineLoop.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return EngineLoop.IsInvoking(this, methodName);
 		}
 	}
 }

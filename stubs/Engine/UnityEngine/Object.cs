@@ -13,8 +13,6 @@ namespace UnityEngine
 		internal bool m_Destroyed;
 		[NonSerialized]
 		private string m_Name;
-		[NonSerialized]
-		internal HideFlags m_HideFlags;
 
 		private static int s_NextInstanceID;
 
@@ -36,12 +34,6 @@ namespace UnityEngine
 			set { SetName(value); }
 		}
 
-		public HideFlags hideFlags
-		{
-			get { return m_HideFlags; }
-			set { m_HideFlags = value; }
-		}
-
 		internal virtual string GetName()
 		{
 			return m_Name ?? "";
@@ -50,11 +42,6 @@ namespace UnityEngine
 		internal virtual void SetName(string value)
 		{
 			m_Name = value;
-		}
-
-		public int GetInstanceID()
-		{
-			return m_InstanceID;
 		}
 
 		public override int GetHashCode()
@@ -114,11 +101,6 @@ namespace UnityEngine
 			Destroy(obj, 0f);
 		}
 
-		public static void DestroyObject(Object obj, float t)
-		{
-			Destroy(obj, t);
-		}
-
 		public static void DestroyObject(Object obj)
 		{
 			Destroy(obj, 0f);
@@ -129,11 +111,6 @@ namespace UnityEngine
 			if ((object)obj == null)
 				return;
 			EngineLoop.DestroyNow(obj);
-		}
-
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-		{
-			DestroyImmediate(obj);
 		}
 
 		public static void DontDestroyOnLoad(Object target)
@@ -148,49 +125,14 @@ namespace UnityEngine
 			return Cloner.Clone(original, null, false, null, null);
 		}
 
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Cloner.Clone(original, parent, false, null, null);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Cloner.Clone(original, null, false, position, rotation);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Cloner.Clone(original, parent, false, position, rotation);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Cloner.Clone(original, null, false, null, null);
 		}
 
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Cloner.Clone(original, parent, false, null, null);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
-		}
-
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Cloner.Clone(original, null, false, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Cloner.Clone(original, parent, false, position, rotation);
 		}
 
 		// ---- Find ----
@@ -206,11 +148,6 @@ namespace UnityEngine
 		public static T FindObjectOfType<T>() where T : Object
 		{
 			return (T)FindObjectOfType(typeof(T));
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return new List<Object>(EngineLoop.FindObjects(type)).ToArray();
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object

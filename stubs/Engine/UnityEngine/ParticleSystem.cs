@@ -13,26 +13,6 @@ namespace UnityEngine
 		private float m_Duration;
 		private bool m_Loop;
 
-		public float duration { get { return m_Duration; } set { m_Duration = value; } }
-		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-		public bool playOnAwake { get; set; } = true;
-		public float playbackSpeed { get; set; } = 1f;
-		public float startDelay { get; set; }
-		public float startLifetime { get; set; } = 5f;
-		public float startSpeed { get; set; } = 5f;
-		public float startSize { get; set; } = 1f;
-		public Color startColor { get; set; } = Color.white;
-		public int maxParticles { get; set; } = 1000;
-		public bool enableEmission { get; set; } = true;
-		public float emissionRate { get; set; } = 10f;
-		public int particleCount { get { return 0; } }
-
-		public float time
-		{
-			get { return m_Playing ? Math.Min(Time.time - m_StartTime, m_Loop ? float.MaxValue : m_Duration) : 0f; }
-			set { m_StartTime = Time.time - value; }
-		}
-
 		public bool isPlaying
 		{
 			get
@@ -42,9 +22,6 @@ namespace UnityEngine
 				return m_Playing && !m_Paused;
 			}
 		}
-
-		public bool isPaused { get { return m_Paused; } }
-		public bool isStopped { get { return !isPlaying && !m_Paused; } }
 
 		private ParticleSystem[] Children(bool withChildren)
 		{
@@ -79,35 +56,6 @@ namespace UnityEngine
 				p.m_Playing = false;
 				p.m_Paused = false;
 			}
-		}
-
-		public void Pause()
-		{
-			Pause(true);
-		}
-
-		public void Pause(bool withChildren)
-		{
-			foreach (ParticleSystem p in Children(withChildren))
-				p.m_Paused = p.m_Playing;
-		}
-
-		public void Clear()
-		{
-		}
-
-		public void Clear(bool withChildren)
-		{
-		}
-
-		public void Simulate(float t)
-		{
-			m_Playing = true;
-			m_StartTime = Time.time - t;
-		}
-
-		public void Emit(int count)
-		{
 		}
 
 		public bool IsAlive()

@@ -6,16 +6,9 @@ namespace UnityEngine
 {
 	public static class Profiler
 	{
-		public static bool enabled { get; set; }
-
 		public static uint GetMonoUsedSize()
 		{
 			return (uint)Math.Min(GC.GetTotalMemory(false), uint.MaxValue);
-		}
-
-		public static uint GetMonoHeapSize()
-		{
-			return (uint)Math.Min(GC.GetGCMemoryInfo().HeapSizeBytes, uint.MaxValue);
 		}
 
 		public static uint GetTotalReservedMemory()
@@ -26,16 +19,6 @@ namespace UnityEngine
 		public static uint GetTotalAllocatedMemory()
 		{
 			return (uint)Math.Min(Process.GetCurrentProcess().WorkingSet64, uint.MaxValue);
-		}
-
-		[Conditional("ENABLE_PROFILER")]
-		public static void BeginSample(string name)
-		{
-		}
-
-		[Conditional("ENABLE_PROFILER")]
-		public static void EndSample()
-		{
 		}
 	}
 }

@@ -11,16 +11,6 @@ namespace UnityEngine
 			_random = new System.Random(seed);
 		}
 
-		public static void InitState(int seed)
-		{
-			Reseed(seed);
-		}
-
-		public static int seed
-		{
-			set { Reseed(value); }
-		}
-
 		/// <summary>A float in [0, 1] (inclusive, as Unity).</summary>
 		public static float value { get { return (float)(_random.Next(0, 16777217) / 16777216.0); } }
 
@@ -36,16 +26,6 @@ namespace UnityEngine
 			if (max <= min)
 				return min;
 			return _random.Next(min, max);
-		}
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				float a = Range(0f, Mathf.PI * 2f);
-				float r = Mathf.Sqrt(value);
-				return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
-			}
 		}
 	}
 }

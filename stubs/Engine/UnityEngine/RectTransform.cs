@@ -5,20 +5,6 @@ namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-		public enum Edge
-		{
-			Left = 0,
-			Right = 1,
-			Top = 2,
-			Bottom = 3
-		}
-
-		public enum Axis
-		{
-			Horizontal = 0,
-			Vertical = 1
-		}
-
 		private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
 		private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 		private Vector2 m_SizeDelta = new Vector2(100f, 100f);
@@ -157,39 +143,6 @@ namespace UnityEngine
 			fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
 			fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
 			fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-		}
-
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			int i = (int)axis;
-			Vector2 sd = m_SizeDelta;
-			RectTransform p = parentRect;
-			float parentSize = p != null ? p.rect.size[i] : 0f;
-			sd[i] = size - parentSize * (m_AnchorMax[i] - m_AnchorMin[i]);
-			sizeDelta = sd;
-		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			float anchorValue = end ? 1f : 0f;
-			Vector2 amin = m_AnchorMin, amax = m_AnchorMax;
-			amin[axis] = anchorValue;
-			amax[axis] = anchorValue;
-			m_AnchorMin = amin;
-			m_AnchorMax = amax;
-			Vector2 sd = m_SizeDelta;
-			sd[axis] = size;
-			m_SizeDelta = sd;
-			DimensionsChanged();
-			Vector2 ap = anchoredPosition;
-			ap[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-			anchoredPosition = ap;
-		}
-
-		public void ForceUpdateRectTransforms()
-		{
 		}
 	}
 }

@@ -10,20 +10,13 @@ namespace UnityEngine
 		private Material[] m_SharedMaterials;
 		private bool m_MaterialInstanced;
 		private int m_SortingOrder;
-		private string m_SortingLayerName = "Default";
-		private int m_SortingLayerID;
 
 		public bool enabled
 		{
 			get { return m_Enabled; }
 			set { m_Enabled = value; }
 		}
-
-		public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
 		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
-		public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value ?? "Default"; } }
-		public int sortingLayerID { get { return m_SortingLayerID; } set { m_SortingLayerID = value; } }
-		public bool receiveShadows { get; set; }
 
 		private Material[] Shared()
 		{
@@ -78,25 +71,6 @@ namespace UnityEngine
 				m_MaterialInstanced = true;
 			}
 		}
-
-		public Material[] materials
-		{
-			get
-			{
-				Material first = material;
-				return (Material[])Shared().Clone();
-			}
-			set
-			{
-				m_SharedMaterials = value != null ? (Material[])value.Clone() : null;
-				m_MaterialInstanced = true;
-			}
-		}
-
-		public Bounds bounds
-		{
-			get { return new Bounds(transform.position, Vector3.zero); }
-		}
 	}
 
 	public class MeshRenderer : Renderer
@@ -110,16 +84,12 @@ namespace UnityEngine
 
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public Color color { get { return m_Color; } set { m_Color = value; } }
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
-		public Vector2 size { get; set; } = Vector2.one;
 
 		internal override string DefaultMaterialName { get { return "Sprites-Default"; } }
 	}
 
 	public sealed class ParticleSystemRenderer : Renderer
 	{
-		public Mesh mesh { get; set; }
 	}
 
 	public sealed class MeshFilter : Component

@@ -21,24 +21,9 @@ namespace UnityEngine
 			return so;
 		}
 
-		public static ScriptableObject CreateInstance(string className)
-		{
-			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type t = asm.GetType(className);
-				if (t != null)
-					return CreateInstance(t);
-			}
-			return null;
-		}
-
 		public static T CreateInstance<T>() where T : ScriptableObject
 		{
 			return (T)CreateInstance(typeof(T));
-		}
-
-		public void SetDirty()
-		{
 		}
 	}
 }

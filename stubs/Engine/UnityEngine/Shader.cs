@@ -29,13 +29,5 @@ namespace UnityEngine
 			}
 			return s;
 		}
-
-		public static int PropertyToID(string name)
-		{
-			return name == null ? 0 : name.GetHashCode();
-		}
-
-		public bool isSupported { get { return true; } }
-		public int maximumLOD { get; set; }
 	}
 }

@@ -32,24 +32,7 @@ namespace UnityEngine
 		}
 
 		public Texture2D texture { get { return m_Texture; } }
-		public Rect rect { get { return m_Rect; } }
 		public Rect textureRect { get { return m_Rect; } }
-		public Vector2 textureRectOffset { get { return Vector2.zero; } }
-		/// <summary>Pivot in pixels from the rect's bottom-left corner.</summary>
-		public Vector2 pivot { get { return m_Pivot; } }
-		public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
 		public bool packed { get { return m_Packed; } }
-		public Vector4 border { get { return Vector4.zero; } }
-		public Texture2D associatedAlphaSplitTexture { get { return null; } }
-
-		public Bounds bounds
-		{
-			get
-			{
-				Vector2 size = m_Rect.size / m_PixelsPerUnit;
-				Vector2 center = (m_Rect.size * 0.5f - m_Pivot) / m_PixelsPerUnit;
-				return new Bounds(new Vector3(center.x, center.y, 0f), new Vector3(size.x, size.y, 0f));
-			}
-		}
 	}
 }

@@ -25,22 +25,6 @@ namespace UnityEngine
 		}
 
 		public static string deviceModel { get { return "PC"; } }
-		public static string deviceName { get { return Environment.MachineName; } }
-		public static DeviceType deviceType { get { return DeviceType.Desktop; } }
 		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-		public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
-		public static int processorCount { get { return Environment.ProcessorCount; } }
-		public static string processorType { get { return System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString(); } }
-		public static int graphicsMemorySize { get { return 0; } }
-		public static string graphicsDeviceName { get { return "Null Device"; } }
-		public static bool supportsVibration { get { return false; } }
-	}
-
-	public enum DeviceType
-	{
-		Unknown = 0,
-		Handheld = 1,
-		Console = 2,
-		Desktop = 3
 	}
 }

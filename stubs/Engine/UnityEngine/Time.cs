@@ -31,16 +31,10 @@ namespace UnityEngine
 
 		public static float time { get { return s_Time; } }
 		public static float deltaTime { get { return s_DeltaTime; } }
-		public static float smoothDeltaTime { get { return s_DeltaTime; } }
 		public static float unscaledTime { get { return s_UnscaledTime; } }
-		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
 		public static float fixedTime { get { return s_Time; } }
-		public static float fixedDeltaTime { get { return EngineLoop.Step; } set { } }
-		public static float timeSinceLevelLoad { get { return s_Time; } }
 		/// <summary>Follows the frame clock (not the wall clock), so runs repeat.</summary>
 		public static float realtimeSinceStartup { get { return s_UnscaledTime; } }
 		public static int frameCount { get { return s_FrameCount; } }
-		public static float timeScale { get { return s_TimeScale; } set { s_TimeScale = value; } }
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 	}
 }

@@ -29,11 +29,6 @@ namespace UnityEngine
 			Fetch(postData);
 		}
 
-		public WWW(string url, WWWForm form)
-			: this(url, form != null ? form.data : null)
-		{
-		}
-
 		private void Fetch(byte[] postData)
 		{
 			try
@@ -79,16 +74,10 @@ namespace UnityEngine
 				m_Error = e.Message;
 			}
 		}
-
-		public string url { get { return m_Url; } }
 		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
-		public float uploadProgress { get { return 1f; } }
-		public int bytesDownloaded { get { return m_Bytes.Length; } }
 		public string error { get { return m_Error; } }
 		public byte[] bytes { get { return m_Bytes; } }
 		public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
-		public Dictionary<string, string> responseHeaders { get { return m_Headers; } }
 		public override bool keepWaiting { get { return false; } }
 
 		/// <summary>A texture sized from the PNG/JPEG header of the data (pixels are not decoded: nothing is drawn).</summary>
@@ -106,55 +95,8 @@ namespace UnityEngine
 			}
 		}
 
-		public Texture2D textureNonReadable { get { return texture; } }
-
-		public void LoadImageIntoTexture(Texture2D tex)
-		{
-			tex.LoadImage(m_Bytes);
-		}
-
-		public static string EscapeURL(string s)
-		{
-			return Uri.EscapeDataString(s);
-		}
-
-		public static string UnEscapeURL(string s)
-		{
-			return Uri.UnescapeDataString(s);
-		}
-
 		public void Dispose()
 		{
-		}
-	}
-
-	public class WWWForm
-	{
-		private readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
-
-		public void AddField(string fieldName, string value)
-		{
-			m_Fields.Add(new KeyValuePair<string, string>(fieldName, value));
-		}
-
-		public void AddField(string fieldName, int i)
-		{
-			AddField(fieldName, i.ToString());
-		}
-
-		public byte[] data
-		{
-			get
-			{
-				StringBuilder sb = new StringBuilder();
-				foreach (var f in m_Fields)
-				{
-					if (sb.Length > 0)
-						sb.Append('&');
-					sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value ?? ""));
-				}
-				return Encoding.UTF8.GetBytes(sb.ToString());
-			}
 		}
 	}
 }

@@ -114,11 +114,6 @@ public static class FB
 			_error = error;
 		}
 
-		public string Error
-		{
-			get { return _error; }
-		}
-
 		/// <summary>The error as the Graph API words it, {"error":{"message":...}}.</summary>
 		public string RawResult
 		{
@@ -173,7 +168,6 @@ namespace Facebook.Unity
 
 	public interface IResult
 	{
-		string Error { get; }
 		string RawResult { get; }
 	}
 

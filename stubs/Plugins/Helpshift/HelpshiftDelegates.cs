@@ -9,6 +9,5 @@ namespace Helpshift
 
 	public interface IHelpshiftInboxPushNotificationDelegate
 	{
-		void OnInboxMessagePushNotificationClicked(string messageIdentifier);
 	}
 }

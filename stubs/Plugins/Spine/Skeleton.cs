@@ -79,33 +79,16 @@ namespace Spine
 
 	public class BoneData
 	{
-		public BoneData(string name)
-		{
-			this.name = name;
-		}
-
 		public string name { get; private set; }
 	}
 
 	public class SlotData
 	{
-		public SlotData(string name, BoneData boneData)
-		{
-			Name = name;
-			BoneData = boneData;
-		}
-
-		public string Name { get; private set; }
 		public BoneData BoneData { get; private set; }
 	}
 
 	public class Slot
 	{
-		public Slot(SlotData data)
-		{
-			Data = data;
-		}
-
 		public SlotData Data { get; private set; }
 
 		/// <summary>What the slot draws; null draws nothing.</summary>
@@ -114,24 +97,10 @@ namespace Spine
 
 	public abstract class Attachment
 	{
-		protected Attachment(string name)
-		{
-			Name = name;
-		}
-
-		public string Name { get; private set; }
 	}
 
 	/// <summary>An event key an animation passed.</summary>
 	public class Event
 	{
-		public Event(string name, float time)
-		{
-			Name = name;
-			Time = time;
-		}
-
-		public string Name { get; private set; }
-		public float Time { get; private set; }
 	}
 }

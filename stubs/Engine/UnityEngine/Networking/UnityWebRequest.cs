@@ -1,18 +1,8 @@
-// Stand-in for UnityEngine.Networking (Unity engine web requests): only the URL escaping helpers; the game loads with WWW.
-using System;
-
+// Stand-in for the UnityEngine.Networking namespace (Unity engine web requests): the code imports it and
+// calls none of its members (the game loads with WWW), so only the UnityWebRequest class is here, empty.
 namespace UnityEngine.Networking
 {
-	public partial class UnityWebRequest
+	public class UnityWebRequest
 	{
-		public static string EscapeURL(string s)
-		{
-			return s == null ? null : Uri.EscapeDataString(s);
-		}
-
-		public static string UnEscapeURL(string s)
-		{
-			return s == null ? null : Uri.UnescapeDataString(s);
-		}
 	}
 }

@@ -1,9 +1,9 @@
-// Stand-in for UnityEngine.Scripting.PreserveAttribute (Unity engine code-stripping hint; nothing is stripped here).
+// Stand-in for the UnityEngine.Scripting namespace (Unity engine code-stripping hint; nothing is stripped
+// here): the code imports it and uses none of it, so only PreserveAttribute is here.
 using System;
 
 namespace UnityEngine.Scripting
 {
-	[AttributeUsage(AttributeTargets.All, Inherited = false)]
 	public class PreserveAttribute : Attribute
 	{
 	}
