@@ -1,5 +1,5 @@
-// Stands in for the Helpshift support SDK's delegate interfaces (the only Helpshift types the code
-// names): the SDK calls them back; here no SDK runs, so nothing calls them.
+// Stands in for the Helpshift support SDK's delegate interfaces, which the SDK calls back; here no SDK
+// runs, so nothing calls them (the campaigns one keeps the member the code forwards to).
 namespace Helpshift
 {
 	public interface IHelpshiftCampaignsDelegate
