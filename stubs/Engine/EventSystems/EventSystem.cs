@@ -10,19 +10,14 @@ namespace UnityEngine.EventSystems
 		private static readonly List<EventSystem> s_EventSystems = new List<EventSystem>();
 		private static readonly List<EventSystem> s_AllEventSystems = new List<EventSystem>();
 
-		[SerializeField]
-		private GameObject m_FirstSelected;
-		[SerializeField]
-		private bool m_sendNavigationEvents = true;
-		[SerializeField]
-		private int m_DragThreshold = 5;
-
 		[System.NonSerialized]
 		private GameObject m_CurrentSelected;
 		[System.NonSerialized]
 		private bool m_SelectionGuard;
 		[System.NonSerialized]
 		private BaseEventData m_DummyData;
+
+		public int pixelDragThreshold { get; set; } = 5;
 
 		public static EventSystem current
 		{
@@ -52,32 +47,9 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		public bool sendNavigationEvents
-		{
-			get { return m_sendNavigationEvents; }
-			set { m_sendNavigationEvents = value; }
-		}
-
-		public int pixelDragThreshold
-		{
-			get { return m_DragThreshold; }
-			set { m_DragThreshold = value; }
-		}
-
-		public GameObject firstSelectedGameObject
-		{
-			get { return m_FirstSelected; }
-			set { m_FirstSelected = value; }
-		}
-
 		public GameObject currentSelectedGameObject
 		{
 			get { return m_CurrentSelected; }
-		}
-
-		public bool alreadySelecting
-		{
-			get { return m_SelectionGuard; }
 		}
 
 		private BaseEventData baseEventDataCache
