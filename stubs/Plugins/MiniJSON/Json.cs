@@ -48,8 +48,9 @@ namespace MiniJSON
 
 		/// <summary>
 		/// Writes a value as JSON: dictionaries as objects, other enumerables (not strings) as arrays,
-		/// numbers in invariant culture (floating values round-trip), enums and types with an implicit
-		/// conversion to int or long as their number, anything else as its ToString() string.
+		/// numbers in invariant culture (floating values round-trip, written as MiniJSON writes them, by
+		/// ToString("R"): 2.0 is 2), enums and types with an implicit conversion to int or long as their
+		/// number, anything else as its ToString() string.
 		/// </summary>
 		public static string Serialize(object obj)
 		{
@@ -272,8 +273,8 @@ namespace MiniJSON
 				case TypeCode.UInt32: writer.WriteValue((uint)value); return true;
 				case TypeCode.Int64: writer.WriteValue((long)value); return true;
 				case TypeCode.UInt64: writer.WriteValue((ulong)value); return true;
-				case TypeCode.Single: writer.WriteValue((float)value); return true;
-				case TypeCode.Double: writer.WriteValue((double)value); return true;
+				case TypeCode.Single: writer.WriteRawValue(((float)value).ToString("R", CultureInfo.InvariantCulture)); return true;
+				case TypeCode.Double: writer.WriteRawValue(((double)value).ToString("R", CultureInfo.InvariantCulture)); return true;
 				case TypeCode.Decimal: writer.WriteValue((decimal)value); return true;
 				default: return false;
 			}
