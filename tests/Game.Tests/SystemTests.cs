@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text.Json.Nodes;
+using Bellanor;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Settings, purchases, rewards and system: the settings popup from the HUD with the language
+	/// and a game option (K6, K2, K3), the support SDK behind the help buttons (K5), the dev
+	/// cheats (K8), the server lost while playing; the gem packages and special offers (J1), the
+	/// roulette (J2), the daily gems gift (J4) and the level-up popups the server pushes (J6).
+	/// </summary>
+	public class SystemTests
+	{
+		[Fact]
+		public void FrenchAsksForARestartThenSignsInAgainInFrench()
+		{
+			using (Play play = new Play())
+			{
+				play.Do("click buttonSettings", "wait 1");
+				Assert.Contains("SettingsControl/setupPanel/languageText: language", play.Screen());
+
+				play.Do("click languageButtonFrench", "wait 1");
+				Assert.Contains("OkCancelPopupControl/description: game_need_restart", play.Screen());
+				play.Do("click OkCancelPopupControl/okButton");
+				Assert.True(play.session.RunUntil(() => play.Commands("ChatConnect").Count == 2 && Play.InWorkshop(), 60f), "signs in again\n" + play.Screen());
+
+				play.Sent("Authorize", 2);
+				Assert.Equal("fr", (string)play.Sent("ChatConnect", 2)["lang"]);
+				play.Do("wait 2", "click buttonSettings", "wait 1");
+				Assert.Contains("SettingsControl/setupPanel/languageText: langue", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void MulticraftKeptOnCraftsInTheFirstFreeSlotAndKeepsTheCraftScreen()
+		{
+			using (Play play = new Play())
+			{
+				play.Do("click buttonSettings", "wait 1", "click gameOptionsTabButton", "wait 1",
+					"click multicraftToggle", "wait 1", "click SettingsControl/exitButton", "wait 1");
+
+				// Opened for slot 1, the craft goes to the first free slot, 0; slot 1 is still
+				// free, so the craft screen stays for the next one.
+				play.Do("click CraftingSlotControl1", "wait 1",
+					"click InventoryItemCardControl_Craft_walkingstick/selectionButton", "wait 1");
+				JsonObject craft = play.Sent("CraftItem");
+				Assert.Equal("walkingstick", (string)craft["object"]);
+				Assert.Equal(0, (int)craft["slot"]);
+				Assert.Contains("InfoPanel/messageText: crafting_started", play.Screen());
+				Assert.Contains("InventoryControl/CardsListControl/exitButton", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void FaqAndContactReachTheSupportSdkWithThePlayersDetails()
+		{
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["gold"] = 777;
+			player["user"]["gems"] = 12;
+			List<string> log = new List<string>();
+			Action<string, string, LogType> onLog = (text, stack, type) => log.Add(text);
+			using (Play play = new Play(player))
+			{
+				Application.logMessageReceived += onLog;
+				try
+				{
+					play.Do("click buttonSettings", "wait 1", "click faqButton", "wait 1", "click contactUsButton", "wait 1");
+				}
+				finally
+				{
+					Application.logMessageReceived -= onLog;
+				}
+				Assert.Contains(log, l => l.StartsWith("Helpshift: showFAQs level=2, gold=777, gems=12,"));
+				Assert.Contains(log, l => l.StartsWith("Helpshift: showConversation level=2, gold=777, gems=12,"));
+			}
+		}
+
+		[Fact]
+		public void CheatGiveGoldSendsItsCommandAndTheReplysGoldShows()
+		{
+			JsonObject player = Play.SamplePlayer();
+			player["allowCheats"] = true;
+			long gold = (long)player["user"]["gold"];
+			string replies = "{\"CheatCommand\":[{\"event\":\"GoldChangeEvent\",\"data\":{\"gold\":" + (gold + 1000) + "}}]}";
+			using (Play play = new Play(player, replies))
+			{
+				play.Do("click buttonCheat", "wait 1", "click ViewCheats/addGold1000", "wait 2");
+				Assert.Equal("give(gold,1000)", (string)play.Sent("CheatCommand")["cheatCommand"]);
+				Assert.Contains("PlayerHudControl/textGold: " + (gold + 1000).ToString("N0", CultureInfo.InvariantCulture), play.Screen());
+			}
+		}
+
+		[Fact]
+		public void AServerLostWhilePlayingShowsReconnectingThenTheLostConnection()
+		{
+			using (Play play = new Play())
+			{
+				play.server.Stop();
+				play.Do("wait 1");
+				Assert.Contains("OKPopupControl/topTitle: reconnecting", play.Screen());
+				Assert.DoesNotContain("OKPopupControl/okButton", play.Screen());
+
+				play.Do("wait 2");
+				Assert.Contains("OKPopupControl/topTitle: reconnecting", play.Screen());
+
+				play.Do("wait 5");
+				Assert.Contains("OKPopupControl/topTitle: connection lost", play.Screen());
+				Assert.Contains("OKPopupControl/okButton", play.Screen());
+				Assert.Contains("ControlDevOptions/buttonDeviceId", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void TheServerBackDuringTheRetriesSignsInAgain()
+		{
+			using (Play play = new Play())
+			{
+				play.server.Stop();
+				play.Do("wait 1");
+				Assert.Contains("OKPopupControl/topTitle: reconnecting", play.Screen());
+
+				play.server.Start();
+				Assert.True(play.session.RunUntil(() => play.Commands("Authorize").Count == 2 && Play.InWorkshop(), 60f), "signs in again\n" + play.Screen());
+				Assert.DoesNotContain("OKPopupControl", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void GemPackagesAndSpecialOffersListAndAnUnpaidPurchaseGrantsNothing()
+		{
+			using (Play play = new Play())
+			{
+				play.Do("click buttonGems", "wait 1");
+				Assert.Contains("GemPackageCardControl[2]/packageAmount: 550", play.Screen());
+				Assert.Contains("GemPackageCardControl[2]/packagePrice: $4.99 USD", play.Screen());
+
+				play.Do("click StarterPackageToggleControl/toggleController", "wait 1");
+				Assert.Contains("StarterPackageCardControl/packName: starter pack", play.Screen());
+				Assert.Contains("StarterPackageCardControl[2]/packName: warrior pack", play.Screen());
+
+				// The billing stand-in has no billing: the pack's card closes the shop and nothing
+				// is verified or granted.
+				play.Do("click StarterPackageCardControl[2]/selectionButton", "wait 2");
+				Assert.DoesNotContain("GemPackagesControl/", play.Screen());
+				Assert.Contains("PlayerHudControl/textGems: 50", play.Screen());
+				Assert.Contains("PlayerHudControl/textGold: 1,500", play.Screen());
+				Assert.Empty(play.Commands("VerifyGooglePlayReceipt"));
+			}
+		}
+
+		[Fact]
+		public void ABoughtStarterPackIsLeftOutOfTheSpecialOffers()
+		{
+			// The starter pack's one-time flag is 100: bit 36 of the second flag word.
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["flags"]["f2"] = 1L << 36;
+			using (Play play = new Play(player))
+			{
+				play.Do("click buttonGems", "wait 1", "click StarterPackageToggleControl/toggleController", "wait 1");
+				Assert.Contains("StarterPackageCardControl/packName: warrior pack", play.Screen());
+				Assert.DoesNotContain("starter pack", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void ASpinSendsSpinRouletteAndTheReplysSpinsShow()
+		{
+			// Level 1: the first row of the roulette table (level 2 takes the same path on the next).
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["level"] = 1;
+			player["user"]["roulette"]["spins"] = 1;
+			string replies = "{\"SpinRoulette\":[{\"event\":\"UpdateUserEvent\",\"data\":{\"roulette\":{\"spins\":0,\"seed\":777,\"streak\":1}}}]}";
+			using (Play play = new Play(player, replies))
+			{
+				play.Do("click buttonPlayer", "wait 1", "click rouletteButton", "wait 3");
+				Assert.Contains("RouletteControl/spinsText: 1", play.Screen());
+				Assert.Contains("RouletteControl/spinButton: [button]\n", play.Screen());
+
+				// The wheel turns (its tick sound played) and stops on the reward, announced.
+				play.Do("click spinButton", "wait 4");
+				play.Sent("SpinRoulette");
+				Assert.Contains("RouletteControl/spinsText: 0", play.Screen());
+				Assert.Contains("RouletteControl/streakText: 1", play.Screen());
+				Assert.Contains("RouletteControl/spinButton: [button] [disabled]", play.Screen());
+				Assert.Matches("RouletteControl/rewardText: (.+)\n(.|\n)*InfoPanel/messageText: \\1\n", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void DailyGemsPushedShowTheGiftThenClose()
+		{
+			using (Play play = new Play())
+			{
+				play.Push("{\"event\":\"DailyGemsEvent\",\"data\":{\"gems\":1500}}");
+				Assert.Contains("DailyGemsPopupControl/gems: x1,500", play.Screen());
+				play.Do("click DailyGemsPopupControl/okButton", "wait 1");
+				Assert.DoesNotContain("DailyGemsPopupControl", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void LevelUpThenItemLevelUpPopupsShowInTurn()
+		{
+			// Level 2 to 3: the reward of fame level 3 in the data is 10 gems. The walking stick
+			// at level 2: its level-3 unlock in the data is a price bonus of 25%.
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["inventory"][0]["level"] = 2;
+			using (Play play = new Play(player))
+			{
+				play.Push("[{\"event\":\"XpChangeEvent\",\"data\":{\"xp\":310,\"level\":3,\"levelDelta\":1}},"
+					+ "{\"event\":\"ItemLevelUpEvent\",\"data\":{\"inventoryItem\":{\"uid\":\"walkingstick\",\"q\":2,\"level\":3,\"crafted\":30,\"price\":25}}}]");
+				Assert.Contains("playerLevelUpPopupControl/reward2: +10 gems", play.Screen());
+				Assert.DoesNotContain("ItemPopupControl", play.Screen());
+
+				// Exit waits for the end of the intro.
+				play.Do("click playerLevelUpPopupControl/exitButton", "wait 0.2");
+				Assert.Contains("playerLevelUpPopupControl/exitPanel", play.Screen());
+
+				play.Do("wait 1", "click playerLevelUpPopupControl/exitButton", "wait 1");
+				Assert.DoesNotContain("playerLevelUpPopupControl", play.Screen());
+				Assert.Contains("ItemPopupControl/topTitle: ITEM_LEVEL_UP_PRICE_DESCRIPTION", play.Screen());
+				Assert.Contains("ItemPopupControl/bonus: +25%", play.Screen());
+
+				play.Do("click ItemPopupControl/okButton", "wait 1");
+				Assert.DoesNotContain("ItemPopupControl", play.Screen());
+				Assert.True(Play.InWorkshop());
+			}
+		}
+	}
+}
