@@ -157,7 +157,7 @@ namespace Game.Tests
 				play.Do("click cityFinder", "wait 1", "click createButton", "wait 1", "type inputField Rivendale",
 					"click TextInputPopupControl/acceptButton", "wait 0.5");
 				play.Sent("RenameCity");
-				Assert.Contains("InfoPanel/messageText: city_name_already_taken", play.Screen());
+				Assert.Contains("InfoPanel/messageText: this town name is already taken.", play.Screen());
 				Assert.DoesNotContain("nameTxt: Rivendale", play.Screen());
 			}
 		}
