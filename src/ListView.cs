@@ -6,8 +6,8 @@ using UnityEngine.UI;
 namespace Bellanor {
 	/// <summary>
 	/// A scrolled list of item controls, one per data object: each item is a pooled clone of
-	/// itemPrefab with data set to the object. A selectable item that becomes selected deselects
-	/// the others and becomes SelectedObject.
+	/// itemPrefab with data set to the object. A selectable item that is selected deselects the
+	/// others and becomes SelectedObject.
 	/// </summary>
 	public class ListView : Control {
 		[SerializeField]
@@ -255,12 +255,11 @@ namespace Bellanor {
 			object item = _items[index];
 
 			if (control.selected) {
-				if (_selectedObject == item) {
-					return;
+				// Selecting the selected item again (a second tap on its card) is a selection too.
+				if (_selectedObject != item) {
+					_selectedObject = item;
+					ApplySelection();
 				}
-
-				_selectedObject = item;
-				ApplySelection();
 				FireSelected();
 			} else if (_selectedObject == item) {
 				_selectedObject = null;

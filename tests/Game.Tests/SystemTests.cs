@@ -53,6 +53,10 @@ namespace Game.Tests
 				Assert.Equal(0, (int)craft["slot"]);
 				Assert.Contains("InfoPanel/messageText: crafting_started", play.Screen());
 				Assert.Contains("InventoryControl/CardsListControl/exitButton", play.Screen());
+
+				// A second tap on the same card crafts another in the next free slot.
+				play.Do("click InventoryItemCardControl_Craft_walkingstick/selectionButton", "wait 1");
+				Assert.Equal(1, (int)play.Sent("CraftItem", 2)["slot"]);
 			}
 		}
 
