@@ -190,9 +190,17 @@ namespace UnityEngine.UI
 			return new Vector2(s.x, s.y);
 		}
 
-		/// <summary>The screen point of the object (its position).</summary>
+		/// <summary>The screen point of the object: the middle of its collider if it has one (a world object is hit
+		/// inside its shape), else its position.</summary>
 		public static Vector2 ScreenPoint(GameObject go)
 		{
+			foreach (Collider2D c in go.GetComponents<Collider2D>())
+			{
+				if (c != null && c.isActiveAndEnabled)
+				{
+					return ToScreen(go, c.bounds.center);
+				}
+			}
 			return ToScreen(go, go.transform.position);
 		}
 

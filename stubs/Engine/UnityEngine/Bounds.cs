@@ -14,6 +14,7 @@ namespace UnityEngine
 			m_Center = center;
 			m_Extents = size * 0.5f;
 		}
+		public Vector3 center { get { return m_Center; } }
 		public Vector3 min { get { return m_Center - m_Extents; } set { SetMinMax(value, max); } }
 		public Vector3 max { get { return m_Center + m_Extents; } set { SetMinMax(min, value); } }
 
