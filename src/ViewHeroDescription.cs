@@ -18,6 +18,7 @@ namespace Bellanor
 			control.mode = HeroDescriptionControl.Mode.Card;
 			// Set hero before the view is shown; it is copied into the control at that point.
 			control.hero = hero;
+			control.onClosing = ViewClose;
 
 			WindowManager.instance.SetFullScreenWindow(control);
 		}
@@ -25,6 +26,7 @@ namespace Bellanor
 		protected override void OnViewShutdown()
         {
 			base.OnViewShutdown();
+			WindowManager.instance.RemoveCurrentFullScreenWindow();
 		}
 	}
 }
