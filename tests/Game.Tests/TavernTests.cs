@@ -4,7 +4,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The tavern, its quests, heroes and chests (K1, E1-E7, E10, E13, D8 for heroes): each job
+	/// The tavern, its quests, heroes and chests (K1, E1-E10, E13, D8 for heroes): each job
 	/// clicked from the workshop through the tavern's screens, the command the server received and
 	/// the screen after its reply; then the jobs' own checks (item not in stock, too few gems or
 	/// gold, the city below level 5).
@@ -40,6 +40,30 @@ namespace Game.Tests
 				{"index": 0, "locked": false, "premium": false, "uid": "cave", "type": "adventure", "floor": 1, "begin": 0, "end": 600000,
 				"secondsCompletedIn": {{secondsLeft}}, "state": "", "party": ["garreth"]}
 				""");
+			return player;
+		}
+
+		/// <summary>
+		/// The sample player with Garreth back alive from the cave (quest slot 0 done, 150 gold,
+		/// 20 xp) and the given gems.
+		/// </summary>
+		static JsonObject QuestDone(int gems)
+		{
+			JsonObject player = Questing(0);
+			player["user"]["quests"][0]["state"] = "done";
+			player["user"]["quests"][0]["status"] = JsonNode.Parse("""[{"liv": true, "g": 150, "x": 20}]""");
+			player["user"]["gems"] = gems;
+			return player;
+		}
+
+		/// <summary>
+		/// The sample player with Garreth's walking stick equipped and broken (1 gem to repair).
+		/// </summary>
+		static JsonObject BrokenStick(int gems)
+		{
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["gems"] = gems;
+			player["user"]["customers"][0]["wp"] = JsonNode.Parse("""{"u": "walkingstick", "q": 0, "b": true}""");
 			return player;
 		}
 
@@ -172,6 +196,102 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheChestOfAQuestResultOpensInTheChestRoom()
+		{
+			string replies = """
+				{"CompleteQuest": [
+					{"event": "CompleteQuestEvent", "data": {"chest": "chest_wood"}},
+					{"event": "InventoryChangeEvent", "data": {"uid": "chest_wood", "q": 1}}],
+				"OpenChest": [
+					{"event": "GemsChangeEvent", "data": {"gems": 475}},
+					{"event": "InventoryChangeEvent", "data": {"uid": "chest_wood", "q": 0}},
+					{"event": "InventoryChangeEvent", "data": {"uid": "knife", "q": 2, "q2": 1}},
+					{"event": "OpenChestEvent", "data": {"content": {"u": "knife", "q": 2, "c": 1, "r": false}}}]}
+				""";
+			using (Play play = InTavern(QuestDone(500), replies))
+			{
+				play.Do("click QuestSlotControl0/button", "wait 6", "click QuestResultControl/openChestButton", "wait 4");
+				Assert.DoesNotContain("QuestResultControl", play.Screen());
+				Assert.Contains("ChestControl/chestQuantityText: x1", play.Screen());
+				play.Do("click ChestControl/gemsButton", "wait 1", "click confirmControl/confirmButton", "wait 4");
+
+				Assert.Equal("chest_wood", (string)play.Sent("OpenChest")["itemUid"]);
+				Assert.Contains("ChestControl/itemContentText: you found 1 great Knife!", play.Screen());
+				Assert.Contains("ChestControl/chestQuantityText: x0", play.Screen());
+				Assert.Contains("PlayerHudControl/textGems: 475", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void HealAllOnAQuestResultHealsItsInjuredQuesters()
+		{
+			JsonObject player = QuestDone(2500);
+			player["user"]["customers"][0]["injured"] = true;
+			player["user"]["customers"][0]["secondsNextQuestIn"] = 7200;
+			string replies = """
+				{"ResetAllHeroesCooldown": [
+					{"event": "HeroUpdateEvent", "data": {"uid": "garreth", "injured": false, "secondsNextQuestIn": 0}},
+					{"event": "GemsChangeEvent", "data": {"gems": 310}}]}
+				""";
+			using (Play play = InTavern(player, replies))
+			{
+				play.Do("click QuestSlotControl0/button", "wait 6");
+				Assert.Contains("QuestResultControl/healAll/buttonText: 2,190", play.Screen());
+				play.Do("click QuestResultControl/healAll", "wait 1", "click healConfirm/confirmButton", "wait 2");
+
+				JsonNode heroes = play.Sent("ResetAllHeroesCooldown")["heroes"];
+				Assert.Single(heroes.AsArray());
+				Assert.Equal("garreth", (string)heroes[0]["customer"]);
+				Assert.Equal(2190, (int)heroes[0]["gemsPrediction"]);
+				Assert.Contains("QuestResultControl/healAll: [button] [disabled]", play.Screen());
+				Assert.Contains("QuestResultControl/healAll/buttonText: 0", play.Screen());
+				Assert.Contains("PlayerHudControl/textGems: 310", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void HealAllWithGemsJustEqualToItsCostOffersGemsInstead()
+		{
+			JsonObject player = QuestDone(2190);
+			player["user"]["customers"][0]["injured"] = true;
+			player["user"]["customers"][0]["secondsNextQuestIn"] = 7200;
+			using (Play play = InTavern(player))
+			{
+				play.Do("click QuestSlotControl0/button", "wait 6", "click QuestResultControl/healAll", "wait 1");
+				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.DoesNotContain("healConfirm/confirmButton", play.Screen());
+				Assert.Empty(play.Commands("ResetAllHeroesCooldown"));
+			}
+		}
+
+		[Fact]
+		public void RepairAllOnAQuestResultRepairsTheBrokenEquipment()
+		{
+			JsonObject player = QuestDone(50);
+			player["user"]["customers"][0]["wp"] = JsonNode.Parse("""{"u": "walkingstick", "q": 0, "b": true}""");
+			string replies = """
+				{"RepairAllItems": [
+					{"event": "HeroUpdateEvent", "data": {"uid": "garreth", "wp": {"u": "walkingstick", "q": 0, "b": false}}},
+					{"event": "GemsChangeEvent", "data": {"gems": 49}}]}
+				""";
+			using (Play play = InTavern(player, replies))
+			{
+				play.Do("click QuestSlotControl0/button", "wait 6");
+				Assert.Contains("QuestResultControl/repairAll/buttonText: 1", play.Screen());
+				play.Do("click QuestResultControl/repairAll", "wait 1", "click repairConfirm/confirmButton", "wait 2");
+
+				JsonNode items = play.Sent("RepairAllItems")["items"];
+				Assert.Single(items.AsArray());
+				Assert.Equal("garreth", (string)items[0]["hero"]);
+				Assert.Equal("wp", (string)items[0]["equip"]);
+				Assert.Equal(1, (int)items[0]["gemsPrediction"]);
+				Assert.Contains("QuestResultControl/repairAll: [button] [disabled]", play.Screen());
+				Assert.DoesNotContain("QuesterResultControl/brokenText", play.Screen());
+				Assert.Contains("PlayerHudControl/textGems: 49", play.Screen());
+			}
+		}
+
+		[Fact]
 		public void GemsFinishARunningQuestAfterTheInPlaceConfirmation()
 		{
 			JsonObject player = Questing(7200);
@@ -291,6 +411,87 @@ namespace Game.Tests
 				play.Do("click NavigationControl/heroes", "wait 2", "click garrethCard/selectionButton", "wait 2", "click healButton", "wait 1");
 				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
 				Assert.Empty(play.Commands("ResetHeroCooldown"));
+			}
+		}
+
+		[Fact]
+		public void ABrokenItemIsRepairedFromTheHerosDetail()
+		{
+			string replies = """
+				{"RepairItem": [
+					{"event": "HeroUpdateEvent", "data": {"uid": "garreth", "wp": {"u": "walkingstick", "q": 0, "b": false}}},
+					{"event": "GemsChangeEvent", "data": {"gems": 49}}]}
+				""";
+			using (Play play = InTavern(BrokenStick(50), replies))
+			{
+				play.Do("click NavigationControl/heroes", "wait 2", "click garrethCard/selectionButton", "wait 2");
+				Assert.Contains("DetailHeroControl/heroScore: 10", play.Screen());
+				play.Do("click Equipwalkingstick", "wait 1");
+				Assert.Contains("DetailHeroRepairControl/amountText: 1", play.Screen());
+				play.Do("click DetailHeroRepairControl/repairButton", "wait 1", "click DetailHeroRepairControl/confirmControl/confirmButton", "wait 2");
+
+				JsonObject sent = play.Sent("RepairItem");
+				Assert.Equal("garreth", (string)sent["hero"]);
+				Assert.Equal("wp", (string)sent["equip"]);
+				Assert.Equal(1, (int)sent["gemsPrediction"]);
+				Assert.DoesNotContain("DetailHeroRepairControl", play.Screen());
+				Assert.Contains("DetailHeroControl/heroScore: 13.2", play.Screen());
+				Assert.Contains("PlayerHudControl/textGems: 49", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void ABrokenItemIsDiscardedFromTheHerosDetail()
+		{
+			string replies = """
+				{"UnequipHero": [
+					{"event": "HeroUpdateEvent", "data": {"uid": "garreth", "wp": {}}}]}
+				""";
+			using (Play play = InTavern(BrokenStick(50), replies))
+			{
+				play.Do("click NavigationControl/heroes", "wait 2", "click garrethCard/selectionButton", "wait 2");
+				Assert.Contains("DetailHeroEquipmentControl/powerTxt: +4", play.Screen());
+				play.Do("click Equipwalkingstick", "wait 1", "click DetailHeroRepairControl/unequipButton", "wait 2");
+
+				JsonObject sent = play.Sent("UnequipHero");
+				Assert.Equal("garreth", (string)sent["hero"]);
+				Assert.Equal("wp", (string)sent["equip"]);
+				Assert.Empty(play.Commands("RepairItem"));
+				Assert.DoesNotContain("DetailHeroRepairControl", play.Screen());
+				Assert.DoesNotContain("DetailHeroEquipmentControl/powerTxt", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void RepairingWithTooFewGemsOffersGemsInstead()
+		{
+			using (Play play = InTavern(BrokenStick(0)))
+			{
+				play.Do("click NavigationControl/heroes", "wait 2", "click garrethCard/selectionButton", "wait 2",
+					"click Equipwalkingstick", "wait 1", "click DetailHeroRepairControl/repairButton", "wait 1");
+				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Empty(play.Commands("RepairItem"));
+			}
+		}
+
+		[Fact]
+		public void ARecruitShowsItsCardThenJoinsTheHeroesOnceUnlocked()
+		{
+			// Willow is recruitable from level 3 (the data's recruit level); the server unlocks her.
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["level"] = 3;
+			using (Play play = InTavern(player))
+			{
+				play.Do("click Recruit_willow", "wait 2");
+				Assert.Contains("HeroDescriptionControl/heroName: willow", play.Screen());
+				Assert.Contains("HeroDescriptionControl/heroClassType: class_rogue", play.Screen());
+				Assert.Contains("HeroDescriptionControl/heroDescription: a quiet rogue with quick hands.", play.Screen());
+				play.Do("click HeroDescriptionControl/exitButton", "wait 1");
+				Assert.DoesNotContain("HeroDescriptionControl", play.Screen());
+
+				play.Push("""{"event": "HeroUpdateEvent", "data": {"uid": "willow", "locked": false}}""");
+				play.Do("click NavigationControl/heroes", "wait 2");
+				Assert.Contains("willowCard/notificationText: New!", play.Screen());
 			}
 		}
 
