@@ -12,7 +12,8 @@ namespace Game.Tests
 	/// Settings, purchases, rewards and system: the settings popup from the HUD with the language
 	/// and a game option (K6, K2, K3), the support SDK behind the help buttons (K5), the dev
 	/// cheats (K8), the server lost while playing; the gem packages and special offers (J1), the
-	/// roulette (J2), the daily gems gift (J4) and the level-up popups the server pushes (J6).
+	/// roulette (J2), the daily gems gift, the daily goal and the city's news at sign-in (J4), an
+	/// exclusive reward (J5) and the level-up popups the server pushes (J6).
 	/// </summary>
 	public class SystemTests
 	{
@@ -204,6 +205,62 @@ namespace Game.Tests
 				Assert.Contains("DailyGemsPopupControl/gems: x1,500", play.Screen());
 				play.Do("click DailyGemsPopupControl/okButton", "wait 1");
 				Assert.DoesNotContain("DailyGemsPopupControl", play.Screen());
+			}
+		}
+
+		// J4: a daily goal done (no goal left) shows the fragment; every seventh day of the streak
+		// the mystery bag follows
+		[Theory]
+		[InlineData(7, true)]
+		[InlineData(3, false)]
+		public void ADoneDailyGoalShowsTheFragmentAndOnTheSeventhDayTheMysteryBag(int streak, bool bag)
+		{
+			using (Play play = new Play())
+			{
+				play.Push("{\"event\":\"DailyGoalUpdateEvent\",\"data\":{\"uid\":\"\",\"streak\":" + streak + "}}");
+				Assert.Contains("EventPopup/title: fragment_popup_title", play.Screen());
+
+				play.Do("click EventPopup/positiveButton", "wait 1");
+				Assert.DoesNotContain("fragment_popup_title", play.Screen());
+				Assert.Equal(bag, play.Screen().Contains("EventPopup/title: daily_streak_complete\n"));
+				Assert.Equal(bag, play.Screen().Contains("EventPopup/positiveButton2"));
+			}
+		}
+
+		// J4: the city's news since the last visit, which the sign-in carries, open over the
+		// workshop
+		[Fact]
+		public void TheCitysNewsSinceTheLastVisitShowAtSignInUntilClosed()
+		{
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["level"] = 6;
+			player["city"] = JsonNode.Parse("""{"uid": "city1", "name": "Rivermoor", "pop": 1, "cap": 20, "free": 2, "mLvl": 3, "kick": [], "members": []}""");
+			player["notifications"] = JsonNode.Parse("""[["{\"user\":\"alice\",\"type\":\"investment\",\"data\":{\"family\":\"townhall\",\"amount\":500}}", 1700000000]]""");
+			using (Play play = new Play(player))
+			{
+				Assert.Contains("LoginNotificationControl/titleText: login_notification_title", play.Screen());
+				Assert.Contains("ChatNotificationControl[2]/username: alice", play.Screen());
+				Assert.Contains("ChatNotificationControl[2]/text1: notif_city_investment", play.Screen());
+
+				play.Do("click LoginNotificationControl/exitButton", "wait 1");
+				Assert.DoesNotContain("LoginNotificationControl", play.Screen());
+			}
+		}
+
+		// J5: an exclusive reward (here a piece of furniture for clearing an adventure) waits for
+		// the screen to clear, then shows until continued
+		[Fact]
+		public void AnExclusiveRewardShowsTheRewardedFurnitureUntilContinued()
+		{
+			using (Play play = new Play())
+			{
+				play.Push("""{"event": "ExclusiveRewardEvent", "data": {"giver": "cleared_adventure", "rewardType": "module", "rewardId": "m1", "rewardData": "cave"}}""");
+				Assert.Contains("EventPopup/title: claim_reward_title", play.Screen());
+				Assert.Contains("EventPopup/middleDescription: counter", play.Screen());
+
+				play.Do("click EventPopup/positiveButton", "wait 1");
+				Assert.DoesNotContain("EventPopup", play.Screen());
+				Assert.True(Play.InWorkshop());
 			}
 		}
 
