@@ -172,12 +172,14 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
-		public void ASpinSendsSpinRouletteAndTheReplysSpinsShow()
+		[Theory]
+		[InlineData(1)]
+		[InlineData(2)]
+		public void ASpinSendsSpinRouletteAndTheReplysSpinsShow(int level)
 		{
-			// Level 1: the first row of the roulette table (level 2 takes the same path on the next).
+			// Each level has its own row of the roulette table, with its own special item.
 			JsonObject player = Play.SamplePlayer();
-			player["user"]["level"] = 1;
+			player["user"]["level"] = level;
 			player["user"]["roulette"]["spins"] = 1;
 			string replies = "{\"SpinRoulette\":[{\"event\":\"UpdateUserEvent\",\"data\":{\"roulette\":{\"spins\":0,\"seed\":777,\"streak\":1}}}]}";
 			using (Play play = new Play(player, replies))
