@@ -74,6 +74,17 @@ namespace Game.Tests
 			Do("wait 2");
 		}
 
+		/// <summary>
+		/// Writes facebook.json in the persistent folder: the Facebook stand-in's next login signs in
+		/// as Ann (id fb1, token fb-token-1) with these friends.
+		/// </summary>
+		public static void FacebookUser(params string[] friends)
+		{
+			JsonObject user = new JsonObject { ["id"] = "fb1", ["name"] = "Ann", ["token"] = "fb-token-1",
+				["friends"] = new JsonArray(friends.Select(f => (JsonNode)f).ToArray()) };
+			File.WriteAllText(Path.Combine(Application.persistentDataPath, "facebook.json"), user.ToJsonString());
+		}
+
 		public static Bellanor.Game game { get { return Bellanor.Game.instance; } }
 
 		public static bool InWorkshop()

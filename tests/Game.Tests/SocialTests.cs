@@ -7,7 +7,8 @@ namespace Game.Tests
 	/// <summary>
 	/// The city and the social jobs (G, I): the city and back, finding, joining, naming and
 	/// investing in a city, invitations, the members' votes, kicks and visits, the mayor's
-	/// settings, the profile, achievements, the shopkeeper's looks, the rankings and the chat.
+	/// settings, the Facebook friend invites, the profile, achievements, the shopkeeper's looks, the
+	/// rankings and the chat.
 	/// </summary>
 	public class SocialTests
 	{
@@ -339,6 +340,23 @@ namespace Game.Tests
 				Invite(play, "Nobody");
 				play.Sent("InviteCityMember");
 				Assert.Contains("InfoPanel/messageText: error_city_invite_invalid", play.Screen());
+			}
+		}
+
+		// I8: the settings' friends button in the city invites every friend the Facebook dialog picks
+		[Fact]
+		public void TheFriendsButtonInTheCityInvitesEachFacebookFriend()
+		{
+			using (Play play = new Play(CityPlayer(), "{}", false))
+			{
+				Play.FacebookUser("fb2", "fb3");
+				play.Do("click buttonFacebook");
+				Assert.True(play.session.RunUntil(Play.InWorkshop, 60f), "reaches the workshop\n" + play.Screen());
+				ToCity(play);
+				play.Do("click buttonSettings", "wait 1", "click friendsButton", "wait 1");
+				Assert.Equal("fb3", (string)play.Sent("InviteCityMember", 2)["facebookId"]);
+				Assert.Equal("fb2", (string)play.Commands("InviteCityMember")[0]["facebookId"]);
+				Assert.Contains("InfoPanel/messageText: friend_request_sent", play.Screen());
 			}
 		}
 

@@ -5,8 +5,9 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The start (A2, A3): the dev options pointed at the server stand-in, the device sign-in, and
-	/// what the player sees when the server refuses or cannot be reached.
+	/// The start (A1-A3, A6): the dev options pointed at the server stand-in, the device and Facebook
+	/// sign-ins, the Facebook sign-out, and what the player sees when the server refuses or cannot be
+	/// reached.
 	/// </summary>
 	public class StartTests
 	{
@@ -38,6 +39,56 @@ namespace Game.Tests
 				Assert.False(Play.InWorkshop());
 				play.Do("click OKPopupControl/okButton", "wait 1");
 				Assert.Contains("textServer: [input] " + play.server.url, play.Screen());
+			}
+		}
+
+		/// <summary>
+		/// The dev options' Facebook button, with facebook.json written, up to the workshop.
+		/// </summary>
+		static void FacebookSignIn(Play play)
+		{
+			Play.FacebookUser();
+			play.Do("click buttonFacebook");
+			Assert.True(play.session.RunUntil(Play.InWorkshop, 60f), "reaches the workshop\n" + play.Screen());
+			play.Do("wait 1");
+		}
+
+		// A1/A3: without facebook.json nobody signs in to Facebook; with it the file's token is sent.
+		[Fact]
+		public void TheFacebookButtonSignsInWithTheFilesTokenOnceThereIsOne()
+		{
+			using (Play play = new Play(null, "{}", false))
+			{
+				play.Do("click buttonFacebook", "wait 2");
+				Assert.Contains("OKPopupControl/description: invalid account", play.Screen());
+				play.Do("click OKPopupControl/okButton", "wait 1");
+				Assert.Empty(play.Commands("Authorize"));
+
+				FacebookSignIn(play);
+				JsonObject authorize = play.Sent("Authorize");
+				Assert.Equal("facebook", (string)authorize["authType"]);
+				Assert.Equal("fb-token-1", (string)authorize["token"]);
+			}
+		}
+
+		// A6
+		[Fact]
+		public void SigningOutOfFacebookFromTheSettingsReturnsToTheLoginScreen()
+		{
+			using (Play play = new Play(null, "{}", false))
+			{
+				FacebookSignIn(play);
+				play.Do("click buttonSettings", "wait 1", "click facebookButton", "wait 1");
+				Assert.Contains("OkCancelPopupControl/description: signout_confirm\\nAnn", play.Screen());
+				play.Do("click OkCancelPopupControl/okButton");
+				Assert.True(play.session.RunUntil(() => Play.game.gameMachine.state is StateLogin && play.Screen().Contains("ControlDevOptions/buttonDeviceId"), 10f),
+					"back at the login screen\n" + play.Screen());
+
+				// Facebook is signed out too: after a device sign-in the settings offer to sign in.
+				play.Do("click buttonDeviceId");
+				Assert.True(play.session.RunUntil(Play.InWorkshop, 60f), "signs in with the device\n" + play.Screen());
+				play.Do("wait 1", "click buttonSettings", "wait 1");
+				Assert.Contains("setupPanel/facebookButton/buttonText: sign in", play.Screen());
 			}
 		}
 

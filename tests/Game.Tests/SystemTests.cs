@@ -10,7 +10,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// Settings, purchases, rewards and system: the settings popup from the HUD with the language
-	/// and a game option (K6, K2, K3), the support SDK behind the help buttons (K5), the dev
+	/// and a game option (K6, K2, K3), linking Facebook (A5), the support SDK behind the help buttons (K5), the dev
 	/// cheats (K8), the server lost while playing; the gem packages and special offers (J1), the
 	/// roulette (J2), the daily gems gift, the daily goal and the city's news at sign-in (J4), an
 	/// exclusive reward (J5) and the level-up popups the server pushes (J6).
@@ -82,6 +82,28 @@ namespace Game.Tests
 				}
 				Assert.Contains(log, l => l.StartsWith("Helpshift: showFAQs level=2, gold=777, gems=12,"));
 				Assert.Contains(log, l => l.StartsWith("Helpshift: showConversation level=2, gold=777, gems=12,"));
+			}
+		}
+
+		// A5: a device player links the Facebook user of facebook.json from the settings
+		[Fact]
+		public void LinkingFacebookSendsTheTokenAndTheSettingsThenOfferSignOut()
+		{
+			string replies = "{\"LinkAccount\":[{\"event\":\"LinkAccountResultEvent\",\"data\":{\"result\":\"success\"}}]}";
+			using (Play play = new Play(null, replies))
+			{
+				Play.FacebookUser();
+				play.Do("click buttonSettings", "wait 1");
+				Assert.Contains("setupPanel/facebookButton/buttonText: sign in", play.Screen());
+				play.Do("click facebookButton", "wait 1", "click FacebookLinkPopupControl/actionButton", "wait 1");
+				JsonObject link = play.Sent("LinkAccount");
+				Assert.Equal("facebook", (string)link["authType"]);
+				Assert.Equal("fb-token-1", (string)link["token"]);
+				Assert.Contains("OKPopupControl/description: account_link_sucess", play.Screen());
+
+				play.Do("click OKPopupControl/okButton", "wait 1", "click buttonSettings", "wait 1");
+				Assert.Contains("setupPanel/facebookButton/buttonText: signout", play.Screen());
+				Assert.Contains("setupPanel/friendsButton: [button]", play.Screen());
 			}
 		}
 

@@ -1,8 +1,13 @@
 // Stands in for the Facebook Unity SDK, both generations the code uses: one global FB with the v6
 // calls (Login/Logout/AccessToken, FBResult callbacks, Canvas.Pay) and the v7 ones (Facebook.Unity
-// result interfaces). Sign-in is inert: Init makes FB initialized, nobody is ever logged in, and every
-// login, Graph, request or payment call answers its callback at once with a "not available" error.
+// result interfaces). Init makes FB initialized with nobody signed in. Login reads facebook.json in
+// Application.persistentDataPath ({"id":..,"name":..,"token":..,"friends":[ids]}): with the file it signs
+// in as that user, without it it answers "not available", as every call does while nobody is signed in.
+// Signed in, the Graph answers "me" (id, name), "me/apprequests" (none) and "me/friends" (the ids), a
+// request dialog answers with the friends' ids as the ones picked, and Logout signs out. Payments are
+// never available. Every callback is answered at once.
 using System.Collections.Generic;
+using System.IO;
 using Facebook;
 using Facebook.Unity;
 
@@ -11,6 +16,8 @@ public static class FB
 	internal const string NotAvailable = "Facebook is not available";
 
 	static bool _initialized;
+	static Dictionary<string, object> _user;
+	static int _requests;
 
 	/// <summary>True once Init has been called.</summary>
 	public static bool IsInitialized
@@ -18,19 +25,19 @@ public static class FB
 		get { return _initialized; }
 	}
 
-	/// <summary>Never true: nobody can sign in here.</summary>
+	/// <summary>True from a Login that found facebook.json until Logout or the next Init.</summary>
 	public static bool IsLoggedIn
 	{
-		get { return false; }
+		get { return _user != null; }
 	}
 
-	/// <summary>The token of the signed-in user: empty, as nobody is signed in.</summary>
+	/// <summary>The token of the signed-in user, empty while nobody is signed in.</summary>
 	public static string AccessToken
 	{
-		get { return ""; }
+		get { return _user != null ? _user["token"] as string : ""; }
 	}
 
-	/// <summary>Marks the SDK initialized and calls onInitComplete at once.</summary>
+	/// <summary>Marks the SDK initialized with nobody signed in and calls onInitComplete at once.</summary>
 	public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity, string authResponse)
 	{
 		if (_initialized)
@@ -38,41 +45,88 @@ public static class FB
 			UnityEngine.Debug.LogWarning("FB.Init called more than once");
 		}
 		_initialized = true;
+		_user = null;
 		if (onInitComplete != null)
 		{
 			onInitComplete();
 		}
 	}
 
-	/// <summary>The login dialog cannot open: the callback gets an error and nobody is logged in.</summary>
+	/// <summary>Signs in as the user of facebook.json when the file is there; without it nobody is.</summary>
 	public static void Login(string scope, FacebookDelegate callback)
 	{
-		Answer(callback);
+		string file = Path.Combine(UnityEngine.Application.persistentDataPath, "facebook.json");
+		_user = File.Exists(file) ? MiniJSON.Json.Deserialize(File.ReadAllText(file)) as Dictionary<string, object> : null;
+		Answer(callback, _user == null ? null : MiniJSON.Json.Construct("user_id", _user["id"], "access_token", _user["token"]));
 	}
 
-	/// <summary>Nobody is logged in, so there is no session to end.</summary>
 	public static void Logout()
 	{
+		_user = null;
 	}
 
 	public static void API(string query, HttpMethod method, FacebookDelegate callback)
 	{
-		Answer(callback);
+		Answer(callback, Graph(query));
 	}
 
 	public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
 	{
 		if (callback != null)
 		{
-			callback(new FailedResult(NotAvailable));
+			callback(new Result(Graph(query)));
 		}
+	}
+
+	/// <summary>The signed-in user's "me" and "me/friends", and no pending app request; null otherwise.</summary>
+	static string Graph(string query)
+	{
+		if (_user == null)
+		{
+			return null;
+		}
+		string path = query.TrimStart('/').Split('?')[0];
+		if (path == "me")
+		{
+			return MiniJSON.Json.Construct("id", _user["id"], "name", _user["name"]);
+		}
+		if (path == "me/apprequests")
+		{
+			return MiniJSON.Json.Construct("data", new List<object>());
+		}
+		if (path == "me/friends")
+		{
+			List<object> friends = new List<object>();
+			foreach (object id in (List<object>)_user["friends"])
+			{
+				Dictionary<string, object> friend = new Dictionary<string, object>();
+				friend["id"] = id;
+				friends.Add(friend);
+			}
+			return MiniJSON.Json.Construct("data", friends);
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// A sent request, {"request":..,"to":[..]}, to the given ids or, when the dialog picks (null), to
+	/// all the friends; null while nobody is signed in.
+	/// </summary>
+	static string Request(IEnumerable<object> to)
+	{
+		if (_user == null)
+		{
+			return null;
+		}
+		_requests++;
+		return MiniJSON.Json.Construct("request", _requests.ToString(), "to", to ?? (List<object>)_user["friends"]);
 	}
 
 	/// <summary>The v6 request dialog (action type, object id, filters, exclusions, maximum, data, title).</summary>
 	public static void AppRequest(string message, OGActionType actionType, string objectId, List<object> filters,
 		string[] excludeIds, int? maxRecipients, string data, string title, FacebookDelegate callback)
 	{
-		Answer(callback);
+		Answer(callback, Request(null));
 	}
 
 	/// <summary>The v7 request dialog to chosen recipients.</summary>
@@ -82,15 +136,16 @@ public static class FB
 	{
 		if (callback != null)
 		{
-			callback(new FailedResult(NotAvailable));
+			callback(new Result(Request(to)));
 		}
 	}
 
-	static void Answer(FacebookDelegate callback)
+	/// <summary>Calls back with the text, or with a "not available" error when it is null.</summary>
+	static void Answer(FacebookDelegate callback, string text)
 	{
 		if (callback != null)
 		{
-			callback(new FBResult(null, NotAvailable));
+			callback(new FBResult(text, text == null ? NotAvailable : null));
 		}
 	}
 
@@ -100,27 +155,31 @@ public static class FB
 		public static void Pay(string product, string action, int quantity, int? quantityMin, int? quantityMax,
 			string requestId, string pricepointId, string testCurrency, FacebookDelegate callback)
 		{
-			Answer(callback);
+			Answer(callback, null);
 		}
 	}
 
-	/// <summary>A v7 result that carries only an error.</summary>
-	sealed class FailedResult : IGraphResult, IAppRequestResult
+	/// <summary>A v7 result: its text, or a "not available" error when the text is null.</summary>
+	sealed class Result : IGraphResult, IAppRequestResult
 	{
-		readonly string _error;
+		readonly string _text;
 
-		public FailedResult(string error)
+		public Result(string text)
 		{
-			_error = error;
+			_text = text;
 		}
 
-		/// <summary>The error as the Graph API words it, {"error":{"message":...}}.</summary>
+		/// <summary>The text, or the error as the Graph API words it, {"error":{"message":...}}.</summary>
 		public string RawResult
 		{
 			get
 			{
+				if (_text != null)
+				{
+					return _text;
+				}
 				Dictionary<string, object> inner = new Dictionary<string, object>();
-				inner["message"] = _error;
+				inner["message"] = NotAvailable;
 				return MiniJSON.Json.Construct("error", inner);
 			}
 		}
