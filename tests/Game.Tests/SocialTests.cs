@@ -342,9 +342,10 @@ namespace Game.Tests
 			}
 		}
 
-		// G7: the mayor (most votes) sets the lowest level that may join (0 to 40; 0 is a private city)
+		// G7: the mayor (most votes) sets the lowest level that may join (0 to 40; 0 is a private city),
+		// makes the city private and public again
 		[Fact]
-		public void TheMayorSetsTheCitysMinimumLevelOrMakesItPrivate()
+		public void TheMayorSetsTheCitysMinimumLevelOrMakesItPrivateAndPublicAgain()
 		{
 			using (Play play = new Play(CityPlayer("player1", "player1")))
 			{
@@ -363,6 +364,11 @@ namespace Game.Tests
 				Assert.Equal(0, (long)play.Sent("SetCityMinLevel", 3)["minLevel"]);
 				Assert.Contains("MayorCityControl/privateButton/buttonText: on", play.Screen());
 				Assert.Contains("MayorCityControl/minPlayerLevelInput: [input] [disabled] 0", play.Screen());
+
+				// a second press makes it public again: the level can be set once more
+				play.Do("click MayorCityControl/privateButton", "wait 0.5", "type MayorCityControl/minPlayerLevelInput 8", "wait 0.5");
+				Assert.Equal(8, (long)play.Sent("SetCityMinLevel", 4)["minLevel"]);
+				Assert.Contains("MayorCityControl/privateButton/buttonText: off", play.Screen());
 			}
 		}
 
