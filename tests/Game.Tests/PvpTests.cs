@@ -45,5 +45,29 @@ namespace Game.Tests
 				Assert.Equal("zed", (string)play.Sent("GetUserInfo")["playername"]);
 			}
 		}
+
+		// H5: the season's rankings list the top players and the player's rank, which the prizes show
+		[Fact]
+		public void TheRankingsListTheTopPlayersAndThePrizesShowThePlayersRank()
+		{
+			string replies = """
+				{"PvpGetTopRankings": [{"event": "GetPvpTopRankingsEvent", "data": {"user": {"rank": 4}, "top": [
+					{"name": "zed#12", "playername": "Zed", "rank": 1, "score": 2400, "city": "Northwall"},
+					{"name": "ann#3", "playername": "Ann", "rank": 2, "score": 2100, "city": ""}]}}]}
+				""";
+			using (Play play = new Play(null, replies))
+			{
+				play.Push("""{"event": "PvpSeasonEndEvent", "data": {"elo": 1200, "season": 3}}""");
+				play.Do("click pvpHonorChangedPrefab/viewButton", "wait 1");
+				play.Sent("PvpGetTopRankings");
+				Assert.Contains("myRankPanel/leaderboard/topPlayers/content/PvpSeasonRankingControl/playerName: zed", play.Screen());
+				Assert.Contains("PvpSeasonRankingControl[2]/rank: rank 2.", play.Screen());
+				Assert.Contains("PvPRankingsControl/myRankText: rank 4.", play.Screen());
+
+				play.Do("click PvPRankingsControl/prizesButton", "wait 1");
+				Assert.Contains("pvpSeasonRewardsPrefab/myRank: 4", play.Screen());
+				Assert.Contains("pvpSeasonRewardsPrefab/myRewardsHolder/Gems_200/rewardQuantity: x200", play.Screen());
+			}
+		}
 	}
 }
