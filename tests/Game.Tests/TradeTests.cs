@@ -67,7 +67,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheMarketListsOffersThenRequestsThenMyTradeSlots()
+		public void TheMarketListsOffersThenRequestsThenOffersThenMyTradeSlots()
 		{
 			using (Play play = new Play(KnifeOfferer(), Replies(OFFERS)))
 			{
@@ -92,11 +92,17 @@ namespace Game.Tests
 				screen = play.Screen();
 				Assert.Contains("TradeItemControl/itemQuantity: x2", screen);
 				Assert.Contains("TradeItemControl/itemPrice: 25", screen);
-				Assert.Contains("TradeItemControl/inventoryQuantity: 2", screen);
+				Assert.Contains("TradeItemControl/inventoryPanel/inventoryQuantity: 2", screen);
 				Assert.Contains("TradeItemControl[2]/itemPrice: 8", screen);
 				// A request for an item the player does not hold cannot be picked.
-				Assert.Contains("TradeItemControl[2]/inventoryQuantity: 0", screen);
+				Assert.Contains("TradeItemControl[2]/inventoryPanel/inventoryQuantity: 0", screen);
 				Assert.Contains("TradeItemControl[2]/selectionButton: [button] [disabled]", screen);
+
+				// The offers again: a reused card shows no held count (the knife is not held).
+				play.Replies(Replies(OFFERS));
+				play.Do("click offerButton", "wait 1");
+				Assert.Contains("TradeItemControl/itemPrice: 40", play.Screen());
+				Assert.DoesNotContain("inventoryQuantity", play.Screen());
 
 				play.Do("click myStuffButton", "wait 1");
 				screen = play.Screen();
