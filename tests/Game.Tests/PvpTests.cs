@@ -33,7 +33,10 @@ namespace Game.Tests
 				Assert.Contains("PvPRankingsControl/progressText: 1200/1300", play.Screen());
 				Assert.Contains("PvPRankingsControl/rewards2: 40", play.Screen());
 				Assert.Contains("PvPRankingsControl/rewardsReq2: 5 pvp_streak_rewards_wins", play.Screen());
+				Assert.DoesNotContain("PvPTierRankControl", play.Screen());
+				play.Do("click PvPRankingsControl/allRanksTab", "wait 1");
 				Assert.Contains("PvPTierRankControl[2]/tierRequiredElo: 800+", play.Screen());
+				Assert.DoesNotContain("myRankPanel/leaderboard", play.Screen());
 
 				play.Do("click PvPRankingsControl/infoButton", "wait 1");
 				play.Sent("GetPvPRanks");
