@@ -6,15 +6,17 @@ namespace Bellanor
 {
 	/// <summary>
 	/// An observable list. onChange fires when the list itself changes (elements added, removed,
-	/// reordered); onChildChange fires when an element's own fields change, once per batch of
-	/// the list's context. UpdateFrom merges server data in place: elements comparable with the
-	/// server dictionaries (IComparable against the raw dict) are matched by CompareTo, the others
-	/// by position, so views holding an element keep a live object.
+	/// reordered) or when server data changes an element in place; onChildChange fires when an
+	/// element's own fields change, once per batch of the list's context. UpdateFrom merges server
+	/// data in place: elements comparable with the server dictionaries (IComparable against the
+	/// raw dict) are matched by CompareTo, the others by position, so views holding an element
+	/// keep a live object.
 	/// </summary>
 	public class FieldList<T> : Field, IList<T>
 	{
 		List<T> _list = new List<T>();
 		CallbackContext _context;
+		bool _elementChanged;
 
 		public event EventHandler<CallbackArg> onChildChange;
 
@@ -173,6 +175,7 @@ namespace Bellanor
 			}
 
 			_context.BeginUpdate();
+			_elementChanged = false;
 			try
 			{
 				var merged = new List<T>(data.Count);
@@ -201,8 +204,9 @@ namespace Bellanor
 							Watch(item);
 					}
 					_list = merged;
-					FireStructureChange();
 				}
+				if (structureChanged || _elementChanged)
+					FireStructureChange();
 			}
 			finally
 			{
@@ -243,17 +247,7 @@ namespace Bellanor
 				}
 
 				if (!found)
-				{
-					try
-					{
-						element = (T)Activator.CreateInstance(typeof(T));
-					}
-					catch (Exception e)
-					{
-						Logger.Log(LogCategory.Net, "FieldList<{0}>: cannot create an element: {1}", typeof(T).Name, e.Message);
-						continue;
-					}
-				}
+					element = (T)Activator.CreateInstance(typeof(T));
 
 				(element as NetworkObject).UpdateFrom(dict);
 				merged.Add(element);
@@ -262,14 +256,7 @@ namespace Bellanor
 
 		static bool SameElement(T element, Dictionary<string, object> dict)
 		{
-			try
-			{
-				return ((IComparable)element).CompareTo(dict) == 0;
-			}
-			catch (Exception)
-			{
-				return false;
-			}
+			return ((IComparable)element).CompareTo(dict) == 0;
 		}
 
 		void MergeValues(IList data, List<T> merged)
@@ -300,6 +287,7 @@ namespace Bellanor
 
 		void OnElementChanges(object sender, CallbackArgs e)
 		{
+			_elementChanged = true;
 			_context.Add(new CallbackArg(CallbackArg.Trigger.OnChildChange));
 		}
 

@@ -132,13 +132,11 @@ namespace Bellanor
 
         /// <summary>
         /// A contributed item flies from its list row to the CvC building's domination points, as
-        /// StoreItem does to the chest. Nothing plays while no domination points target is enabled.
+        /// StoreItem does to the chest.
         /// </summary>
         public void DominationPoints(RectTransform sourceTransform, Sprite sprite)
         {
             var fxTarget = GetFxTarget (DOMINATION_POINTS_TARGET_NAME);
-            if (fxTarget == null)
-                return;
 
             var fx = AllocFxFromPool ("CollectItemFx", string.Empty);
             fxTarget.RegisterEmitter (fx, null);
@@ -187,14 +185,11 @@ namespace Bellanor
 
         /// <summary>
         /// Same screen-space conversion as the gem burst, to the energy counter through the base
-        /// canvas camera; one particle per energy point. Nothing plays while no energy target is
-        /// enabled.
+        /// canvas camera; one particle per energy point.
         /// </summary>
         public void EnergyFxToTarget(int numEnergy, Vector3 pos, Camera camera)
         {
             var fxTarget = GetFxTarget (ENERGY_TARGET_NAME);
-            if (fxTarget == null || numEnergy <= 0)
-                return;
 
             Vector3 screenPos = camera.WorldToScreenPoint(pos);
             Camera myCamera = WindowManager.instance.baseCanvas.worldCamera;

@@ -33,12 +33,12 @@ namespace Bellanor
 			
 			if (member != null)
 			{
+				member.signin = signin;
+				member.signout = signout;
 				// Stats and shopkeeper are merged into the member's existing objects rather than
 				// replaced.
 				member.achievementStats.UpdateFrom(achievementStats);
 				member.shopkeeper.UpdateFrom(shopkeeper);
-				member.signin = signin;
-				member.signout = signout;
 			}
 			
 			return NetworkEventExecuteResult.Stop;

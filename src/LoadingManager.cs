@@ -13,9 +13,10 @@ namespace Bellanor
 	///   static VERSION FILE CRC32   the static data file of a server version ("*" for any)
 	///   bundle NAME LEVEL static|dynamic ASSET,ASSET...   a bundle and the assets it holds
 	/// LoadStaticData downloads the static data file of the server version, checks its CRC and
-	/// hands it to Game.LoadStaticData. Bundles are requested by load level or by asset. A text
-	/// asset is read from the data folder; art the repository lacks loads as the engine's blank
-	/// placeholder. Errors shut the loader down with the Game.ServerDisconnectedEvent codes.
+	/// hands it to Game.LoadStaticData. Bundles are requested by load level or by asset; once the
+	/// requested levels are in, the next levels follow in the background. A text asset is read
+	/// from the data folder; art the repository lacks loads as the engine's blank placeholder.
+	/// Errors shut the loader down with the Game.ServerDisconnectedEvent codes.
 	/// </summary>
 	public class LoadingManager : MonoBehaviour
 	{
@@ -26,6 +27,9 @@ namespace Bellanor
 		public const ushort SHUTDOWN_STATIC_DATA_CRC_ERROR = 4002;
 		public const ushort SHUTDOWN_FAT_ERROR = 4004;
 		public const ushort SHUTDOWN_BUNDLE_ERROR = 4005;
+
+		// currentLoadLevel once every bundle of the table is in.
+		public const int ALL_LEVELS = int.MaxValue;
 
 		public enum ManagerState
 		{
@@ -336,6 +340,21 @@ namespace Bellanor
 			{
 				_currentLoadLevel = _requestedLoadLevel;
 				Utils.Fire(OnCurrentLoadedLevelChanged);
+			}
+			else if (_loadingBundle == null && _bundleQueue.Count == 0 && _requestedLoadLevel >= 0 && _currentLoadLevel < ALL_LEVELS)
+			{
+				// Once the requested levels are in, the next ones load in the background, a level
+				// at a time; past the table's last bundle every level is in.
+				LoadingBundle next = _bundles.Where(x => !x.isLoaded && x.loadLevel > _currentLoadLevel).OrderBy(x => x.loadLevel).FirstOrDefault();
+				if (next != null)
+				{
+					RequestBundleLevel(next.loadLevel);
+				}
+				else
+				{
+					_currentLoadLevel = ALL_LEVELS;
+					Utils.Fire(OnCurrentLoadedLevelChanged);
+				}
 			}
 		}
 

@@ -18,20 +18,9 @@ namespace Bellanor
 		{
 			Type type;
 			if (name != null && Types().TryGetValue(name, out type))
-			{
-				try
-				{
-					return (INetworkEvent)Activator.CreateInstance(type);
-				}
-				catch (Exception e)
-				{
-					Logger.Log(LogCategory.Net, "NetworkEventRegistry: cannot create {0}: {1}", name, e.Message);
-				}
-			}
-			else
-			{
-				Logger.Log(LogCategory.Net, "NetworkEventRegistry: no event class for {0}", name);
-			}
+				return (INetworkEvent)Activator.CreateInstance(type);
+
+			Logger.Log(LogCategory.Net, "NetworkEventRegistry: no event class for {0}", name);
 
 			var fallback = new NetworkEvent();
 			fallback.eventName = name;

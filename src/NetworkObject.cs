@@ -128,71 +128,64 @@ namespace Bellanor
 
 		void SetMember(MemberInfo mi, object value)
 		{
-			try
-			{
-				var fi = mi as FieldInfo;
-				var pi = mi as PropertyInfo;
-				Type type = fi != null ? fi.FieldType : pi.PropertyType;
-				object current = fi != null ? fi.GetValue(this) : (pi.CanRead ? pi.GetValue(this) : null);
+			var fi = mi as FieldInfo;
+			var pi = mi as PropertyInfo;
+			Type type = fi != null ? fi.FieldType : pi.PropertyType;
+			object current = fi != null ? fi.GetValue(this) : (pi.CanRead ? pi.GetValue(this) : null);
 
-				if (typeof(Field).IsAssignableFrom(type))
+			if (typeof(Field).IsAssignableFrom(type))
+			{
+				var field = current as Field;
+				if (field == null)
 				{
-					var field = current as Field;
+					field = Create(type) as Field;
 					if (field == null)
-					{
-						field = Create(type) as Field;
-						if (field == null)
-							return;
-						field.ownerContext = _callbackContext;
-						Assign(fi, pi, field);
-					}
-
-					if (!field.TrySetValue(value))
-						Logger.Log(LogCategory.Net, "{0}.{1}: cannot set {2}", GetType().Name, mi.Name, value);
-					return;
-				}
-
-				if (typeof(NetworkObject).IsAssignableFrom(type))
-				{
-					var dict = value as Dictionary<string, object>;
-					if (dict == null)
-					{
-						// No object any more (null), or a value that is not one.
-						if (value == null && current != null && !(current is NetworkObject))
-							Assign(fi, pi, null);
 						return;
-					}
+					field.ownerContext = _callbackContext;
+					Assign(fi, pi, field);
+				}
 
-					var obj = current as NetworkObject;
-					if (obj == null)
-					{
-						obj = Create(type) as NetworkObject;
-						if (obj == null)
-							return;
-						Assign(fi, pi, obj);
-						Adopt(obj);
-						_callbackContext.Add(new CallbackArg(CallbackArg.Trigger.OnChange));
-					}
-					obj.UpdateFrom(dict);
+				if (!field.TrySetValue(value))
+					Logger.Log(LogCategory.Net, "{0}.{1}: cannot set {2}", GetType().Name, mi.Name, value);
+				return;
+			}
+
+			if (typeof(NetworkObject).IsAssignableFrom(type))
+			{
+				var dict = value as Dictionary<string, object>;
+				if (dict == null)
+				{
+					// No object any more (null), or a value that is not one.
+					if (value == null && current != null && !(current is NetworkObject))
+						Assign(fi, pi, null);
 					return;
 				}
 
-				// A plain member has no listeners of its own: a new value counts as a change of this
-				// object.
-				object converted;
-				if (TryConvert(value, type, out converted))
+				var obj = current as NetworkObject;
+				if (obj == null)
 				{
-					Assign(fi, pi, converted);
-					if (!SameValue(current, converted))
-						_callbackContext.Add(new CallbackArg(CallbackArg.Trigger.OnChange));
+					obj = Create(type) as NetworkObject;
+					if (obj == null)
+						return;
+					Assign(fi, pi, obj);
+					Adopt(obj);
+					_callbackContext.Add(new CallbackArg(CallbackArg.Trigger.OnChange));
 				}
-				else
-					Logger.Log(LogCategory.Net, "{0}.{1}: cannot convert {2} to {3}", GetType().Name, mi.Name, value, type.Name);
+				obj.UpdateFrom(dict);
+				return;
 			}
-			catch (Exception e)
+
+			// A plain member has no listeners of its own: a new value counts as a change of this
+			// object.
+			object converted;
+			if (TryConvert(value, type, out converted))
 			{
-				Logger.Log(LogCategory.Net, "{0}.{1}: update failed: {2}", GetType().Name, mi.Name, e.Message);
+				Assign(fi, pi, converted);
+				if (!SameValue(current, converted))
+					_callbackContext.Add(new CallbackArg(CallbackArg.Trigger.OnChange));
 			}
+			else
+				Logger.Log(LogCategory.Net, "{0}.{1}: cannot convert {2} to {3}", GetType().Name, mi.Name, value, type.Name);
 		}
 
 		static bool SameValue(object a, object b)

@@ -147,6 +147,7 @@ namespace Bellanor
 			RouletteItemData roulette  = new RouletteItemData();
 			roulette.type   = item.type;
 			roulette.weight = item.weight;
+			roulette.order  = data.Items.IndexOf(item);
 
 			switch (item.type)
 			{

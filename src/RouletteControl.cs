@@ -127,28 +127,32 @@ namespace Bellanor {
 
 		/// <summary>
 		/// The slot the next spin stops on: a weighted draw (uniform when the items carry no
-		/// weight) from a generator seeded with the roulette seed, which the server draws too.
+		/// weight) from a generator seeded with the roulette seed, which the server draws too,
+		/// over the items in their data order; the result is that item's slot on the shuffled
+		/// wheel.
 		/// </summary>
 		public static int DrawResult(List<RouletteItemData> items, long seed) {
 			if (items == null || items.Count == 0) {
 				return -1;
 			}
+			List<RouletteItemData> ordered = new List<RouletteItemData>(items);
+			ordered.Sort((a, b) => a.order.CompareTo(b.order));
 			PRNG prng = new PRNG(seed);
 			long total = 0;
-			foreach (RouletteItemData item in items) {
+			foreach (RouletteItemData item in ordered) {
 				total += Math.Max(0, item.weight);
 			}
 			if (total <= 0) {
-				return (int)prng.nextRange(0, items.Count - 1);
+				return items.IndexOf(ordered[(int)prng.nextRange(0, ordered.Count - 1)]);
 			}
 			long pick = prng.nextRange(0, total - 1);
-			for (int i = 0; i < items.Count; i++) {
-				pick -= Math.Max(0, items[i].weight);
+			for (int i = 0; i < ordered.Count; i++) {
+				pick -= Math.Max(0, ordered[i].weight);
 				if (pick < 0) {
-					return i;
+					return items.IndexOf(ordered[i]);
 				}
 			}
-			return items.Count - 1;
+			return items.IndexOf(ordered[ordered.Count - 1]);
 		}
 
 		public void OnSpin() {

@@ -11,6 +11,8 @@ namespace Bellanor
 		public long quantity;
 		public long quality;
 		public long weight;
+		// The slot's place in the level's data, which the seed's draw follows (the wheel is shuffled).
+		public int order;
 
 		public RouletteItemData() { }
 	}

@@ -99,14 +99,14 @@ namespace Bellanor
 		/// <summary>
 		/// Short form for big numbers: below 1,000 the number as is; above, the value in thousands
 		/// (K), millions (M), billions (B) or trillions (T), cut (not rounded) to the given number
-		/// of decimals, trailing zeros dropped. 1500 gives "1K", with one decimal "1.5K".
+		/// of decimals (one unless given), trailing zeros dropped: 1500 gives "1.5K", 1000 "1K".
 		/// </summary>
-		public static string abreviateNumber(this long value, int decimals = 0)
+		public static string abreviateNumber(this long value, int decimals = 1)
 		{
 			return abreviateNumber((double)value, decimals);
 		}
 
-		public static string abreviateNumber(this double value, int decimals = 0)
+		public static string abreviateNumber(this double value, int decimals = 1)
 		{
 			if (decimals < 0)
 				decimals = 0;

@@ -183,10 +183,14 @@ namespace Bellanor {
 				Type type = _pendingLayout;
 				_pendingLayout = null;
 
+				bool unloaded = _layout != null;
 				UnloadCurrentLayout();
 
-				// The new layout is built on the next frame, once the old one is gone.
-				yield return null;
+				// The new layout is built on the next frame, once the old one is gone; the first
+				// one at once.
+				if (unloaded) {
+					yield return null;
+				}
 
 				ViewLayout previous = _previousLayout;
 				_layout = CreateLayout(type);

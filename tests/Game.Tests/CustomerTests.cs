@@ -315,9 +315,15 @@ namespace Game.Tests
 		{
 			JsonObject player = Hiring();
 			player["user"]["gold"] = 100;
+			player["user"]["modifier"]["workers"].AsArray().Add("tailor");
 			using (Play play = new Play(player))
 			{
-				play.Do("click NavigationControl/workers", "wait 1", "click blacksmithCardControl/selectionButton", "wait 1", "click blacksmithHireButton", "wait 1");
+				// The tailor's pay, 1,500, reads the same on the card and on the hire button.
+				play.Do("click NavigationControl/workers", "wait 1");
+				Shows(play, "tailorCardControl/goldText: 1.5K");
+				play.Do("click tailorCardControl/selectionButton", "wait 1");
+				Shows(play, DETAIL + "tailorHireButton/buttonText: 1.5K");
+				play.Do("click tailorHireButton", "wait 1");
 				Shows(play, "PayGoldPopupControl/goldButton: [button] [disabled]");
 				Assert.Empty(play.Commands("HireWorker"));
 			}

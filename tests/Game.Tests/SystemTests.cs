@@ -173,14 +173,16 @@ namespace Game.Tests
 		}
 
 		[Theory]
-		[InlineData(1)]
-		[InlineData(2)]
-		public void ASpinSendsSpinRouletteAndTheReplysSpinsShow(int level)
+		[InlineData(1, "100 roulette_gold")]
+		[InlineData(2, "200 roulette_gold")]
+		public void ASpinSendsSpinRouletteAndTheReplysSpinsShow(int level, string reward)
 		{
-			// Each level has its own row of the roulette table, with its own special item.
+			// Each level has its own row of the roulette table, with its own special item. Seed 3
+			// draws the level's second slot in the data (gold x1), wherever the wheel shows it.
 			JsonObject player = Play.SamplePlayer();
 			player["user"]["level"] = level;
 			player["user"]["roulette"]["spins"] = 1;
+			player["user"]["roulette"]["seed"] = 3;
 			string replies = "{\"SpinRoulette\":[{\"event\":\"UpdateUserEvent\",\"data\":{\"roulette\":{\"spins\":0,\"seed\":777,\"streak\":1}}}]}";
 			using (Play play = new Play(player, replies))
 			{
@@ -195,6 +197,7 @@ namespace Game.Tests
 				Assert.Contains("RouletteControl/streakText: 1", play.Screen());
 				Assert.Contains("RouletteControl/spinButton: [button] [disabled]", play.Screen());
 				Assert.Matches("RouletteControl/rewardText: (.+)\n(.|\n)*InfoPanel/messageText: \\1\n", play.Screen());
+				Assert.Contains("RouletteControl/rewardText: " + reward + "\n", play.Screen());
 			}
 		}
 
@@ -292,6 +295,28 @@ namespace Game.Tests
 				play.Do("click ItemPopupControl/okButton", "wait 1");
 				Assert.DoesNotContain("ItemPopupControl", play.Screen());
 				Assert.True(Play.InWorkshop());
+			}
+		}
+
+		[Fact]
+		public void LevelUpsPushedDuringTheSignInShowOnceTheWorkshopIsUp()
+		{
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["inventory"][0]["level"] = 2;
+			using (Play play = new Play(player, "{}", false))
+			{
+				// Pushed while the sign-in holds the server's events back.
+				play.Do("click buttonDeviceId");
+				Assert.True(play.session.RunUntil(() => !Play.game.ServerProcessMessage, 10f), "signs in");
+				play.Push("[{\"event\":\"XpChangeEvent\",\"data\":{\"xp\":310,\"level\":3,\"levelDelta\":1}},"
+					+ "{\"event\":\"ItemLevelUpEvent\",\"data\":{\"inventoryItem\":{\"uid\":\"walkingstick\",\"q\":2,\"level\":3,\"crafted\":30,\"price\":25}}}]");
+				Assert.True(play.session.RunUntil(Play.InWorkshop, 60f), "reaches the workshop");
+				play.Do("wait 2");
+				Assert.Contains("playerLevelUpPopupControl/reward2: +10 gems", play.Screen());
+
+				play.Do("click playerLevelUpPopupControl/exitButton", "wait 1");
+				Assert.DoesNotContain("playerLevelUpPopupControl", play.Screen());
+				Assert.Contains("ItemPopupControl/bonus: +25%", play.Screen());
 			}
 		}
 	}
