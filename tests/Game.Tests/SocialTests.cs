@@ -443,6 +443,33 @@ namespace Game.Tests
 			}
 		}
 
+		// G8: votes that move the mayorship take the kick button from the open profile
+		[Fact]
+		public void TheKickButtonGoesWhenTheMayorshipMoves()
+		{
+			using (Play play = new Play(CityPlayer("player1", "player1")))
+			{
+				ToAlice(play);
+				Assert.Contains("skCityMemberControl/kickButton", play.Screen());
+
+				play.Push("{\"event\":\"UpdateCityEvent\",\"data\":{\"members\":["
+					+ Member("player1", "player1", 6, "player2", 1500) + "," + Member("player2", "alice", 7, "player2", 250000) + "]}}");
+				Assert.DoesNotContain("kickButton", play.Screen());
+			}
+		}
+
+		// I1: a profile fetched while its player is signed in reads online
+		[Fact]
+		public void AProfileFetchedWhileSignedInReadsOnline()
+		{
+			string alice = Member("player2", "alice", 7, "", 250000).Replace("2025-03-01T10:00:00Z", "2025-03-01T13:00:00Z");
+			using (Play play = new Play(CityPlayer(), "{\"GetUserInfo\":[{\"event\":\"GetUserInfoEvent\",\"data\":" + alice + "}]}"))
+			{
+				ToAlice(play);
+				Assert.Contains("skCityMemberControl/lastActive: online", play.Screen());
+			}
+		}
+
 		// G8: the mayor kicks a member
 		[Fact]
 		public void TheMayorKicksAMemberWhoLeavesTheList()

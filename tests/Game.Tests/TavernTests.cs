@@ -86,6 +86,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void APlayerSignedInAtLevel1WhoReachesLevel2EntersTheTavern()
+		{
+			// The loader goes on past the level asked at sign-in by itself.
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["level"] = 1;
+			using (Play play = new Play(player))
+			{
+				play.Push("{\"event\":\"XpChangeEvent\",\"data\":{\"xp\":120,\"level\":2,\"levelDelta\":1}}");
+				play.Do("click playerLevelUpPopupControl/exitButton", "wait 1", "click TavernButton", "wait 4");
+				Assert.Contains("TavernHudControl/shop: [button]", play.Screen());
+			}
+		}
+
+		[Fact]
 		public void TheCityButtonStaysHiddenBelowLevel5()
 		{
 			using (Play play = InTavern(Play.SamplePlayer()))
