@@ -91,7 +91,7 @@ namespace Game.Tests
 		[Fact]
 		public void CraftAWalkingStickInAnEmptySlot()
 		{
-			// The server's craft lasts 90 s (the prediction, 5 s, waits for it with no progress bar).
+			// The server's craft lasts 90 s (the prediction, 2 min, waits for it with no progress bar).
 			long now = Now();
 			string replies = J("{'CraftItem':[{'event':'SlotCraftQualityEvent','data':{'index':0,'type':'item','uid':'walkingstick','begin':" + now
 				+ ",'end':" + (now + 90000) + ",'secondsCompletedIn':90,'craftQuality':0}},{'event':'ResourceChangeEvent','data':{'uid':'wood','stored':9}}]}");
@@ -110,6 +110,20 @@ namespace Game.Tests
 				Assert.Contains(Slot0 + "progressSlider:", screen);
 				Assert.Contains("woodResourceQuantityControl: 9/20", screen);
 				Assert.DoesNotContain("InventoryControl", screen);
+			}
+		}
+
+		// B1: till the server answers, the slot shows the craft's own time: 10 woodworking at 5 a
+		// minute, times the walking stick's build time modifier (1), 2 min
+		[Fact]
+		public void ACraftShowsItsPredictedTimeTillTheServerAnswers()
+		{
+			using (Play play = new Play())
+			{
+				play.Do("click CraftingSlotControl0", "wait 1", "click Filter_wt", "wait 0.5",
+					"click InventoryItemCardControl_Craft_walkingstick/selectionButton", "wait 1");
+				play.Sent("CraftItem");
+				Assert.Matches(Slot0 + "craftingTimer: (2m|1m 5\\ds)\n", play.Screen());
 			}
 		}
 
@@ -426,7 +440,7 @@ namespace Game.Tests
 				JsonObject favourite = play.Sent("FavoriteItem");
 				Assert.Equal("walkingstick", (string)favourite["itemUid"]);
 				Assert.True((bool)favourite["favorite"]);
-				Assert.Contains("InfoPanel/messageText: info_item_favorite", play.Screen());
+				Assert.Contains("InfoPanel/messageText: Walking Stick added to favorites", play.Screen());
 				Assert.Contains("DetailItemControl/favButton: [button]\n", play.Screen());
 
 				play.Do("click DetailItemControl/disableButton", "wait 1");
@@ -438,6 +452,41 @@ namespace Game.Tests
 
 				play.Do("click DetailItemControl/exitButton", "wait 1");
 				Assert.Contains("InventoryFiltersControl/Filter_fav: [button]\n", play.Screen());
+			}
+		}
+
+		// B9: a chest in stock is listed with the other items, and the chests filter lists it
+		[Fact]
+		public void AChestInStockIsListedWithEveryItemAndByTheChestsFilter()
+		{
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["inventory"].AsArray().Add(JsonNode.Parse(J("{'uid':'chest_wood','q':1,'price':100}")));
+			using (Play play = new Play(player))
+			{
+				play.Do("click inventoryHudControl/inventoryButton", "wait 1");
+				string screen = play.Screen();
+				Assert.Contains("InventoryItemCardControl_Inventory_chest_wood/itemName: Wooden Chest", screen);
+				Assert.Contains("InventoryItemCardControl_Inventory_knife/itemName: Knife", screen);
+				Assert.Contains("InventoryItemCardControl_Inventory_walkingstick/itemName: Walking Stick", screen);
+
+				play.Do("click InventoryFiltersControl/Filter_fav", "wait 1");
+				Assert.Matches("InventoryItemCardControl_Inventory_chest_wood(\\[\\d\\])?/itemName: Wooden Chest", play.Screen());
+			}
+		}
+
+		// E10: the key's card opens its chest in the chest room, where the key can open it
+		[Fact]
+		public void TheKeysCardOpensItsChest()
+		{
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["inventory"].AsArray().Add(JsonNode.Parse(J("{'uid':'chest_wood','q':1,'price':100}")));
+			player["user"]["inventory"].AsArray().Add(JsonNode.Parse(J("{'uid':'key_chest_wood','q':1,'price':50}")));
+			using (Play play = new Play(player))
+			{
+				play.Do("click inventoryHudControl/inventoryButton", "wait 1",
+					"click InventoryItemCardControl_Inventory_key_chest_wood/selectionButton", "wait 3");
+				Assert.Contains("ChestControl/chestQuantityText: x1", play.Screen());
+				Assert.Contains("ChestControl/keyButton: [button]\n", play.Screen());
 			}
 		}
 

@@ -32,7 +32,7 @@ namespace Game.Tests
 				Assert.Contains("PvPRankingsControl/rank: 13", play.Screen());
 				Assert.Contains("PvPRankingsControl/progressText: 1200/1300", play.Screen());
 				Assert.Contains("PvPRankingsControl/rewards2: 40", play.Screen());
-				Assert.Contains("PvPRankingsControl/rewardsReq2: 5 pvp_streak_rewards_wins", play.Screen());
+				Assert.Contains("PvPRankingsControl/rewardsReq2: 5 wins", play.Screen());
 				Assert.Contains("PvPTierRankControl[2]/tierRequiredElo: 800+", play.Screen());
 
 				play.Do("click PvPRankingsControl/infoButton", "wait 1");

@@ -355,7 +355,7 @@ namespace Game.Tests
 				play.Do("click modules", "wait 1");
 				Assert.Contains("CardsListControl/infoTextMaxSlots: 10", play.Screen());
 				play.Do("click UpgradeShopCard/selectionButton", "wait 1");
-				Assert.Contains("maximum_furniture: 14", play.Screen());
+				Assert.Contains("furniture: 14", play.Screen());
 				play.Do("click AlertPopupPrefab/goldButton", "wait 1");
 
 				JsonObject sent = play.Sent("UpgradeShop");

@@ -87,6 +87,8 @@ namespace Game.Tests
 				play.Sent("GetCities");
 				Assert.Contains("CityFinderItemControl/cityName: Rivermoor", play.Screen());
 				Assert.Contains("CityFinderItemControl[2]/cityName: Stonegate", play.Screen());
+				Assert.Contains("CityFinderItemControl[2]/cityMembers: members: 19/20", play.Screen());
+				Assert.Contains("CityFinderItemControl[2]/cityLevelReq: level 5 and up", play.Screen());
 
 				play.Do("click CityFinderItemControl[2]/joinButton", "wait 1", "click ConfirmPopupControl/confirmButton", "wait 1");
 				Assert.Equal("city2", (string)play.Sent("JoinCity")["cityId"]);
@@ -108,16 +110,16 @@ namespace Game.Tests
 			{
 				ToCity(play);
 				play.Do("click cityFinder", "wait 1", "click CityFinderItemControl/joinButton", "wait 0.2");
-				Assert.Contains("InfoPanel/messageText: warning_join_cooldown", play.Screen());
+				Assert.Contains("InfoPanel/messageText: you can join a town again in 41d 15h.", play.Screen());
 				Assert.DoesNotContain("ConfirmPopupControl", play.Screen());
 
 				play.Do("wait 3", "click createButton", "wait 0.2");
-				Assert.Contains("InfoPanel/messageText: warning_join_cooldown", play.Screen());
+				Assert.Contains("InfoPanel/messageText: you can join a town again in 41d 15h.", play.Screen());
 				Assert.DoesNotContain("TextInputPopupControl", play.Screen());
 
 				play.Do("wait 3", "click CityFinderControl/exitButton", "wait 1", "click invites", "wait 1",
 					"click CityInviteControl/acceptButton", "wait 0.2");
-				Assert.Contains("InfoPanel/messageText: warning_join_cooldown", play.Screen());
+				Assert.Contains("InfoPanel/messageText: you can join a town again in 41d 15h.", play.Screen());
 				Assert.DoesNotContain("ConfirmPopupControl", play.Screen());
 
 				play.Do("wait 1");

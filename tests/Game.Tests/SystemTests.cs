@@ -52,7 +52,7 @@ namespace Game.Tests
 				JsonObject craft = play.Sent("CraftItem");
 				Assert.Equal("walkingstick", (string)craft["object"]);
 				Assert.Equal(0, (int)craft["slot"]);
-				Assert.Contains("InfoPanel/messageText: crafting_started", play.Screen());
+				Assert.Contains("InfoPanel/messageText: crafting Walking Stick", play.Screen());
 				Assert.Contains("InventoryControl/CardsListControl/exitButton", play.Screen());
 
 				// A second tap on the same card crafts another in the next free slot.
@@ -229,6 +229,21 @@ namespace Game.Tests
 			}
 		}
 
+		// J4: the seventh day's bag, which the player holds, opens in the chest room
+		[Fact]
+		public void TheSeventhDaysBagOpensInTheChestRoom()
+		{
+			JsonObject player = Play.SamplePlayer();
+			player["user"]["inventory"].AsArray().Add(JsonNode.Parse("{\"uid\":\"bag_treasure\",\"q\":1,\"price\":100}"));
+			using (Play play = new Play(player))
+			{
+				play.Push("{\"event\":\"DailyGoalUpdateEvent\",\"data\":{\"uid\":\"\",\"streak\":7}}");
+				play.Do("click EventPopup/positiveButton", "wait 1", "click EventPopup/positiveButton2", "wait 3");
+				Assert.Contains("ChestControl/chestQuantityText: x1", play.Screen());
+				Assert.Contains("ChestControl/chestOpenText: OPEN     THE     TREASURE     BAG", play.Screen());
+			}
+		}
+
 		// J4: the city's news since the last visit, which the sign-in carries, open over the
 		// workshop
 		[Fact]
@@ -286,7 +301,7 @@ namespace Game.Tests
 
 				play.Do("wait 1", "click playerLevelUpPopupControl/exitButton", "wait 1");
 				Assert.DoesNotContain("playerLevelUpPopupControl", play.Screen());
-				Assert.Contains("ItemPopupControl/topTitle: ITEM_LEVEL_UP_PRICE_DESCRIPTION", play.Screen());
+				Assert.Contains("ItemPopupControl/topTitle: PRICE", play.Screen());
 				Assert.Contains("ItemPopupControl/bonus: +25%", play.Screen());
 
 				play.Do("click ItemPopupControl/okButton", "wait 1");

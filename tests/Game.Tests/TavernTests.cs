@@ -163,7 +163,7 @@ namespace Game.Tests
 			using (Play play = InTavern(player))
 			{
 				play.Do("click Hero_garreth", "wait 2", "click TavernCardControl/selectionButton", "wait 2", "click questButton", "wait 0.5");
-				Assert.Contains("InfoPanel/messageText: warning_not_in_stock", play.Screen());
+				Assert.Contains("InfoPanel/messageText: no Walking Stick in stock", play.Screen());
 				Assert.Contains("QuestControl/actionButton: [button] [disabled]", play.Screen());
 				play.Do("wait 1");
 				Assert.Empty(play.Commands("EquipHero"));
@@ -386,14 +386,14 @@ namespace Game.Tests
 			using (Play play = InTavern(player, replies))
 			{
 				play.Do("click NavigationControl/heroes", "wait 2", "click garrethCard/selectionButton", "wait 2");
-				Assert.Contains("DetailHeroControl/statusInfoText: quest_preparation_healing", play.Screen());
+				Assert.Contains("DetailHeroControl/statusInfoText: healing", play.Screen());
 				Assert.Contains("healPanel/healButton/buttonText: 2,190", play.Screen());
 				play.Do("click healButton", "wait 1", "click confirmHealControl/confirmButton", "wait 2");
 
 				JsonObject sent = play.Sent("ResetHeroCooldown");
 				Assert.Equal("garreth", (string)sent["customer"]);
 				Assert.Equal(2190, (int)sent["gemsPrediction"]);
-				Assert.Contains("DetailHeroControl/statusInfoText: quest_preparation_ready", play.Screen());
+				Assert.Contains("DetailHeroControl/statusInfoText: ready", play.Screen());
 				Assert.DoesNotContain("healButton", play.Screen());
 				Assert.Contains("PlayerHudControl/textGems: 310", play.Screen());
 			}

@@ -352,8 +352,8 @@ namespace Game.Tests
 			{
 				play.Do("click tradeHouse", "wait 1", "click myStuffButton", "wait 1", "click TradeDetailControl/requestButton",
 					"click itemContentButton", "wait 1");
-				Assert.Contains("InventoryItemCardControl[6]/itemName: Walking Stick", play.Screen());
-				play.Do("click InventoryItemCardControl[6]/selectionButton", "wait 1");
+				Assert.Contains("InventoryItemCardControl[9]/itemName: Walking Stick", play.Screen());
+				play.Do("click InventoryItemCardControl[9]/selectionButton", "wait 1");
 				// At most ten items a trade; 1,500 gold buys ten at 150 at most.
 				play.Do("type qualitySlider 2", "type quantityInput 15", "type priceInput 600");
 				string screen = play.Screen();
@@ -389,7 +389,7 @@ namespace Game.Tests
 				play.Do("click tradeHouse", "wait 1", "click myStuffButton", "wait 1", "click slot0", "wait 1",
 					"click TradeDetailControl/cancelButton", "wait 1");
 				string screen = play.Screen();
-				Assert.Contains("ConfirmPopupControl/middleText: trade_cancel", screen);
+				Assert.Contains("ConfirmPopupControl/middleText: cancel the trade?", screen);
 				// Refused: nothing is sent and the trade stays.
 				play.Do("click ConfirmPopupControl/cancelButton", "wait 1");
 				Assert.Empty(play.Commands("TradeCancel"));
