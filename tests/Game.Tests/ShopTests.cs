@@ -54,15 +54,18 @@ namespace Game.Tests
 			Assert.Equal(y, piece.IsoPosition.y);
 		}
 
-		// C1: the new wardrobe (5 gold) stands selected on the free spot nearest the view's
-		// centre (8,9); a tap on the ground around the shop installs it there.
+		// C1: the new wardrobe (5 gold, on its card as on its buy button) stands selected on the
+		// free spot nearest the view's centre (8,9); a tap on the ground around the shop installs
+		// it there.
 		[Fact]
 		public void FurnitureBoughtWithGoldIsInstalledWhereItStands()
 		{
 			string replies = "{\"InstallModule\":[{\"event\":\"GoldChangeEvent\",\"data\":{\"gold\":1495}}," + WARDROBE_INSTALLED + "]}";
 			using (Play play = new Play(null, replies))
 			{
-				play.Do("click modules", "wait 1", "click Filter_storage", "wait 1", "click wardrobe1Card/selectionButton", "wait 1");
+				play.Do("click modules", "wait 1", "click Filter_storage", "wait 1");
+				Assert.Contains("wardrobe1Card/goldText: 5\n", play.Screen());
+				play.Do("click wardrobe1Card/selectionButton", "wait 1");
 				Assert.Contains("DetailModuleControl/goldButton/buttonText: 5", play.Screen());
 				play.Do("click DetailModuleControl/goldButton", "wait 1");
 				AssertAt(8, 9, Piece("wardrobe01"));

@@ -143,6 +143,7 @@ namespace Game.Tests
 				play.Do("click buttonGems", "wait 1");
 				Assert.Contains("GemPackageCardControl[2]/packageAmount: 550", play.Screen());
 				Assert.Contains("GemPackageCardControl[2]/packagePrice: $4.99 USD", play.Screen());
+				Assert.Contains("GemPackageCardControl[7]/packageAmount: 4,800 gems: 160 a day for 30 days", play.Screen());
 
 				play.Do("click StarterPackageToggleControl/toggleController", "wait 1");
 				Assert.Contains("StarterPackageCardControl/packName: starter pack", play.Screen());
