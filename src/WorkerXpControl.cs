@@ -9,8 +9,6 @@ namespace Bellanor
     /// Experience bar above an NPC. It fades in on any level or XP change, animates the fill toward
     /// the new ratio through each level gained, waits, then fades out.
     /// </summary>
-    [RequireComponent(typeof(Canvas))]
-    [RequireComponent(typeof(ParentSorting))]
     public class WorkerXpControl : Control
     {
         public BaseAI baseAi;
