@@ -65,6 +65,7 @@ namespace Host
 			Add<SettingsManager>("SettingsManager", roots);
 			Add<FxManager>("FxManager", roots);
 			Add<Formulas>("Formulas", roots);
+			Add<AdNetworks>("AdNetworks", roots);
 			Add<DebugConsole>("DebugConsole", roots);
 
 			foreach (GameObject root in roots)

@@ -262,8 +262,6 @@ namespace Bellanor
 			_instance._gameScheduler = new Scheduler();
 			_instance._paymentsManager = new Payments();
 			_instance._adNetworksManager = GameObject.FindObjectOfType<AdNetworks>();
-			if (_instance._adNetworksManager == null)
-				_instance._adNetworksManager = Bootstrap.instance.gameObject.AddComponent<AdNetworks>();
 
 			_instance.gameScheduler.RegisterUpdate(_instance.ServerUpdate, Scheduler.Priority.ServerEvent);
 			_instance.gameScheduler.RegisterUpdate(_instance.UpdateFsm, Scheduler.Priority.Fsm);
