@@ -681,18 +681,10 @@ namespace Bellanor
             return 0.0f;
         }
 
-        public string selectedCharm
-        {
-            get { return _charmUid; }
-        }
-
         public void SelectCharm(string uid)
         {
             _charmUid = uid;
-            if (this != null)
-            {
-                UpdateUI();
-            }
+            UpdateUI();
         }
 
         public void UnselectCharm()
@@ -700,11 +692,7 @@ namespace Bellanor
             if (_charmUid != null)
             {
                 _charmUid = null;
-                // Also called while the charm screen closes, possibly after this window is gone.
-                if (this != null)
-                {
-                    UpdateUI();
-                }
+                UpdateUI();
             }
         }
 
