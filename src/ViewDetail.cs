@@ -119,12 +119,12 @@ namespace Bellanor {
 				// The popup closed itself (button or exit) when it is already gone.
 				AlertPopupControl popup = _shopLevelPopup;
 				_shopLevelPopup = null;
-				if (popup != null && WindowManager.instance != null && WindowManager.instance.stacksManager.popupStack.current == popup) {
+				if (popup != null && WindowManager.instance.stacksManager.popupStack.current == popup) {
 					WindowManager.instance.RemovePopupWindow(popup);
 				}
 			}
 
-			if (_control != null && !hasBeenDestroyed && WindowManager.instance != null) {
+			if (_control != null && !hasBeenDestroyed) {
 				hasBeenDestroyed = true;
 				if (isPopup) {
 					WindowManager.instance.RemovePopupWindow(_control);

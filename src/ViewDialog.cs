@@ -28,7 +28,7 @@ namespace Bellanor {
 			if (dialogControl != null) {
 				VisitorDialogControl control = dialogControl;
 				control.FlushCommandStack();
-				if (!hasBeenDestroyed && WindowManager.instance != null) {
+				if (!hasBeenDestroyed) {
 					hasBeenDestroyed = true;
 					WindowManager.instance.RemovePopupWindow(control);
 				}

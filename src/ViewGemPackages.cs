@@ -22,7 +22,7 @@ namespace Bellanor {
 			if (_gemPackagesControl != null) {
 				GemPackagesControl control = _gemPackagesControl;
 				_gemPackagesControl = null;
-				if (WindowManager.instance != null && WindowManager.instance.stacksManager.fullscreenStack.current == control) {
+				if (WindowManager.instance.stacksManager.fullscreenStack.current == control) {
 					WindowManager.instance.RemoveCurrentFullScreenWindow();
 				}
 			}

@@ -43,7 +43,7 @@ namespace Bellanor {
 				HeroControl control = _heroControl;
 				_heroControl = null;
 				control.onHeroSelected -= OnHeroSelected;
-				if (WindowManager.instance != null && WindowManager.instance.stacksManager.fullscreenStack.current == control) {
+				if (WindowManager.instance.stacksManager.fullscreenStack.current == control) {
 					WindowManager.instance.RemoveCurrentFullScreenWindow();
 				}
 			}

@@ -383,6 +383,10 @@ namespace Bellanor {
 			}
 		}
 
+		/// <summary>
+		/// The game's end, after WindowManager.Shutdowm has closed every window: the layout
+		/// unloads, and the views still open are destroyed without closing their windows again.
+		/// </summary>
 		public void Shutdown() {
 			UnloadLayout();
 
@@ -391,8 +395,7 @@ namespace Bellanor {
 
 			foreach (View view in views) {
 				if (view != null) {
-					view.ViewHideInternal();
-					DisposeView(view);
+					Game.Destroy(view.gameObject);
 				}
 			}
 

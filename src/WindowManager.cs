@@ -79,8 +79,8 @@ namespace Bellanor {
 		}
 
 		/// <summary>
-		/// Must run before instance is used; Update does nothing until then. Shutdowm closes the
-		/// windows and keeps the instance: the views still remove theirs as they shut down after it.
+		/// Must run before instance is used; Update does nothing until then, and Shutdowm clears it
+		/// again.
 		/// </summary>
 		public static void Init() {
 			_instance = FindObjectOfType<WindowManager>();
@@ -91,6 +91,8 @@ namespace Bellanor {
 
 		public static void Shutdowm() {
 			_instance.DestroyAll();
+
+			_instance = null;
 		}
 
 		void Update() {
