@@ -1258,7 +1258,7 @@ namespace Bellanor
                     // uses the equip multipliers, not the price multipliers.
                     return (long)Math.Round(power);
                 }
-                return (long)Math.Round(InventoryItem.itemData.power);
+                return InventoryItem.itemData.power;
             }
         }
 

@@ -16,7 +16,7 @@ namespace Bellanor
 		public int level;
 		public int rare;
 		public long price;
-		public double power;
+		public long power;
 		public string item1;
 		public long i1c;
 		public int i1q;
@@ -70,7 +70,7 @@ namespace Bellanor
 			level = reader.ReadUInt16();
 			rare = reader.ReadByte();
 			price = reader.ReadInt64();
-			power = reader.ReadDouble();
+			power = reader.ReadInt64();
 			item1 = reader.ReadString();
 			i1c = reader.ReadInt32();
 			i1q = reader.ReadByte();
