@@ -25,8 +25,6 @@ namespace Bellanor
 			_owner = owner;
 		}
 
-		public bool inUpdate { get { return _depth > 0; } }
-
 		public void BeginUpdate()
 		{
 			++_depth;

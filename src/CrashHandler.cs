@@ -13,9 +13,6 @@ namespace Bellanor
 	{
 		public const string FILE_NAME = "crash.log";
 
-		int _crashCount = 0;
-		public int crashCount { get { return _crashCount; } }
-
 		void Awake()
 		{
 			AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
@@ -33,7 +30,6 @@ namespace Bellanor
 
 		public void Report(Exception exception)
 		{
-			_crashCount++;
 			string version = "?";
 			try
 			{

@@ -17,7 +17,6 @@ namespace Bellanor
 		public DataPackage customDataPackage;
 
 		string _atlasTag = string.Empty;
-		public string atlasTag { get { return _atlasTag; } }
 
 		public DataAsset() { }
 

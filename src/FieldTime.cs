@@ -51,14 +51,6 @@ namespace Bellanor
 		}
 
 		/// <summary>
-		/// Seconds left until the time (negative once passed).
-		/// </summary>
-		public double secondsLeft
-		{
-			get { return (_time - DateTime.Now).TotalSeconds; }
-		}
-
-		/// <summary>
 		/// A number is seconds from now; null means no time (already passed).
 		/// </summary>
 		public override bool TrySetValue(object value)

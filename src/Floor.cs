@@ -358,11 +358,6 @@ namespace Bellanor
 			return nodes;
 		}
 
-		public FloorTile GetTile(int x, int y)
-		{
-			return _tiles[x, y];
-		}
-
 		#endregion
 
 		#region Navigation
@@ -388,11 +383,6 @@ namespace Bellanor
 				_offMesh[x, y] = node;
 			}
 			return node;
-		}
-
-		public bool IsOnNavMesh(int x, int y)
-		{
-			return _navMesh.ContainsKey(x, y);
 		}
 
 		/// <summary>
@@ -740,11 +730,6 @@ namespace Bellanor
 			return gameModule != null ? gameModule : _floorModules[x, y];
 		}
 
-		public GameModule movingModule
-		{
-			get { return _movingModule; }
-		}
-
 		/// <summary>
 		/// A module is being dragged: the others and the AIs fade until it is dropped. The module
 		/// keeps its place on the floor until the drop is committed with AddModule.
@@ -796,11 +781,6 @@ namespace Bellanor
 		{
 			ShowPlacementHelper(pos, size, ValidateModulePos(gameModule, pos, size) == eValidateTileId.eValid);
 			_footprintTime = 3f;
-		}
-
-		public bool placementHelperVisible
-		{
-			get { return _placementHelper != null && _placementHelper.activeSelf; }
 		}
 
 		void ShowPlacementHelper(Vector2i pos, Vector2i size, bool valid)

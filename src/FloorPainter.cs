@@ -46,11 +46,6 @@ namespace Bellanor
 			_tileTextures[pos.x, pos.y] = tileTextureName;
 		}
 
-		public string GetTileTexture(Vector2i pos)
-		{
-			return _tileTextures[pos.x, pos.y];
-		}
-
 		public override void StartPaint()
 		{
 			Vector2i mouse = floor.GetFloorIsoPosFromMouse();

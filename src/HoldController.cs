@@ -15,10 +15,6 @@ namespace Bellanor {
 		bool _holding;
 		float _pressedTime;
 
-		public bool holding {
-			get { return _holding; }
-		}
-
 		public void OnPointerDown(PointerEventData eventData) {
 			_pressed = true;
 			_pressedTime = 0f;

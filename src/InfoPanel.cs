@@ -30,14 +30,6 @@ namespace Bellanor {
 		Message _current;
 		float _time;
 
-		public bool isShowing {
-			get { return _showing; }
-		}
-
-		public string currentMessage {
-			get { return _showing ? _current.text : null; }
-		}
-
 		void Awake() {
 			Show(false);
 		}

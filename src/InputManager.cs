@@ -125,14 +125,5 @@ namespace Bellanor {
 				target.InputMouseExit();
 			}
 		}
-
-		/// <summary>
-		/// A tap on target, as the player's finger would do it.
-		/// </summary>
-		public void Tap(InputBehaviour target) {
-			PointerDown(target, null);
-			PointerUp(target, null);
-			_releasedTarget = null;
-		}
 	}
 }

@@ -25,7 +25,6 @@ namespace Bellanor
 		public const ushort SHUTDOWN_STATIC_DATA_ERROR = 4001;
 		public const ushort SHUTDOWN_STATIC_DATA_CRC_ERROR = 4002;
 		public const ushort SHUTDOWN_FAT_ERROR = 4004;
-		public const ushort SHUTDOWN_BUNDLE_ERROR = 4005;
 
 		public enum ManagerState
 		{

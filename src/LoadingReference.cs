@@ -22,7 +22,6 @@ namespace Bellanor
 		public string name { get { return _name; } }
 		public Type type { get { return _type; } }
 		public LoadResult result { get { return _result; } }
-		public bool isPending { get { return _pending; } }
 
 		public UnityEngine.Object asset { get { return _asset; } }
 

@@ -26,10 +26,6 @@ namespace Bellanor {
 		bool _suppressClick;
 		float _time;
 
-		public bool isLongPressed {
-			get { return _longPressed; }
-		}
-
 		void Awake() {
 			ShowTimer(false, 0f);
 		}

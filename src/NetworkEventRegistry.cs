@@ -38,11 +38,6 @@ namespace Bellanor
 			return fallback;
 		}
 
-		public static bool IsRegistered(string name)
-		{
-			return name != null && Types().ContainsKey(name);
-		}
-
 		static Dictionary<string, Type> Types()
 		{
 			lock (_typesLock)

@@ -66,21 +66,6 @@ namespace Bellanor
 			get { return _logDataList; }
 		}
 
-		public IList<PvPHero> allies
-		{
-			get { return _allies; }
-		}
-
-		public IList<PvPHero> enemies
-		{
-			get { return _enemies; }
-		}
-
-		public bool replaying
-		{
-			get { return _replaying; }
-		}
-
 		public Mode mode
 		{
 			get { return _mode; }

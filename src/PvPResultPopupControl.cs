@@ -32,14 +32,6 @@ namespace Bellanor {
 		private long _streakBefore;
 		private long _streak;
 
-		public bool isPlayerWinner {
-			get { return _isPlayerWinner; }
-		}
-
-		public int heroesWon {
-			get { return _heroesWon; }
-		}
-
 		protected override void Start() {
 			base.Start();
 			continueButton.onClick.AddListener(OnContinue);

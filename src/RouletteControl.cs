@@ -37,10 +37,6 @@ namespace Bellanor {
 			get { return Game.instance.user.Roulette; }
 		}
 
-		public bool isSpinning {
-			get { return _spinning; }
-		}
-
 		protected override void Start() {
 			base.Start();
 

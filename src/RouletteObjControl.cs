@@ -24,21 +24,6 @@ namespace Bellanor {
 		private int _resultIndex = -1;
 		private Action<int> _onStopped;
 
-		public bool isSpinning {
-			get { return _spinning; }
-		}
-
-		/// <summary>
-		/// The slot the wheel stopped on last (-1 before any spin).
-		/// </summary>
-		public int resultIndex {
-			get { return _resultIndex; }
-		}
-
-		public int slotCount {
-			get { return _slotCount; }
-		}
-
 		private float slotAngle {
 			get { return _slotCount > 0 ? 360f / _slotCount : 0f; }
 		}

@@ -64,10 +64,6 @@ namespace Bellanor {
 		/// </summary>
 		public bool hasBeenDestroyed { get; set; }
 
-		public Control detailControl {
-			get { return _control; }
-		}
-
 		protected override void OnViewShow() {
 			if (item != null) {
 				DetailItemControl control = Control.Clone<DetailItemControl>(itemPrefab, false);

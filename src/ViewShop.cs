@@ -81,11 +81,6 @@ namespace Bellanor
 			get { return _currentPainter; }
 		}
 
-		public IList<GameModule> gameModules
-		{
-			get { return _gameModules; }
-		}
-
 		/// <summary>
 		/// The user whose shop is shown.
 		/// </summary>

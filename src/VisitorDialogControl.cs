@@ -66,13 +66,6 @@ namespace Bellanor {
 		}
 
 		/// <summary>
-		/// The dialogs chosen and not yet sent.
-		/// </summary>
-		public List<object> pendingDialogs {
-			get { return new List<object>(_commandStack); }
-		}
-
-		/// <summary>
 		/// The player's stock of the requested item at the requested quality (null if none).
 		/// </summary>
 		public InventoryItemProxy requestedItem {

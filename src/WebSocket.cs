@@ -29,11 +29,6 @@ namespace Bellanor
 		public string name { get { return _name; } }
 		public string url { get { return _url; } }
 
-		public bool isOpen
-		{
-			get { return _socket != null && _socket.ReadyState == WebSocketSharp.WebSocketState.Open; }
-		}
-
 		/// <summary>
 		/// Returns at once; the outcome comes as onOpen, or onError and onClose. A malformed url
 		/// throws here (the callers catch it and report a disconnect).
