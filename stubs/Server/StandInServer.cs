@@ -15,7 +15,7 @@ using WebSocketSharp.Server;
 
 namespace StandIn
 {
-	public class StandInServer : IDisposable
+	public class StandInServer
 	{
 		public const string AUTHORIZE_COMMAND = "Authorize";
 		public const string SIGN_IN_EVENT = "SignInEvent";
@@ -53,9 +53,7 @@ namespace StandIn
 		/// </summary>
 		public TextWriter log { get; set; }
 
-		public int port { get { return _port; } }
 		public string url { get { return string.Format("ws://127.0.0.1:{0}", _port); } }
-		public bool isListening { get { return _server != null && _server.IsListening; } }
 
 		/// <summary>
 		/// Raised on the server's thread with the command name and the whole message.
@@ -100,11 +98,6 @@ namespace StandIn
 			_server.Stop();
 			_server = null;
 			Print("stopped");
-		}
-
-		public void Dispose()
-		{
-			Stop();
 		}
 
 		/// <summary>

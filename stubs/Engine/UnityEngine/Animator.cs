@@ -30,11 +30,7 @@ namespace UnityEngine
 			set { m_Controller = value; }
 		}
 		public float speed { get; set; } = 1f;
-		public bool applyRootMotion { get; set; }
-		public AnimatorUpdateMode updateMode { get; set; }
-		public AnimatorCullingMode cullingMode { get; set; }
 		public bool isInitialized { get { return runtimeAnimatorController != null; } }
-		public int layerCount { get { return 1; } }
 
 		/// <summary>Unity's name hash: the CRC-32 of the UTF-8 name.</summary>
 		public static int StringToHash(string name)
@@ -105,14 +101,8 @@ namespace UnityEngine
 		public void ResetTrigger(int id) { m_Parameters[id] = false; }
 		public void SetBool(string name, bool value) { m_Parameters[StringToHash(name)] = value; }
 		public void SetBool(int id, bool value) { m_Parameters[id] = value; }
-		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-		public bool GetBool(int id) { return m_Parameters.TryGetValue(id, out object v) && v is bool b && b; }
-		public void SetInteger(string name, int value) { m_Parameters[StringToHash(name)] = value; }
-		public void SetInteger(int id, int value) { m_Parameters[id] = value; }
-		public int GetInteger(string name) { return m_Parameters.TryGetValue(StringToHash(name), out object v) && v is int i ? i : 0; }
 		public void SetFloat(string name, float value) { m_Parameters[StringToHash(name)] = value; }
 		public void SetFloat(int id, float value) { m_Parameters[id] = value; }
-		public float GetFloat(string name) { return m_Parameters.TryGetValue(StringToHash(name), out object v) && v is float f ? f : 0f; }
 
 		public void Play(string stateName)
 		{
@@ -145,32 +135,12 @@ namespace UnityEngine
 			Play(stateNameHash, -1, float.NegativeInfinity);
 		}
 
-		public void CrossFade(string stateName, float transitionDuration)
-		{
-			Play(stateName);
-		}
-
-		public void Rebind()
-		{
-			m_Parameters.Clear();
-			m_StateName = null;
-		}
-
-		public void Update(float deltaTime)
-		{
-		}
-
 		/// <summary>The current state: the one last played (none: an empty state info).</summary>
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			if (m_StateName == null)
 				return new AnimatorStateInfo();
 			return new AnimatorStateInfo(m_StateName, m_StateOffset + (Time.time - m_StateStart) * speed);
-		}
-
-		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-		{
-			return new AnimatorStateInfo();
 		}
 
 		public bool IsInTransition(int layerIndex)
@@ -207,29 +177,8 @@ namespace UnityEngine
 			return name == m_Name || name == "Base Layer." + m_Name || h == NameHash("") || h == NameHash("Base Layer.");
 		}
 
-		public bool IsTag(string tag) { return false; }
 		public int fullPathHash { get { return NameHash("Base Layer."); } }
-		public int nameHash { get { return fullPathHash; } }
-		public int shortNameHash { get { return NameHash(""); } }
-		public int tagHash { get { return 0; } }
 		/// <summary>A state without a clip has no length: it has run to its end (1) once entered.</summary>
 		public float normalizedTime { get { return m_Name == null ? 0f : Math.Max(1f, m_Time); } }
-		public float length { get { return 0f; } }
-		public float speed { get { return 1f; } }
-		public bool loop { get { return false; } }
-	}
-
-	public enum AnimatorUpdateMode
-	{
-		Normal = 0,
-		AnimatePhysics = 1,
-		UnscaledTime = 2
-	}
-
-	public enum AnimatorCullingMode
-	{
-		AlwaysAnimate = 0,
-		CullUpdateTransforms = 1,
-		CullCompletely = 2
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop, scene and life cycle. The host (and tests) drive it:
-// EngineLoop.Frame()/Frames(n)/Seconds(s) run frames of a fixed step; Roots lists the scene.
+// EngineLoop.Frame()/Frames(n) run frames of a fixed step; Roots lists the scene.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -79,13 +79,6 @@ namespace UnityEngine
 		{
 			for (int i = 0; i < n; i++)
 				Frame();
-		}
-
-		/// <summary>Runs frames until the given game time has passed.</summary>
-		public static void Seconds(float s)
-		{
-			int n = Mathf.CeilToInt(s / Step - 0.0001f);
-			Frames(Math.Max(n, 0));
 		}
 
 		/// <summary>One frame: Start (first time), Update, Invokes, coroutines, LateUpdate, end-of-frame coroutines, destroys.</summary>
@@ -300,7 +293,7 @@ namespace UnityEngine
 
 		// ---- components and life cycle ----
 
-		/// <summary>Adds a component: required components first, serialization defaults (SerializedFields.FillDefaults),
+		/// <summary>Adds a component: required components first, serialization defaults (SerializedFields.Fill),
 		/// then Awake/OnEnable if the object is active in the scene. beforeFill runs between creation and defaults; spec is
 		/// the owner's view of the object (Views), applied with the type's own view.</summary>
 		internal static Component AddComponent(GameObject go, Type type, int depth, Action<Component> beforeFill, System.Text.Json.Nodes.JsonObject spec = null)

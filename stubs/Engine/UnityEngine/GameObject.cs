@@ -104,8 +104,6 @@ namespace UnityEngine
 			set { m_Layer = value; }
 		}
 
-		public bool isStatic { get; set; }
-
 		public bool CompareTag(string tag)
 		{
 			return m_Tag == tag;
@@ -383,11 +381,6 @@ namespace UnityEngine
 		{
 			GameObject[] all = FindGameObjectsWithTag(tag);
 			return all.Length > 0 ? all[0] : null;
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			return FindWithTag(tag);
 		}
 
 		public static GameObject[] FindGameObjectsWithTag(string tag)

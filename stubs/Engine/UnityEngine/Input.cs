@@ -16,13 +16,6 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get; set; }
 		public static Touch[] touches { get { return new Touch[0]; } }
-		public static int touchCount { get { return 0; } }
-		public static bool touchSupported { get { return false; } }
-		public static bool mousePresent { get { return true; } }
-		public static bool multiTouchEnabled { get; set; }
-		public static string inputString { get; private set; } = "";
-		public static bool anyKey { get { return s_Held.Count > 0; } }
-		public static bool anyKeyDown { get { return s_Down.Count > 0; } }
 
 		/// <summary>Host: press a key (or KeyCode.Mouse0.. for mouse buttons) for one frame from the next frame on.</summary>
 		public static void Press(KeyCode key)
@@ -87,39 +80,13 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
-		public static bool GetKey(string name) { return false; }
-		public static bool GetKeyDown(string name) { return false; }
-		public static bool GetKeyUp(string name) { return false; }
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-		public static bool GetButton(string name) { return false; }
-		public static bool GetButtonDown(string name) { return false; }
-		public static bool GetButtonUp(string name) { return false; }
 		public static float GetAxis(string name) { return 0f; }
-		public static float GetAxisRaw(string name) { return 0f; }
-
-		public static Touch GetTouch(int index)
-		{
-			throw new System.IndexOutOfRangeException("Index out of bounds.");
-		}
 	}
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
-	}
-
-	public enum TouchPhase
-	{
-		Began = 0,
-		Moved = 1,
-		Stationary = 2,
-		Ended = 3,
-		Canceled = 4
 	}
 }

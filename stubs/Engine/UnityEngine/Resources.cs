@@ -61,10 +61,6 @@ namespace UnityEngine
 			return new ResourceRequest(Load(path, typeof(T)));
 		}
 
-		public static void UnloadAsset(Object assetToUnload)
-		{
-		}
-
 		/// <summary>Nothing to free here; a finished operation.</summary>
 		public static AsyncOperation UnloadUnusedAssets()
 		{

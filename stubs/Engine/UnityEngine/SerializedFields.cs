@@ -170,13 +170,6 @@ namespace UnityEngine
 
 		// ---- defaults ----
 
-		/// <summary>Gives every serialized field of target its Unity default (see the file header); object references
-		/// get placeholders: children named after the field, placeholder prefabs for *prefab* fields, blank assets.</summary>
-		public static void FillDefaults(Object target)
-		{
-			Fill(target, 0, null);
-		}
-
 		/// <summary>Most placeholder objects one top-level fill may create (a guard against huge reference webs);
 		/// past it, reference fields stay null and a warning is logged once.</summary>
 		public static int MaxPlaceholdersPerFill = 20000;

@@ -120,12 +120,6 @@ namespace UnityEngine
 			return false;
 		}
 
-		public void DetachChildren()
-		{
-			foreach (Transform c in m_Children.ToArray())
-				c.SetParent(null, true);
-		}
-
 		/// <summary>A child by name or by path ("a/b"), inactive ones included. On a placeholder of unknown content (or an
 		/// object made for a component field) a missing child is added blank on demand, of unknown content itself.</summary>
 		public Transform Find(string name)
@@ -174,11 +168,6 @@ namespace UnityEngine
 			List<Transform> list = m_Parent.m_Children;
 			list.Remove(this);
 			list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-		}
-
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
 		}
 
 		public void SetAsLastSibling()
@@ -241,22 +230,6 @@ namespace UnityEngine
 			get { return m_Parent != null ? Vector3.Scale(m_Parent.lossyScale, m_LocalScale) : m_LocalScale; }
 		}
 
-		public Vector3 right
-		{
-			get { return rotation * Vector3.right; }
-		}
-
-		public Vector3 up
-		{
-			get { return rotation * Vector3.up; }
-		}
-
-		public Vector3 forward
-		{
-			get { return rotation * Vector3.forward; }
-			set { rotation = Quaternion.LookRotation(value); }
-		}
-
 		public Vector3 TransformPoint(Vector3 p)
 		{
 			Vector3 local = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, p);
@@ -278,21 +251,6 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 d)
 		{
 			return rotation * d;
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 d)
-		{
-			return Quaternion.Inverse(rotation) * d;
-		}
-
-		public Vector3 TransformVector(Vector3 v)
-		{
-			return TransformPoint(v) - TransformPoint(Vector3.zero);
-		}
-
-		public Vector3 InverseTransformVector(Vector3 v)
-		{
-			return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 		}
 
 		public void Translate(Vector3 translation)

@@ -80,7 +80,7 @@ namespace UnityEngine
 		public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
 		public override bool keepWaiting { get { return false; } }
 
-		/// <summary>A texture sized from the PNG/JPEG header of the data (pixels are not decoded: nothing is drawn).</summary>
+		/// <summary>A blank texture named after the file (nothing is drawn here).</summary>
 		public Texture2D texture
 		{
 			get
@@ -88,7 +88,6 @@ namespace UnityEngine
 				if (m_Texture == null)
 				{
 					m_Texture = new Texture2D(2, 2);
-					m_Texture.LoadImage(m_Bytes);
 					m_Texture.name = Path.GetFileName(m_Url);
 				}
 				return m_Texture;

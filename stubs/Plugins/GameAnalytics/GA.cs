@@ -24,11 +24,8 @@ public class GA_Settings
 	/// <summary>The build name sent with every event.</summary>
 	public string Build = "";
 
-	public string CustomUserID { get; private set; }
-
 	public void SetCustomUserID(string customID)
 	{
-		CustomUserID = customID;
 	}
 }
 

@@ -1,6 +1,6 @@
 // Stands in for Dark Tonic's Master Audio mixer (DarkTonic.MasterAudio: MasterAudio, GroupBus,
-// PlaySoundResult, SoundGroupVariation). It plays no sound but keeps the mixer's state: buses by name
-// with their mute flags and volumes, the mixer mute, and which played sounds are still going.
+// PlaySoundResult, SoundGroupVariation). It plays no sound: it keeps the buses by name, the mixer mute
+// and which played sounds are still going; a bus's mute and volume change nothing.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -68,38 +68,20 @@ namespace DarkTonic.MasterAudio
 
 		public static void MuteBus(string busName)
 		{
-			GroupBus bus = GrabBusByName(busName);
-			if (bus != null)
-			{
-				bus.isMuted = true;
-			}
 		}
 
 		public static void UnmuteBus(string busName)
 		{
-			GroupBus bus = GrabBusByName(busName);
-			if (bus != null)
-			{
-				bus.isMuted = false;
-			}
 		}
 
-		/// <summary>Sets the bus volume, kept between 0 and 1.</summary>
 		public static void SetBusVolumeByName(string busName, float newVolume)
 		{
-			GroupBus bus = GrabBusByName(busName);
-			if (bus != null)
-			{
-				bus.volume = Mathf.Clamp01(newVolume);
-			}
 		}
 	}
 
 	public class GroupBus
 	{
 		public string busName;
-		public float volume = 1f;
-		public bool isMuted;
 
 		public GroupBus(string busName)
 		{

@@ -12,8 +12,6 @@ namespace TapjoyUnity
 		public static event OnConnectSuccessHandler OnConnectSuccess;
 		public static event OnConnectFailureHandler OnConnectFailure;
 
-		static string _userId;
-
 		/// <summary>Never true: there is no Tapjoy service to reach.</summary>
 		public static bool IsConnected
 		{
@@ -32,7 +30,6 @@ namespace TapjoyUnity
 
 		public static void SetUserID(string userId)
 		{
-			_userId = userId;
 		}
 	}
 
