@@ -1,12 +1,16 @@
+using System.IO;
 using System.Text.Json.Nodes;
 using Bellanor;
+using Host;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
 	/// <summary>
-	/// The start (A2, A3): the dev options pointed at the server stand-in, the device sign-in, and
-	/// what the player sees when the server refuses or cannot be reached.
+	/// The start (A2, A3): the dev options pointed at the server stand-in and kept for the next
+	/// start, the device sign-in, and what the player sees when the server refuses or cannot be
+	/// reached.
 	/// </summary>
 	public class StartTests
 	{
@@ -22,6 +26,21 @@ namespace Game.Tests
 				Assert.False(string.IsNullOrEmpty((string)authorize["deviceId"]));
 				Assert.Contains("PlayerHudControl/textGold: 1,234", play.Screen());
 				Assert.Contains("PlayerHudControl/textName: player1", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void TheNextStartShowsTheDevOptionsOfTheLastSignIn()
+		{
+			using (Play play = new Play())
+			{
+				string persistent = EngineLoop.PersistentDataPath;
+				play.session.End();
+				EngineLoop.Reset();
+				HostScene.Build(Play.data, persistent);
+				new HostSession(TextWriter.Null, false).RunSeconds(1f);
+				Assert.Contains("textServer: [input] " + play.server.url, play.Screen());
+				Assert.Contains("textDataServer: [input] " + HostScene.FileUrl(Play.data), play.Screen());
 			}
 		}
 

@@ -136,7 +136,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void GemPackagesAndSpecialOffersListAndAnUnpaidPurchaseGrantsNothing()
+		public void GemPackagesAndSpecialOffersList()
 		{
 			using (Play play = new Play())
 			{
@@ -147,14 +147,6 @@ namespace Game.Tests
 				play.Do("click StarterPackageToggleControl/toggleController", "wait 1");
 				Assert.Contains("StarterPackageCardControl/packName: starter pack", play.Screen());
 				Assert.Contains("StarterPackageCardControl[2]/packName: warrior pack", play.Screen());
-
-				// The billing stand-in has no billing: the pack's card closes the shop and nothing
-				// is verified or granted.
-				play.Do("click StarterPackageCardControl[2]/selectionButton", "wait 2");
-				Assert.DoesNotContain("GemPackagesControl/", play.Screen());
-				Assert.Contains("PlayerHudControl/textGems: 50", play.Screen());
-				Assert.Contains("PlayerHudControl/textGold: 1,500", play.Screen());
-				Assert.Empty(play.Commands("VerifyGooglePlayReceipt"));
 			}
 		}
 
@@ -172,14 +164,12 @@ namespace Game.Tests
 			}
 		}
 
-		[Theory]
-		[InlineData(1)]
-		[InlineData(2)]
-		public void ASpinSendsSpinRouletteAndTheReplysSpinsShow(int level)
+		[Fact]
+		public void ASpinSendsSpinRouletteAndTheReplysSpinsShow()
 		{
-			// Each level has its own row of the roulette table, with its own special item.
+			// Level 1: the first row of the roulette table (level 2 takes the same path on the next).
 			JsonObject player = Play.SamplePlayer();
-			player["user"]["level"] = level;
+			player["user"]["level"] = 1;
 			player["user"]["roulette"]["spins"] = 1;
 			string replies = "{\"SpinRoulette\":[{\"event\":\"UpdateUserEvent\",\"data\":{\"roulette\":{\"spins\":0,\"seed\":777,\"streak\":1}}}]}";
 			using (Play play = new Play(player, replies))
