@@ -29,10 +29,7 @@ namespace Bellanor
 		public const string SHOPKEEPER_NAME = "Shopkeeper";
 		public const string TUTORIAL_GIRL_ASSET = "tutorialgirl";
 		public const string BULK_ASSET = "bulk";
-		public const string PASS_BY_ASSET = "shopkeeper";
 		public const float WALL_HEIGHT = 9f;
-		public const float PASS_BY_MIN_DELAY = 30f;
-		public const float PASS_BY_MAX_DELAY = 90f;
 
 		public GameObject moduleMoveBase;
 
@@ -53,8 +50,6 @@ namespace Bellanor
 		ShopKeeperAI _shopkeeper;
 		BulkAI _bulkAI;
 		TutorialGirlAI _tutorialGirl;
-		PassByShopKeeperAI _passBy;
-		float _nextPassBy;
 
 		User _shopUser;
 		bool _built;
@@ -202,7 +197,6 @@ namespace Bellanor
 			SpawnShopkeeper();
 			UpdateBulk(true);
 			UpdateJobs();
-			_nextPassBy = Random.Range(PASS_BY_MIN_DELAY, PASS_BY_MAX_DELAY);
 
 			Subscribe();
 		}
@@ -229,7 +223,6 @@ namespace Bellanor
 			_shopkeeper = null;
 			_bulkAI = null;
 			_tutorialGirl = null;
-			_passBy = null;
 
 			if (moduleMoveBase != null)
 			{
@@ -1099,59 +1092,6 @@ namespace Bellanor
 			};
 		}
 
-		/// <summary>
-		/// Now and then a member of the player's city walks in and out.
-		/// </summary>
-		void UpdatePassBy()
-		{
-			if (_passBy != null || Game.instance.visiting)
-			{
-				return;
-			}
-			_nextPassBy -= Time.deltaTime;
-			if (_nextPassBy > 0f)
-			{
-				return;
-			}
-			_nextPassBy = Random.Range(PASS_BY_MIN_DELAY, PASS_BY_MAX_DELAY);
-
-			City city = _shopUser.City;
-			if (city == null || city.members == null || city.members.Count < 2)
-			{
-				return;
-			}
-			CityMember member = city.members[Random.Range(0, city.members.Count)];
-			if (member == null || member.name == _shopUser.Name)
-			{
-				return;
-			}
-			_passBy = SpawnAI<PassByShopKeeperAI>("PassBy", member.name, PASS_BY_ASSET, doorPos);
-			_passBy.cityMember = member;
-			_passBy.onAiGoOut += delegate (BaseAI ai)
-			{
-				if (_passBy == ai)
-				{
-					_passBy = null;
-				}
-			};
-			StartCoroutine(PassByVisit(_passBy));
-		}
-
-		IEnumerator PassByVisit(PassByShopKeeperAI ai)
-		{
-			yield return new WaitForSeconds(1f);
-			if (ai == null)
-			{
-				yield break;
-			}
-			ai.GoTo(_floor.GetFreeNavNode(eFloorId.eShop, ai));
-			yield return new WaitForSeconds(Random.Range(8f, 15f));
-			if (ai != null)
-			{
-				ai.GoOutAndDestroy();
-			}
-		}
-
 		#endregion
 
 		#region Jobs
@@ -1412,7 +1352,6 @@ namespace Bellanor
 			{
 				UpdateJobs();
 			}
-			UpdatePassBy();
 		}
 
 		#endregion
