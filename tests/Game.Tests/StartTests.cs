@@ -1,13 +1,16 @@
+using System.IO;
 using System.Text.Json.Nodes;
 using Bellanor;
+using Host;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
 	/// <summary>
-	/// The start (A1-A3, A6): the dev options pointed at the server stand-in, the device and Facebook
-	/// sign-ins, the Facebook sign-out, and what the player sees when the server refuses or cannot be
-	/// reached.
+	/// The start (A1-A3, A6): the dev options pointed at the server stand-in and kept for the next
+	/// start, the device and Facebook sign-ins, the Facebook sign-out, and what the player sees when
+	/// the server refuses or cannot be reached.
 	/// </summary>
 	public class StartTests
 	{
@@ -23,6 +26,21 @@ namespace Game.Tests
 				Assert.False(string.IsNullOrEmpty((string)authorize["deviceId"]));
 				Assert.Contains("PlayerHudControl/textGold: 1,234", play.Screen());
 				Assert.Contains("PlayerHudControl/textName: player1", play.Screen());
+			}
+		}
+
+		[Fact]
+		public void TheNextStartShowsTheDevOptionsOfTheLastSignIn()
+		{
+			using (Play play = new Play())
+			{
+				string persistent = EngineLoop.PersistentDataPath;
+				play.session.End();
+				EngineLoop.Reset();
+				HostScene.Build(Play.data, persistent);
+				new HostSession(TextWriter.Null, false).RunSeconds(1f);
+				Assert.Contains("textServer: [input] " + play.server.url, play.Screen());
+				Assert.Contains("textDataServer: [input] " + HostScene.FileUrl(Play.data), play.Screen());
 			}
 		}
 
@@ -79,7 +97,7 @@ namespace Game.Tests
 			{
 				FacebookSignIn(play);
 				play.Do("click buttonSettings", "wait 1", "click facebookButton", "wait 1");
-				Assert.Contains("OkCancelPopupControl/description: signout_confirm\\nAnn", play.Screen());
+				Assert.Contains("OkCancelPopupControl/description: sign out?\\nAnn", play.Screen());
 				play.Do("click OkCancelPopupControl/okButton");
 				Assert.True(play.session.RunUntil(() => Play.game.gameMachine.state is StateLogin && play.Screen().Contains("ControlDevOptions/buttonDeviceId"), 10f),
 					"back at the login screen\n" + play.Screen());

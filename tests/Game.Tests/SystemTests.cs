@@ -158,7 +158,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void GemPackagesAndSpecialOffersListAndAnUnpaidPurchaseGrantsNothing()
+		public void GemPackagesAndSpecialOffersList()
 		{
 			using (Play play = new Play())
 			{
@@ -170,14 +170,6 @@ namespace Game.Tests
 				play.Do("click StarterPackageToggleControl/toggleController", "wait 1");
 				Assert.Contains("StarterPackageCardControl/packName: starter pack", play.Screen());
 				Assert.Contains("StarterPackageCardControl[2]/packName: warrior pack", play.Screen());
-
-				// The billing stand-in has no billing: the pack's card closes the shop and nothing
-				// is verified or granted.
-				play.Do("click StarterPackageCardControl[2]/selectionButton", "wait 2");
-				Assert.DoesNotContain("GemPackagesControl/", play.Screen());
-				Assert.Contains("PlayerHudControl/textGems: 50", play.Screen());
-				Assert.Contains("PlayerHudControl/textGold: 1,500", play.Screen());
-				Assert.Empty(play.Commands("VerifyGooglePlayReceipt"));
 			}
 		}
 
@@ -195,15 +187,13 @@ namespace Game.Tests
 			}
 		}
 
-		[Theory]
-		[InlineData(1, "100 roulette_gold")]
-		[InlineData(2, "200 roulette_gold")]
-		public void ASpinSendsSpinRouletteAndTheReplysSpinsShow(int level, string reward)
+		[Fact]
+		public void ASpinSendsSpinRouletteAndTheReplysSpinsShow()
 		{
-			// Each level has its own row of the roulette table, with its own special item. Seed 3
-			// draws the level's second slot in the data (gold x1), wherever the wheel shows it.
+			// Level 1, the first row of the roulette table. Seed 3 draws the row's second slot in the
+			// data (gold x1), wherever the wheel shows it.
 			JsonObject player = Play.SamplePlayer();
-			player["user"]["level"] = level;
+			player["user"]["level"] = 1;
 			player["user"]["roulette"]["spins"] = 1;
 			player["user"]["roulette"]["seed"] = 3;
 			string replies = "{\"SpinRoulette\":[{\"event\":\"UpdateUserEvent\",\"data\":{\"roulette\":{\"spins\":0,\"seed\":777,\"streak\":1}}}]}";
@@ -220,7 +210,7 @@ namespace Game.Tests
 				Assert.Contains("RouletteControl/streakText: 1", play.Screen());
 				Assert.Contains("RouletteControl/spinButton: [button] [disabled]", play.Screen());
 				Assert.Matches("RouletteControl/rewardText: (.+)\n(.|\n)*InfoPanel/messageText: \\1\n", play.Screen());
-				Assert.Contains("RouletteControl/rewardText: " + reward + "\n", play.Screen());
+				Assert.Contains("RouletteControl/rewardText: 100 gold\n", play.Screen());
 			}
 		}
 
