@@ -742,7 +742,19 @@ namespace Bellanor
 			GameModule gameModule = SpawnGameModule(module);
 			_floor.RemoveModule(gameModule);
 			gameModule.isNewUsingGems = useGems;
-			PlaceAtFreeSpot(gameModule);
+			if (Game.instance.user.ForceModulePosition)
+			{
+				if (Game.instance.user.ForceModuleFlip)
+				{
+					gameModule.Flip();
+				}
+				gameModule.IsoPosition = Game.instance.user.ForcedModulePosition;
+				gameModule.UpdatePos();
+			}
+			else
+			{
+				PlaceAtFreeSpot(gameModule);
+			}
 			gameModule.state = GameModule.State.New;
 		}
 

@@ -48,6 +48,142 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// A new player as the starting constants make one: a counter, an iron bin and a metal
+		/// workshop, the blacksmith, a knife and a walking stick to craft, Theor; no name, no
+		/// tutorial done, those of the given flags set. Theor comes in for a knife.
+		/// </summary>
+		static JsonObject Starting(params int[] done)
+		{
+			JsonObject player = Play.SamplePlayer();
+			JsonObject user = player["user"].AsObject();
+			user["playername"] = "";
+			user["level"] = 1;
+			user["xp"] = 0;
+			user["gold"] = 500;
+			user["gems"] = 20;
+			long f1 = 0;
+			foreach (int flag in done)
+				f1 |= 1L << flag;
+			user["tutorials"] = JsonNode.Parse("{\"f1\":" + f1 + ",\"f2\":0,\"f3\":0,\"f4\":0,\"f5\":0,\"f6\":0,\"f7\":0,\"f8\":0}");
+			user["inventory"] = JsonNode.Parse("[{\"uid\":\"knife\",\"q\":0,\"canCraft\":true,\"level\":1,\"crafted\":0,\"price\":30},{\"uid\":\"walkingstick\",\"q\":0,\"canCraft\":true,\"level\":1,\"crafted\":0,\"price\":20}]");
+			user["customers"] = JsonNode.Parse("[{\"uid\":\"theor\",\"level\":1,\"xp\":0,\"locked\":false,\"injured\":false}]");
+			user["visitors"] = JsonNode.Parse("[{\"index\":0,\"locked\":false,\"uid\":\"theor\",\"type\":\"buyer\",\"level\":1,\"reqUid\":\"knife\",\"reqQual\":0,\"seed\":1}]");
+			user["resources"] = JsonNode.Parse("[{\"uid\":\"iron\",\"stored\":10,\"bins\":[{\"id\":\"m2\",\"quantity\":5,\"begin\":0,\"end\":60000,\"secondsNextIn\":30}]},{\"uid\":\"wood\",\"stored\":0}]");
+			user["modules"] = JsonNode.Parse("[{\"id\":\"m1\",\"family\":\"counter\",\"level\":1,\"inLimbo\":false,\"x\":6,\"y\":5,\"o\":0},{\"id\":\"m2\",\"family\":\"iron\",\"level\":1,\"inLimbo\":false,\"x\":9,\"y\":12,\"o\":0},{\"id\":\"m3\",\"family\":\"metalworking\",\"level\":1,\"inLimbo\":false,\"x\":12,\"y\":12,\"o\":0}]");
+			user["employees"] = JsonNode.Parse("[{\"index\":0,\"uid\":\"blacksmith\",\"locked\":false},{\"index\":1,\"locked\":true}]");
+			JsonObject modifier = user["modifier"].AsObject();
+			modifier["workers"] = JsonNode.Parse("[\"blacksmith\",\"carpenter\"]");
+			modifier["iron_capacity"] = 20;
+			modifier["iron_storage"] = 20;
+			modifier["metalworking"] = 5;
+			modifier["metalworking_capacity"] = 5;
+			return player;
+		}
+
+		static long Now()
+		{
+			return System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+		}
+
+		/// <summary>
+		/// Plays the step that shows: closes its bubble, taps its goals in turn, and checks that it
+		/// sends its flag.
+		/// </summary>
+		static void Step(Play play, int flag, params string[] taps)
+		{
+			play.Do("wait 3", "button 0", "wait 1");
+			System.Console.WriteLine("STEP " + flag + ": " + string.Join(", ", play.server.commands));
+			foreach (string tap in taps)
+				try { if (tap.StartsWith("{")) play.Push(tap); else play.Do(tap.Contains(" ") ? tap : "click " + tap, "wait 1"); } catch { System.Console.WriteLine("EXC " + string.Join("\n", UnityEngine.EngineLoop.Exceptions)); throw; }
+			foreach (string tap in new string[0])
+				play.Do(tap.Contains(" ") ? tap : "click " + tap, "wait 1");
+			Assert.True(play.Commands("SetTutorial").Exists(f => (int)f["flag"] == flag), "step " + flag + " sends its flag\n" + play.Screen());
+		}
+
+		/// <summary>
+		/// The server's replies for the first steps, the module it installs last (FAMILY at X,Y).
+		/// </summary>
+		static string FirstReplies(string family, int x, int y)
+		{
+			long now = Now();
+			return ("{'RenamePlayer':[{'event':'PlayerNameEvent','data':{'message':'success','name':'Hero Smith'}}],"
+				+ "'CraftItem':[{'event':'SlotCraftQualityEvent','data':{'index':0,'type':'item','uid':'knife','begin':" + now + ",'end':" + now + ",'secondsCompletedIn':0,'craftQuality':0}}],"
+				+ "'StoreItem':[{'event':'InventoryChangeEvent','data':{'uid':'knife','q':1}}],"
+				+ "'VisitorDialog':[{'event':'InventoryChangeEvent','data':{'uid':'knife','q':0,'soldCount':1}},{'event':'VisitorLeaveEvent','data':{'index':0}}],"
+				+ "'StoreResource':[{'event':'ResourceChangeEvent','data':{'uid':'iron','stored':15,'bins':[{'id':'m2','quantity':0,'begin':0,'end':60000,'secondsNextIn':60}]}}],"
+				+ "'UnlockNextSlot':[{'event':'UnlockNextSlotEvent','data':{'index':1,'kind':'employees'}}],"
+				+ "'HireWorker':[{'event':'EmployeeUpdateEvent','data':{'index':1,'uid':'carpenter','locked':false}}],"
+				+ "'InstallModule':[{'event':'InstallModuleEvent','data':{'module':{'id':'m" + x + "','family':'" + family + "','level':1,'inLimbo':false,'x':" + x + ",'y':" + y + ",'o':0}}}]}").Replace('\'', '"');
+		}
+
+		[Fact]
+		public void ANewPlayerCraftsSellsCollectsHiresAndBuys()
+		{
+			using (Play play = new Play(Starting(), FirstReplies("woodworking", 33, 17)))
+			{
+				play.Do("type inputField Hero Smith", "click acceptButton", "wait 2");
+				Step(play, 8, "CraftingSlotControl0", "InventoryItemCardControl_Craft_knife/selectionButton");
+				Step(play, 2, "CraftingSlotControl0", "Visitor_theor", "sellButton");
+				Step(play, 3, "ResourceBubble(Clone)");
+				Step(play, 5, "NavigationControl/workers", "WorkerSlotCard/selectionButton", "PaySlotUnlockControl/gemsButton");
+				Step(play, 4, "NavigationControl/workers", "carpenterCardControl/selectionButton", "carpenterHireButton");
+				Step(play, 6, "NavigationControl/modules", "woodworking1Card/selectionButton", "DetailModuleControl/gemsButton", "Grass");
+				play.Replies(FirstReplies("wood", 27, 25));
+				Step(play, 7, "NavigationControl/modules", "wood1Card/selectionButton", "DetailModuleControl/gemsButton", "Grass");
+				Step(play, 1, "button 0", "CraftingSlotControl0", "InventoryItemCardControl_Craft_walkingstick/selectionButton");
+			}
+		}
+
+		/// <summary>
+		/// The new player after the first steps: the carpenter hired, the woodworking bench and
+		/// the wood bin bought, 14 knives made.
+		/// </summary>
+		static JsonObject Equipped(params int[] done)
+		{
+			JsonObject player = Starting(done);
+			JsonObject user = player["user"].AsObject();
+			user["playername"] = "Hero Smith";
+			user["gold"] = 1500;
+			user["visitors"] = new JsonArray();
+			user["inventory"][0]["crafted"] = 14;
+			user["inventory"][0]["q"] = 1;
+			user["inventory"][1]["crafted"] = 14;
+			user["employees"] = JsonNode.Parse("[{\"index\":0,\"uid\":\"blacksmith\",\"locked\":false},{\"index\":1,\"uid\":\"carpenter\",\"locked\":false}]");
+			user["modules"].AsArray().Add(JsonNode.Parse("{\"id\":\"m4\",\"family\":\"woodworking\",\"level\":1,\"inLimbo\":false,\"x\":3,\"y\":3,\"o\":0}"));
+			user["modules"].AsArray().Add(JsonNode.Parse("{\"id\":\"m5\",\"family\":\"wood\",\"level\":1,\"inLimbo\":false,\"x\":3,\"y\":9,\"o\":0}"));
+			user["resources"][1] = JsonNode.Parse("{\"uid\":\"wood\",\"stored\":12}");
+			user["modifier"]["wood_storage"] = 20;
+			user["modifier"]["woodworking"] = 5;
+			user["modifier"]["woodworking_capacity"] = 5;
+			return player;
+		}
+
+		[Fact]
+		public void ANewPlayerMakesTheShortSwordAndGrowsTheShop()
+		{
+			long now = Now();
+			string replies = ("{'CraftItem':[{'event':'SlotCraftQualityEvent','data':{'index':0,'type':'item','uid':'shortsword','begin':" + now + ",'end':" + now + ",'secondsCompletedIn':0,'craftQuality':0}}],"
+				+ "'StoreItem':[{'event':'InventoryChangeEvent','data':{'uid':'shortsword','q':1}}],"
+				+ "'UnlockNextSlot':[{'event':'UnlockNextSlotEvent','data':{'index':2,'kind':'slots'}}]}").Replace('\'', '"');
+			using (Play play = new Play(Equipped(31, 8, 2, 3, 5, 4, 6, 7, 1), replies))
+			{
+				play.Do("wait 3");
+				play.Push("{\"event\":\"InventoryChangeEvent\",\"data\":{\"uid\":\"knife\",\"crafted\":15}}");
+				play.Push("{\"event\":\"UnlockNewRecipeEvent\",\"data\":{\"uid\":\"shortsword\",\"q\":0,\"canCraft\":true,\"level\":1,\"crafted\":0,\"price\":90}}");
+				play.Do("click RecipeUnlockPopupControl/exitPanel", "wait 1");
+				Step(play, 32);
+				Step(play, 33, "CraftingSlotControl0", "InventoryItemCardControl_Craft_shortsword/selectionButton");
+				Step(play, 9, "CraftingSlotControl0");
+				Step(play, 10, "CraftingSlotControl2/button", "PaySlotUnlockControl/gemsButton");
+				Step(play, 12, "NavigationControl/modules", "wardrobe1Card/selectionButton", "DetailModuleControl/gemsButton", "Grass");
+				Step(play, 13, "NavigationControl/modules", "UpgradeShopCard/selectionButton", "AlertPopupPrefab/goldButton", "CardsListControl/exitButton");
+				Step(play, 14, "{\"event\":\"XpChangeEvent\",\"data\":{\"level\":2,\"xp\":0}}");
+				System.Console.WriteLine("SCREEN " + play.Screen());
+				Step(play, 15, "{\"event\":\"InventoryChangeEvent\",\"data\":{\"uid\":\"walkingstick\",\"crafted\":15}}");
+			}
+		}
+
 		[Fact]
 		public void SkippingAllSetsEveryFlagWord()
 		{
