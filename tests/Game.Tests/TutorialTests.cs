@@ -184,6 +184,55 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// The new player at level 2, signed in again after unlocking the crow stick (its recipe
+		/// asks for a bag of gold).
+		/// </summary>
+		static JsonObject Level2(params int[] more)
+		{
+			List<int> done = new List<int> { 31, 8, 2, 3, 5, 4, 6, 7, 1, 32, 33, 9, 10, 12, 13, 14, 15 };
+			done.AddRange(more);
+			JsonObject player = Equipped(done.ToArray());
+			JsonObject user = player["user"].AsObject();
+			user["level"] = 2;
+			user["inventory"].AsArray().Add(JsonNode.Parse("{\"uid\":\"crowstick\",\"q\":0,\"canCraft\":true,\"level\":1,\"crafted\":0,\"price\":60}"));
+			user["inventory"].AsArray().Add(JsonNode.Parse("{\"uid\":\"shortsword\",\"q\":1,\"canCraft\":true,\"level\":1,\"crafted\":1,\"price\":90}"));
+			return player;
+		}
+
+		[Fact]
+		public void ANewPlayerQuestsOpensTheChestAndEquipsTheor()
+		{
+			string replies = """
+				{"EquipHero": [
+					{"event": "HeroUpdateEvent", "data": {"uid": "theor", "wp": {"u": "shortsword", "q": 0, "b": false}}},
+					{"event": "InventoryChangeEvent", "data": {"uid": "shortsword", "q": 0}}],
+				"StartQuest": [
+					{"event": "QuestUpdateEvent", "data": {"index": 0, "uid": "cave", "type": "adventure", "floor": 4, "begin": 0, "end": 600000, "secondsCompletedIn": 600, "state": "", "party": ["theor"]}}],
+				"FinishQuest": [
+					{"event": "QuestUpdateEvent", "data": {"index": 0, "secondsCompletedIn": 0, "state": "done", "status": [{"liv": true, "g": 150, "x": 20}]}}],
+				"CompleteQuest": [
+					{"event": "CompleteQuestEvent", "data": {"chest": "chest_wood"}},
+					{"event": "InventoryChangeEvent", "data": {"uid": "chest_wood", "q": 1}}],
+				"OpenChest": [
+					{"event": "InventoryChangeEvent", "data": {"uid": "chest_wood", "q": 0}},
+					{"event": "OpenChestEvent", "data": {"content": {"u": "knife", "q": 2, "c": 1, "r": false}}}]}
+				""";
+			using (Play play = new Play(Level2(), replies))
+			{
+				Step(play, 17, "TavernButton", "wait 3");
+				Step(play, 18, "QuestSlotControl0/button", "caveCard/selectionButton", "Rewardsi_goldbag", "heroSelectionButton", "theorCard/selectionButton", "QuestControl/actionButton");
+				System.Console.WriteLine("SCREEN " + play.Screen());
+				Step(play, 19, "QuestSlotControl0/button", "PaySpeedUpControl/gemsButton");
+				Step(play, 20, "QuestSlotControl0/button", "wait 5");
+				Step(play, 21, "QuestResultControl/openChestButton", "wait 3");
+				Assert.Contains("PlayerHudControl/textGems: 20", play.Screen());
+				play.Do("click ChestControl/gemsButton", "wait 4", "click ChestControl/exitButton", "wait 3");
+				Step(play, 22, "NavigationControl/heroes", "theorCard/selectionButton", "EquipButtonwp");
+				System.Console.WriteLine("SCREEN " + play.Screen());
+			}
+		}
+
 		[Fact]
 		public void SkippingAllSetsEveryFlagWord()
 		{
