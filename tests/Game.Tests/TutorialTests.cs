@@ -67,7 +67,8 @@ namespace Game.Tests
 				f1 |= 1L << flag;
 			user["tutorials"] = JsonNode.Parse("{\"f1\":" + f1 + ",\"f2\":0,\"f3\":0,\"f4\":0,\"f5\":0,\"f6\":0,\"f7\":0,\"f8\":0}");
 			user["inventory"] = JsonNode.Parse("[{\"uid\":\"knife\",\"q\":0,\"canCraft\":true,\"level\":1,\"crafted\":0,\"price\":30},{\"uid\":\"walkingstick\",\"q\":0,\"canCraft\":true,\"level\":1,\"crafted\":0,\"price\":20}]");
-			user["customers"] = JsonNode.Parse("[{\"uid\":\"theor\",\"level\":1,\"xp\":0,\"locked\":false,\"injured\":false}]");
+			user["customers"].AsArray().Insert(0, JsonNode.Parse("{\"uid\":\"theor\",\"level\":1,\"xp\":0,\"locked\":false,\"injured\":false}"));
+			user["customers"][1]["locked"] = true;
 			user["visitors"] = JsonNode.Parse("[{\"index\":0,\"locked\":false,\"uid\":\"theor\",\"type\":\"buyer\",\"level\":1,\"reqUid\":\"knife\",\"reqQual\":0,\"seed\":1}]");
 			user["resources"] = JsonNode.Parse("[{\"uid\":\"iron\",\"stored\":10,\"bins\":[{\"id\":\"m2\",\"quantity\":5,\"begin\":0,\"end\":60000,\"secondsNextIn\":30}]},{\"uid\":\"wood\",\"stored\":0}]");
 			user["modules"] = JsonNode.Parse("[{\"id\":\"m1\",\"family\":\"counter\",\"level\":1,\"inLimbo\":false,\"x\":6,\"y\":5,\"o\":0},{\"id\":\"m2\",\"family\":\"iron\",\"level\":1,\"inLimbo\":false,\"x\":9,\"y\":12,\"o\":0},{\"id\":\"m3\",\"family\":\"metalworking\",\"level\":1,\"inLimbo\":false,\"x\":12,\"y\":12,\"o\":0}]");
@@ -230,6 +231,28 @@ namespace Game.Tests
 				play.Do("click ChestControl/gemsButton", "wait 4", "click ChestControl/exitButton", "wait 3");
 				Step(play, 22, "NavigationControl/heroes", "theorCard/selectionButton", "EquipButtonwp");
 				System.Console.WriteLine("SCREEN " + play.Screen());
+			}
+		}
+
+		[Fact]
+		public void ANewPlayerRepairsTheTownHallAndInvestsInTheCity()
+		{
+			const string invest = "{\"TutorialInvest\":[{\"event\":\"UpdateUserEvent\",\"data\":{\"tutInv\":INV}}],"
+				+ "\"CityInvestment\":[{\"event\":\"GoldChangeEvent\",\"data\":{\"gold\":500}}]}";
+			JsonObject player = Level2(17, 18, 19, 20, 21, 22);
+			player["user"]["modifier"]["investments"] = JsonNode.Parse("{\"mine\":{\"amount\":100}}");
+			using (Play play = new Play(player, invest.Replace("INV", "100")))
+			{
+				Step(play, 27, "TutInvestButton");
+				play.Replies(invest.Replace("INV", "500"));
+				Step(play, 28, "TutInvestButton");
+				Step(play, 25, "CityButton", "wait 3");
+				System.Console.WriteLine("SCREEN " + play.Screen());
+				Step(play, 26, "CitySlotControl[2]/selectionButton", "DetailBuildingControl/investmentButton");
+				Assert.Equal("ironmine", (string)play.Sent("CityInvestment")["improvement"]);
+				play.Do("click DetailBuildingControl/exitButton", "wait 1", "click CityHudControl/back");
+				Assert.True(play.session.RunUntil(Play.InWorkshop, 10f), "back in the workshop\n" + play.Screen());
+				Step(play, 11, "wood01", "ModuleOptionsControl/upgradeBtn", "DetailModuleControl/gemsButton");
 			}
 		}
 
