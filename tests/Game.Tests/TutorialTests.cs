@@ -257,6 +257,33 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ANewPlayerTalksRepairsJoinsACityAndTrades()
+		{
+			JsonObject player = Level2(17, 18, 19, 20, 21, 22, 27, 28, 25, 26, 11);
+			JsonObject user = player["user"].AsObject();
+			user["level"] = 4;
+			user["tutInv"] = 500;
+			user["customers"][0]["wp"] = JsonNode.Parse("{\"u\":\"shortsword\",\"q\":0,\"b\":true}");
+			user["visitors"] = JsonNode.Parse("[{\"index\":0,\"locked\":false,\"uid\":\"theor\",\"type\":\"buyer\",\"level\":1,\"reqUid\":\"knife\",\"reqQual\":0,\"seed\":1}]");
+			string replies = """
+				{"GetCities": [{"event": "GetCitiesEvent", "data": {"candidates": [{"_id": "city2", "name": "Stonegate", "pop": 4, "cap": 20, "mLvl": 1}]}}],
+				"RenameCity": [{"event": "NameCityEvent", "data": {"message": "success", "name": "Riverdale"}}],
+				"JoinCity": [{"event": "UpdateCityEvent", "data": {"uid": "city2", "name": "Stonegate", "pop": 1, "cap": 20, "free": 2, "mLvl": 1, "members": []}}]}
+				""";
+			using (Play play = new Play(player, replies))
+			{
+				Step(play, 23, "NavigationControl/heroes", "theorCard/selectionButton", "Equipshortsword");
+				play.Do("click DetailHeroRepairControl/exitButton", "wait 1", "click DetailHeroControl/exitButton", "wait 1", "click CardsListShortControl/exitButton", "wait 1", "click Visitor_theor", "wait 1");
+				Step(play, 16, "button 0");
+				play.Do("click VisitorDialogControl/exitButton", "wait 1");
+				Step(play, 29, "{\"event\":\"XpChangeEvent\",\"data\":{\"level\":5,\"xp\":0}}", "wait 3", "NavigationControl/cityFinder", "CityFinderItemControl/joinButton", "ConfirmPopupControl/confirmButton");
+				Step(play, 30, "type inputField Riverdale", "acceptButton");
+				Step(play, 24, "{\"event\":\"XpChangeEvent\",\"data\":{\"level\":10,\"xp\":0}}", "wait 3", "button 0", "CityHudControl/back", "wait 3", "NavigationControl/tradeHouse");
+				System.Console.WriteLine("SCREEN " + play.Screen());
+			}
+		}
+
+		[Fact]
 		public void SkippingAllSetsEveryFlagWord()
 		{
 			using (Play play = new Play(NewPlayer()))
