@@ -88,40 +88,33 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Plays the step that shows: closes its bubble, taps its goals in turn, and checks that it
-		/// sends its flag.
+		/// Plays the step that shows: closes its bubble, taps its goals in turn (a JSON event is
+		/// pushed), and checks that it sends its flag.
 		/// </summary>
 		static void Step(Play play, int flag, params string[] taps)
 		{
 			play.Do("wait 3", "button 0", "wait 1");
-			System.Console.WriteLine("STEP " + flag + ": " + string.Join(", ", play.server.commands));
 			foreach (string tap in taps)
-				try { if (tap.StartsWith("{")) play.Push(tap); else play.Do(tap.Contains(" ") ? tap : "click " + tap, "wait 1"); } catch { System.Console.WriteLine("EXC " + string.Join("\n", UnityEngine.EngineLoop.Exceptions)); throw; }
-			foreach (string tap in new string[0])
-				play.Do(tap.Contains(" ") ? tap : "click " + tap, "wait 1");
+			{
+				if (tap.StartsWith("{"))
+					play.Push(tap);
+				else
+					play.Do(tap.Contains(" ") ? tap : "click " + tap, "wait 1");
+			}
 			Assert.True(play.Commands("SetTutorial").Exists(f => (int)f["flag"] == flag), "step " + flag + " sends its flag\n" + play.Screen());
-		}
-
-		/// <summary>
-		/// The server's replies for the first steps, the module it installs last (FAMILY at X,Y).
-		/// </summary>
-		static string FirstReplies(string family, int x, int y)
-		{
-			long now = Now();
-			return ("{'RenamePlayer':[{'event':'PlayerNameEvent','data':{'message':'success','name':'Hero Smith'}}],"
-				+ "'CraftItem':[{'event':'SlotCraftQualityEvent','data':{'index':0,'type':'item','uid':'knife','begin':" + now + ",'end':" + now + ",'secondsCompletedIn':0,'craftQuality':0}}],"
-				+ "'StoreItem':[{'event':'InventoryChangeEvent','data':{'uid':'knife','q':1}}],"
-				+ "'VisitorDialog':[{'event':'InventoryChangeEvent','data':{'uid':'knife','q':0,'soldCount':1}},{'event':'VisitorLeaveEvent','data':{'index':0}}],"
-				+ "'StoreResource':[{'event':'ResourceChangeEvent','data':{'uid':'iron','stored':15,'bins':[{'id':'m2','quantity':0,'begin':0,'end':60000,'secondsNextIn':60}]}}],"
-				+ "'UnlockNextSlot':[{'event':'UnlockNextSlotEvent','data':{'index':1,'kind':'employees'}}],"
-				+ "'HireWorker':[{'event':'EmployeeUpdateEvent','data':{'index':1,'uid':'carpenter','locked':false}}],"
-				+ "'InstallModule':[{'event':'InstallModuleEvent','data':{'module':{'id':'m" + x + "','family':'" + family + "','level':1,'inLimbo':false,'x':" + x + ",'y':" + y + ",'o':0}}}]}").Replace('\'', '"');
 		}
 
 		[Fact]
 		public void ANewPlayerCraftsSellsCollectsHiresAndBuys()
 		{
-			using (Play play = new Play(Starting(), FirstReplies("woodworking", 33, 17)))
+			string replies = ("{'RenamePlayer':[{'event':'PlayerNameEvent','data':{'message':'success','name':'Hero Smith'}}],"
+				+ "'CraftItem':[{'event':'SlotCraftQualityEvent','data':{'index':0,'type':'item','uid':'knife','begin':" + Now() + ",'end':" + Now() + ",'secondsCompletedIn':0,'craftQuality':0}}],"
+				+ "'StoreItem':[{'event':'InventoryChangeEvent','data':{'uid':'knife','q':1}}],"
+				+ "'VisitorDialog':[{'event':'InventoryChangeEvent','data':{'uid':'knife','q':0,'soldCount':1}},{'event':'VisitorLeaveEvent','data':{'index':0}}],"
+				+ "'StoreResource':[{'event':'ResourceChangeEvent','data':{'uid':'iron','stored':15,'bins':[{'id':'m2','quantity':0,'begin':0,'end':60000,'secondsNextIn':60}]}}],"
+				+ "'UnlockNextSlot':[{'event':'UnlockNextSlotEvent','data':{'index':1,'kind':'employees'}}],"
+				+ "'HireWorker':[{'event':'EmployeeUpdateEvent','data':{'index':1,'uid':'carpenter','locked':false}}]}").Replace('\'', '"');
+			using (Play play = new Play(Starting(), replies))
 			{
 				play.Do("type inputField Hero Smith", "click acceptButton", "wait 2");
 				Step(play, 8, "CraftingSlotControl0", "InventoryItemCardControl_Craft_knife/selectionButton");
@@ -130,7 +123,6 @@ namespace Game.Tests
 				Step(play, 5, "NavigationControl/workers", "WorkerSlotCard/selectionButton", "PaySlotUnlockControl/gemsButton");
 				Step(play, 4, "NavigationControl/workers", "carpenterCardControl/selectionButton", "carpenterHireButton");
 				Step(play, 6, "NavigationControl/modules", "woodworking1Card/selectionButton", "DetailModuleControl/gemsButton", "Grass");
-				play.Replies(FirstReplies("wood", 27, 25));
 				Step(play, 7, "NavigationControl/modules", "wood1Card/selectionButton", "DetailModuleControl/gemsButton", "Grass");
 				Step(play, 1, "button 0", "CraftingSlotControl0", "InventoryItemCardControl_Craft_walkingstick/selectionButton");
 			}
@@ -160,11 +152,29 @@ namespace Game.Tests
 			return player;
 		}
 
+		static Bellanor.GameModule Piece(string name)
+		{
+			return UnityEngine.UI.UiHost.Find(name).GetComponent<Bellanor.GameModule>();
+		}
+
+		[Fact]
+		public void TheBinOfItsStepStandsWhereTheStepPutsIt()
+		{
+			JsonObject player = Equipped(31, 8, 2, 3, 5, 4, 6);
+			player["user"]["modules"].AsArray().RemoveAt(4);
+			using (Play play = new Play(player))
+			{
+				Step(play, 7, "NavigationControl/modules", "wood1Card/selectionButton", "DetailModuleControl/gemsButton");
+				Bellanor.GameModule bin = Piece("wood01");
+				Assert.Equal(new Bellanor.Vector2i(27, 25), bin.IsoPosition);
+				Assert.False(bin.flipped);
+			}
+		}
+
 		[Fact]
 		public void ANewPlayerMakesTheShortSwordAndGrowsTheShop()
 		{
-			long now = Now();
-			string replies = ("{'CraftItem':[{'event':'SlotCraftQualityEvent','data':{'index':0,'type':'item','uid':'shortsword','begin':" + now + ",'end':" + now + ",'secondsCompletedIn':0,'craftQuality':0}}],"
+			string replies = ("{'CraftItem':[{'event':'SlotCraftQualityEvent','data':{'index':0,'type':'item','uid':'shortsword','begin':" + Now() + ",'end':" + Now() + ",'secondsCompletedIn':0,'craftQuality':0}}],"
 				+ "'StoreItem':[{'event':'InventoryChangeEvent','data':{'uid':'shortsword','q':1}}],"
 				+ "'UnlockNextSlot':[{'event':'UnlockNextSlotEvent','data':{'index':2,'kind':'slots'}}]}").Replace('\'', '"');
 			using (Play play = new Play(Equipped(31, 8, 2, 3, 5, 4, 6, 7, 1), replies))
@@ -177,10 +187,10 @@ namespace Game.Tests
 				Step(play, 33, "CraftingSlotControl0", "InventoryItemCardControl_Craft_shortsword/selectionButton");
 				Step(play, 9, "CraftingSlotControl0");
 				Step(play, 10, "CraftingSlotControl2/button", "PaySlotUnlockControl/gemsButton");
-				Step(play, 12, "NavigationControl/modules", "wardrobe1Card/selectionButton", "DetailModuleControl/gemsButton", "Grass");
+				Step(play, 12, "NavigationControl/modules", "wardrobe1Card/selectionButton", "DetailModuleControl/gemsButton");
+				Assert.Equal(new Bellanor.Vector2i(27, 25), Piece("wardrobe01").IsoPosition);
 				Step(play, 13, "NavigationControl/modules", "UpgradeShopCard/selectionButton", "AlertPopupPrefab/goldButton", "CardsListControl/exitButton");
 				Step(play, 14, "{\"event\":\"XpChangeEvent\",\"data\":{\"level\":2,\"xp\":0}}");
-				System.Console.WriteLine("SCREEN " + play.Screen());
 				Step(play, 15, "{\"event\":\"InventoryChangeEvent\",\"data\":{\"uid\":\"walkingstick\",\"crafted\":15}}");
 			}
 		}
@@ -223,14 +233,12 @@ namespace Game.Tests
 			{
 				Step(play, 17, "TavernButton", "wait 3");
 				Step(play, 18, "QuestSlotControl0/button", "caveCard/selectionButton", "Rewardsi_goldbag", "heroSelectionButton", "theorCard/selectionButton", "QuestControl/actionButton");
-				System.Console.WriteLine("SCREEN " + play.Screen());
 				Step(play, 19, "QuestSlotControl0/button", "PaySpeedUpControl/gemsButton");
 				Step(play, 20, "QuestSlotControl0/button", "wait 5");
 				Step(play, 21, "QuestResultControl/openChestButton", "wait 3");
 				Assert.Contains("PlayerHudControl/textGems: 20", play.Screen());
 				play.Do("click ChestControl/gemsButton", "wait 4", "click ChestControl/exitButton", "wait 3");
 				Step(play, 22, "NavigationControl/heroes", "theorCard/selectionButton", "EquipButtonwp");
-				System.Console.WriteLine("SCREEN " + play.Screen());
 			}
 		}
 
@@ -247,7 +255,6 @@ namespace Game.Tests
 				play.Replies(invest.Replace("INV", "500"));
 				Step(play, 28, "TutInvestButton");
 				Step(play, 25, "CityButton", "wait 3");
-				System.Console.WriteLine("SCREEN " + play.Screen());
 				Step(play, 26, "CitySlotControl[2]/selectionButton", "DetailBuildingControl/investmentButton");
 				Assert.Equal("ironmine", (string)play.Sent("CityInvestment")["improvement"]);
 				play.Do("click DetailBuildingControl/exitButton", "wait 1", "click CityHudControl/back");
@@ -279,7 +286,6 @@ namespace Game.Tests
 				Step(play, 29, "{\"event\":\"XpChangeEvent\",\"data\":{\"level\":5,\"xp\":0}}", "wait 3", "NavigationControl/cityFinder", "CityFinderItemControl/joinButton", "ConfirmPopupControl/confirmButton");
 				Step(play, 30, "type inputField Riverdale", "acceptButton");
 				Step(play, 24, "{\"event\":\"XpChangeEvent\",\"data\":{\"level\":10,\"xp\":0}}", "wait 3", "button 0", "CityHudControl/back", "wait 3", "NavigationControl/tradeHouse");
-				System.Console.WriteLine("SCREEN " + play.Screen());
 			}
 		}
 
