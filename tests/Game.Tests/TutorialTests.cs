@@ -5,8 +5,9 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The tutorials (L1, L2, I4): a new player's first crafting tutorial, skipping them all, and
-	/// naming the player.
+	/// The tutorials (L1, L2, I4): a new player's first crafting tutorial, a new player through
+	/// every step of the data (by stretches, each signed in with the earlier flags set), the bin
+	/// of its step where the step puts it, skipping them all, and naming the player.
 	/// </summary>
 	public class TutorialTests
 	{
@@ -50,8 +51,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// A new player as the starting constants make one: a counter, an iron bin and a metal
-		/// workshop, the blacksmith, a knife and a walking stick to craft, Theor; no name, no
-		/// tutorial done, those of the given flags set. Theor comes in for a knife.
+		/// workshop, the blacksmith (the carpenter to hire), a knife and a walking stick to craft,
+		/// Theor; no name, no tutorial done but the given flags. Theor comes in for a knife.
 		/// </summary>
 		static JsonObject Starting(params int[] done)
 		{
@@ -117,6 +118,7 @@ namespace Game.Tests
 			using (Play play = new Play(Starting(), replies))
 			{
 				play.Do("type inputField Hero Smith", "click acceptButton", "wait 2");
+				Assert.Equal(31, (int)play.Sent("SetTutorial")["flag"]);
 				Step(play, 8, "CraftingSlotControl0", "InventoryItemCardControl_Craft_knife/selectionButton");
 				Step(play, 2, "CraftingSlotControl0", "Visitor_theor", "sellButton");
 				Step(play, 3, "ResourceBubble(Clone)");
