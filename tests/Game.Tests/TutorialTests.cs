@@ -5,9 +5,9 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The tutorials (L1, L2, I4): a new player's first crafting tutorial, a new player through
-	/// every step of the data (by stretches, each signed in with the earlier flags set), the bin
-	/// of its step where the step puts it, skipping them all, and naming the player.
+	/// The tutorials (L1, L2, I4): a new player through every step of the data (by stretches, each
+	/// signed in with the earlier flags set), the bin of its step where the step puts it, skipping
+	/// them all, and naming the player.
 	/// </summary>
 	public class TutorialTests
 	{
@@ -28,25 +28,6 @@ namespace Game.Tests
 			user["modifier"]["metalworking"] = 12;
 			user["modifier"]["metalworking_capacity"] = 12;
 			return player;
-		}
-
-		[Fact]
-		public void TheFirstCraftingTutorialLeadsToTheCraftAndSetsItsFlag()
-		{
-			using (Play play = new Play(NewPlayer()))
-			{
-				Assert.Contains("objectivesPanel/descriptionText: craft a knife", play.Screen());
-				play.Do("button 0", "wait 1", "click CraftingSlotControl0", "wait 1",
-					"click InventoryItemCardControl_Craft_knife/selectionButton", "wait 1");
-
-				JsonObject craft = play.Sent("CraftItem");
-				Assert.Equal("knife", (string)craft["object"]);
-				Assert.Equal(0, (int)craft["slot"]);
-				JsonObject flag = play.Sent("SetTutorial");
-				Assert.Equal(8, (int)flag["flag"]);
-				Assert.True((bool)flag["value"]);
-				Assert.DoesNotContain("descriptionText: craft a knife", play.Screen());
-			}
 		}
 
 		/// <summary>
@@ -120,6 +101,7 @@ namespace Game.Tests
 				play.Do("type inputField Hero Smith", "click acceptButton", "wait 2");
 				Assert.Equal(31, (int)play.Sent("SetTutorial")["flag"]);
 				Step(play, 8, "CraftingSlotControl0", "InventoryItemCardControl_Craft_knife/selectionButton");
+				Assert.Equal("knife", (string)play.Sent("CraftItem")["object"]);
 				Step(play, 2, "CraftingSlotControl0", "Visitor_theor", "sellButton");
 				Step(play, 3, "ResourceBubble(Clone)");
 				Step(play, 5, "NavigationControl/workers", "WorkerSlotCard/selectionButton", "PaySlotUnlockControl/gemsButton");
