@@ -285,8 +285,10 @@ namespace Bellanor
 		}
 
 		/// <summary>
-		/// A square shop of 4 + level tiles a side (at most 12). Coordinates are written as the
-		/// layout asset holds them: subtracted from the origin.
+		/// A square shop of 4 + level tiles a side (at most 12), its front corner at tile 7,4: the
+		/// cells the tutorial puts bought pieces on (33,17 and 27,25) lie in the workshop of the
+		/// first level and on the floor of every level. Coordinates are written as the layout
+		/// asset holds them: subtracted from the origin.
 		/// </summary>
 		public static LayoutRawData DefaultLayout(int shopLevel)
 		{
@@ -299,7 +301,7 @@ namespace Bellanor
 			layout.d = new List<List<int>>();
 			layout.s = new List<List<int>>();
 			layout.e = new List<List<int>>();
-			layout.origin = new Dictionary<string, int> { { "x", o }, { "y", o } };
+			layout.origin = new Dictionary<string, int> { { "x", o + 7 }, { "y", o + 4 } };
 
 			int door = size / 2;
 			int counterX = size / 2;

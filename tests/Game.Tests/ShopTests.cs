@@ -10,8 +10,8 @@ namespace Game.Tests
 	/// <summary>
 	/// The shop floor (C1-C7) and the exit (K7): furniture bought with gold or gems and placed,
 	/// flipped, moved by drag, stored and placed again, upgraded, a bin collected, a resource
-	/// refilled, the shop expanded. The sample shop: counter m1 at 6,5, wood bin m2 at 9,12,
-	/// woodworking bench m3 (2x1) at 12,12, 1,500 gold, 50 gems, wood 12/20.
+	/// refilled, the shop expanded. The sample shop: counter m1 at 27,17, wood bin m2 at 30,24,
+	/// woodworking bench m3 (2x1) at 33,25, 1,500 gold, 50 gems, wood 12/20.
 	/// </summary>
 	public class ShopTests
 	{
@@ -44,9 +44,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The server's reply to the wardrobe installed at 8,9: the new piece m4.
+		/// The server's reply to the wardrobe installed at 26,19: the new piece m4.
 		/// </summary>
-		const string WARDROBE_INSTALLED = "{\"event\":\"InstallModuleEvent\",\"data\":{\"module\":{\"id\":\"m4\",\"family\":\"wardrobe\",\"level\":1,\"inLimbo\":false,\"x\":8,\"y\":9,\"o\":0}}}";
+		const string WARDROBE_INSTALLED = "{\"event\":\"InstallModuleEvent\",\"data\":{\"module\":{\"id\":\"m4\",\"family\":\"wardrobe\",\"level\":1,\"inLimbo\":false,\"x\":26,\"y\":19,\"o\":0}}}";
 
 		static void AssertAt(int x, int y, GameModule piece)
 		{
@@ -55,7 +55,7 @@ namespace Game.Tests
 		}
 
 		// C1: the new wardrobe (5 gold, on its card as on its buy button) stands selected on the
-		// free spot nearest the view's centre (8,9); a tap on the ground around the shop installs
+		// free spot nearest the view's centre (26,19); a tap on the ground around the shop installs
 		// it there.
 		[Fact]
 		public void FurnitureBoughtWithGoldIsInstalledWhereItStands()
@@ -68,13 +68,13 @@ namespace Game.Tests
 				play.Do("click wardrobe1Card/selectionButton", "wait 1");
 				Assert.Contains("DetailModuleControl/goldButton/buttonText: 5", play.Screen());
 				play.Do("click DetailModuleControl/goldButton", "wait 1");
-				AssertAt(8, 9, Piece("wardrobe01"));
+				AssertAt(26, 19, Piece("wardrobe01"));
 				play.Do("click Grass", "wait 1");
 
 				JsonObject sent = play.Sent("InstallModule");
 				Assert.Equal("wardrobe", (string)sent["module"]);
-				Assert.Equal(8, (int)sent["x"]);
-				Assert.Equal(9, (int)sent["y"]);
+				Assert.Equal(26, (int)sent["x"]);
+				Assert.Equal(19, (int)sent["y"]);
 				Assert.Equal(0, (int)sent["o"]);
 				Assert.False((bool)sent["useGems"]);
 				Assert.Equal(0, (int)sent["gemsPrediction"]);
@@ -128,15 +128,15 @@ namespace Game.Tests
 		[Fact]
 		public void AFlippedPieceIsMirroredAndItsOrientationSent()
 		{
-			string replies = "{\"MoveModule\":[{\"event\":\"MoveModuleEvent\",\"data\":{\"module\":{\"id\":\"m3\",\"x\":12,\"y\":12,\"o\":1}}}]}";
+			string replies = "{\"MoveModule\":[{\"event\":\"MoveModuleEvent\",\"data\":{\"module\":{\"id\":\"m3\",\"x\":33,\"y\":25,\"o\":1}}}]}";
 			using (Play play = new Play(null, replies))
 			{
 				play.Do("click woodworking01", "wait 1", "click ModuleOptionsControl/flipBtn", "wait 1");
 
 				JsonObject sent = play.Sent("MoveModule");
 				Assert.Equal("m3", (string)sent["module"]);
-				Assert.Equal(12, (int)sent["x"]);
-				Assert.Equal(12, (int)sent["y"]);
+				Assert.Equal(33, (int)sent["x"]);
+				Assert.Equal(25, (int)sent["y"]);
 				Assert.Equal(1, (int)sent["o"]);
 				play.Do("wait 1");
 				Assert.Equal(-1f, Piece("woodworking01").transform.localScale.x);
@@ -149,45 +149,45 @@ namespace Game.Tests
 		[Fact]
 		public void APieceDraggedToAFreeSpotMovesThere()
 		{
-			string replies = "{\"MoveModule\":[{\"event\":\"MoveModuleEvent\",\"data\":{\"module\":{\"id\":\"m3\",\"x\":3,\"y\":9,\"o\":0}}}]}";
+			string replies = "{\"MoveModule\":[{\"event\":\"MoveModuleEvent\",\"data\":{\"module\":{\"id\":\"m3\",\"x\":24,\"y\":21,\"o\":0}}}]}";
 			using (Play play = new Play(null, replies))
 			{
-				play.Do("click woodworking01", "wait 1", "drag woodworking01 " + At(3, 9), "wait 1", "click ModuleOptionsControl/exitBtn", "wait 1");
+				play.Do("click woodworking01", "wait 1", "drag woodworking01 " + At(24, 21), "wait 1", "click ModuleOptionsControl/exitBtn", "wait 1");
 
 				JsonObject sent = play.Sent("MoveModule");
 				Assert.Equal("m3", (string)sent["module"]);
-				Assert.Equal(3, (int)sent["x"]);
-				Assert.Equal(9, (int)sent["y"]);
+				Assert.Equal(24, (int)sent["x"]);
+				Assert.Equal(21, (int)sent["y"]);
 				Assert.Equal(0, (int)sent["o"]);
 				play.Do("wait 1");
-				AssertAt(3, 9, Piece("woodworking01"));
+				AssertAt(24, 21, Piece("woodworking01"));
 				Assert.DoesNotContain("ModuleOptionsControl", play.Screen());
 			}
 		}
 
-		// The floor's rule: a piece fits only on free floor. Dropped over the wood bin (9,12), the
+		// The floor's rule: a piece fits only on free floor. Dropped over the wood bin (30,24), the
 		// bench goes back to its spot and nothing is sent.
 		[Fact]
 		public void APieceDroppedOnAnotherGoesBackAndNothingIsSent()
 		{
 			using (Play play = new Play())
 			{
-				play.Do("click woodworking01", "wait 1", "drag woodworking01 " + At(9, 12), "wait 1");
-				AssertAt(9, 12, Piece("woodworking01"));
+				play.Do("click woodworking01", "wait 1", "drag woodworking01 " + At(30, 24), "wait 1");
+				AssertAt(30, 24, Piece("woodworking01"));
 				play.Do("click ModuleOptionsControl/exitBtn", "wait 1");
 
-				AssertAt(12, 12, Piece("woodworking01"));
+				AssertAt(33, 25, Piece("woodworking01"));
 				Assert.Empty(play.Commands("MoveModule"));
 			}
 		}
 
 		// C3: the bench stored (confirmed), found under the storage filter, placed again on the
-		// free spot offered (8,9).
+		// free spot offered (28,21).
 		[Fact]
 		public void AStoredPieceWaitsInStorageThenGoesBackOnTheFloor()
 		{
 			string replies = "{\"MoveModuleInLimbo\":[{\"event\":\"MoveModuleEvent\",\"data\":{\"module\":{\"id\":\"m3\",\"inLimbo\":true}}}],"
-				+ "\"MoveModule\":[{\"event\":\"MoveModuleEvent\",\"data\":{\"module\":{\"id\":\"m3\",\"inLimbo\":false,\"x\":8,\"y\":9,\"o\":0}}}]}";
+				+ "\"MoveModule\":[{\"event\":\"MoveModuleEvent\",\"data\":{\"module\":{\"id\":\"m3\",\"inLimbo\":false,\"x\":28,\"y\":21,\"o\":0}}}]}";
 			using (Play play = new Play(null, replies))
 			{
 				play.Do("click woodworking01", "wait 1", "click ModuleOptionsControl/storeBtn", "wait 1");
@@ -203,12 +203,12 @@ namespace Game.Tests
 				play.Do("click woodworking1Card/selectionButton", "wait 1", "click Grass", "wait 1");
 				JsonObject sent = play.Sent("MoveModule");
 				Assert.Equal("m3", (string)sent["module"]);
-				Assert.Equal(8, (int)sent["x"]);
-				Assert.Equal(9, (int)sent["y"]);
+				Assert.Equal(28, (int)sent["x"]);
+				Assert.Equal(21, (int)sent["y"]);
 				play.Do("wait 1", "click modules", "wait 1", "click Filter_limbo", "wait 1");
 				Assert.DoesNotContain("woodworking1Card", play.Screen());
 				Assert.Contains("CardsListControl/infoTextCount: 3", play.Screen());
-				AssertAt(8, 9, Piece("woodworking01"));
+				AssertAt(28, 21, Piece("woodworking01"));
 			}
 		}
 
@@ -245,8 +245,8 @@ namespace Game.Tests
 
 				JsonObject sent = play.Sent("InstantUpgradeModule");
 				Assert.Equal("m2", (string)sent["moduleId"]);
-				Assert.Equal(9, (int)sent["x"]);
-				Assert.Equal(12, (int)sent["y"]);
+				Assert.Equal(30, (int)sent["x"]);
+				Assert.Equal(24, (int)sent["y"]);
 				Assert.Equal(0, (int)sent["o"]);
 				Assert.Equal(331, (int)sent["gemsPrediction"]);
 				Assert.Contains("PlayerHudControl/textGems: 4,669", play.Screen());
@@ -267,8 +267,8 @@ namespace Game.Tests
 
 				JsonObject sent = play.Sent("UpgradeModule");
 				Assert.Equal(0, (int)sent["slot"]);
-				Assert.Equal(9, (int)sent["x"]);
-				Assert.Equal(12, (int)sent["y"]);
+				Assert.Equal(30, (int)sent["x"]);
+				Assert.Equal(24, (int)sent["y"]);
 				Assert.Equal(0, (int)sent["o"]);
 				play.Do("click wood01", "wait 1");
 				Assert.Contains("ModuleOptionsControl/levelTxt: Level 2", play.Screen());

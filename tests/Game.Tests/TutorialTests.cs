@@ -7,7 +7,8 @@ namespace Game.Tests
 	/// <summary>
 	/// The tutorials (L1, L2, I4): a new player's first crafting tutorial, a new player through
 	/// every step of the data (by stretches, each signed in with the earlier flags set), the bin
-	/// of its step where the step puts it, skipping them all, and naming the player.
+	/// of its step where the step puts it and installed there, skipping them all, and naming the
+	/// player.
 	/// </summary>
 	public class TutorialTests
 	{
@@ -23,7 +24,7 @@ namespace Game.Tests
 			user["tutorials"] = JsonNode.Parse("{\"f1\":0,\"f2\":0,\"f3\":0,\"f4\":0,\"f5\":0,\"f6\":0,\"f7\":0,\"f8\":0}");
 			user["resources"] = JsonNode.Parse("[{\"uid\":\"wood\",\"stored\":12},{\"uid\":\"iron\",\"stored\":10}]");
 			user["employees"] = JsonNode.Parse("[{\"index\":0,\"uid\":\"carpenter\",\"locked\":false},{\"index\":1,\"uid\":\"blacksmith\",\"locked\":false}]");
-			user["modules"].AsArray().Add(JsonNode.Parse("{\"id\":\"m4\",\"family\":\"metalworking\",\"level\":1,\"inLimbo\":false,\"x\":3,\"y\":3,\"o\":0}"));
+			user["modules"].AsArray().Add(JsonNode.Parse("{\"id\":\"m4\",\"family\":\"metalworking\",\"level\":1,\"inLimbo\":false,\"x\":24,\"y\":15,\"o\":0}"));
 			user["modifier"]["iron_capacity"] = 20;
 			user["modifier"]["metalworking"] = 12;
 			user["modifier"]["metalworking_capacity"] = 12;
@@ -72,7 +73,7 @@ namespace Game.Tests
 			user["customers"][1]["locked"] = true;
 			user["visitors"] = JsonNode.Parse("[{\"index\":0,\"locked\":false,\"uid\":\"theor\",\"type\":\"buyer\",\"level\":1,\"reqUid\":\"knife\",\"reqQual\":0,\"seed\":1}]");
 			user["resources"] = JsonNode.Parse("[{\"uid\":\"iron\",\"stored\":10,\"bins\":[{\"id\":\"m2\",\"quantity\":5,\"begin\":0,\"end\":60000,\"secondsNextIn\":30}]},{\"uid\":\"wood\",\"stored\":0}]");
-			user["modules"] = JsonNode.Parse("[{\"id\":\"m1\",\"family\":\"counter\",\"level\":1,\"inLimbo\":false,\"x\":6,\"y\":5,\"o\":0},{\"id\":\"m2\",\"family\":\"iron\",\"level\":1,\"inLimbo\":false,\"x\":9,\"y\":12,\"o\":0},{\"id\":\"m3\",\"family\":\"metalworking\",\"level\":1,\"inLimbo\":false,\"x\":12,\"y\":12,\"o\":0}]");
+			user["modules"] = JsonNode.Parse("[{\"id\":\"m1\",\"family\":\"counter\",\"level\":1,\"inLimbo\":false,\"x\":27,\"y\":17,\"o\":0},{\"id\":\"m2\",\"family\":\"iron\",\"level\":1,\"inLimbo\":false,\"x\":30,\"y\":24,\"o\":0},{\"id\":\"m3\",\"family\":\"metalworking\",\"level\":1,\"inLimbo\":false,\"x\":33,\"y\":24,\"o\":0}]");
 			user["employees"] = JsonNode.Parse("[{\"index\":0,\"uid\":\"blacksmith\",\"locked\":false},{\"index\":1,\"locked\":true}]");
 			JsonObject modifier = user["modifier"].AsObject();
 			modifier["workers"] = JsonNode.Parse("[\"blacksmith\",\"carpenter\"]");
@@ -145,8 +146,8 @@ namespace Game.Tests
 			user["inventory"][0]["q"] = 1;
 			user["inventory"][1]["crafted"] = 14;
 			user["employees"] = JsonNode.Parse("[{\"index\":0,\"uid\":\"blacksmith\",\"locked\":false},{\"index\":1,\"uid\":\"carpenter\",\"locked\":false}]");
-			user["modules"].AsArray().Add(JsonNode.Parse("{\"id\":\"m4\",\"family\":\"woodworking\",\"level\":1,\"inLimbo\":false,\"x\":3,\"y\":3,\"o\":0}"));
-			user["modules"].AsArray().Add(JsonNode.Parse("{\"id\":\"m5\",\"family\":\"wood\",\"level\":1,\"inLimbo\":false,\"x\":3,\"y\":9,\"o\":0}"));
+			user["modules"].AsArray().Add(JsonNode.Parse("{\"id\":\"m4\",\"family\":\"woodworking\",\"level\":1,\"inLimbo\":false,\"x\":24,\"y\":15,\"o\":0}"));
+			user["modules"].AsArray().Add(JsonNode.Parse("{\"id\":\"m5\",\"family\":\"wood\",\"level\":1,\"inLimbo\":false,\"x\":24,\"y\":21,\"o\":0}"));
 			user["resources"][1] = JsonNode.Parse("{\"uid\":\"wood\",\"stored\":12}");
 			user["modifier"]["wood_storage"] = 20;
 			user["modifier"]["woodworking"] = 5;
@@ -170,6 +171,13 @@ namespace Game.Tests
 				Bellanor.GameModule bin = Piece("wood01");
 				Assert.Equal(new Bellanor.Vector2i(27, 25), bin.IsoPosition);
 				Assert.False(bin.flipped);
+				play.Do("click Grass", "wait 1");
+
+				JsonObject sent = play.Sent("InstallModule");
+				Assert.Equal("wood", (string)sent["module"]);
+				Assert.Equal(27, (int)sent["x"]);
+				Assert.Equal(25, (int)sent["y"]);
+				Assert.True((bool)sent["useGems"]);
 			}
 		}
 
