@@ -714,8 +714,9 @@ namespace Bellanor
 		}
 
 		/// <summary>
-		/// Starts placing a module just bought: it appears at the first free spot nearest the view
-		/// centre, selected and moving; dropping it installs it.
+		/// Starts placing a module just bought: it appears where a tutorial forces it (flipped if it
+		/// says so), else at the first free spot nearest the view centre, selected and moving;
+		/// dropping it installs it.
 		/// </summary>
 		public void PlaceNewModule(ModuleData moduleData, bool useGems)
 		{
