@@ -56,40 +56,33 @@ namespace Bellanor
 					continue;
 
 				FieldInfo fi = kv.Value;
-				try
+				if (typeof(Field).IsAssignableFrom(fi.FieldType))
 				{
-					if (typeof(Field).IsAssignableFrom(fi.FieldType))
+					var field = fi.GetValue(this) as Field;
+					if (field == null)
 					{
-						var field = fi.GetValue(this) as Field;
-						if (field == null)
-						{
-							field = Activator.CreateInstance(fi.FieldType) as Field;
-							fi.SetValue(this, field);
-						}
-						field.TrySetValue(value);
+						field = Activator.CreateInstance(fi.FieldType) as Field;
+						fi.SetValue(this, field);
 					}
-					else if (typeof(NetworkObject).IsAssignableFrom(fi.FieldType) && value is Dictionary<string, object>)
-					{
-						var obj = fi.GetValue(this) as NetworkObject;
-						if (obj == null)
-						{
-							obj = Activator.CreateInstance(fi.FieldType) as NetworkObject;
-							fi.SetValue(this, obj);
-						}
-						obj.UpdateFrom(value as Dictionary<string, object>);
-					}
-					else
-					{
-						object converted;
-						if (NetworkObject.TryConvert(value, fi.FieldType, out converted))
-							fi.SetValue(this, converted);
-						else
-							Logger.Log(LogCategory.Net, "{0}.{1}: cannot convert {2} to {3}", GetType().Name, fi.Name, value, fi.FieldType.Name);
-					}
+					field.TrySetValue(value);
 				}
-				catch (Exception e)
+				else if (typeof(NetworkObject).IsAssignableFrom(fi.FieldType) && value is Dictionary<string, object>)
 				{
-					Logger.Log(LogCategory.Net, "{0}.{1}: cannot set: {2}", GetType().Name, fi.Name, e.Message);
+					var obj = fi.GetValue(this) as NetworkObject;
+					if (obj == null)
+					{
+						obj = Activator.CreateInstance(fi.FieldType) as NetworkObject;
+						fi.SetValue(this, obj);
+					}
+					obj.UpdateFrom(value as Dictionary<string, object>);
+				}
+				else
+				{
+					object converted;
+					if (NetworkObject.TryConvert(value, fi.FieldType, out converted))
+						fi.SetValue(this, converted);
+					else
+						Logger.Log(LogCategory.Net, "{0}.{1}: cannot convert {2} to {3}", GetType().Name, fi.Name, value, fi.FieldType.Name);
 				}
 			}
 		}

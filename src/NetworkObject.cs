@@ -84,15 +84,7 @@ namespace Bellanor
 			if (t.IsAbstract || t.IsInterface || t.ContainsGenericParameters)
 				return null;
 
-			try
-			{
-				return Activator.CreateInstance(t, true);
-			}
-			catch (Exception e)
-			{
-				Logger.Log(LogCategory.Net, "NetworkObject: cannot create {0}: {1}", t.Name, e.Message);
-				return null;
-			}
+			return Activator.CreateInstance(t, true);
 		}
 
 		protected NetworkObjectMetaData GetMetaData()

@@ -304,9 +304,6 @@ namespace Bellanor
         [NetworkObjectAttributeAlias("steamId")]
         public string SteamId;
 
-        [NetworkObjectAttributeAlias("kongregateId")]
-        public string KongregateId;
-
         public bool IsTransitionningToCity = false;
 
         // NETWORK TO CSV (used to calculate the number of items in inventory for storage size)

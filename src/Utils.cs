@@ -265,18 +265,6 @@ namespace Bellanor
 			return text;
 		}
 
-		/// <summary>
-		/// How long ago a local time was, in the largest unit: "5m ago", "2d ago"; under a minute
-		/// (or in the future) "now".
-		/// </summary>
-		public static string FormatTimeAgo(DateTime time)
-		{
-			TimeSpan ago = DateTime.Now - time;
-			if (ago.TotalMinutes < 1)
-				return "now";
-			return FormatTimeSpan(ago, true) + " ago";
-		}
-
 		#endregion
 
 		#region Math
@@ -603,41 +591,6 @@ namespace Bellanor
 			foreach (byte b in Encoding.UTF8.GetBytes(text ?? string.Empty))
 				crc = _crcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
 			return (long)(crc ^ 0xFFFFFFFFu);
-		}
-
-		/// <summary>
-		/// Parameters of a URL or query string ("a=1&amp;b=x%20y"); the part before '?' and after
-		/// '#' is ignored, '+' reads as a space, a key without '=' gets "".
-		/// </summary>
-		public static Dictionary<string, string> ParseQueryString(string url)
-		{
-			Dictionary<string, string> result = new Dictionary<string, string>();
-			if (string.IsNullOrEmpty(url))
-				return result;
-
-			string query = url;
-			int question = query.IndexOf('?');
-			if (question >= 0)
-				query = query.Substring(question + 1);
-			int hash = query.IndexOf('#');
-			if (hash >= 0)
-				query = query.Substring(0, hash);
-
-			foreach (string pair in query.Split('&'))
-			{
-				if (pair.Length == 0)
-					continue;
-				int equal = pair.IndexOf('=');
-				string key = equal >= 0 ? pair.Substring(0, equal) : pair;
-				string value = equal >= 0 ? pair.Substring(equal + 1) : string.Empty;
-				result[UrlDecode(key)] = UrlDecode(value);
-			}
-			return result;
-		}
-
-		static string UrlDecode(string text)
-		{
-			return Uri.UnescapeDataString(text.Replace('+', ' '));
 		}
 
 		#endregion

@@ -470,7 +470,10 @@ namespace Game.Tests
 				Assert.Contains("InventoryItemCardControl_Inventory_walkingstick/itemName: Walking Stick", screen);
 
 				play.Do("click InventoryFiltersControl/Filter_fav", "wait 1");
-				Assert.Matches("InventoryItemCardControl_Inventory_chest_wood(\\[\\d\\])?/itemName: Wooden Chest", play.Screen());
+				screen = play.Screen();
+				Assert.Matches("InventoryItemCardControl_Inventory_chest_wood(\\[\\d\\])?/itemName: Wooden Chest", screen);
+				Assert.DoesNotContain("itemName: Knife", screen);
+				Assert.DoesNotContain("itemName: Walking Stick", screen);
 			}
 		}
 

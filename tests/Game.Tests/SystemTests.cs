@@ -229,7 +229,6 @@ namespace Game.Tests
 		// J4: a daily goal done (no goal left) shows the fragment; every seventh day of the streak
 		// the mystery bag follows
 		[Theory]
-		[InlineData(7, true)]
 		[InlineData(3, false)]
 		public void ADoneDailyGoalShowsTheFragmentAndOnTheSeventhDayTheMysteryBag(int streak, bool bag)
 		{
@@ -254,7 +253,10 @@ namespace Game.Tests
 			using (Play play = new Play(player))
 			{
 				play.Push("{\"event\":\"DailyGoalUpdateEvent\",\"data\":{\"uid\":\"\",\"streak\":7}}");
-				play.Do("click EventPopup/positiveButton", "wait 1", "click EventPopup/positiveButton2", "wait 3");
+				play.Do("click EventPopup/positiveButton", "wait 1");
+				Assert.Contains("EventPopup/title: daily_streak_complete\n", play.Screen());
+
+				play.Do("click EventPopup/positiveButton2", "wait 3");
 				Assert.Contains("ChestControl/chestQuantityText: x1", play.Screen());
 				Assert.Contains("ChestControl/chestOpenText: OPEN     THE     TREASURE     BAG", play.Screen());
 			}

@@ -659,11 +659,6 @@ namespace UnityEngine
 			s_Invokes.RemoveAll(e => e.owner == (object)owner && (method == null || e.method == method));
 		}
 
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return s_Invokes.Exists(e => e.owner == (object)owner && (method == null || e.method == method));
-		}
-
 		private static void RunInvokes()
 		{
 			foreach (InvokeEntry e in s_Invokes.ToArray())

@@ -38,14 +38,6 @@ namespace UnityEngine
 		LowerRight = 8
 	}
 
-	public enum FontStyle
-	{
-		Normal = 0,
-		Bold = 1,
-		Italic = 2,
-		BoldAndItalic = 3
-	}
-
 	public enum TextureFormat
 	{
 		Alpha8 = 1,

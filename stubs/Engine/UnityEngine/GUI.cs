@@ -8,27 +8,15 @@ namespace UnityEngine
 	public class GUIStyleState
 	{
 		public Color textColor = Color.black;
-		public Texture2D background;
 	}
 
 	[Serializable]
 	public class GUIStyle
 	{
 		public GUIStyleState normal = new GUIStyleState();
-		public GUIStyleState hover = new GUIStyleState();
-		public GUIStyleState active = new GUIStyleState();
-		public GUIStyleState focused = new GUIStyleState();
 		public int fontSize;
-		public FontStyle fontStyle;
 		public TextAnchor alignment;
-		public bool wordWrap;
-		public bool richText = true;
 		public float fixedWidth;
-		public float fixedHeight;
-		public bool stretchWidth = true;
-		public bool stretchHeight;
-		public Font font;
-		public string name = "";
 
 		public GUIStyle()
 		{
@@ -38,21 +26,10 @@ namespace UnityEngine
 		{
 			if (other == null)
 				return;
-			normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
-			hover = new GUIStyleState { textColor = other.hover.textColor, background = other.hover.background };
-			active = new GUIStyleState { textColor = other.active.textColor, background = other.active.background };
-			focused = new GUIStyleState { textColor = other.focused.textColor, background = other.focused.background };
+			normal = new GUIStyleState { textColor = other.normal.textColor };
 			fontSize = other.fontSize;
-			fontStyle = other.fontStyle;
 			alignment = other.alignment;
-			wordWrap = other.wordWrap;
-			richText = other.richText;
 			fixedWidth = other.fixedWidth;
-			fixedHeight = other.fixedHeight;
-			stretchWidth = other.stretchWidth;
-			stretchHeight = other.stretchHeight;
-			font = other.font;
-			name = other.name;
 		}
 	}
 

@@ -118,13 +118,6 @@ namespace UnityEngine
 			EngineLoop.Refresh(this);
 		}
 
-		public void SetActiveRecursively(bool state)
-		{
-			SetActive(state);
-			foreach (Transform c in m_Transform.m_Children.ToArray())
-				c.gameObject.SetActiveRecursively(state);
-		}
-
 		// ---- components ----
 
 		public T AddComponent<T>() where T : Component
@@ -359,28 +352,12 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-			foreach (Transform c in m_Transform.m_Children.ToArray())
-			{
-				if (c.m_GameObject.activeInHierarchy)
-					c.m_GameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-			}
-		}
-
 		// ---- lookup ----
 
 		/// <summary>An active scene object by name, or by path ("a/b", "/root/child").</summary>
 		public static GameObject Find(string name)
 		{
 			return EngineLoop.FindGameObject(name);
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
 		}
 
 		public static GameObject[] FindGameObjectsWithTag(string tag)

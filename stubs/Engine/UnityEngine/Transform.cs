@@ -20,8 +20,6 @@ namespace UnityEngine
 		{
 		}
 
-		public bool hasChanged { get; set; }
-
 		// ---- hierarchy ----
 
 		public Transform parent
@@ -93,7 +91,6 @@ namespace UnityEngine
 				Vector3 ps = parent != null ? parent.lossyScale : Vector3.one;
 				m_LocalScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
 			}
-			hasChanged = true;
 			EngineLoop.Refresh(m_GameObject);
 			EngineLoop.OnParentChanged(this);
 		}
@@ -186,19 +183,19 @@ namespace UnityEngine
 		public Vector3 localPosition
 		{
 			get { return m_LocalPosition; }
-			set { m_LocalPosition = value; hasChanged = true; }
+			set { m_LocalPosition = value; }
 		}
 
 		public Quaternion localRotation
 		{
 			get { return m_LocalRotation; }
-			set { m_LocalRotation = value.normalized; hasChanged = true; }
+			set { m_LocalRotation = value.normalized; }
 		}
 
 		public Vector3 localScale
 		{
 			get { return m_LocalScale; }
-			set { m_LocalScale = value; hasChanged = true; }
+			set { m_LocalScale = value; }
 		}
 
 		public Vector3 localEulerAngles
