@@ -317,7 +317,10 @@ namespace Game.Tests
 				play.Do("click playerLevelUpPopupControl/exitButton", "wait 0.2");
 				Assert.Contains("playerLevelUpPopupControl/exitPanel", play.Screen());
 
-				play.Do("wait 1", "click playerLevelUpPopupControl/exitButton", "wait 1");
+				play.Do("wait 1");
+				Assert.Contains("playerLevelUpPopupControl/playerLevel: 3", play.Screen());
+
+				play.Do("click playerLevelUpPopupControl/exitButton", "wait 1");
 				Assert.DoesNotContain("playerLevelUpPopupControl", play.Screen());
 				Assert.Contains("ItemPopupControl/topTitle: PRICE", play.Screen());
 				Assert.Contains("ItemPopupControl/bonus: +25%", play.Screen());

@@ -2,6 +2,7 @@
 // art that is not here: parameters are kept, Play sets the current state; without a controller no transition runs.
 // A controller a view gives runs from its entry state while the object is active: a state leads on to its next
 // state after its length, a trigger enters the state it names, and a state may set the object's active state.
+// A state's events are its clips' animation events: methods called by name on the animator's object when it is entered.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -63,6 +64,11 @@ namespace UnityEngine
 			RuntimeAnimatorController.State s = m_Controller.Find(state);
 			if (s != null && s.hasActive)
 				gameObject.SetActive(s.active);
+			if (s != null && s.events != null)
+			{
+				foreach (string e in s.events)
+					gameObject.SendMessage(e);
+			}
 		}
 
 		internal static void Reset()
@@ -89,6 +95,9 @@ namespace UnityEngine
 				}
 				if (a.m_StateName == null)
 				{
+					// As in Unity, the object's scripts start before its first animation frame.
+					if (!a.m_GameObject.m_Components.TrueForAll(c => !(c is MonoBehaviour mb) || mb.m_Started))
+						continue;
 					a.Enter(a.m_Controller.entry);
 					continue;
 				}

@@ -79,6 +79,7 @@ namespace UnityEngine
 			public string trigger;
 			public bool hasActive;
 			public bool active;
+			public string[] events;
 		}
 
 		public string entry;
