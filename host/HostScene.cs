@@ -1,7 +1,8 @@
 // The host does Unity's part: this is the game's one scene as Unity would load it. It creates the
 // scene's objects (the "Bootstrap" object with its BuildSettings, a dev build, and its Languages,
 // and the managers Game.Init and the views find), and nothing else: Bootstrap starts the game on
-// the first frame, and the game's own code does the rest.
+// the first frame, and the game's own code does the rest. With a release server the build is a
+// release build, pointed at this machine by the host's setting (ReleaseAddresses).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,9 +26,10 @@ namespace Host
 		/// Creates the scene under persistentDataPath (Application.persistentDataPath) with the
 		/// language texts of dataFolder (data/language_XX.bytes; English first, it is the
 		/// fallback) and the prefabs' views (data/views). Returns the Bootstrap; it boots the game
-		/// on the first frame.
+		/// on the first frame. With releaseServer (ws://HOST:PORT) a release build: it has no dev
+		/// options to type the addresses into, so the host gives the game that server and dataFolder.
 		/// </summary>
-		public static Bootstrap Build(string dataFolder, string persistentDataPath)
+		public static Bootstrap Build(string dataFolder, string persistentDataPath, string releaseServer = null)
 		{
 			if (!Directory.Exists(dataFolder))
 				throw new DirectoryNotFoundException(string.Format("no data folder {0}", dataFolder));
@@ -46,8 +48,14 @@ namespace Host
 
 			BuildSettings buildSettings = ScriptableObject.CreateInstance<BuildSettings>();
 			buildSettings.name = "BuildSettings";
-			buildSettings.devVersion = true;
+			buildSettings.devVersion = releaseServer == null;
 			bootstrap.buildSettings = buildSettings;
+			if (releaseServer != null)
+			{
+				ReleaseAddresses addresses = bootstrap.gameObject.AddComponent<ReleaseAddresses>();
+				addresses.server = releaseServer;
+				addresses.data = FileUrl(dataFolder);
+			}
 			bootstrap.Languages = LoadLanguages(dataFolder);
 			bootstrap.autoBoot = true;
 
@@ -72,6 +80,23 @@ namespace Host
 				root.SetActive(true);
 
 			return bootstrap;
+		}
+
+		/// <summary>
+		/// The host's setting that points a release build at this machine. Its Start runs after
+		/// Bootstrap's (which makes the game) and before the game's first frame, so the addresses
+		/// are the game's before the login connects, as the dev options' fields set them.
+		/// </summary>
+		public class ReleaseAddresses : MonoBehaviour
+		{
+			public string server;
+			public string data;
+
+			void Start()
+			{
+				Bellanor.Game.instance.serverAddress = server;
+				Bellanor.Game.instance.dataServerAddress = data;
+			}
 		}
 
 		/// <summary>

@@ -1,10 +1,11 @@
 // The host does Unity's part: the program that loads the game's scene (HostScene), runs its frames
 // and reads typed lines from standard input (HostSession lists them).
-//   Host [PERSISTENT_DATA_FOLDER] [--data DATA_FOLDER] [--fast]
+//   Host [PERSISTENT_DATA_FOLDER] [--data DATA_FOLDER] [--fast] [--release SERVER]
 // PERSISTENT_DATA_FOLDER (Application.persistentDataPath) is ./.hostdata by default; DATA_FOLDER
-// (the language texts of the build) is data/ of the repository. Frames run all the time at 30 a
-// second, as on a device; with --fast they run only during a wait, back to back. At the end of
-// standard input the host quits once the last wait is over.
+// (the language texts of the build) is data/ of the repository. The build is a dev build; with
+// --release a release build, its server SERVER (ws://127.0.0.1:PORT) and its data DATA_FOLDER.
+// Frames run all the time at 30 a second, as on a device; with --fast they run only during a
+// wait, back to back. At the end of standard input the host quits once the last wait is over.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -21,17 +22,20 @@ namespace Host
 			string persistent = DEFAULT_PERSISTENT_FOLDER;
 			string data = null;
 			bool fast = false;
+			string release = null;
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--fast")
 					fast = true;
 				else if (args[i] == "--data" && i + 1 < args.Length)
 					data = args[++i];
+				else if (args[i] == "--release" && i + 1 < args.Length)
+					release = args[++i];
 				else if (!args[i].StartsWith("--", StringComparison.Ordinal))
 					persistent = args[i];
 				else
 				{
-					Console.Error.WriteLine("usage: Host [PERSISTENT_DATA_FOLDER] [--data DATA_FOLDER] [--fast]");
+					Console.Error.WriteLine("usage: Host [PERSISTENT_DATA_FOLDER] [--data DATA_FOLDER] [--fast] [--release SERVER]");
 					return 2;
 				}
 			}
@@ -46,7 +50,7 @@ namespace Host
 
 			TextWriter output = Console.Out;
 			output.WriteLine("host: data {0} ({1}), persistent data {2}", data, HostScene.FileUrl(data), Path.GetFullPath(persistent));
-			HostScene.Build(data, persistent);
+			HostScene.Build(data, persistent, release);
 			HostSession session = new HostSession(output, !fast);
 
 			BlockingCollection<string> lines = new BlockingCollection<string>();

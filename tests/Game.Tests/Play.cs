@@ -42,9 +42,10 @@ namespace Game.Tests
 
 		/// <summary>
 		/// Signs in with the player (the sample player by default) and waits in the workshop.
-		/// replies: the server's replies file ({"Command":[{"event":...,"data":...}]}).
+		/// replies: the server's replies file ({"Command":[{"event":...,"data":...}]}). release: a
+		/// release build the host points at the server, left on its start options.
 		/// </summary>
-		public Play(JsonObject player = null, string replies = "{}", bool signIn = true)
+		public Play(JsonObject player = null, string replies = "{}", bool signIn = true, bool release = false)
 		{
 			EngineLoop.Reset();
 			EngineLoop.Log = _log;
@@ -62,10 +63,12 @@ namespace Game.Tests
 			};
 			server.Start();
 
-			HostScene.Build(data, Path.Combine(_folder, "persistent"));
+			HostScene.Build(data, Path.Combine(_folder, "persistent"), release ? server.url : null);
 			session = new HostSession(_output, false);
-			Do("wait 1",
-				"type textServer " + server.url,
+			Do("wait 1");
+			if (release)
+				return;
+			Do("type textServer " + server.url,
 				"type textDataServer " + HostScene.FileUrl(data));
 			if (!signIn)
 				return;

@@ -8,9 +8,9 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The start (A1-A3, A6): the dev options pointed at the server stand-in and kept for the next
-	/// start, the device and Facebook sign-ins, the Facebook sign-out, and what the player sees when
-	/// the server refuses or cannot be reached.
+	/// The start (A1-A3, A6): the start options of a release build, the dev options pointed at the
+	/// server stand-in and kept for the next start, the device and Facebook sign-ins, the Facebook
+	/// sign-out, and what the player sees when the server refuses or cannot be reached.
 	/// </summary>
 	public class StartTests
 	{
@@ -26,6 +26,27 @@ namespace Game.Tests
 				Assert.False(string.IsNullOrEmpty((string)authorize["deviceId"]));
 				Assert.Contains("PlayerHudControl/textGold: 1,234", play.Screen());
 				Assert.Contains("PlayerHudControl/textName: player1", play.Screen());
+			}
+		}
+
+		// A1: a release build opens on the start options; their Facebook button without facebook.json
+		// is refused and brings the player back to them, and Play signs in with the device.
+		[Fact]
+		public void TheStartOptionsPlaySignsInWithTheDeviceAfterAFacebookRefusal()
+		{
+			using (Play play = new Play(release: true))
+			{
+				play.Do("click ControlStartOptions/buttonFacebook", "wait 2");
+				Assert.Contains("OKPopupControl/description: invalid account", play.Screen());
+				play.Do("click OKPopupControl/okButton", "wait 1");
+				Assert.Contains("ControlStartOptions/buttonStart/buttonText: play", play.Screen());
+				Assert.Empty(play.Commands("Authorize"));
+
+				play.Do("click ControlStartOptions/buttonStart");
+				Assert.True(play.session.RunUntil(Play.InWorkshop, 60f), "reaches the workshop\n" + play.Screen());
+				JsonObject authorize = play.Sent("Authorize");
+				Assert.Equal("device", (string)authorize["authType"]);
+				Assert.False(string.IsNullOrEmpty((string)authorize["deviceId"]));
 			}
 		}
 
