@@ -715,8 +715,8 @@ namespace Bellanor
 
 		/// <summary>
 		/// Starts placing a module just bought: it appears where a tutorial forces it (flipped if it
-		/// says so), else at the first free spot nearest the view centre, selected and moving;
-		/// dropping it installs it.
+		/// says so) if it fits there, else at the first free spot nearest the view centre, selected
+		/// and moving; dropping it installs it.
 		/// </summary>
 		public void PlaceNewModule(ModuleData moduleData, bool useGems)
 		{
@@ -742,7 +742,7 @@ namespace Bellanor
 				gameModule.IsoPosition = Game.instance.user.ForcedModulePosition;
 				gameModule.UpdatePos();
 			}
-			else
+			if (!Game.instance.user.ForceModulePosition || _floor.ValidateModulePos(gameModule.IsoPosition, gameModule) != eValidateTileId.eValid)
 			{
 				PlaceAtFreeSpot(gameModule);
 			}

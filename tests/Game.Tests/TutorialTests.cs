@@ -114,7 +114,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// The new player after the first steps: the carpenter hired, the woodworking bench and
-		/// the wood bin bought, 14 knives made.
+		/// the wood bin bought (where their steps put them), 14 knives made.
 		/// </summary>
 		static JsonObject Equipped(params int[] done)
 		{
@@ -128,7 +128,7 @@ namespace Game.Tests
 			user["inventory"][1]["crafted"] = 14;
 			user["employees"] = JsonNode.Parse("[{\"index\":0,\"uid\":\"blacksmith\",\"locked\":false},{\"index\":1,\"uid\":\"carpenter\",\"locked\":false}]");
 			user["modules"].AsArray().Add(JsonNode.Parse("{\"id\":\"m4\",\"family\":\"woodworking\",\"level\":1,\"inLimbo\":false,\"x\":24,\"y\":15,\"o\":0}"));
-			user["modules"].AsArray().Add(JsonNode.Parse("{\"id\":\"m5\",\"family\":\"wood\",\"level\":1,\"inLimbo\":false,\"x\":24,\"y\":21,\"o\":0}"));
+			user["modules"].AsArray().Add(JsonNode.Parse("{\"id\":\"m5\",\"family\":\"wood\",\"level\":1,\"inLimbo\":false,\"x\":27,\"y\":25,\"o\":0}"));
 			user["resources"][1] = JsonNode.Parse("{\"uid\":\"wood\",\"stored\":12}");
 			user["modifier"]["wood_storage"] = 20;
 			user["modifier"]["woodworking"] = 5;
@@ -178,8 +178,8 @@ namespace Game.Tests
 				Step(play, 33, "CraftingSlotControl0", "InventoryItemCardControl_Craft_shortsword/selectionButton");
 				Step(play, 9, "CraftingSlotControl0");
 				Step(play, 10, "CraftingSlotControl2/button", "PaySlotUnlockControl/gemsButton");
-				Step(play, 12, "NavigationControl/modules", "wardrobe1Card/selectionButton", "DetailModuleControl/gemsButton");
-				Assert.Equal(new Bellanor.Vector2i(27, 25), Piece("wardrobe01").IsoPosition);
+				Step(play, 12, "NavigationControl/modules", "wardrobe1Card/selectionButton", "DetailModuleControl/gemsButton", "Grass");
+				Assert.Equal("wardrobe", (string)play.Sent("InstallModule")["module"]);
 				Step(play, 13, "NavigationControl/modules", "UpgradeShopCard/selectionButton", "AlertPopupPrefab/goldButton", "CardsListControl/exitButton");
 				Step(play, 14, "{\"event\":\"XpChangeEvent\",\"data\":{\"level\":2,\"xp\":0}}");
 				Step(play, 15, "{\"event\":\"InventoryChangeEvent\",\"data\":{\"uid\":\"walkingstick\",\"crafted\":15}}");
