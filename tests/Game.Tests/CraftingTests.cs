@@ -186,11 +186,11 @@ namespace Game.Tests
 			{
 				OpenShortSword(play);
 				play.Do("click MissingComponentControl/refillButton", "wait 0.5");
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.DoesNotContain("refillConfirm/confirmButton", play.Screen());
 
 				play.Do("click MissingGemsControl/exitButton", "wait 0.5", "click unlockButton", "wait 0.5");
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.DoesNotContain("unlockConfirm/confirmButton", play.Screen());
 				Assert.Empty(play.Commands("RefillResource"));
 				Assert.Empty(play.Commands("UnlockSlotAutoCraft"));
@@ -206,7 +206,7 @@ namespace Game.Tests
 			{
 				OpenShortSword(play);
 				play.Do("click MissingComponentControl/refillButton", "wait 0.5");
-				Assert.Contains("InfoPanel/messageText: warning_resource_refill_bin_too_small", play.Screen());
+				Assert.Contains("InfoPanel/messageText: this bin is too small to refill.", play.Screen());
 				Assert.DoesNotContain("refillConfirm/confirmButton", play.Screen());
 				Assert.Empty(play.Commands("RefillResource"));
 			}
@@ -221,7 +221,7 @@ namespace Game.Tests
 			using (Play play = new Play(player))
 			{
 				OpenShortSword(play);
-				Assert.Contains("ConfirmPopupControl/topText: using_higher_quality_top", play.Screen());
+				Assert.Contains("ConfirmPopupControl/topText: higher quality", play.Screen());
 				Assert.Contains("ConfirmPopupControl/quality: Good", play.Screen());
 				Assert.Empty(play.Commands("CraftItem"));
 				play.Do("click ConfirmPopupControl/confirmButton", "wait 1");
@@ -240,11 +240,11 @@ namespace Game.Tests
 			string replies = J("{'StoreItem':[{'event':'InventoryChangeEvent','data':{'uid':'walkingstick','q':3}}]}");
 			using (Play play = new Play(CraftingPlayer(0), replies))
 			{
-				Assert.Contains(Slot0 + "craftingTimer: call_to_action_collect", play.Screen());
+				Assert.Contains(Slot0 + "craftingTimer: collect", play.Screen());
 				play.Do("click CraftingSlotControl0", "wait 1");
 
 				Assert.Equal(0, (int)play.Sent("StoreItem")["slot"]);
-				Assert.Contains(Slot0 + "idleText: call_to_action_craft", play.Screen());
+				Assert.Contains(Slot0 + "idleText: craft", play.Screen());
 				Assert.Contains("inventoryHudControl/countText: 4/20", play.Screen());
 				play.Do("click inventoryHudControl/inventoryButton", "wait 1");
 				Assert.Contains("InventoryItemCardControl_Inventory_walkingstick/inventoryText: 3", play.Screen());
@@ -259,8 +259,8 @@ namespace Game.Tests
 			using (Play play = new Play(player))
 			{
 				play.Do("click CraftingSlotControl0", "wait 0.5");
-				Assert.Contains("InfoPanel/messageText: warning_inventory_full", play.Screen());
-				Assert.Contains(Slot0 + "craftingTimer: call_to_action_collect", play.Screen());
+				Assert.Contains("InfoPanel/messageText: your inventory is full.", play.Screen());
+				Assert.Contains(Slot0 + "craftingTimer: collect", play.Screen());
 				Assert.Empty(play.Commands("StoreItem"));
 			}
 		}
@@ -281,7 +281,7 @@ namespace Game.Tests
 				JsonObject sent = play.Sent("FinishSlotCraft");
 				Assert.Equal(0, (int)sent["slot"]);
 				Assert.Equal(2550, (long)sent["gemsPrediction"]);
-				Assert.Contains(Slot0 + "craftingTimer: call_to_action_collect", play.Screen());
+				Assert.Contains(Slot0 + "craftingTimer: collect", play.Screen());
 				Assert.Contains("PlayerHudControl/textGems: 450", play.Screen());
 				Assert.DoesNotContain("PaySpeedUpControl", play.Screen());
 			}
@@ -293,7 +293,7 @@ namespace Game.Tests
 			using (Play play = new Play(CraftingPlayer(3 * 3600)))
 			{
 				play.Do("click CraftingSlotControl0", "wait 0.5", "click PaySpeedUpControl/gemsButton", "wait 0.5");
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.DoesNotContain("confirmPurchasePrefab/confirmButton", play.Screen());
 				Assert.Empty(play.Commands("FinishSlotCraft"));
 			}
@@ -305,11 +305,11 @@ namespace Game.Tests
 			using (Play play = new Play(CraftingPlayer(40)))
 			{
 				play.Do("click CraftingSlotControl0", "wait 0.5", "click PaySpeedUpControl/cancelButton", "wait 0.5");
-				Assert.Contains("ConfirmPopupControl/topText: slot_cancel_item", play.Screen());
+				Assert.Contains("ConfirmPopupControl/topText: cancel crafting", play.Screen());
 				play.Do("click ConfirmPopupControl/confirmButton", "wait 1");
 
 				Assert.Equal(0, (int)play.Sent("CancelSlotCraft")["slot"]);
-				Assert.Contains(Slot0 + "idleText: call_to_action_craft", play.Screen());
+				Assert.Contains(Slot0 + "idleText: craft", play.Screen());
 				Assert.DoesNotContain(Slot0 + "craftingTimer", play.Screen());
 			}
 		}
@@ -346,7 +346,7 @@ namespace Game.Tests
 			{
 				play.Push(J(GoodWalkingStick));
 				play.Do("click ExceptionnalCraftPopupControl/upgradeButton", "wait 0.5");
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.Empty(play.Commands("UpgradeLastStoredItem"));
 			}
 		}
@@ -367,7 +367,7 @@ namespace Game.Tests
 				Assert.False((bool)sent["useGems"]);
 				Assert.Equal(0, (long)sent["gemsPrediction"]);
 				Assert.Equal("slots", (string)sent["kind"]);
-				Assert.Contains("CraftingSlotControl[3]/idleText: call_to_action_craft", play.Screen());
+				Assert.Contains("CraftingSlotControl[3]/idleText: craft", play.Screen());
 				Assert.Contains("PlayerHudControl/textGold: 1,000", play.Screen());
 			}
 		}
@@ -386,7 +386,7 @@ namespace Game.Tests
 				Assert.True((bool)sent["useGems"]);
 				Assert.Equal(10, (long)sent["gemsPrediction"]);
 				Assert.Equal("slots", (string)sent["kind"]);
-				Assert.Contains("CraftingSlotControl[3]/idleText: call_to_action_craft", play.Screen());
+				Assert.Contains("CraftingSlotControl[3]/idleText: craft", play.Screen());
 				Assert.Contains("PlayerHudControl/textGems: 40", play.Screen());
 			}
 		}
@@ -407,7 +407,7 @@ namespace Game.Tests
 				Assert.Equal(levelShown, play.Screen().Contains("PaySlotUnlockControl/levelRequirement/levelRequiredText: 2"));
 
 				play.Do("click PaySlotUnlockControl/gemsButton", "wait 0.5");
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.Empty(play.Commands("UnlockNextSlot"));
 			}
 		}
@@ -498,7 +498,7 @@ namespace Game.Tests
 			{
 				OpenGoodWalkingStick(play);
 				play.Do("click DetailItemControl/trashButton", "wait 0.5");
-				Assert.Contains("ConfirmPopupControl/topText: trash_item_confirmation_title", play.Screen());
+				Assert.Contains("ConfirmPopupControl/topText: throw away", play.Screen());
 				play.Do("click ConfirmPopupControl/confirmButton", "wait 0.5");
 				Assert.Contains("DetailItemControl/trashButton: [button] [disabled]", play.Screen());
 				Assert.Empty(play.Commands("DeleteInventoryItems"));
@@ -561,7 +561,7 @@ namespace Game.Tests
 				play.Do("click FusionControl/startButton", "wait 1");
 
 				Assert.Equal(1, (int)play.Sent("CompleteFusion")["slot"]);
-				Assert.Contains("CraftingSlotControl[2]/idleText: call_to_action_craft", play.Screen());
+				Assert.Contains("CraftingSlotControl[2]/idleText: craft", play.Screen());
 				Assert.Contains("inventoryHudControl/countText: 6/20", play.Screen());
 			}
 		}

@@ -142,7 +142,7 @@ namespace Game.Tests
 			using (Play play = new Play(Visited(), replies))
 			{
 				play.Do("click Visitor_willow", "wait 1");
-				Shows(play, DIALOG + "visitorName: willow", DIALOG + "priceText: 15", DIALOG + "sellButton/buttonText: dialog_buy");
+				Shows(play, DIALOG + "visitorName: willow", DIALOG + "priceText: 15", DIALOG + "sellButton/buttonText: buy");
 
 				play.Do("hold bargainButton/longPress 1", "wait 0.5");
 				Shows(play, DIALOG + "priceText: 15", "bargainButton/percentageBarControl/percentageText: 0%");

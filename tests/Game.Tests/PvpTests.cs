@@ -25,7 +25,7 @@ namespace Game.Tests
 				// 1,200 honor: the 13th rank of the data (1,200 to 1,300); the coin table rises at
 				// 0, 2 and 5 wins.
 				play.Push("""{"event": "PvpSeasonEndEvent", "data": {"elo": 1200, "season": 3}}""");
-				Assert.Contains("pvpHonorChangedPrefab/title: honor_reset_title", play.Screen());
+				Assert.Contains("pvpHonorChangedPrefab/title: honor reset", play.Screen());
 				Assert.Contains("pvpHonorChangedPrefab/amountText: 1200", play.Screen());
 
 				play.Do("click pvpHonorChangedPrefab/viewButton", "wait 1");

@@ -118,7 +118,7 @@ namespace Game.Tests
 				play.Do("click modules", "wait 1", "click Filter_storage", "wait 1", "click wardrobe1Card/selectionButton", "wait 1");
 				Assert.Contains("DetailModuleControl/goldButton: [button] [disabled]", play.Screen());
 				play.Do("click DetailModuleControl/gemsButton", "wait 1");
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.Null(Piece("wardrobe01"));
 				Assert.Empty(play.Commands("InstallModule"));
 			}
@@ -191,7 +191,7 @@ namespace Game.Tests
 			using (Play play = new Play(null, replies))
 			{
 				play.Do("click woodworking01", "wait 1", "click ModuleOptionsControl/storeBtn", "wait 1");
-				Assert.Contains("ConfirmPopupControl/topText: place_module_in_limbo_top", play.Screen());
+				Assert.Contains("ConfirmPopupControl/topText: store furniture", play.Screen());
 				play.Do("click ConfirmPopupControl/confirmButton", "wait 2");
 
 				Assert.Equal("m3", (string)play.Sent("MoveModuleInLimbo")["module"]);
@@ -341,7 +341,7 @@ namespace Game.Tests
 			{
 				play.Do("click wood01", "wait 1", "click ModuleOptionsControl/refillBtn", "wait 1");
 
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.DoesNotContain("ConfirmGemsPurchaseControl", play.Screen());
 				Assert.Empty(play.Commands("RefillResource"));
 			}

@@ -313,7 +313,7 @@ namespace Game.Tests
 		{
 			ToCity(play);
 			play.Do("click cityMembers", "wait 1");
-			Assert.Contains("NeighbourCardControl[3]/emptyContent/emptyCallToActionText: call_to_action_invite", play.Screen());
+			Assert.Contains("NeighbourCardControl[3]/emptyContent/emptyCallToActionText: invite", play.Screen());
 			play.Do("click NeighbourCardControl[3]/selectionButton", "wait 0.5", "type TextInputPopupControl/inputField " + name,
 				"click TextInputPopupControl/acceptButton", "wait 0.5");
 		}
@@ -341,7 +341,7 @@ namespace Game.Tests
 			{
 				Invite(play, "Nobody");
 				play.Sent("InviteCityMember");
-				Assert.Contains("InfoPanel/messageText: error_city_invite_invalid", play.Screen());
+				Assert.Contains("InfoPanel/messageText: this invite is not valid.", play.Screen());
 			}
 		}
 
@@ -358,7 +358,7 @@ namespace Game.Tests
 				play.Do("click buttonSettings", "wait 1", "click friendsButton", "wait 1");
 				Assert.Equal("fb3", (string)play.Sent("InviteCityMember", 2)["facebookId"]);
 				Assert.Equal("fb2", (string)play.Commands("InviteCityMember")[0]["facebookId"]);
-				Assert.Contains("InfoPanel/messageText: friend_request_sent", play.Screen());
+				Assert.Contains("InfoPanel/messageText: friend request sent", play.Screen());
 			}
 		}
 
@@ -540,7 +540,7 @@ namespace Game.Tests
 				Assert.Equal("alice", (string)play.Sent("VisitUser")["playername"]);
 				Assert.True(play.session.RunUntil(() => Play.game.views.IsInReadyLayout<LayoutVisit>(), 10f), "in alice's shop\n" + play.Screen());
 				play.Do("wait 1");
-				Assert.Contains("ViewVisit/CraftingSlotsControl/content/CraftingSlotControl[3]/idleText: call_to_action_craft", play.Screen());
+				Assert.Contains("ViewVisit/CraftingSlotsControl/content/CraftingSlotControl[3]/idleText: craft", play.Screen());
 				Assert.DoesNotContain("PlayerHudControl", play.Screen());
 
 				play.Do("click ViewVisit/exitButton");
@@ -598,12 +598,12 @@ namespace Game.Tests
 			using (Play play = new Play(null, replies))
 			{
 				play.Do("click PlayerHudControl/buttonPlayer", "wait 1", "click DetailShopkeeperControl/userPanel/avatarTabButton", "wait 1");
-				Assert.Contains("DetailShopkeeperCustomizationControl/contextText: customization_equiped", play.Screen());
+				Assert.Contains("DetailShopkeeperCustomizationControl/contextText: equipped", play.Screen());
 
 				play.Do("click DetailShopkeeperCustomizationControl/selectionButton", "wait 1");
 				Assert.Equal("hair", (string)play.Sent("UnequipShopkeeperCustomization")["family"]);
 				Assert.Contains("DetailShopkeeperCustomizationControl/contextText: owned", play.Screen());
-				Assert.Contains("DetailShopkeeperCustomizationControl[2]/contextText: customization_equiped", play.Screen());
+				Assert.Contains("DetailShopkeeperCustomizationControl[2]/contextText: equipped", play.Screen());
 			}
 		}
 
@@ -703,7 +703,7 @@ namespace Game.Tests
 				Assert.True(play.session.RunUntil(() => Play.game.views.IsInReadyLayout<LayoutVisit>(), 10f), "in alice's shop\n" + play.Screen());
 				play.Do("wait 1");
 				Assert.DoesNotContain("ChatControl", play.Screen());
-				Assert.Contains("ViewVisit/CraftingSlotsControl/content/CraftingSlotControl[3]/idleText: call_to_action_craft", play.Screen());
+				Assert.Contains("ViewVisit/CraftingSlotsControl/content/CraftingSlotControl[3]/idleText: craft", play.Screen());
 			}
 		}
 	}

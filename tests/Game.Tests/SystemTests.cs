@@ -26,7 +26,7 @@ namespace Game.Tests
 				Assert.Contains("SettingsControl/setupPanel/languageText: language", play.Screen());
 
 				play.Do("click languageButtonFrench", "wait 1");
-				Assert.Contains("OkCancelPopupControl/description: game_need_restart", play.Screen());
+				Assert.Contains("OkCancelPopupControl/description: the game needs to restart.", play.Screen());
 				play.Do("click OkCancelPopupControl/okButton");
 				Assert.True(play.session.RunUntil(() => play.Commands("ChatConnect").Count == 2 && Play.InWorkshop(), 60f), "signs in again\n" + play.Screen());
 
@@ -99,10 +99,10 @@ namespace Game.Tests
 				JsonObject link = play.Sent("LinkAccount");
 				Assert.Equal("facebook", (string)link["authType"]);
 				Assert.Equal("fb-token-1", (string)link["token"]);
-				Assert.Contains("OKPopupControl/description: account_link_sucess", play.Screen());
+				Assert.Contains("OKPopupControl/description: your account is linked!", play.Screen());
 
 				play.Do("click OKPopupControl/okButton", "wait 1", "click buttonSettings", "wait 1");
-				Assert.Contains("setupPanel/facebookButton/buttonText: signout", play.Screen());
+				Assert.Contains("setupPanel/facebookButton/buttonText: sign out", play.Screen());
 				Assert.Contains("setupPanel/friendsButton: [button]", play.Screen());
 			}
 		}
@@ -236,11 +236,11 @@ namespace Game.Tests
 			using (Play play = new Play())
 			{
 				play.Push("{\"event\":\"DailyGoalUpdateEvent\",\"data\":{\"uid\":\"\",\"streak\":" + streak + "}}");
-				Assert.Contains("EventPopup/title: fragment_popup_title", play.Screen());
+				Assert.Contains("EventPopup/title: blueprint fragment", play.Screen());
 
 				play.Do("click EventPopup/positiveButton", "wait 1");
-				Assert.DoesNotContain("fragment_popup_title", play.Screen());
-				Assert.Equal(bag, play.Screen().Contains("EventPopup/title: daily_streak_complete\n"));
+				Assert.DoesNotContain("blueprint fragment", play.Screen());
+				Assert.Equal(bag, play.Screen().Contains("EventPopup/title: streak complete!\n"));
 				Assert.Equal(bag, play.Screen().Contains("EventPopup/positiveButton2"));
 			}
 		}
@@ -271,9 +271,9 @@ namespace Game.Tests
 			player["notifications"] = JsonNode.Parse("""[["{\"user\":\"alice\",\"type\":\"investment\",\"data\":{\"family\":\"townhall\",\"amount\":500}}", 1700000000]]""");
 			using (Play play = new Play(player))
 			{
-				Assert.Contains("LoginNotificationControl/titleText: login_notification_title", play.Screen());
+				Assert.Contains("LoginNotificationControl/titleText: news", play.Screen());
 				Assert.Contains("ChatNotificationControl[2]/username: alice", play.Screen());
-				Assert.Contains("ChatNotificationControl[2]/text1: notif_city_investment", play.Screen());
+				Assert.Contains("ChatNotificationControl[2]/text1: invested 500 in the town hall", play.Screen());
 
 				play.Do("click LoginNotificationControl/exitButton", "wait 1");
 				Assert.DoesNotContain("LoginNotificationControl", play.Screen());
@@ -288,7 +288,7 @@ namespace Game.Tests
 			using (Play play = new Play())
 			{
 				play.Push("""{"event": "ExclusiveRewardEvent", "data": {"giver": "cleared_adventure", "rewardType": "module", "rewardId": "m1", "rewardData": "cave"}}""");
-				Assert.Contains("EventPopup/title: claim_reward_title", play.Screen());
+				Assert.Contains("EventPopup/title: reward", play.Screen());
 				Assert.Contains("EventPopup/middleDescription: counter", play.Screen());
 
 				play.Do("click EventPopup/positiveButton", "wait 1");

@@ -201,7 +201,7 @@ namespace Game.Tests
 				play.Do("click QuestSlotControl0/button", "wait 6");
 
 				Assert.Equal(0, (int)play.Sent("CompleteQuest")["quest"]);
-				Assert.Contains("QuestResultControl/titleText: quest_success", play.Screen());
+				Assert.Contains("QuestResultControl/titleText: quest complete!", play.Screen());
 				Assert.Contains("QuestResultControl/questName: the damp cave", play.Screen());
 				Assert.Contains("QuestResultControl/goldText: 150", play.Screen());
 				Assert.Contains("QuesterResultControl/xpText: 20 xp", play.Screen());
@@ -272,7 +272,7 @@ namespace Game.Tests
 			using (Play play = InTavern(player))
 			{
 				play.Do("click QuestSlotControl0/button", "wait 6", "click QuestResultControl/healAll", "wait 1");
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.DoesNotContain("healConfirm/confirmButton", play.Screen());
 				Assert.Empty(play.Commands("ResetAllHeroesCooldown"));
 			}
@@ -341,7 +341,7 @@ namespace Game.Tests
 			using (Play play = InTavern(player))
 			{
 				play.Do("click QuestSlotControl0/button", "wait 2", "click PaySpeedUpControl/gemsButton", "wait 1");
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.Empty(play.Commands("FinishQuest"));
 			}
 		}
@@ -367,7 +367,7 @@ namespace Game.Tests
 				Assert.Equal("quests", (string)sent["kind"]);
 				Assert.False((bool)sent["useGems"]);
 				Assert.Equal(0, (int)sent["gemsPrediction"]);
-				Assert.Contains("QuestSlotControl1/idleText: call_to_action_quest", play.Screen());
+				Assert.Contains("QuestSlotControl1/idleText: start a quest", play.Screen());
 				Assert.Contains("PlayerHudControl/textGold: 500", play.Screen());
 			}
 		}
@@ -423,7 +423,7 @@ namespace Game.Tests
 			using (Play play = InTavern(player))
 			{
 				play.Do("click NavigationControl/heroes", "wait 2", "click garrethCard/selectionButton", "wait 2", "click healButton", "wait 1");
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.Empty(play.Commands("ResetHeroCooldown"));
 			}
 		}
@@ -483,7 +483,7 @@ namespace Game.Tests
 			{
 				play.Do("click NavigationControl/heroes", "wait 2", "click garrethCard/selectionButton", "wait 2",
 					"click Equipwalkingstick", "wait 1", "click DetailHeroRepairControl/repairButton", "wait 1");
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.Empty(play.Commands("RepairItem"));
 			}
 		}
@@ -498,7 +498,7 @@ namespace Game.Tests
 			{
 				play.Do("click Recruit_willow", "wait 2");
 				Assert.Contains("HeroDescriptionControl/heroName: willow", play.Screen());
-				Assert.Contains("HeroDescriptionControl/heroClassType: class_rogue", play.Screen());
+				Assert.Contains("HeroDescriptionControl/heroClassType: rogue", play.Screen());
 				Assert.Contains("HeroDescriptionControl/heroDescription: a quiet rogue with quick hands.", play.Screen());
 				play.Do("click HeroDescriptionControl/exitButton", "wait 1");
 				Assert.DoesNotContain("HeroDescriptionControl", play.Screen());
@@ -621,7 +621,7 @@ namespace Game.Tests
 				play.Do("click NavigationControl/chests", "wait 3");
 				Assert.DoesNotContain("ChestControl/keyButton", play.Screen());
 				play.Do("click ChestControl/gemsButton", "wait 1");
-				Assert.Contains("MissingGemsControl/topText: missing_gems_title", play.Screen());
+				Assert.Contains("MissingGemsControl/topText: not enough gems", play.Screen());
 				Assert.Empty(play.Commands("OpenChest"));
 			}
 		}

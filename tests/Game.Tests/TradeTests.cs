@@ -107,8 +107,8 @@ namespace Game.Tests
 				play.Do("click myStuffButton", "wait 1");
 				screen = play.Screen();
 				Assert.Contains("slotsContent/slot0/buttonText: Knife x1", screen);
-				Assert.Contains("slotsContent/slot1/buttonText: trade_slot_empty", screen);
-				Assert.Contains("TradeDetailControl/addItem: tap_to_trade", screen);
+				Assert.Contains("slotsContent/slot1/buttonText: empty", screen);
+				Assert.Contains("TradeDetailControl/addItem: tap to trade", screen);
 				Assert.DoesNotContain("TradeItemControl", screen);
 			}
 		}
@@ -179,7 +179,7 @@ namespace Game.Tests
 				play.Do("click tradeHouse", "wait 1", "click TradeItemControl/selectionButton", "wait 1",
 					"click TradeConfirmation/goldButton");
 				string screen = play.Screen();
-				Assert.Contains("InfoPanel/messageText: warning_inventory_full", screen);
+				Assert.Contains("InfoPanel/messageText: your inventory is full.", screen);
 				play.Do("wait 1");
 				Assert.Empty(play.Commands("TradePurchase"));
 				Assert.Contains("PlayerHudControl/textGold: 1,500", play.Screen());
@@ -187,7 +187,7 @@ namespace Game.Tests
 		}
 
 		[Theory]
-		[InlineData(false, "warning_trade_gone")]
+		[InlineData(false, "this trade is gone.")]
 		[InlineData(true, "warning_my_trade_buy")]
 		public void AnOfferGoneMeanwhileSaysSoAndShowsItsCountAgain(bool mine, string shown)
 		{
@@ -298,7 +298,7 @@ namespace Game.Tests
 				OpenRequests(play, Replies(knifeWanted));
 				play.Do("click TradeItemControl/selectionButton", "wait 1", "click TradeConfirmation/goldButton", "wait 1");
 				string screen = play.Screen();
-				Assert.Contains("ConfirmPopupControl/qualityExceedText: using_higher_quality_fulfill", screen);
+				Assert.Contains("ConfirmPopupControl/qualityExceedText: this uses an item of higher quality than asked.", screen);
 				Assert.Empty(play.Commands("TradeFulfill"));
 
 				play.Do("click ConfirmPopupControl/confirmButton", "wait 1");
@@ -404,8 +404,8 @@ namespace Game.Tests
 				play.Do("click TradeDetailControl/cancelButton", "wait 1", "click ConfirmPopupControl/confirmButton", "wait 1");
 				Assert.Equal(0, (int)play.Sent("TradeCancel")["trade"]);
 				screen = play.Screen();
-				Assert.Contains("slotsContent/slot0/buttonText: trade_slot_empty", screen);
-				Assert.Contains("TradeDetailControl/addItem: tap_to_trade", screen);
+				Assert.Contains("slotsContent/slot0/buttonText: empty", screen);
+				Assert.Contains("TradeDetailControl/addItem: tap to trade", screen);
 				Assert.Contains("inventoryHudControl/countText: 3/20", screen);
 			}
 		}
