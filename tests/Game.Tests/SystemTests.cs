@@ -254,7 +254,7 @@ namespace Game.Tests
 			{
 				play.Push("{\"event\":\"DailyGoalUpdateEvent\",\"data\":{\"uid\":\"\",\"streak\":7}}");
 				play.Do("click EventPopup/positiveButton", "wait 1");
-				Assert.Contains("EventPopup/title: daily_streak_complete\n", play.Screen());
+				Assert.Contains("EventPopup/title: streak complete!\n", play.Screen());
 
 				play.Do("click EventPopup/positiveButton2", "wait 3");
 				Assert.Contains("ChestControl/chestQuantityText: x1", play.Screen());
