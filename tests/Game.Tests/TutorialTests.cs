@@ -114,7 +114,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// The new player after the first steps: the carpenter hired, the woodworking bench and
-		/// the wood bin bought (where their steps put them), 14 knives made.
+		/// the wood bin bought (the bin where its step puts it), 14 knives made.
 		/// </summary>
 		static JsonObject Equipped(params int[] done)
 		{
