@@ -441,6 +441,11 @@ namespace Game.Tests
 				Shows(play, "WorkerLevelUpControl/contextButton: [button]");
 				play.Do("click WorkerLevelUpControl/contextButton", "wait 1");
 				Shows(play, "disciplinesSelectors/skillsPts: 2");
+				// A discipline's tooltip shows beside it and the next press closes it.
+				play.Do("click \"DetailWorkerDisciplineControl[2]/tooltipButton\"", "wait 0.5");
+				Shows(play, "TooltipControl/tooltip: needed to craft wooden items like walking sticks. more points craft them faster, up to your workstations' limit.");
+				play.Do("button 0", "wait 0.5");
+				ShowsNo(play, "TooltipControl");
 				play.Do("click \"DetailWorkerDisciplineControl[2]/addButton\"", "click \"DetailWorkerDisciplineControl[2]/addButton\"", "wait 0.5");
 				Shows(play, "disciplinesSelectors/skillsPts: 0");
 				play.Do("click DetailWorkerControl/exitButton", "wait 1");

@@ -190,10 +190,10 @@ namespace Game.Tests
 		[Fact]
 		public void ASpinSendsSpinRouletteAndTheReplysSpinsShow()
 		{
-			// Level 1, the first row of the roulette table. Seed 3 draws the row's second slot in the
+			// Level 3, the third row of the roulette table. Seed 3 draws the row's second slot in the
 			// data (gold x1), wherever the wheel shows it.
 			JsonObject player = Play.SamplePlayer();
-			player["user"]["level"] = 1;
+			player["user"]["level"] = 3;
 			player["user"]["roulette"]["spins"] = 1;
 			player["user"]["roulette"]["seed"] = 3;
 			string replies = "{\"SpinRoulette\":[{\"event\":\"UpdateUserEvent\",\"data\":{\"roulette\":{\"spins\":0,\"seed\":777,\"streak\":1}}}]}";
@@ -210,7 +210,7 @@ namespace Game.Tests
 				Assert.Contains("RouletteControl/streakText: 1", play.Screen());
 				Assert.Contains("RouletteControl/spinButton: [button] [disabled]", play.Screen());
 				Assert.Matches("RouletteControl/rewardText: (.+)\n(.|\n)*InfoPanel/messageText: \\1\n", play.Screen());
-				Assert.Contains("RouletteControl/rewardText: 100 gold\n", play.Screen());
+				Assert.Contains("RouletteControl/rewardText: 300 gold\n", play.Screen());
 			}
 		}
 
@@ -226,21 +226,20 @@ namespace Game.Tests
 			}
 		}
 
-		// J4: a daily goal done (no goal left) shows the fragment; every seventh day of the streak
-		// the mystery bag follows
-		[Theory]
-		[InlineData(3, false)]
-		public void ADoneDailyGoalShowsTheFragmentAndOnTheSeventhDayTheMysteryBag(int streak, bool bag)
+		// J4: a daily goal done (no goal left) shows the fragment; before the seventh day of the
+		// streak no mystery bag follows
+		[Fact]
+		public void ADoneDailyGoalShowsTheFragmentAndBeforeTheSeventhDayNoMysteryBag()
 		{
 			using (Play play = new Play())
 			{
-				play.Push("{\"event\":\"DailyGoalUpdateEvent\",\"data\":{\"uid\":\"\",\"streak\":" + streak + "}}");
+				play.Push("{\"event\":\"DailyGoalUpdateEvent\",\"data\":{\"uid\":\"\",\"streak\":3}}");
 				Assert.Contains("EventPopup/title: blueprint fragment", play.Screen());
 
 				play.Do("click EventPopup/positiveButton", "wait 1");
 				Assert.DoesNotContain("blueprint fragment", play.Screen());
-				Assert.Equal(bag, play.Screen().Contains("EventPopup/title: streak complete!\n"));
-				Assert.Equal(bag, play.Screen().Contains("EventPopup/positiveButton2"));
+				Assert.DoesNotContain("EventPopup/title: streak complete!\n", play.Screen());
+				Assert.DoesNotContain("EventPopup/positiveButton2", play.Screen());
 			}
 		}
 

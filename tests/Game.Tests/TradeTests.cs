@@ -188,7 +188,7 @@ namespace Game.Tests
 
 		[Theory]
 		[InlineData(false, "this trade is gone.")]
-		[InlineData(true, "warning_my_trade_buy")]
+		[InlineData(true, "you cannot buy your own offer.")]
 		public void AnOfferGoneMeanwhileSaysSoAndShowsItsCountAgain(bool mine, string shown)
 		{
 			string gone = """
@@ -263,7 +263,7 @@ namespace Game.Tests
 			{
 				OpenRequests(play, Replies(REQUESTS, fulfilled));
 				play.Do("click TradeItemControl/selectionButton", "wait 1");
-				Assert.Contains("TradeConfirmation/topText: trade_request_confirmation_title", play.Screen());
+				Assert.Contains("TradeConfirmation/topText: fill this request", play.Screen());
 				play.Do("click TradeConfirmation/goldButton", "wait 1");
 				JsonObject sent = play.Sent("TradeFulfill");
 				Assert.Equal("walkingstick", (string)sent["itemUid"]);
