@@ -34,6 +34,8 @@ namespace Game.Tests
 				Assert.Equal("fr", (string)play.Sent("ChatConnect", 2)["lang"]);
 				play.Do("wait 2", "click buttonSettings", "wait 1");
 				Assert.Contains("SettingsControl/setupPanel/languageText: langue", play.Screen());
+				Assert.Contains("SettingsControl/topTitle: paramètres", play.Screen());
+				Assert.Contains("ShopHudControl/topLabel: investir dans la ville", play.Screen());
 			}
 		}
 
