@@ -17,7 +17,11 @@ namespace Bellanor
             // Logged before the lookup, so the event is logged even if no achievement has this
             // uid.
             Analytics.LogEvent("Player:Achievement:Claim:" + uid);
-            Game.instance.user.FindAchievementByUid(uid).UpdateFrom(data);
+            var achievement = Game.instance.user.FindAchievementByUid(uid);
+            if (achievement != null)
+            {
+                achievement.UpdateFrom(data);
+            }
             return NetworkEventExecuteResult.Stop;
         }
     }
