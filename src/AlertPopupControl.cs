@@ -554,10 +554,6 @@ namespace Bellanor
                     buttonCtrl = RewardedAdButton;
                 
                  
-                    if (btn.action!=null)
-                        {
-                            btn.action();
-                        }
                     break;
 
                 case Button.Mode.Custom:
