@@ -511,14 +511,15 @@ namespace Bellanor {
             PlayAnimation(_restoreAnimName);
             _restoreSkeleton = eSkeletonType.eInvalid;
 
-            if (_actionOnComplete != null) {
-                _actionOnComplete();
-                _actionOnComplete = null;
-            }
-
             state.Complete -= AnimComplete;
             _frontAnimation.timeScale = DEFAULT_ANIM_SPEED;
             _backAnimation.timeScale = DEFAULT_ANIM_SPEED;
+
+            if (_actionOnComplete != null) {
+                AnimCompleteAction action = _actionOnComplete;
+                _actionOnComplete = null;
+                action();
+            }
         }
 
         /// <summary>
