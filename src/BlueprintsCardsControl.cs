@@ -31,6 +31,7 @@ namespace Bellanor
 
 		public void RefreshItems()
 		{
+			_heavy = null;
 			GenerateList();
 
 			// Clearing first keeps repeated refreshes from duplicating cards.
