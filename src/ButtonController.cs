@@ -120,9 +120,13 @@ namespace Bellanor
             _image       = GetComponent<Image>();
             // Captured before any change so the normal material can be restored after
             // desaturation.
-            _defaultMaterial = _image.material;
-            _shadow      = GetComponent<Shadow>();
-            _isShadowEnabled = _shadow.enabled;
+            _defaultMaterial = (_image.material == this.desaturate) ? null : _image.material;
+            // A shadow already read by SetMaterial keeps the authored state it recorded.
+            if (_shadow == null)
+            {
+                _shadow      = GetComponent<Shadow>();
+                _isShadowEnabled = _shadow.enabled;
+            }
             _animation   = GetComponent<Animation>();
         }
         
