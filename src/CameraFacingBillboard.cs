@@ -18,7 +18,7 @@ namespace Bellanor
             
             // Turns the object so it faces the same way as the camera and keeps the camera's up,
             // rather than aiming at the camera's position.
-            transform.LookAt(transform.position + this.m_Camera.transform.rotation * Vector3.back, this.m_Camera.transform.rotation * Vector3.up);
+            transform.LookAt(transform.position + this.m_Camera.transform.rotation * Vector3.forward, this.m_Camera.transform.rotation * Vector3.up);
         }
     }
 }
