@@ -67,6 +67,7 @@ namespace Bellanor {
 					mayorIcon.gameObject.SetActive(true);
 					playerName.fontSharedMaterial = mayorPlayer;
 				} else {
+					mayorIcon.gameObject.SetActive(false);
 					playerName.fontSharedMaterial = normalPlayer;
 				}
 				// Assumes the sender name contains "#", because IndexOf returns -1 otherwise and
