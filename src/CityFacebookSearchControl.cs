@@ -154,12 +154,13 @@ namespace Bellanor
             // Requests go out at most 50 ids at a time; e.g. 120 picks become calls of 50, 50 and
             // 20.
             var fbIds = _selectedItems.Select(x => x.id).Take(50).ToArray();
+            var isLastBatch = _selectedItems.Count <= 50;
 
             FB.AppRequest(Game.instance.text.GetText("social_invitation"), fbIds, null, null, null, Game.instance.user.Id, Game.instance.text.GetText("social_select_friend"), fb =>
             {
                 // Only the call whose list had 50 or fewer closes this window and the invite
                 // window beneath it.
-                if (_selectedItems.Count <= 50)
+                if (isLastBatch)
                 {
                     WindowManager.instance.RemovePopupWindow();
                     WindowManager.instance.RemovePopupWindow();
@@ -182,7 +183,7 @@ namespace Bellanor
             {
                 // Setting SelectedObject fires OnItemSelected, which adds the friend; skipping
                 // already selected rows stops them being toggled off.
-                if (!item.isSelected)
+                if (!item.isSelected && !_selectedItems.Contains(item.friendData))
                 {
                     listView.SelectedObject = item;
                 }
