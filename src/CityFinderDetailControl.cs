@@ -72,6 +72,7 @@ namespace Bellanor
 
             visitButton.onClick.RemoveListener(OnVisit);
             joinButton.onClick.RemoveListener(OnJoin);
+            Game.instance.serverEventDispatcher.RemoveListener<GetCityInfoEvent>(OnCityInfoEvent);
 
             // Micro Events
             Game.instance.playerHud.shortMenu--;
@@ -105,9 +106,9 @@ namespace Bellanor
 
             for (var i = 0; i < StaticData.CUSTOMERS.Count; i++)
             {
-                // Bit i+1 stands for item i, so bit 0 is never read. The shift is done on an int
-                // and wraps at 32, so only the low 32 bits count: index 31 reads bit 0.
-                var isUnlocked = (unlockedHeroesValue & 1 << (i + 1) % 32) > 0;
+                // Bit i+1 stands for item i, so bit 0 is never read. The shift is done on a long,
+                // so bits up to 63 are read.
+                var isUnlocked = (unlockedHeroesValue & (1L << (i + 1))) != 0;
 
                 if (isUnlocked)
                 {
@@ -127,7 +128,7 @@ namespace Bellanor
             for (var i = 0; i < StaticData.WORKERS.Count; i++)
             {
                 var worker = StaticData.WORKERS[i];
-                var isUnlocked = (unlockedWorkersValue & 1 << (i + 1) % 32) > 0;
+                var isUnlocked = (unlockedWorkersValue & (1L << (i + 1))) != 0;
                 // "giant" and "jack" have no icon: each one skipped moves later workers back one
                 // slot, e.g. if index 2 is skipped, index 3 fills workers[2].
                 var include = worker != "giant" && worker != "jack";
@@ -152,7 +153,7 @@ namespace Bellanor
 
             for (var i = 0; i < StaticData.RESOURCES.Count; i++)
             {
-                var isUnlocked = (unlockedResourcesValue & 1 << (i + 1) % 32) > 0;
+                var isUnlocked = (unlockedResourcesValue & (1L << (i + 1))) != 0;
 
                 if (isUnlocked)
                 {
