@@ -58,9 +58,9 @@ namespace Bellanor
         {
           string asset = StaticData.RESOURCES[i];
           // Entry i is tested against bit i+1, so bit 0 is never read; for example the third
-          // resource (i = 2) checks mask 1 << 3 = 8. Because the shift is an int taken mod 32,
-          // index 31 wraps round to bit 0.
-          bool b = (cityUnlockedResources & (1 << ((i + 1) % 32))) > 0;
+          // resource (i = 2) checks mask 1 << 3 = 8. The shift is done on a long, so bits up to 63
+          // are read.
+          bool b = (cityUnlockedResources & (1L << (i + 1))) != 0;
           if (b)
           {
             var item = Control.Clone<CityFinderUnlockedItemControl>(this.unlockPrefab);
@@ -76,7 +76,7 @@ namespace Bellanor
         for (int i = 0; i < StaticData.WORKERS.Count; i++)
         {
           string worker = StaticData.WORKERS[i];
-          bool b = (cityUnlockedWorkers & (1 << ((i + 1) % 32))) > 0;
+          bool b = (cityUnlockedWorkers & (1L << (i + 1))) != 0;
           if (b)
           {
             var item = Control.Clone<CityFinderUnlockedItemControl>(this.unlockPrefab);
@@ -95,7 +95,7 @@ namespace Bellanor
           // that list.
           CustomerData customer = Game.instance.data.FindCustomer(StaticData.CUSTOMERS[i]);
 
-          bool b = (cityUnlockedHeroes & (1 << ((i + 1) % 32))) > 0;
+          bool b = (cityUnlockedHeroes & (1L << (i + 1))) != 0;
           if (b)
           {
             var item = Control.Clone<CityFinderUnlockedItemControl>(this.unlockPrefab);
