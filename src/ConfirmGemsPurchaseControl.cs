@@ -123,6 +123,7 @@ namespace Bellanor
 
         void Cancel()
         {
+            callback = null;
             gameObject.SetActive(false);
             Game.instance.soundManager.PlaySound(eSoundId.eSFX_GenericClick, null, eSoundId.eInvalidSoundId, 1f, 1f);
         }
