@@ -69,6 +69,7 @@ namespace Bellanor
         {
             base.OnDestroy();
             this._currentUser.Slots.onChildChange -= OnSlotsUpdate;
+            Game.instance.user.Tutorials.Flag1.onChange -= OnTutorialChange;
         }
 
         void OnSlotsUpdate(object sender, CallbackArg e)
