@@ -193,7 +193,7 @@ public class CvCDomResultPopupControl : Control
                         } else {
                             this.pointsEarnedCount.text = dominationData.dpVictory.ToString();
                             title.text = Game.instance.text.GetText ("cvc_domination_victory");
-                            domIcon.LoadAsync ("banner_loss_design");
+                            domIcon.LoadAsync ("banner_victory_design");
                         }
                         this.bannerGlow.LoadAsync ("banner_win_glow");
                         this.banner.LoadAsync ("banner_victory");
