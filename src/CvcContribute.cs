@@ -235,9 +235,7 @@ namespace Bellanor
                     "uid", _cvcCont._cvcInfo.cvcData.uid,
                     "items", _cvcCont.itemsToContribute
                 );
-                // Runs straight after Send, before any reply arrives. Item quantities are taken
-                // off here, and OnCvcContributionErrorEvent gives them back if the server refuses.
-                _cvcCont.ResetUI();
+                // The slots stay filled until the contribution event arrives, where ResetUI runs.
                 return Result.Stop;
             }
 
@@ -372,6 +370,7 @@ namespace Bellanor
 
         void OnDestroy()
         {
+            CvcControl.OnBackPressed -= OnBackPressed;
             foreach (var cci in cvcContributeItems)
             {
                 cci.onItemSelected -= OnInventoryItemSelected;
@@ -479,10 +478,8 @@ namespace Bellanor
                         }
                         else
                         {
-                            // The setter changes nothing outside Setup, so the refund is done here
-                            // by hand. If the slot is already back in Setup, the null assignment
-                            // below adds one more to Quantity.
-                            cci.iip.Quantity++;
+                            // The slot data is still in Setup, so emptying the slot gives its
+                            // Quantity back through the setter.
                             cci.iip = null;
                             var data = cci.data as CvcContributeItemControl.ContributionInfo;
                             data.itemCategory = evt.cat;
@@ -491,11 +488,9 @@ namespace Bellanor
                 }
             }
 
-            // Runs on success as well: every slot is emptied whatever the result.
-            foreach (var cci in cvcContributeItems)
-            {
-                cci.iip = null;
-            }
+            // On success ResetUI takes the contributed items off and empties the slots; a refused
+            // contribution has already emptied them above.
+            ResetUI();
         }
 
         /// <summary>
