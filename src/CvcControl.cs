@@ -108,8 +108,7 @@ namespace Bellanor
         private bool _isEnded;
         
         /// <summary>
-        /// -1 until the ranks reply arrives. This value still passes the &lt;= rank test in
-        /// UpdateUI.
+        /// -1 until the ranks reply arrives. UpdateUI treats this value as no rank.
         /// </summary>
         private long myRank = -1;
         
@@ -273,6 +272,7 @@ namespace Bellanor
                 if (cvcMyRank != null && cvcMyRank.ContainsKey("rank"))
                 {
                     myRank = (long)cvcMyRank["rank"];
+                    UpdateUI();
                 }
             }
         }
@@ -392,7 +392,8 @@ namespace Bellanor
                     ResetUI();
                     Game.instance.gameCookie.DeleteKey(CVC_MY_RANK);
                     
-                    PopulateCvcBuildings();
+                    if (Game.instance.user.City.cvc.Count > 0)
+                        PopulateCvcBuildings();
                 }
             }
             else
@@ -409,6 +410,8 @@ namespace Bellanor
             buttonsList.ForEach(x => x.interactable = true);
             
             Game.instance.gameCookie.DeleteKey(CVC_MY_RANK);
+            myRank = -1;
+            Game.instance.ServerSend("command", "CvcGetLeaderboardRanks");
             // Throws if the building is no longer in the city's list, because cb would be null.
             CvcBuilding cb = Game.instance.user.City.cvc.SingleOrDefault(x => x.uid == cvcData.uid);
             Game.instance.user.City.lastSelectedCvc = string.Format("{0}{1}",cb.start,cb.uid);
@@ -448,7 +451,7 @@ namespace Bellanor
             // within the last leaderboard reward rank and prizes are unclaimed. It assumes
             // leaderboardRewards is non-empty and sorted so the last entry holds the worst
             // rewarded rank.
-            rewardsAlert.gameObject.SetActive(myMember != null && (cvcBuilding.hasUnclaimedRewards || (_cInfo.isEnded && myRank <= _cInfo.cvcData.leaderboardRewards[_cInfo.cvcData.leaderboardRewards.Count - 1].rank && !myMember.hasClaimedLeaderboardPrizes )));
+            rewardsAlert.gameObject.SetActive(myMember != null && (cvcBuilding.hasUnclaimedRewards || (_cInfo.isEnded && myRank >= 0 && myRank <= _cInfo.cvcData.leaderboardRewards[_cInfo.cvcData.leaderboardRewards.Count - 1].rank && !myMember.hasClaimedLeaderboardPrizes )));
             members.text = string.Format("{0}/{1}", Game.instance.user.City.pop, Game.instance.user.City.cap);
          
             if (!ended)
