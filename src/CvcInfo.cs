@@ -199,7 +199,7 @@ namespace Bellanor
             var building = city.cvc.SingleOrDefault(x => x.uid == cvcData.uid);
             var member = building.members.SingleOrDefault(x => x.id == Game.instance.user.Id);
 
-            return (long)member.dp;
+            return member != null ? (long)member.dp : 0;
           }
         }
 
