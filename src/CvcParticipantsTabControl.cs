@@ -68,9 +68,15 @@ namespace Bellanor
 
 				int count = 1;
 
-				// Expects the event to exist in the city's list; a null result would throw on the
-				// next line.
+				// Expects the event to exist in the city's list; when it is missing the tab is
+				// left empty.
 				CvcBuilding cvc = Game.instance.user.City.cvc.SingleOrDefault(x => x.uid == cInfo.cvcData.uid);
+
+				if (cvc == null)
+				{
+					playerPanel.gameObject.SetActive(false);
+					return;
+				}
 
 				IOrderedEnumerable<CvcMember> orderedMembers = cvc.members.OrderByDescending(x => x.dp.value);
 
