@@ -51,6 +51,7 @@ namespace Bellanor
 		private void UpdateReward(CvcRewardData rData)
 		{
 			blueprintImage.gameObject.SetActive(false);
+			rewardQuantity.gameObject.SetActive(true);
 			switch (rData.type)
 			{
 				case CvcRewardData.Type.Gold:
