@@ -219,7 +219,10 @@ namespace Bellanor
 					}
 
 					// Power in equipment type.
-					powerTxt.text = string.Format("+{0}", Utils.FormatNumber(itemData.power));
+					if (itemData != null)
+					{
+						powerTxt.text = string.Format("+{0}", Utils.FormatNumber(itemData.power));
+					}
 
 					// Renamed per item uid, replacing the slot-based name set in Start.
 					selectionButton.name = "Equip" + equipment.uid;
