@@ -662,15 +662,17 @@ namespace Bellanor
             // changes.
             TrashItems();
 
+            int startIndex = _currentIndex;
             NextIndex();
-            // Skips plain ItemData entries and inventory entries that aren't normal items. This
-            // loops forever if detailsArray holds no entry that passes.
-            while (Game.instance.detailsArray[_currentIndex] is ItemData ||
+            // Skips plain ItemData entries and inventory entries that aren't normal items. It
+            // stops once it wraps back to the starting entry.
+            while (_currentIndex != startIndex && (Game.instance.detailsArray[_currentIndex] is ItemData ||
                    (Game.instance.detailsArray[_currentIndex] is InventoryItem && !(Game.instance.detailsArray[_currentIndex] as InventoryItem).IsNormalItem) ||
-                   (Game.instance.detailsArray[_currentIndex] is InventoryItemProxy && !(Game.instance.detailsArray[_currentIndex] as InventoryItemProxy).InventoryItem.IsNormalItem))
+                   (Game.instance.detailsArray[_currentIndex] is InventoryItemProxy && !(Game.instance.detailsArray[_currentIndex] as InventoryItemProxy).InventoryItem.IsNormalItem)))
             {
                 NextIndex();
             }
+            _iData = null;
             data = Game.instance.detailsArray[_currentIndex];
             // Each newly shown item asks for confirmation again before its first discard.
             _hasTrashedOnce = false;
@@ -701,13 +703,15 @@ namespace Bellanor
         {
             TrashItems();
 
+            int startIndex = _currentIndex;
             PrevIndex();
-            while (Game.instance.detailsArray[_currentIndex] is ItemData ||
+            while (_currentIndex != startIndex && (Game.instance.detailsArray[_currentIndex] is ItemData ||
                    (Game.instance.detailsArray[_currentIndex] is InventoryItem && !(Game.instance.detailsArray[_currentIndex] as InventoryItem).IsNormalItem) ||
-                   (Game.instance.detailsArray[_currentIndex] is InventoryItemProxy && !(Game.instance.detailsArray[_currentIndex] as InventoryItemProxy).InventoryItem.IsNormalItem))
+                   (Game.instance.detailsArray[_currentIndex] is InventoryItemProxy && !(Game.instance.detailsArray[_currentIndex] as InventoryItemProxy).InventoryItem.IsNormalItem)))
             {
                 PrevIndex();
             }
+            _iData = null;
             data = Game.instance.detailsArray[_currentIndex];
             _hasTrashedOnce = false;
         }
@@ -734,8 +738,8 @@ namespace Bellanor
 
         private ItemData _iData;
         /// <summary>
-        /// The item lookup for TradeItemData is cached in _iData. The cache is not cleared when
-        /// data changes.
+        /// The item lookup for TradeItemData is cached in _iData. The cache is cleared when the
+        /// arrows change data.
         /// </summary>
         private ItemData iData
         {
