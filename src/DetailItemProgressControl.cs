@@ -102,6 +102,10 @@ namespace Bellanor
 						unlockMasterRecipe.gameObject.SetActive(true);
 
 						//	Item
+						if (itemControl != null)
+						{
+							itemControl.SetParent(unlockMasterRecipeItemContent);
+						}
 						itemControl = null;
 						Utils.DestroyChildren(unlockMasterRecipeItemContent, true);
 
@@ -151,6 +155,10 @@ namespace Bellanor
 						unlockMasterRecipe.gameObject.SetActive(true);
 
 						//	Item
+						if (itemControl != null)
+						{
+							itemControl.SetParent(unlockMasterRecipeItemContent);
+						}
 						itemControl = null;
 						Utils.DestroyChildren(unlockMasterRecipeItemContent, true);
 
