@@ -283,7 +283,7 @@ namespace Bellanor
 								{
 									if (i.collectiveBoostType == BoostData.CollectiveBoostType.ResourceRate)
 									{
-										if (i.modifies == spec.specialityUid)
+										if (i.modifies == specialityRate)
 										{
 											cityBoostActiveText.text = string.Format("+{0}", Utils.FormatNumber(i.val));
 											break;
