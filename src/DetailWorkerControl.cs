@@ -212,7 +212,7 @@ namespace Bellanor
 			
 			int workerIndex = worker_list.IndexOf(worker);
 
-			Worker next = workerIndex == 0 ? worker_list.Last() : worker_list.ElementAt(workerIndex - 1);
+			Worker next = workerIndex <= 0 ? worker_list.Last() : worker_list.ElementAt(workerIndex - 1);
 
 			if (data != next)
 			{
