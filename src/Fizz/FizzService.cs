@@ -90,6 +90,7 @@ namespace Fizz
                     // error.
                     if (ex == null)
                     {
+                        IsConnected = true;
                         fizzClient.Ingestion.BuildVer = Bootstrap.instance.buildSettings.GetVersion();
                     }
                 }
