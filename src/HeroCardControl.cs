@@ -69,7 +69,7 @@ namespace Bellanor
         /// Seconds of ready time before idle2 plays. Random.Range with int arguments gives a whole
         /// number from 5 to 14.
         /// </summary>
-        private float _randomAnimTimerInterval = UnityEngine.Random.Range(5, 15);
+        private float _randomAnimTimerInterval;
         private float _idleTimerAnim;
 
         private Quest _quest;
@@ -119,6 +119,10 @@ namespace Bellanor
                             {
                                 if(h == (string)hero.Uid)
                                 {
+                                    if (_quest != null)
+                                    {
+                                        _quest.callbackContext.onChanges -= onQuestChange;
+                                    }
                                     _quest = q;
                                     _quest.callbackContext.onChanges += onQuestChange;
                                     break;
@@ -196,6 +200,7 @@ namespace Bellanor
             _powersDesaturate.SetFloat("_Contrast", 0);
             _bodyReference = new LoadingReference();
             _bodyReference.OnAsyncResult += OnLoadBody;
+            _randomAnimTimerInterval = UnityEngine.Random.Range(5, 15);
 
             // Refreshes the "new" label when unlock state changes. Shutdown removes this handler.
             Game.instance.recentUnlockManager.onChange += UpdateNotification;
@@ -302,12 +307,12 @@ namespace Bellanor
         {
             // A loaded body is reused when it matches. An instance of asset "orc" is named
             // "orcCard(Clone)". hero is dereferenced here before the null check below.
-            if (_heroBody != null
-                && _heroBody.name == hero.data.miniAsset + "Card(Clone)")
+            bool bodyLoaded = _heroBody != null
+                && _heroBody.name == hero.data.miniAsset + "Card(Clone)";
+            if (!bodyLoaded)
             {
-                return;
+                Utils.DestroyChildren(heroPrefabHolder);
             }
-            Utils.DestroyChildren(heroPrefabHolder);
             heroLevelProgressText.gameObject.SetActive(false);
             heroName.text = string.Empty;
 
@@ -315,8 +320,11 @@ namespace Bellanor
             {
                 heroLevelProgress.gameObject.SetActive(true);
                 // Cleared so Update does not drive the previous skeleton while the new body loads.
-                _skeletonAnim = null;
-                _bodyReference.LoadAsync(hero.data.miniAsset + "Card", typeof(GameObject));
+                if (!bodyLoaded)
+                {
+                    _skeletonAnim = null;
+                    _bodyReference.LoadAsync(hero.data.miniAsset + "Card", typeof(GameObject));
+                }
                 heroName.text = string.Format("{0}, {1}.{2}", hero.data.name, Utils.FormatTitle(Game.instance.text.GetText("abbrevLevel", true)), hero.Level.ToString());
                 // Update the level progress
                 if (hero.Level >= hero.maxLevel)
