@@ -47,7 +47,7 @@ namespace Bellanor
         /// First special idle plays after 5 to 9 whole seconds; the int overload excludes the upper
         /// bound.
         /// </summary>
-        private float _randomAnimTimerInterval = UnityEngine.Random.Range(5, 10);
+        private float _randomAnimTimerInterval;
         private LoadingReference _bodyReference;
 
         /// <summary>
@@ -70,6 +70,8 @@ namespace Bellanor
         protected override void Start()
         {
             base.Start();
+
+            _randomAnimTimerInterval = UnityEngine.Random.Range(5, 10);
 
             clickCatcher.onClick.AddListener(OnExit);
 
