@@ -28,6 +28,7 @@ namespace Bellanor
         protected override void OnDestroy() {
             base.OnDestroy();
             _bubble.OnClick -= OnInputMouseUpAsButton;
+            if (hero != null) hero.QuestAt.onChange -= OnQuestAtChangeHero;
         }
 
         /// <summary>
