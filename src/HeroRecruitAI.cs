@@ -37,6 +37,10 @@ namespace Bellanor
 			{
 				_bubble.OnClick -= OnInputMouseUpAsButton;
 			}
+			if (hero != null)
+			{
+				hero.Locked.onChange -= OnRecruitedHero;
+			}
 		}
 
 		protected override eFloorId GetDefaultFloor()
