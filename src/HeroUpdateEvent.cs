@@ -16,45 +16,45 @@ namespace Bellanor
 		public override NetworkEventExecuteResult Execute()
 		{
 			Customer hero = Game.instance.user.FindCustomerByUid(uid);
-			// An empty slot dictionary clears that equipment slot; only the first empty slot in
-			// this order is cleared on each event.
+			// An empty slot dictionary clears that equipment slot; every empty slot in
+			// this event is cleared.
 			if(data.ContainsKey("wp") && (data["wp"] as Dictionary<string,object>).Count == 0)
 			{
 				hero.Weapon.uid.value = null;
 				hero.Weapon.quality.value = 0;
 				hero.Weapon.broken.value = false;
 			}
-			else if(data.ContainsKey("bd") && (data["bd"] as Dictionary<string,object>).Count == 0)
+			if(data.ContainsKey("bd") && (data["bd"] as Dictionary<string,object>).Count == 0)
 			{
 				hero.BodyArmor.uid.value = null;
 				hero.BodyArmor.quality.value = 0;
 				hero.BodyArmor.broken.value = false;
 			}
-			else if(data.ContainsKey("ht") && (data["ht"] as Dictionary<string,object>).Count == 0)
+			if(data.ContainsKey("ht") && (data["ht"] as Dictionary<string,object>).Count == 0)
 			{
 				hero.HelmetArmor.uid.value = null;
 				hero.HelmetArmor.quality.value = 0;
 				hero.HelmetArmor.broken.value = false;
 			}
-			else if(data.ContainsKey("gv") && (data["gv"] as Dictionary<string,object>).Count == 0)
+			if(data.ContainsKey("gv") && (data["gv"] as Dictionary<string,object>).Count == 0)
 			{
 				hero.GloveArmor.uid.value = null;
 				hero.GloveArmor.quality.value = 0;
 				hero.GloveArmor.broken.value = false;
 			}
-			else if(data.ContainsKey("bt") && (data["bt"] as Dictionary<string,object>).Count == 0)
+			if(data.ContainsKey("bt") && (data["bt"] as Dictionary<string,object>).Count == 0)
 			{
 				hero.BootArmor.uid.value = null;
 				hero.BootArmor.quality.value = 0;
 				hero.BootArmor.broken.value = false;
 			}
-			else if(data.ContainsKey("us") && (data["us"] as Dictionary<string,object>).Count == 0)
+			if(data.ContainsKey("us") && (data["us"] as Dictionary<string,object>).Count == 0)
 			{
 				hero.Usable.uid.value = null;
 				hero.Usable.quality.value = 0;
 				hero.Usable.broken.value = false;
 			}
-			else if(data.ContainsKey("jw") && (data["jw"] as Dictionary<string,object>).Count == 0)
+			if(data.ContainsKey("jw") && (data["jw"] as Dictionary<string,object>).Count == 0)
 			{
 				hero.Jewel.uid.value = null;
 				hero.Jewel.quality.value = 0;
