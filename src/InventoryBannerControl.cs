@@ -72,6 +72,10 @@ namespace Bellanor
 					bottomText.gameObject.SetActive(false);
 					_isDefaultLayout = true;
 				}
+				else if (!_isDefaultLayout)
+				{
+					UpdateText();
+				}
 
 				switch (value)
 				{
