@@ -260,7 +260,7 @@ namespace Bellanor
 					else if (mode == InventoryControl.Mode.Fusion)
 					{
 						long fusionMax = (long)Game.instance.user.Modifier.value["fusion_max"];
-						itemDataList.AddRange(Game.instance.user.InventoryProxy.Where(x => x.InventoryItem.itemData.level <= fusionMax && x.InventoryItem.itemData.type == filter)
+						itemDataList.AddRange(Game.instance.user.InventoryProxy.Where(x => x.InventoryItem.itemData.level <= fusionMax && x.Quantity > 0 && x.InventoryItem.itemData.type == filter)
 							.Select(x => x));
 						sortedItems = itemDataList.ToArray();
 						Utils.Quicksort(sortedItems, SortingUtils.FilterByLevel);
