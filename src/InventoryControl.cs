@@ -116,9 +116,14 @@ namespace Bellanor
 			}
 		}
 
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			OnEnabled();
+		}
+
 		/// <summary>
-		/// Unity's callback is OnEnable, so nothing in the shown code calls this and the deferred
-		/// refresh stays pending.
+		/// Called from Unity's OnEnable callback to run any pending deferred refresh.
 		/// </summary>
 		void OnEnabled()
 		{
