@@ -237,8 +237,7 @@ namespace Bellanor
                         {
                             if (result == ConfirmGemsPurchaseControl.DialogResult.Confirm)
                             {
-                                // Disabled until the row is rebuilt; UpdateUI after the response
-                                // restores the normal state.
+                                // Disabled until the response; OnRefillResponse enables it again.
                                 refillButton.interactable = false;
                                 // The handler unsubscribes itself on the first response, so each
                                 // confirmed refill waits for exactly one reply.
@@ -263,6 +262,7 @@ namespace Bellanor
         void OnRefillResponse()
         {
             _command.onServerResponseEvent -= OnRefillResponse;
+            refillButton.interactable = true;
             UpdateUI();
         }
 
