@@ -216,15 +216,15 @@ namespace Bellanor
                 if (Game.instance.data.FindItem(ii.itemData.item1).type == "si")
                 {
                     if (dict.ContainsKey(ii.itemData.item1))
-                        dict[ii.itemData.item1] = dict[ii.itemData.item1] + ii.itemData.i1c;
+                        dict[ii.itemData.item1] = dict[ii.itemData.item1] + ii.itemData.i1c * quantity;
                     else
-                        dict.Add(ii.itemData.item1, ii.itemData.i1c);
+                        dict.Add(ii.itemData.item1, ii.itemData.i1c * quantity);
                 }
                 else
                 {
                     // Expansion uses the player's inventory entry; a component not found there is
                     // passed as null and causes an exception.
-                    BuildRequirements(dict, ii.itemData.i1c, Game.instance.user.FindInventoryItemByUid(ii.itemData.item1));
+                    BuildRequirements(dict, ii.itemData.i1c * quantity, Game.instance.user.FindInventoryItemByUid(ii.itemData.item1));
                 }
             }
 
@@ -233,13 +233,13 @@ namespace Bellanor
                 if (Game.instance.data.FindItem(ii.itemData.item2).type == "si")
                 {
                     if (dict.ContainsKey(ii.itemData.item2))
-                        dict[ii.itemData.item2] = dict[ii.itemData.item2] + ii.itemData.i2c;
+                        dict[ii.itemData.item2] = dict[ii.itemData.item2] + ii.itemData.i2c * quantity;
                     else
-                        dict.Add(ii.itemData.item2, ii.itemData.i2c);
+                        dict.Add(ii.itemData.item2, ii.itemData.i2c * quantity);
                 }
                 else
                 {
-                    BuildRequirements(dict, ii.itemData.i2c, Game.instance.user.FindInventoryItemByUid(ii.itemData.item2));
+                    BuildRequirements(dict, ii.itemData.i2c * quantity, Game.instance.user.FindInventoryItemByUid(ii.itemData.item2));
                 }
             }
         }
@@ -332,9 +332,9 @@ namespace Bellanor
         }
         void OnCraft()
         {
-            // The gem check applies even in normal mode, so a slot without auto-craft needs
-            // autoCraftPriceOnce gems to craft at all.
-            if (slot.Auto || (long)Game.instance.user.Gems >= Game.instance.data.Constants.autoCraftPriceOnce)
+            // The gem check applies only to a paid one-time auto-craft on a slot without
+            // auto-craft, which needs autoCraftPriceOnce gems.
+            if (slot.Auto || !autoButton.isToggled || (long)Game.instance.user.Gems >= Game.instance.data.Constants.autoCraftPriceOnce)
             {
                 ViewInventory viewInventory = Game.instance.views.GetView<ViewInventory>();
                 if (viewInventory != null)

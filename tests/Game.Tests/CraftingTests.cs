@@ -147,6 +147,13 @@ namespace Game.Tests
 				Assert.Contains(Missing + "itemContent/MissingComponentControl/componentQuantity: 6 / 6", screen);
 				Assert.DoesNotContain("MissingComponentControl/refillButton", screen);
 				Assert.Contains("PlayerHudControl/textGems: 49", screen);
+
+				// Crafting itself costs no gems: with the knife in stock and no gems left the craft is
+				// still sent.
+				play.Push("""{"event": "InventoryChangeEvent", "data": {"uid": "knife", "q": 1}}""");
+				play.Push("""{"event": "GemsChangeEvent", "data": {"gems": 0}}""");
+				play.Do("click MissingComponentsControl/craftButton", "wait 1");
+				Assert.False((bool)play.Sent("CraftItem")["useGems"]);
 			}
 		}
 
