@@ -296,7 +296,7 @@ namespace Bellanor
 					goldImage.gameObject.SetActive(false);
 
 				// Gold-priced items only set the text here. The material and icon for the other
-				// path use mData.cost, while the red check compares costGold.
+				// path use mData.cost, and so does the red check.
 				if (mData.costGold > 0)
 				{
 					// Owned modules show no price. Because costGold > 0 in this branch, the "free"
@@ -307,7 +307,7 @@ namespace Bellanor
 				else
 				{
 					goldText.text = module == null ? mData.cost == 0 ? Game.instance.text.GetText("free", true) : Utils.FormatNumber(mData.cost, ',') : string.Empty;
-					goldText.fontSharedMaterial = mData.costGold > Game.instance.user.Gold ? redMat : normalMat;
+					goldText.fontSharedMaterial = mData.cost > Game.instance.user.Gold ? redMat : normalMat;
 					goldImage.gameObject.SetActive(true);
 				}
 			}
