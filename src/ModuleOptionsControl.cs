@@ -92,7 +92,7 @@ namespace Bellanor
 
                         // SingleOrDefault throws if two bins share this module Id; no match leaves
                         // _bin null and the bin-driven controls stay hidden.
-                        _bin = _resource.Bins.SingleOrDefault(x => x.Id == (value as GameModule).module.Id);
+                        _bin = _resource?.Bins.SingleOrDefault(x => x.Id == (value as GameModule).module.Id);
 
                         if (_bin != null)
                         {
@@ -195,6 +195,11 @@ namespace Bellanor
                             {
                                 separationTxt.text = "/";
                                 capacityTxt.text = moduleCapacity.ToString();
+                            }
+                            else
+                            {
+                                separationTxt.gameObject.SetActive(false);
+                                capacityTxt.gameObject.SetActive(false);
                             }
 
                             if (gameModule.module.IsBoosted)
