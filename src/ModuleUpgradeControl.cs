@@ -75,8 +75,6 @@ namespace Bellanor
 			{
 				// Subscribes to every fusion, since a change to any of them can alter which slot
 				// is chosen.
-				slot.callbackContext.onChanges += new EventHandler<CallbackArgs>(OnModuleUpgradeChange);
-
 				foreach (var fusion in Game.instance.user.Fusions)
 				{
 					fusion.callbackContext.onChanges += new EventHandler<CallbackArgs>(OnModuleUpgradeChange);
