@@ -145,7 +145,10 @@ namespace Bellanor
 				{
 					// A specific objective completes the tutorial itself, without any click on a
 					// goal object.
-					currentTuto.Finish();
+					if (currentTuto != null)
+					{
+						currentTuto.Finish();
+					}
 					currentTuto = null;
 					_currentSpecificObjective = null;
 				}
