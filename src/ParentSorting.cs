@@ -41,7 +41,7 @@ public class ParentSorting : MonoBehaviour
         }
 
         GameObject parent = sortingParent;
-        if (parent == null)
+        if (parent == null && transform.parent != null)
         {
             parent = transform.parent.gameObject;
         }
