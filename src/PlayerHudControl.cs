@@ -230,13 +230,14 @@ namespace Bellanor
 		}
 
 		/// <summary>
-		/// Picks the valid time-limited offer with the most time left. _limitedOffer is not cleared
-		/// at the start, so an earlier pick still competes on time left; _hasLimitedOffers becomes
-		/// true only when some offer replaces it during this pass.
+		/// Picks the valid time-limited offer with the most time left. _limitedOffer is cleared
+		/// at the start, so only offers valid now compete on time left; _hasLimitedOffers becomes
+		/// true only when some offer is picked during this pass.
 		/// </summary>
 		void UpdateSpecialOffer (object sender, CallbackArgs e)
 		{
 			_hasLimitedOffers = false;
+			_limitedOffer = null;
 			textLimitedSpecialOffers.text = string.Empty;
 
 			foreach (var x in Game.instance.data.starterPackages.Select(x=>x.Value))
