@@ -389,7 +389,8 @@ namespace Bellanor {
 						// The rewarded-video layout is applied only when the ad cap has not been
 						// reached, the build is not Amazon, and no free speed-up is available.
 						if (!AdLimits.HasReachedCap(AdLimits.Type.Fyber) && !BellanorNative.isAmazon && !Game.instance.user.FreeSpeedUp) {
-							PopupUtils.AddRewardedVideoButton(alert);
+							if(!alert.switchedAnims)
+								PopupUtils.AddRewardedVideoButton(alert);
 							// The switchedAnims flag guards the clip swap so it happens only once
 							// per alert, even though this code runs on every update. Removing and
 							// re-adding the clips each frame would restart the window animation.
