@@ -55,9 +55,9 @@ namespace Bellanor
 
 			backgroundImage.color = tierBackgroundColors[tier];
 
-			// Count / 8 is integer division before Floor, so with 40 levels this matches tier 5;
+			// (Count - 1) / 8 is the index of the last tier, so with 40 levels this matches tier 4;
 			// only that tier shows the honor reset countdown.
-			if (tier == Mathf.Floor(Game.instance.data.pvpEloLevels.Count / 8))
+			if (tier == Mathf.Floor((Game.instance.data.pvpEloLevels.Count - 1) / 8))
 			{
 				// if is last tier
 
@@ -98,7 +98,7 @@ namespace Bellanor
 		{
 			// Same last-tier test as OnUpdateUI, so _resetFormat is only used when it was set
 			// there.
-			if (tier == Mathf.Floor(Game.instance.data.pvpEloLevels.Count / 8))
+			if (tier == Mathf.Floor((Game.instance.data.pvpEloLevels.Count - 1) / 8))
 			{
                 this.resetHonorText.text = string.Format(this._resetFormat, Utils.FormatTimeSpan(this._nextReset - DateTime.UtcNow));
 			}

@@ -36,6 +36,9 @@ namespace Game.Tests
 				Assert.DoesNotContain("PvPTierRankControl", play.Screen());
 				play.Do("click PvPRankingsControl/allRanksTab", "wait 1");
 				Assert.Contains("PvPTierRankControl[2]/tierRequiredElo: 800+", play.Screen());
+				// Only the last tier counts down to the honor reset.
+				Assert.Contains("PvPTierRankControl[2]/resetHonorText: honor above 1000 resets in", play.Screen());
+				Assert.DoesNotContain("PvPTierRankControl/resetHonorText", play.Screen());
 				Assert.DoesNotContain("myRankPanel/leaderboard", play.Screen());
 
 				play.Do("click PvPRankingsControl/infoButton", "wait 1");
