@@ -230,6 +230,7 @@ namespace Bellanor
 					pveRewardControl.gameObject.SetActive(true);
 					pveRewardImage.gameObject.SetActive(false);
 					pveRewardControl.quality = System.Convert.ToInt32(rData.quality);
+					pveRewardControl.isBlueprint = false;
 					ItemData sItem = Game.instance.data.FindItem(rData.uid);
 					pveRewardControl.data = Game.instance.data.FindItem(rData.uid);
 					// Quality 0 adds no prefix, so the name reads as the bare item.
@@ -242,8 +243,8 @@ namespace Bellanor
 				{
 					pveRewardControl.gameObject.SetActive(true);
 					pveRewardImage.gameObject.SetActive(false);
-					// This flag is only ever set here, so a reused control keeps showing a
-					// blueprint after switching back to an Item reward.
+					// This flag is set here and cleared for Item rewards, so a reused control
+					// matches the current reward type.
 					pveRewardControl.isBlueprint = true;
 					ItemData sItem = Game.instance.data.FindItem(rData.uid);
 					pveRewardControl.data = sItem;
