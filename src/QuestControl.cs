@@ -259,14 +259,15 @@ namespace Bellanor
             else if (this.questData != null)
             {
 
-                bool canQuest = true;
-                // Reads questers[0] as the leader without checking for an empty list, so this
-                // branch assumes at least one quester whenever a quest change fires.
-                questImage.LoadAsync(_questInfo.questers[0].headTextureName);
+                bool canQuest = _questInfo.questers.Count > 0;
+                // Reads questers[0] as the leader only when the list holds at least one quester.
+                if (canQuest)
+                    questImage.LoadAsync(_questInfo.questers[0].headTextureName);
                 questNameText.text = Game.instance.text.GetQuestsText(this.questData);
                 // The leader's quest index is zero-based, so it is shown one higher in Roman
                 // numerals; index 0 shows as I.
-                questLeaderText.text = string.Format(Game.instance.text.GetText("quest_leader"),Utils.FormatTitle(_questInfo.questers[0].data.name),Utils.FormatToRoman(_questInfo.questers[0].availableQuestData.index+1));
+                if (canQuest)
+                    questLeaderText.text = string.Format(Game.instance.text.GetText("quest_leader"),Utils.FormatTitle(_questInfo.questers[0].data.name),Utils.FormatToRoman(_questInfo.questers[0].availableQuestData.index+1));
 
                 for (int i = 0 ; i < _questInfo.questers.Count; i++)
                 {
