@@ -30,6 +30,7 @@ namespace Bellanor
 				// panel; if several qualify, the last one in the list wins.
 				if (Machine.Context.questersList [i].status != null && 
 					Machine.Context.questersList [i].status.subLoot != null &&
+					Machine.Context.questersList [i].status.subLoot.Count > 1 &&
 					Machine.Context.questersList [i].status.subLoot[1] != null &&
 					Machine.Context.questersList [i].status.subLoot[1].selected) {
 					QuestReward reward = Machine.Context.questersList [i].status.subLoot[1];
@@ -65,7 +66,7 @@ namespace Bellanor
 			// selection directly.
 			if (Machine.Context.skipRoll || Machine.Context.questersList.Count == 1) {
 				for (int i = 0; i < Machine.Context.questersList.Count; i++) {
-					Machine.Context.questersList [i].SetRewardContentSelection (Machine.Context.questersList [i].status.loot [1].selected, true);
+					Machine.Context.questersList [i].SetRewardContentSelection (Machine.Context.questersList [i].status.loot.Count > 1 && Machine.Context.questersList [i].status.loot [1].selected, true);
 				}
 				return State.Result.TransitionTo<QuestResultIdle> ();
 			}
@@ -114,9 +115,9 @@ namespace Bellanor
 							_baseSpinDuration *= SPIN_DURATION_MULTIPLIER;
 						}
 
-						// Reads loot[1] after only checking Count > 0, so a quester with exactly
-						// one loot entry reaches an index past the end here.
-						if (Machine.Context.questersList [_currentIndex].status.loot.Count > 0 && Machine.Context.questersList [_currentIndex].status.loot [1].selected) {
+						// Reads loot[1] only when the quester has a second loot entry, so a
+						// quester with a single loot entry never stops the wheel.
+						if (Machine.Context.questersList [_currentIndex].status.loot.Count > 1 && Machine.Context.questersList [_currentIndex].status.loot [1].selected) {
 							_finishedSpin = true;
 						} 
 
