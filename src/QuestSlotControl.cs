@@ -47,8 +47,9 @@ namespace Bellanor
                 if (quest != null)
                     quest.callbackContext.onChanges -= OnQuestChange;
                 base.data = value;
-                // Subscribe to the new quest so its changes redraw the slot.
-                if (quest != null)
+                // Subscribe to the new quest so its changes redraw the slot; while disabled,
+                // OnEnable subscribes instead.
+                if (quest != null && isActiveAndEnabled)
                     quest.callbackContext.onChanges += OnQuestChange;
             }
         }
