@@ -93,6 +93,8 @@ namespace Bellanor
                     long prediction = 0;
                     foreach (Quest _quest in quests)
                     {
+                        if (_quest.End <= 0)
+                            continue;
                         var cost = _quest.instantGemCost;
                         // The total is the sum of the per-quest costs, and each quest's cost is
                         // also sent as its own prediction.
