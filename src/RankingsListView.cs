@@ -183,6 +183,7 @@ namespace Bellanor
 			callbacks.Clear();
 			
 			_topRank = 0;
+			_bottomRank = int.MaxValue;
 		}
 
 		private void OnRankingsEvent(object sender, NetworkEventDispatcher.EventArgs e)
