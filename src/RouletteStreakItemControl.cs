@@ -57,9 +57,9 @@ namespace Bellanor
 				// Gems, gold and free spins use the side icon with a number; every other type uses
 				// the centered icon with no text.
 				streakReward.gameObject.SetActive(streak.streakType == RouletteStreakData.StreakType.GemsAdd || streak.streakType == RouletteStreakData.StreakType.GoldMultiplier || streak.streakType == RouletteStreakData.StreakType.SpinQuantity);
-				// activeInHierarchy is false while the tile itself is inactive, so on a hidden
-				// tile both icons end up active.
-				streakCenteredReward.gameObject.SetActive(!streakReward.gameObject.activeInHierarchy);
+				// activeSelf ignores the tile's own state, so exactly one icon is enabled even
+				// on a hidden tile.
+				streakCenteredReward.gameObject.SetActive(!streakReward.gameObject.activeSelf);
 
 				// Shown in full colour once the user's streak reaches this entry, or always when
 				// it carries the arrow; otherwise every part is tinted transparent and the
