@@ -93,9 +93,10 @@ namespace Bellanor
 		}
 
 		/// <summary>
-		/// Shared by token commands, so both go through one ServerCommand.
+		/// Each token command goes through its own ServerCommand.
 		/// </summary>
 		private ServerCommand _command = new ServerCommand();
+		private ServerCommand _removeCommand = new ServerCommand();
 			
 		public void AddToken(string platform, string id)
 		{
@@ -104,7 +105,7 @@ namespace Bellanor
 		
 		public void RemoveToken(string platform, string id)
 		{
-			_command.Send("command", "RemovePushToken", "platform", platform, "value", id);
+			_removeCommand.Send("command", "RemovePushToken", "platform", platform, "value", id);
 		}
 
 		/// <summary>
