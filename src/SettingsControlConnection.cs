@@ -42,15 +42,14 @@ namespace Bellanor
 		//==========================================
 		public void UpdateToggledConnection()
 		{
-			// Removes only the auth components from children of connectionContainer, while new
-			// rows go under authContainer.
-			for (int i = 0; i < connectionContainer.childCount; ++i)
+			// Removes the existing auth rows under authContainer, where new rows go.
+			for (int i = 0; i < authContainer.childCount; ++i)
 			{
-				SettingsControlAuth control = connectionContainer.GetChild(i).gameObject.GetComponent<SettingsControlAuth>();
+				SettingsControlAuth control = authContainer.GetChild(i).gameObject.GetComponent<SettingsControlAuth>();
 				if (control != null)
 					Destroy(control);
 
-				SettingsControlAuthInstall controlInstall = connectionContainer.GetChild(i).gameObject.GetComponent<SettingsControlAuthInstall>();
+				SettingsControlAuthInstall controlInstall = authContainer.GetChild(i).gameObject.GetComponent<SettingsControlAuthInstall>();
 				if (controlInstall != null)
 					Destroy(controlInstall);
 			}
