@@ -55,7 +55,7 @@ namespace Bellanor
 			// Ignore taps while a purchase is in progress.
 			if (Game.instance.paymentsManager.isInTransaction) return;
 			GemPackageData dataToUse = Game.instance.data.gemPackages["offer0"];
-			GameObject packagePopupGameObject = Game.instance.assets.CloneGameObject("Package_offer0");
+			GameObject packagePopupGameObject = Game.instance.user.specialFountainGems ? null : Game.instance.assets.CloneGameObject("Package_offer0");
 
 			if (Game.instance.user.specialFountainGems)
 			{
