@@ -114,8 +114,8 @@ namespace Bellanor {
 
 				try
 				{
-					// The state is set before Connect so SocketOnOpen, which only acts while
-					// Connecting, sees it.
+					// The state is set before Connect so the update, which takes an open socket only
+					// while Connecting, sees it.
 					_socketState = SocketState.Connecting;
 					_socket.Connect();
 				}
@@ -218,21 +218,22 @@ namespace Bellanor {
 			while (DequeueWebSocketStatus(ref args))
 			{
 				if (args is SocketDisconnectedEvent)
-					Utils.Fire(OnDisconnected, this, (args as SocketDisconnectedEvent));
-				else if (args is SocketConnectedEvent)
-					Utils.Fire(OnConnected, this, (args as SocketConnectedEvent));
+					Disconnected((args as SocketDisconnectedEvent).code);
+				else if (args is SocketConnectedEvent && _socketState == SocketState.Connecting)
+					Connected();
 			}
 
 			MessageEventArgs messageArgs = null;
 			while (DequeueServerReceivedData(ref messageArgs))
-				Utils.Fire(OnMessage, this, messageArgs);
+				if (_socketState == SocketState.Connected)
+					Utils.Fire(OnMessage, this, messageArgs);
 		}
 
 		protected virtual void ProcessSendedEvent()
 		{
 			// Only one queued message is sent per update, so a burst of Send calls goes out over
 			// several frames.
-			if (_sendedData.Count > 0)
+			if (_sendedData.Count > 0 && _socket != null && _socketState == SocketState.Connected)
 			{
 				var data				= _sendedData.Dequeue();
 				Logger.Log(LogCategory.Net, "{0}: ProcessSendedEvent() {1}", _socketName, data);
@@ -244,26 +245,19 @@ namespace Bellanor {
 		private void SocketOnOpen(object sender, EventArgs e)
 		{
 			Logger.Log(LogCategory.Net, "{0}: SocketOnOpen() previous state: {1}", _socketName, _socketState);
-			if (_socketState == SocketState.Connecting)
-			{
-				Connected();
-			}
+			EnqueueWebSocketStatus(new SocketConnectedEvent(SocketState.Connecting, SocketEvent.OK));
 		}
 
 		private void SocketOnClose(object sender, CloseEventArgs e)
 		{
 			Logger.Log(LogCategory.Net, "{0}: SocketOnClose() previous state: {1}", _socketName, _socketState);
-			if (_socketState == SocketState.Disconnecting)
-				Disconnected(e.Code);
-			else
-				Disconnected(e.Code);
+			EnqueueWebSocketStatus(new SocketDisconnectedEvent(_socketState, e.Code));
 		}
 
 		private void SocketOnMessage(object sender, MessageEventArgs e)
 		{
-			// Messages arriving outside the Connected state are dropped.
-			if (_socketState == SocketState.Connected)
-				EnqueueReceivedData(e);
+			// Messages handled outside the Connected state are dropped on the update.
+			EnqueueReceivedData(e);
 		}
 
 		private void SocketOnError(object sender, WebSocketSharp.ErrorEventArgs e)
