@@ -90,9 +90,8 @@ namespace Bellanor
 					if (trade != null)
 					{
 						trade.callbackContext.onChanges -= _OnTradeChanges;
-						// The new value is cast without a null check, so assigning null while a
-						// trade is bound throws here.
-						if ((value as Trade).Creation == 0 && (value as Trade).CooldownLocalCompleteAt <= System.DateTime.Now)
+						// Only a new trade that is an empty slot off cooldown clears the old choice.
+						if (value is Trade && (value as Trade).Creation == 0 && (value as Trade).CooldownLocalCompleteAt <= System.DateTime.Now)
 						{
 							// Runs against the old trade still bound, before base.data is
 							// replaced, so an item picked in the old slot is cleared.
@@ -107,7 +106,7 @@ namespace Bellanor
 						trade.callbackContext.onChanges += _OnTradeChanges;
 					}
 				}
-				else
+				else if (trade != null)
 				{
 					// Reassigning the same trade acts like tapping the item area, which clears the
 					// choice or opens the inventory picker.
@@ -240,8 +239,7 @@ namespace Bellanor
 		#region UI
 
 		/// <summary>
-		/// OnUpdateUI dereferences trade without a check, so data must be set before the UI
-		/// refreshes.
+		/// With no trade bound only the item area is reset.
 		/// </summary>
 		protected override void OnUpdateUI()
 		{
@@ -258,6 +256,12 @@ namespace Bellanor
 			gemsMinLevelContent.gameObject.SetActive(false);
 			addItem.text = Game.instance.text.GetText("tap_to_trade");
 			_UpdateTaxes();
+
+			// Nothing more to show while no trade is bound.
+			if (trade == null)
+			{
+				return;
+			}
 
 			if (trade.Creation == 0)
 			{
@@ -759,7 +763,7 @@ namespace Bellanor
 		{
 			// A slot still on cooldown only clicks; it neither opens the picker nor clears the
 			// choice.
-			if (trade.Creation == 0 && trade.CooldownLocalCompleteAt <= DateTime.Now)
+			if (trade != null && trade.Creation == 0 && trade.CooldownLocalCompleteAt <= DateTime.Now)
 			{
 				// Tapping a filled slot empties it and tapping an empty slot opens the picker, so
 				// the same button toggles.
