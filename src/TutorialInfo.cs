@@ -81,7 +81,11 @@ namespace Bellanor
 				var inner = s.Split ('=');
 				if (inner[0] == "a")
 				{
-					float.TryParse (inner[1], out _alpha);
+					float parsedAlpha;
+					if (float.TryParse (inner[1], out parsedAlpha))
+					{
+						_alpha = parsedAlpha;
+					}
 				}
 				else if (inner[0] == "anim")
 				{
@@ -89,7 +93,11 @@ namespace Bellanor
 				}
 				else if (inner[0] == "highlight")
 				{
-					bool.TryParse (inner[1], out showHighlight);
+					bool parsedHighlight;
+					if (bool.TryParse (inner[1], out parsedHighlight))
+					{
+						showHighlight = parsedHighlight;
+					}
 				}
 				else if (inner[0] == "giveGems")
 				{
