@@ -49,7 +49,7 @@ namespace Bellanor
 				base.TransitionIn(previous);
 				Analytics.LogEvent(String.Format("{0}:{1}", "Item:Unlocked", this._ii.Uid));
 
-				if (!Game.instance.gameMachine.InIn<StateChest>() || !Game.instance.gameMachine.InIn<StateRoulette>()) 
+				if (!Game.instance.gameMachine.InIn<StateChest>() && !Game.instance.gameMachine.InIn<StateRoulette>()) 
 				{
 					_recipePopupControl = Control.Clone<RecipeUnlockPopupControl> (WindowManager.instance.PopupsControls.RecipeUnlockPopupControl);
 					_recipePopupControl.Init (_ii.itemData.name, _ii.itemData, () => { _exitPopup = true; });

@@ -592,6 +592,10 @@ namespace Game.Tests
 				Assert.Contains("ChestControl/chestQuantityText: x1", play.Screen());
 				Assert.DoesNotContain("ChestControl/keyButton", play.Screen());
 
+				// A recipe won in the chest room is shown by the chest itself, not by the unlock popup.
+				play.Push("""{"event": "UnlockNewRecipeEvent", "data": {"uid": "shortsword", "q": 0, "canCraft": true, "level": 1, "crafted": 0, "price": 90}}""");
+				Assert.DoesNotContain("RecipeUnlockPopupControl", play.Screen());
+
 				play.Replies("""
 					{"OpenChest": [
 						{"event": "GemsChangeEvent", "data": {"gems": 400}},
