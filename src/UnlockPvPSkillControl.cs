@@ -65,6 +65,10 @@ namespace Bellanor
 				_bodyReference.OnAsyncResult -= OnHeroBodyLoad;
 				_bodyReference.Unload();
 				_bodyReference = null;
+				if (_heroBody != null)
+				{
+					Object.Destroy(_heroBody);
+				}
 				_heroBody = null;
 				_skeletonAnim = null;
 			}
