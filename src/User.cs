@@ -700,11 +700,12 @@ namespace Bellanor
 
         public void SynchronizeInventoryProxy(bool clearProxy)
         {
-            // Clearing the list does not clear InventoryProxyIndex. After a clear, proxies still
-            // in the index are found and not re-added to the list.
+            // Clearing empties both the list and InventoryProxyIndex, so every proxy is rebuilt
+            // and added to both.
             if (clearProxy)
             {
                 InventoryProxy.Clear();
+                InventoryProxyIndex.Clear();
             }
 
             if (InventoryProxy != null)
