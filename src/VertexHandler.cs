@@ -20,6 +20,7 @@ public class VertexHandler : MonoBehaviour {
 		Vector2[] points = GetComponentInParent<PolygonCollider2D>().points;
 		// The extra slot holds the centre vertex.
 		verts = new Vector3[points.Length+1];
+		handles = new GameObject[points.Length+1];
 		
 		Vector3 center;
 		center = new Vector3();
@@ -31,6 +32,7 @@ public class VertexHandler : MonoBehaviour {
 			go.transform.parent = this.transform;
 			go.transform.localPosition = v;
 			go.tag = "handle";
+			handles[i] = go;
 			
 			verts[i++] = new Vector3(v.x, v.y);
 			center += verts[i-1];
@@ -45,6 +47,7 @@ public class VertexHandler : MonoBehaviour {
 		c.transform.parent = this.transform;
 		c.transform.localPosition = center;
 		c.tag = "handle";
+		handles[cIndex] = c;
 		
 		//tris
 		var tris = new System.Collections.Generic.List<int>();
@@ -115,8 +118,8 @@ public class VertexHandler : MonoBehaviour {
 	}
 	
 	void OnDisable(){
-		// This removes every "handle" in the scene, not just this object's.
-		GameObject[] handles = GameObject.FindGameObjectsWithTag("handle");
+		// This removes only the handles created by this object.
+		GameObject[] handles = this.handles;
 		foreach(GameObject go in handles){
 			DestroyImmediate(go);
 		}
@@ -125,7 +128,6 @@ public class VertexHandler : MonoBehaviour {
 	void Update () {
 		
 		//update mesh based on handle position
-		handles = GameObject.FindGameObjectsWithTag("handle");
 		for(int i=0; i<verts.Length; i++){
 			verts[i] = handles[i].transform.localPosition;
 
