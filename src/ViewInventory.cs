@@ -316,7 +316,7 @@ namespace Bellanor {
         _reEnableDisBtn = reEnableButton;
         iip.ToggleQuality();
         _command.onServerResponseEvent += OnDisableItem;
-        _command.Send("command", "DisableItem", "itemUid", iip.Uid, "disable", !iip.IsQualityDisabled, "quality", iip.Quality);
+        _command.Send("command", "DisableItem", "itemUid", iip.Uid, "disable", iip.IsQualityDisabled, "quality", iip.Quality);
       }
     }
 
