@@ -339,7 +339,7 @@ namespace Bellanor
                     disciplinesContent.gameObject.SetActive(false);
                     unavailableContent.gameObject.SetActive(true);
 
-                    ImprovementData nextStep = Game.instance.user.City.GetNextStepToUnlock(worker.unlock.improvementData);
+                    ImprovementData nextStep = (worker.unlock != null && worker.unlock.type == WorkerUnlockData.Type.Improvement) ? Game.instance.user.City.GetNextStepToUnlock(worker.unlock.improvementData) : null;
                     if (nextStep != null)
                     {
                         unavailableText.text = string.Format(Game.instance.text.GetText("worker_unlock", true), Game.instance.data.FindImprovementName(nextStep), nextStep.level);
