@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using System.Collections.Generic;
 using Bellanor;
 
 namespace Bellanor
@@ -29,14 +30,14 @@ namespace Bellanor
         /// Seconds of "idle" before the first switch to "idle2", between 5 and 10; later intervals
         /// use 8 to 15.
         /// </summary>
-        private float _randomAnimTimerInterval = UnityEngine.Random.Range(5, 10);
+        private float _randomAnimTimerInterval;
+        private readonly List<WorkerDisciplineControl> _disciplineEntries = new List<WorkerDisciplineControl>();
         private SkeletonAnimation _skeletonAnim;
         private float _idleTimerAnim;
         private LoadingReference _bodyReference;
 
         /// <summary>
-        /// Setting a worker rebuilds the text, adds discipline entries and starts loading the card;
-        /// it does not clear entries from an earlier worker.
+        /// Setting a worker rebuilds the text, replaces the discipline entries and starts loading the card.
         /// </summary>
         public Worker worker
         {
@@ -58,6 +59,7 @@ namespace Bellanor
         protected override void Start()
         {
             base.Start();
+            _randomAnimTimerInterval = UnityEngine.Random.Range(5, 10);
             clickCatcher.onClick.AddListener(this.OnExit);
             exitButton.onClick.AddListener(this.OnExit);
         }
@@ -107,12 +109,21 @@ namespace Bellanor
 
         private void UpdateWorkerDisciplines()
         {
+            foreach (var entry in _disciplineEntries)
+            {
+                if (entry != null)
+                {
+                    Destroy(entry);
+                }
+            }
+            _disciplineEntries.Clear();
             foreach (var disciplines in worker.Disciplines)
             {
                 // Disciplines at level zero or below get no entry.
                 if (disciplines.Value > 0)
                 {
                     WorkerDisciplineControl disciplineIns = Clone(workerDisciplinePrefab, true);
+                    _disciplineEntries.Add(disciplineIns);
                     disciplineIns.disciplineImage.sprite = Game.instance.assets.GetTexture(disciplines.Key);
                     disciplineIns.background.color = new Color(0, 0, 0, 0);
                     disciplineIns.disciplineLevel.text = disciplines.Value.ToString();
