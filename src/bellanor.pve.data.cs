@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -83,7 +84,9 @@ namespace Bellanor
 			foreach (string b in bonusArray)
 			{
 				string[] str = b.Split(':');
-				bonuses.Add(new PveBonusData{ uid = str[0], rewardMultiplier = Convert.ToSingle(str[1])});
+				if (str.Length < 2)
+					continue;
+				bonuses.Add(new PveBonusData{ uid = str[0], rewardMultiplier = Convert.ToSingle(str[1], CultureInfo.InvariantCulture)});
 			}
 		}
 
