@@ -218,6 +218,8 @@ namespace Bellanor
                 {
                     if (Game.instance.user.FreeChest)
                     {
+                        // Only the tutorial's chest is free.
+                        Game.instance.user.FreeChest = false;
                         OpenChestInternal();
                     }
                     else

@@ -43,7 +43,8 @@ namespace Bellanor
 			if (_tutorial.IsFinished)
 			{
 				Game.instance.user.CanCloseQuestWindow = true;
-				// FreeChest stays true and hero viewing is turned on after the step.
+				// FreeChest stays true until the step's chest is opened (ChestControl.OnGems); hero
+				// viewing is turned on after the step.
 				Game.instance.user.FreeChest = true;
 				// Removes the fake gems given for the tutorial and allows gem payment again.
 				Game.instance.user.Gems.value -= Game.instance.user.FakeGemAmount;

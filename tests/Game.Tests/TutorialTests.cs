@@ -217,7 +217,7 @@ namespace Game.Tests
 					{"event": "CompleteQuestEvent", "data": {"chest": "chest_wood"}},
 					{"event": "InventoryChangeEvent", "data": {"uid": "chest_wood", "q": 1}}],
 				"OpenChest": [
-					{"event": "InventoryChangeEvent", "data": {"uid": "chest_wood", "q": 0}},
+					{"event": "InventoryChangeEvent", "data": {"uid": "chest_wood", "q": 1}},
 					{"event": "OpenChestEvent", "data": {"content": {"u": "knife", "q": 2, "c": 1, "r": false}}}]}
 				""";
 			using (Play play = new Play(Level2(), replies))
@@ -228,7 +228,13 @@ namespace Game.Tests
 				Step(play, 20, "QuestSlotControl0/button", "wait 5");
 				Step(play, 21, "QuestResultControl/openChestButton", "wait 3");
 				Assert.Contains("PlayerHudControl/textGems: 20", play.Screen());
-				play.Do("click ChestControl/gemsButton", "wait 4", "click ChestControl/exitButton", "wait 3");
+				play.Do("click ChestControl/gemsButton", "wait 4");
+				Assert.Single(play.Commands("OpenChest"));
+				// Only the tutorial's chest is free: the next one asks for its gems first.
+				play.Do("click ChestControl/gemsButton", "wait 2", "click ChestControl/gemsButton", "wait 2");
+				Assert.Contains("ChestControl/confirmControl/confirmButton", play.Screen());
+				Assert.Single(play.Commands("OpenChest"));
+				play.Do("click ChestControl/exitButton", "wait 3");
 				Step(play, 22, "NavigationControl/heroes", "theorCard/selectionButton", "EquipButtonwp");
 			}
 		}
