@@ -61,12 +61,19 @@ namespace Bellanor
 		{
 			if (_alreadyCompleted)
 				return true;
-			// A finished quest also removes the free speed-up, but the return needs the tutorial
-			// itself.
+			// A finished quest also removes the free speed-up and ends the step under its flag, as
+			// in StartTutorial.
 			bool finished = _tutorial.IsFinished || QuestFinished();
 			if (finished)
+			{
 				Game.instance.user.FreeSpeedUp = false;
-			return _tutorial.IsFinished;
+				if (!_tutorial.IsFinished)
+				{
+					_tutorial.SetFlag(data.index);
+					_tutorial.Finish();
+				}
+			}
+			return finished;
 		}
 	}
 }
