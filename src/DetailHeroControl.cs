@@ -79,7 +79,7 @@ namespace Bellanor {
 		/// Seconds of ready-state idling before the extra idle animation plays, redrawn from 5 to
 		/// 14 after each play since the int overload excludes the upper bound.
 		/// </summary>
-		float _randomAnimTimerInterval = UnityEngine.Random.Range(5,15);
+		float _randomAnimTimerInterval;
 
 		public ConfirmGemsPurchaseControl confirmHealControl;
 
@@ -127,6 +127,7 @@ namespace Bellanor {
 
 		protected override void Start() {
 			base.Start();
+			_randomAnimTimerInterval = UnityEngine.Random.Range(5,15);
 
 			_command = new ServerCommand();
 
