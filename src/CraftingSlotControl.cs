@@ -66,7 +66,7 @@ namespace Bellanor
                 if (this.slot != null)
                     this.slot.callbackContext.onChanges -= onSlotChange;
                 base.data = value;
-                if (this.slot != null && !Game.instance.visiting)
+                if (this.slot != null && !Game.instance.visiting && isActiveAndEnabled)
                     this.slot.callbackContext.onChanges += onSlotChange;
             }
         }
