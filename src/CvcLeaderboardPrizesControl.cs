@@ -76,6 +76,10 @@ namespace Bellanor
             }
 
             var building = Game.instance.user.City.cvc.SingleOrDefault(x => x.uid == CInfo.cvcData.uid);
+            if (building == null)
+            {
+                return;
+            }
             var cityMember = building.members.SingleOrDefault(x => x.id == Game.instance.user.Id);
             // The player's rank comes from a cookie keyed per event uid. A stored rank of -1 means
             // unranked and hides both rank labels.

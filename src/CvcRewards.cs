@@ -135,6 +135,10 @@ namespace Bellanor
 			prizesButton.interactable = true;
 
 			CvcBuilding cvc = Game.instance.user.City.cvc.SingleOrDefault(x => x.uid == _cvcInfo.cvcData.uid);
+			if (cvc == null)
+			{
+				return;
+			}
 			// Null when the player is not a member, which suppresses the prize alert.
 			CvcMember member = cvc.members.SingleOrDefault(x => x.id == Game.instance.user.Id);
 
