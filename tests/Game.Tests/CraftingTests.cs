@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Crafting and items (B1-B7, B9, B11): a craft in a workshop slot, its missing components,
+	/// Crafting and items: a craft in a workshop slot, its missing components,
 	/// collecting, speeding up and cancelling it, the exceptional-craft upgrade, unlocking a slot,
 	/// an item's detail (favourite, disable, trash) and a fusion; then the code's own checks on a
 	/// harmless mistake (not enough gems, a full inventory, a level or gold short).
@@ -113,7 +113,7 @@ namespace Game.Tests
 			}
 		}
 
-		// B1: till the server answers, the slot shows the craft's own time: 10 woodworking at 5 a
+		// Till the server answers, the slot shows the craft's own time: 10 woodworking at 5 a
 		// minute, times the walking stick's build time modifier (1), 2 min
 		[Fact]
 		public void ACraftShowsItsPredictedTimeTillTheServerAnswers()
@@ -462,7 +462,7 @@ namespace Game.Tests
 			}
 		}
 
-		// B9: a chest in stock is listed with the other items, and the chests filter lists it
+		// A chest in stock is listed with the other items, and the chests filter lists it
 		[Fact]
 		public void AChestInStockIsListedWithEveryItemAndByTheChestsFilter()
 		{
@@ -484,7 +484,7 @@ namespace Game.Tests
 			}
 		}
 
-		// E10: the key's card opens its chest in the chest room, where the key can open it
+		// The key's card opens its chest in the chest room, where the key can open it
 		[Fact]
 		public void TheKeysCardOpensItsChest()
 		{

@@ -4,7 +4,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Customers and workers (D1-D8): the talk with a visitor (selling, haggling, buying from a
+	/// Customers and workers: the talk with a visitor (selling, haggling, buying from a
 	/// seller), the energy refill, the bulk order, and hiring, firing, the worker slots, the
 	/// disciplines and the new-worker flag, each from the workshop as a player does them.
 	/// </summary>
@@ -84,7 +84,7 @@ namespace Game.Tests
 			Assert.False(screen.Contains(text), "the screen shows no " + text + "\n" + screen);
 		}
 
-		// D1: sell to / haggle with a visitor
+		// Sell to / haggle with a visitor
 
 		[Fact]
 		public void SellingToABuyerAfterASurchargeSendsBothDialogsAndShowsTheGold()
@@ -190,7 +190,7 @@ namespace Game.Tests
 			}
 		}
 
-		// D2: refill energy
+		// Refill energy
 
 		[Fact]
 		public void RefillingEnergyPaysTheGemsOfTheMissingEnergy()
@@ -225,7 +225,7 @@ namespace Game.Tests
 			}
 		}
 
-		// D3: bulk order
+		// Bulk order
 
 		[Fact]
 		public void AcceptingABulkOrderShowsItsRewardsThenSendsVisitorBulk()
@@ -289,7 +289,7 @@ namespace Game.Tests
 			}
 		}
 
-		// D4: hire a worker; D8: a new worker marked seen
+		// Hire a worker; a new worker marked seen
 
 		[Fact]
 		public void HiringTheBlacksmithPaysItsGoldAndFillsTheFreeSlot()
@@ -372,7 +372,7 @@ namespace Game.Tests
 			}
 		}
 
-		// D5: fire a worker
+		// Fire a worker
 
 		[Fact]
 		public void FiringTheCarpenterFreesItsSlot()
@@ -391,7 +391,7 @@ namespace Game.Tests
 			}
 		}
 
-		// D6: unlock a worker slot
+		// Unlock a worker slot
 
 		[Fact]
 		public void UnlockingAWorkerSlotWithGemsSendsTheGemsShown()
@@ -429,7 +429,7 @@ namespace Game.Tests
 			}
 		}
 
-		// D7: disciplines
+		// Disciplines
 
 		[Fact]
 		public void TheLevelUpBubbleLeadsToTheDisciplinesAndGoesOnceThePointsAreSpent()

@@ -6,11 +6,11 @@ namespace Game.Tests
 	/// <summary>
 	/// The PvP arena (H). The arena itself (StatePvP) is entered only from the city-versus-city
 	/// menu, which nothing places; the season's end, which the server pushes, leads to the
-	/// rankings and the season's top players and prizes (H5).
+	/// rankings and the season's top players and prizes.
 	/// </summary>
 	public class PvpTests
 	{
-		// H5: the honor reset popup, the player's rank, the last season's top players and a
+		// The honor reset popup, the player's rank, the last season's top players and a
 		// player's profile asked for
 		[Fact]
 		public void TheSeasonsEndShowsTheRankThenTheTopPlayersAndAsksForAPlayersProfile()
@@ -52,7 +52,7 @@ namespace Game.Tests
 			}
 		}
 
-		// H5: the season's rankings list the top players and the player's rank, which the prizes show
+		// The season's rankings list the top players and the player's rank, which the prizes show
 		[Fact]
 		public void TheRankingsListTheTopPlayersAndThePrizesShowThePlayersRank()
 		{

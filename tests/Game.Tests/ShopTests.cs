@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The shop floor (C1-C7) and the exit (K7): furniture bought with gold or gems and placed,
+	/// The shop floor and the exit: furniture bought with gold or gems and placed,
 	/// flipped, moved by drag, stored and placed again, upgraded, a bin collected, a resource
 	/// refilled, the shop expanded. The sample shop: counter m1 at 27,17, wood bin m2 at 30,24,
 	/// woodworking bench m3 (2x1) at 33,25, 1,500 gold, 50 gems, wood 12/20.
@@ -54,7 +54,7 @@ namespace Game.Tests
 			Assert.Equal(y, piece.IsoPosition.y);
 		}
 
-		// C1: the new wardrobe (5 gold, on its card as on its buy button) stands selected on the
+		// The new wardrobe (5 gold, on its card as on its buy button) stands selected on the
 		// free spot nearest the view's centre (26,19); a tap on the ground around the shop installs
 		// it there.
 		[Fact]
@@ -85,7 +85,7 @@ namespace Game.Tests
 			}
 		}
 
-		// C1 with gems: the wardrobe's 5 gold make 1 gem (the gold curve: 0.01 a gold, rounded
+		// With gems: the wardrobe's 5 gold make 1 gem (the gold curve: 0.01 a gold, rounded
 		// up); the detail asks to confirm in place.
 		[Fact]
 		public void FurnitureBoughtWithGemsIsConfirmedThenInstalled()
@@ -124,7 +124,7 @@ namespace Game.Tests
 			}
 		}
 
-		// C2: the 2x1 bench flipped stands 1x2 on its spot.
+		// The 2x1 bench flipped stands 1x2 on its spot.
 		[Fact]
 		public void AFlippedPieceIsMirroredAndItsOrientationSent()
 		{
@@ -144,7 +144,7 @@ namespace Game.Tests
 			}
 		}
 
-		// C2: the host's drag (press on the selected piece, move, release), then the options'
+		// The host's drag (press on the selected piece, move, release), then the options'
 		// exit puts it down.
 		[Fact]
 		public void APieceDraggedToAFreeSpotMovesThere()
@@ -181,7 +181,7 @@ namespace Game.Tests
 			}
 		}
 
-		// C3: the bench stored (confirmed), found under the storage filter, placed again on the
+		// The bench stored (confirmed), found under the storage filter, placed again on the
 		// free spot offered (28,21).
 		[Fact]
 		public void AStoredPieceWaitsInStorageThenGoesBackOnTheFloor()
@@ -212,7 +212,7 @@ namespace Game.Tests
 			}
 		}
 
-		// C4: the wood bin's level 2 costs 10 gold and 600 s in the first free crafting slot.
+		// The wood bin's level 2 costs 10 gold and 600 s in the first free crafting slot.
 		[Fact]
 		public void AnUpgradePaidWithGoldIsCraftedInAFreeSlot()
 		{
@@ -230,7 +230,7 @@ namespace Game.Tests
 			}
 		}
 
-		// C4 with gems: level 2 (10 gold, 600 s) costs 1 gem for its gold and 60 + 540 / 2 for
+		// With gems: level 2 (10 gold, 600 s) costs 1 gem for its gold and 60 + 540 / 2 for
 		// its time (the crafting curve), 331.
 		[Fact]
 		public void AnUpgradePaidWithGemsIsInstant()
@@ -255,7 +255,7 @@ namespace Game.Tests
 			}
 		}
 
-		// C4: slot 0 holds the wood bin's finished upgrade; a tap on the slot deploys it.
+		// Slot 0 holds the wood bin's finished upgrade; a tap on the slot deploys it.
 		[Fact]
 		public void AFinishedUpgradeIsDeployedFromItsSlot()
 		{
@@ -275,7 +275,7 @@ namespace Game.Tests
 			}
 		}
 
-		// C5: 5 wood in the bin, 12/20 stored.
+		// 5 wood in the bin, 12/20 stored.
 		[Fact]
 		public void TheResourceBubbleCollectsTheBin()
 		{
@@ -308,7 +308,7 @@ namespace Game.Tests
 			}
 		}
 
-		// C6: wood 12/20: 8 to refill, 1 gem. The confirmation is a popup that goes once
+		// Wood 12/20: 8 to refill, 1 gem. The confirmation is a popup that goes once
 		// answered: the floor takes taps again.
 		[Fact]
 		public void ARefillPaidWithGemsFillsTheStorage()
@@ -347,7 +347,7 @@ namespace Game.Tests
 			}
 		}
 
-		// C7: shop level 1 costs 1,000 gold and holds 14 pieces instead of 10; the reply's new
+		// Shop level 1 costs 1,000 gold and holds 14 pieces instead of 10; the reply's new
 		// level makes the new size show.
 		[Fact]
 		public void AnExpandedShopHoldsMoreFurniture()
@@ -384,7 +384,7 @@ namespace Game.Tests
 			}
 		}
 
-		// K7: Escape asks; cancel keeps playing, and the question comes again; OK quits.
+		// Escape asks; cancel keeps playing, and the question comes again; OK quits.
 		[Fact]
 		public void EscapeAsksToExitAndOkQuits()
 		{

@@ -57,7 +57,6 @@ namespace Game.Tests
 			play.Do("wait 1");
 		}
 
-		// G1
 		[Fact]
 		public void TheCityButtonShowsThePlayersCityAndBackReturnsToTheWorkshop()
 		{
@@ -73,7 +72,6 @@ namespace Game.Tests
 			}
 		}
 
-		// G2
 		[Fact]
 		public void TheCityFinderListsTheCitiesAndJoinsThePickedOne()
 		{
@@ -98,7 +96,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G2, G3, G5: the join cooldown
+		// The join cooldown
 		[Fact]
 		public void DuringTheJoinCooldownJoiningCreatingAndAcceptingSayTheTimeLeftAndSendNothing()
 		{
@@ -129,7 +127,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G3: a player in no city names the one the server keeps for them; a player in a city founds a new one
+		// A player in no city names the one the server keeps for them; a player in a city founds a new one
 		[Theory]
 		[InlineData(false, "RenameCity")]
 		[InlineData(true, "CreateCity")]
@@ -149,7 +147,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G3: the server refuses the name
+		// The server refuses the name
 		[Fact]
 		public void ATakenCityNameSaysSo()
 		{
@@ -177,7 +175,6 @@ namespace Game.Tests
 			Assert.Contains("DetailBuildingControl/progressText: 0 / 5,000", play.Screen());
 		}
 
-		// G4
 		[Fact]
 		public void InvestingGoldInABuildingSendsTheChosenAmountAndShowsTheProgress()
 		{
@@ -197,7 +194,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G4: gems stand for gold at the data's rate (invest curve: a gem per 100 gold)
+		// Gems stand for gold at the data's rate (invest curve: a gem per 100 gold)
 		[Fact]
 		public void InvestingWithGemsAsksFirstThenSendsTheirCost()
 		{
@@ -217,7 +214,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G4: the code's own checks
+		// The code's own checks
 		[Fact]
 		public void TooLittleGoldLeavesInvestDisabledAndTooFewGemsOpenTheGemsShop()
 		{
@@ -236,7 +233,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G4: before level 5 the workshop's city button invests toward the city (a step of 100 of 500)
+		// Before level 5 the workshop's city button invests toward the city (a step of 100 of 500)
 		[Fact]
 		public void TheWorkshopsCityInvestmentSendsTutorialInvestAndShowsTheProgress()
 		{
@@ -252,7 +249,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G4: the last step opens the city; too little gold for a step leaves the button off
+		// The last step opens the city; too little gold for a step leaves the button off
 		[Fact]
 		public void TheLastTutorialInvestmentOpensTheCityAndTooLittleGoldLeavesItOff()
 		{
@@ -278,7 +275,6 @@ namespace Game.Tests
 			}
 		}
 
-		// G5
 		[Fact]
 		public void AnInvitationIsRefusedOrAcceptedFromTheInvitesList()
 		{
@@ -318,7 +314,6 @@ namespace Game.Tests
 				"click TextInputPopupControl/acceptButton", "wait 0.5");
 		}
 
-		// G6
 		[Fact]
 		public void InvitingAMemberSendsTheTypedNameInLowerCase()
 		{
@@ -332,7 +327,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G6: the server knows no such player
+		// The server knows no such player
 		[Fact]
 		public void InvitingAnUnknownPlayerSaysSo()
 		{
@@ -345,7 +340,7 @@ namespace Game.Tests
 			}
 		}
 
-		// I8: the settings' friends button in the city invites every friend the Facebook dialog picks
+		// The settings' friends button in the city invites every friend the Facebook dialog picks
 		[Fact]
 		public void TheFriendsButtonInTheCityInvitesEachFacebookFriend()
 		{
@@ -362,7 +357,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G7: the mayor (most votes) sets the lowest level that may join (0 to 40; 0 is a private city),
+		// The mayor (most votes) sets the lowest level that may join (0 to 40; 0 is a private city),
 		// makes the city private and public again
 		[Fact]
 		public void TheMayorSetsTheCitysMinimumLevelOrMakesItPrivateAndPublicAgain()
@@ -392,7 +387,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G7: only the mayor has the settings
+		// Only the mayor has the settings
 		[Fact]
 		public void AMemberWhoIsNotMayorHasNoMayorButton()
 		{
@@ -417,7 +412,7 @@ namespace Game.Tests
 			Assert.Contains("DetailShopkeeperControl/playerName: alice", play.Screen());
 		}
 
-		// I1: a member's profile pages through the members by level, round the ends; another's is fetched, one's own is not
+		// A member's profile pages through the members by level, round the ends; another's is fetched, one's own is not
 		[Fact]
 		public void AMembersProfilePagesThroughTheMembersByLevel()
 		{
@@ -437,7 +432,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G8: a vote goes to the member shown; the reply's members give the count
+		// A vote goes to the member shown; the reply's members give the count
 		[Fact]
 		public void AVoteForAMemberSendsTheirIdAndShowsTheNewCount()
 		{
@@ -455,7 +450,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G8: voting again for the member already voted for takes the vote back (a vote for oneself)
+		// Voting again for the member already voted for takes the vote back (a vote for oneself)
 		[Fact]
 		public void VotingAgainForTheSameMemberWithdrawsTheVote()
 		{
@@ -469,7 +464,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G8: votes that move the mayorship take the kick button from the open profile
+		// Votes that move the mayorship take the kick button from the open profile
 		[Fact]
 		public void TheKickButtonGoesWhenTheMayorshipMoves()
 		{
@@ -484,7 +479,7 @@ namespace Game.Tests
 			}
 		}
 
-		// I1: a profile fetched while its player is signed in reads online
+		// A profile fetched while its player is signed in reads online
 		[Fact]
 		public void AProfileFetchedWhileSignedInReadsOnline()
 		{
@@ -496,7 +491,7 @@ namespace Game.Tests
 			}
 		}
 
-		// G8: the mayor kicks a member
+		// The mayor kicks a member
 		[Fact]
 		public void TheMayorKicksAMemberWhoLeavesTheList()
 		{
@@ -529,7 +524,7 @@ namespace Game.Tests
 			return "\"VisitUser\":[{\"event\":\"UpdateVisitingUser\",\"data\":" + alice.ToJsonString() + "}]";
 		}
 
-		// G8, I5: a member's shop is visited, then the exit leads back to the city
+		// A member's shop is visited, then the exit leads back to the city
 		[Fact]
 		public void AMembersShopIsVisitedAndTheExitLeadsBackToTheCity()
 		{
@@ -550,7 +545,6 @@ namespace Game.Tests
 			}
 		}
 
-		// I1
 		[Fact]
 		public void ThePlayersButtonShowsTheirProfile()
 		{
@@ -568,7 +562,7 @@ namespace Game.Tests
 			}
 		}
 
-		// I2: the profile opens on the achievement to claim; the claim shows the next tier
+		// The profile opens on the achievement to claim; the claim shows the next tier
 		[Fact]
 		public void ClaimingAnAchievementSendsItsUidAndShowsTheNextTier()
 		{
@@ -590,7 +584,7 @@ namespace Game.Tests
 			}
 		}
 
-		// I3: an equipped part is taken off (equipping and buying have no path in the code)
+		// An equipped part is taken off (equipping and buying have no path in the code)
 		[Fact]
 		public void AnEquippedShopkeeperPartIsTakenOff()
 		{
@@ -607,7 +601,7 @@ namespace Game.Tests
 			}
 		}
 
-		// I6: the richest players first; a row opens that player's profile
+		// The richest players first; a row opens that player's profile
 		[Fact]
 		public void TheRankingsListTheRichestAndARowOpensThatPlayersProfile()
 		{
@@ -638,7 +632,7 @@ namespace Game.Tests
 		const string ChatChannels = "\"ChatConnect\":[{\"event\":\"ChatChannelEvent\",\"data\":{\"type\":0,\"pop\":12}},"
 			+ "{\"event\":\"ChatChannelEvent\",\"data\":{\"type\":1,\"pop\":2}}]";
 
-		// I7: a line to the world channel, one to the city's, and a line from another player
+		// A line to the world channel, one to the city's, and a line from another player
 		[Fact]
 		public void ChatLinesGoToTheTabsChannelAndIncomingLinesAreListed()
 		{
@@ -667,7 +661,7 @@ namespace Game.Tests
 			}
 		}
 
-		// I7: the code's own checks: no empty line, no city tab without a city
+		// The code's own checks: no empty line, no city tab without a city
 		[Fact]
 		public void AnEmptyChatLineIsNotSentAndThereIsNoCityTabWithoutACity()
 		{
@@ -681,7 +675,7 @@ namespace Game.Tests
 			}
 		}
 
-		// I5: from the chat, a line's options (shown once the line is picked) visit its sender's shop
+		// From the chat, a line's options (shown once the line is picked) visit its sender's shop
 		[Fact]
 		public void AChatLinesOptionsVisitTheSendersShop()
 		{

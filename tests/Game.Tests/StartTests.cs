@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The start (A1-A3, A6): the start options of a release build, the dev options pointed at the
+	/// The start: the start options of a release build, the dev options pointed at the
 	/// server stand-in and kept for the next start, the device and Facebook sign-ins, the Facebook
 	/// sign-out, and what the player sees when the server refuses or cannot be reached.
 	/// </summary>
@@ -29,7 +29,7 @@ namespace Game.Tests
 			}
 		}
 
-		// A1: a release build opens on the start options; their Facebook button without facebook.json
+		// A release build opens on the start options; their Facebook button without facebook.json
 		// is refused and brings the player back to them, and Play signs in with the device.
 		[Fact]
 		public void TheStartOptionsPlaySignsInWithTheDeviceAfterAFacebookRefusal()
@@ -92,7 +92,7 @@ namespace Game.Tests
 			play.Do("wait 1");
 		}
 
-		// A1/A3: without facebook.json nobody signs in to Facebook; with it the file's token is sent.
+		// Without facebook.json nobody signs in to Facebook; with it the file's token is sent.
 		[Fact]
 		public void TheFacebookButtonSignsInWithTheFilesTokenOnceThereIsOne()
 		{
@@ -110,7 +110,6 @@ namespace Game.Tests
 			}
 		}
 
-		// A6
 		[Fact]
 		public void SigningOutOfFacebookFromTheSettingsReturnsToTheLoginScreen()
 		{

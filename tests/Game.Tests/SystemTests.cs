@@ -10,10 +10,10 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// Settings, purchases, rewards and system: the settings popup from the HUD with the language
-	/// and a game option (K6, K2, K3), linking Facebook (A5), the support SDK behind the help buttons (K5), the dev
-	/// cheats (K8), the server lost while playing; the gem packages and special offers (J1), the
-	/// roulette (J2), the daily gems gift, the daily goal and the city's news at sign-in (J4), an
-	/// exclusive reward (J5) and the level-up popups the server pushes (J6).
+	/// and a game option, linking Facebook, the support SDK behind the help buttons, the dev
+	/// cheats, the server lost while playing; the gem packages and special offers, the
+	/// roulette, the daily gems gift, the daily goal and the city's news at sign-in, an
+	/// exclusive reward and the level-up popups the server pushes.
 	/// </summary>
 	public class SystemTests
 	{
@@ -87,7 +87,7 @@ namespace Game.Tests
 			}
 		}
 
-		// A5: a device player links the Facebook user of facebook.json from the settings
+		// A device player links the Facebook user of facebook.json from the settings
 		[Fact]
 		public void LinkingFacebookSendsTheTokenAndTheSettingsThenOfferSignOut()
 		{
@@ -228,7 +228,7 @@ namespace Game.Tests
 			}
 		}
 
-		// J4: a daily goal done (no goal left) shows the fragment; before the seventh day of the
+		// A daily goal done (no goal left) shows the fragment; before the seventh day of the
 		// streak no mystery bag follows
 		[Fact]
 		public void ADoneDailyGoalShowsTheFragmentAndBeforeTheSeventhDayNoMysteryBag()
@@ -245,7 +245,7 @@ namespace Game.Tests
 			}
 		}
 
-		// J4: the seventh day's bag, which the player holds, opens in the chest room
+		// The seventh day's bag, which the player holds, opens in the chest room
 		[Fact]
 		public void TheSeventhDaysBagOpensInTheChestRoom()
 		{
@@ -263,7 +263,7 @@ namespace Game.Tests
 			}
 		}
 
-		// J4: the city's news since the last visit, which the sign-in carries, open over the
+		// The city's news since the last visit, which the sign-in carries, open over the
 		// workshop
 		[Fact]
 		public void TheCitysNewsSinceTheLastVisitShowAtSignInUntilClosed()
@@ -283,7 +283,7 @@ namespace Game.Tests
 			}
 		}
 
-		// J5: an exclusive reward (here a piece of furniture for clearing an adventure) waits for
+		// An exclusive reward (here a piece of furniture for clearing an adventure) waits for
 		// the screen to clear, then shows until continued
 		[Fact]
 		public void AnExclusiveRewardShowsTheRewardedFurnitureUntilContinued()

@@ -4,7 +4,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The tavern, its quests, heroes and chests (K1, E1-E10, E13, D8 for heroes): each job
+	/// The tavern, its quests, heroes and chests: each job
 	/// clicked from the workshop through the tavern's screens, the command the server received and
 	/// the screen after its reply; then the jobs' own checks (item not in stock, too few gems or
 	/// gold, the city below level 5).

@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The market (F1-F6): browsing offers, requests and the player's own trade slots; buying an
+	/// The market: browsing offers, requests and the player's own trade slots; buying an
 	/// offer with gold or gems; fulfilling a request; posting an offer or a request; cancelling
 	/// one's trade; checking a missing item's price from the crafting and bulk order screens.
 	/// The stand-in answers by command name only, so a test changes its replies when the trade

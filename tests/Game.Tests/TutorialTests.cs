@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The tutorials (L1, L2, I4): a new player through every step of the data (by stretches, each
+	/// The tutorials: a new player through every step of the data (by stretches, each
 	/// signed in with the earlier flags set), the bin of its step where the step puts it and installed
 	/// there, skipping them all, and naming the player.
 	/// </summary>
