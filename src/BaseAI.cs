@@ -590,7 +590,7 @@ namespace Bellanor {
             _isoX = ai._isoX;
             _isoY = ai._isoY;
 
-            transform.localPosition = (int)_isoX * Floor.xUnitVector + _isoY * Floor.yUnitVector;
+            transform.localPosition = _isoX * Floor.xUnitVector + _isoY * Floor.yUnitVector;
         }
 
         public void CreateAiBubble() {
@@ -603,7 +603,7 @@ namespace Bellanor {
         }
 
         public void Teleport(Vector2i target) {
-            transform.localPosition = (int)target.x * Floor.xUnitVector + (int)target.y * Floor.yUnitVector;
+            transform.localPosition = target.x * Floor.xUnitVector + target.y * Floor.yUnitVector;
             _isoX = target.x;
             _isoY = target.y;
             currentPath = null;

@@ -233,7 +233,7 @@ namespace Bellanor
         private void OnApplyChangesWithCoins()
         {
             // Only the mayor may spend mayor coins; the coin balance is checked after that.
-            if (Game.instance.user.Id == (string)Game.instance.user.City.mayorId)
+            if (Game.instance.user.Id == Game.instance.user.City.mayorId)
             {
                 if ((long)Game.instance.user.City.mayorCoins >= _coinsCost)
                 {

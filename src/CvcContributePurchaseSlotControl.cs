@@ -49,7 +49,7 @@ namespace Bellanor
 
 			// The purchase count is clamped to the last scaling entry, so past the table's end the
 			// cost stays at the highest tier.
-			purchaseButton.buttonText.text = Game.instance.data.GetCvcContributePurchaseSlotCost(Math.Min((int)cvcInfo.contributeDailyPurchaseCount, Game.instance.data.cvcContributeScaling.Count - 1)).ToString();
+			purchaseButton.buttonText.text = Game.instance.data.GetCvcContributePurchaseSlotCost(Math.Min(cvcInfo.contributeDailyPurchaseCount, Game.instance.data.cvcContributeScaling.Count - 1)).ToString();
 			descriptionText.text = "Did you want to purchase more donations for your entire city?";
 			slotAmountText.text = $"Slots x{Game.instance.data.cvcConstants.cvcContributeSetsPerPurchase}";
 
@@ -76,7 +76,7 @@ namespace Bellanor
 		{
 			// Uses the same clamped cost as the button label; without enough gems the missing-gems
 			// popup shows instead.
-			if (Game.instance.user.Gems >= Game.instance.data.GetCvcContributePurchaseSlotCost(Math.Min((int) cvcInfo.contributeDailyPurchaseCount, Game.instance.data.cvcContributeScaling.Count - 1)))
+			if (Game.instance.user.Gems >= Game.instance.data.GetCvcContributePurchaseSlotCost(Math.Min(cvcInfo.contributeDailyPurchaseCount, Game.instance.data.cvcContributeScaling.Count - 1)))
 			{
 				confirmGemsControl.gameObject.SetActive(true);
 				confirmGemsControl.Init(result =>
