@@ -38,7 +38,7 @@ namespace Bellanor
 		{
 			_parentSorting = transform.parent.GetComponent<ParentSorting>();
 			// Each layer step moves the part 0.1 toward the camera, so layer 3 sits at z = -0.3.
-			transform.localPosition = new Vector3(0, 0, layer * .2f * -.5f);
+			transform.localPosition = new Vector3(0, 0, layer * IsoSorting.Z_LAYER_OFFSET * -.5f);
 		}
 		
 		void Awake()
