@@ -52,9 +52,9 @@ namespace Bellanor
             Utils.DestroyChildren(content, true);
             // Active boosts with improvement data, ordered by improvement amount. The whole list
             // is rebuilt on every boost or improvement change.
-            List<CityBoost> nnBoosts = Game.instance.user.City.boosts.Where(x => x.isActive && x.improvementData != null).OrderBy(x => x.improvementData.amount).ToList();
+            List<CityBoost> activeBoosts = Game.instance.user.City.boosts.Where(x => x.isActive && x.improvementData != null).OrderBy(x => x.improvementData.amount).ToList();
             int displayed = 0;
-            foreach (CityBoost cityBoost in nnBoosts)
+            foreach (CityBoost cityBoost in activeBoosts)
             {
                 foreach (BoostData boostData in cityBoost.improvementData.collectives)
                 {

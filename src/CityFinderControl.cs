@@ -95,10 +95,10 @@ namespace Bellanor
             // allow accept only if cityname is at least 6 characters
             _createCityPopupControl.inputField.onValueChange.AddListener((string value) =>
             {
-                string nnTemp = value.Trim();
+                string trimmedName = value.Trim();
                 // A trimmed name of 6 to 20 characters is required, although the comment above
                 // mentions only the minimum.
-                _createCityPopupControl.acceptButton.interactable = nnTemp.Length >= 6 && nnTemp.Length <= 20;
+                _createCityPopupControl.acceptButton.interactable = trimmedName.Length >= 6 && trimmedName.Length <= 20;
             });
 
             _createCityPopupControl.callback += (result) =>

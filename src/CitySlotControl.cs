@@ -33,11 +33,11 @@ namespace Bellanor
 
     private void OnSelection()
     {
-      ViewDetail wf = Game.instance.views.ViewCreate<ViewDetail>();
+      ViewDetail viewDetail = Game.instance.views.ViewCreate<ViewDetail>();
       // An improvement that is not among the next improvements is treated as maxed.
-      wf.isMaxed = !Game.instance.user.City.nextImprovementsUid.Contains(this.improvementData.uid);
-      wf.building = this.improvementData;
-      wf.ViewShow();
+      viewDetail.isMaxed = !Game.instance.user.City.nextImprovementsUid.Contains(this.improvementData.uid);
+      viewDetail.building = this.improvementData;
+      viewDetail.ViewShow();
     }
 
     private void OnCityChange(object sender, CallbackArgs e)
