@@ -95,9 +95,9 @@ namespace Bellanor
             buttonAdvance.onClick.RemoveListener(OnAdvanceButton);
 
             var authButtonArray = gameObject.GetComponentsInChildren<ControlSignInAuth>();
-            foreach(ControlSignInAuth file in authButtonArray)
+            foreach(ControlSignInAuth authButton in authButtonArray)
             {
-                file.OnClick -= OnAuthClick;
+                authButton.OnClick -= OnAuthClick;
             }
 
             // Closing is signalled on shutdown, so listeners read showDevOption after the screen

@@ -80,11 +80,10 @@ namespace Bellanor
 
 		void OnEnable()
 		{
-			// The name is inverted: this is true when no view transition is running.
-			var isLoading = !Game.instance.views.IsInTransition();
+			var notInTransition = !Game.instance.views.IsInTransition();
 			// On re-enable mid-walk, the customer snaps to the path end rather than resuming the
 			// walk.
-			if (currentPath != null && !isLoading){
+			if (currentPath != null && !notInTransition){
 				if (_destroyWhenOnTarget) {
 					Game.instance.DestroyObject(gameObject);
 				} else {

@@ -80,7 +80,7 @@ namespace Bellanor
             filters.RefreshCallback += OnRefreshCallback;
             cardsList.editorControl = this;
 
-            cardsList.onCardSelected += OnAvatarCardSelected;
+            cardsList.onCardSelected += OnCardSelected;
             onUnselect += OnUnselect;
 
             crownJewelsInfoButton.onClick.AddListener(OnCrownJewelsInfo);
@@ -127,7 +127,7 @@ namespace Bellanor
             exitPanel.onClick.RemoveListener(OnExit);
 
             filters.RefreshCallback -= OnRefreshCallback;
-            cardsList.onCardSelected -= OnAvatarCardSelected;
+            cardsList.onCardSelected -= OnCardSelected;
             onUnselect -= OnUnselect;
 
             crownJewelsInfoButton.onClick.RemoveListener(OnCrownJewelsInfo);
@@ -421,7 +421,7 @@ namespace Bellanor
             }
         }
 
-        private void OnAvatarCardSelected(object data)
+        private void OnCardSelected(object data)
         {
             CityCustomizationData cData = data as CityCustomizationData;
             if (cData != null)

@@ -166,11 +166,11 @@ namespace Bellanor
           get
           {
             var building = city.cvc.SingleOrDefault(x => x.uid == cvcData.uid);
-            var gmtTime = Utils.FromUnixTime(building.end).ToLocalTime();
+            var localEndTime = Utils.FromUnixTime(building.end).ToLocalTime();
 
             // The end time is converted to local time so that it can be compared with
             // DateTime.Now.
-            return gmtTime - System.DateTime.Now;
+            return localEndTime - System.DateTime.Now;
           }
         }
 
