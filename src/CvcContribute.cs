@@ -54,11 +54,11 @@ namespace Bellanor
 
         private class CvcContributeAnimationPhase : State
         {
-            private CvcContribute _fc;
+            private CvcContribute _cvcCont;
 
-            public CvcContributeAnimationPhase(CvcContribute fc)
+            public CvcContributeAnimationPhase(CvcContribute cvcCont)
             {
-                _fc = fc;
+                _cvcCont = cvcCont;
             }
 
             protected override void TransitionIn(State previous)
@@ -75,9 +75,9 @@ namespace Bellanor
         {
             private CvcContribute _cvcCont;
 
-            public ContributionStartPhase1(CvcContribute fc)
+            public ContributionStartPhase1(CvcContribute cvcCont)
             {
-                _cvcCont = fc;
+                _cvcCont = cvcCont;
             }
 
             protected override void TransitionIn(State previous)
