@@ -80,7 +80,7 @@ namespace Bellanor
             filters.RefreshCallback += OnRefreshCallback;
             cardsList.editorControl = this;
 
-            cardsList.onCardSelected += OnAvatarCardSelected;
+            cardsList.onCardSelected += OnCardSelected;
             onUnselect += OnUnselect;
 
             crownJewelsInfoButton.onClick.AddListener(OnCrownJewelsInfo);
@@ -127,7 +127,7 @@ namespace Bellanor
             exitPanel.onClick.RemoveListener(OnExit);
 
             filters.RefreshCallback -= OnRefreshCallback;
-            cardsList.onCardSelected -= OnAvatarCardSelected;
+            cardsList.onCardSelected -= OnCardSelected;
             onUnselect -= OnUnselect;
 
             crownJewelsInfoButton.onClick.RemoveListener(OnCrownJewelsInfo);
@@ -233,7 +233,7 @@ namespace Bellanor
         private void OnApplyChangesWithCoins()
         {
             // Only the mayor may spend mayor coins; the coin balance is checked after that.
-            if (Game.instance.user.Id == (string)Game.instance.user.City.mayorId)
+            if (Game.instance.user.Id == Game.instance.user.City.mayorId)
             {
                 if ((long)Game.instance.user.City.mayorCoins >= _coinsCost)
                 {
@@ -421,7 +421,7 @@ namespace Bellanor
             }
         }
 
-        private void OnAvatarCardSelected(object data)
+        private void OnCardSelected(object data)
         {
             CityCustomizationData cData = data as CityCustomizationData;
             if (cData != null)
