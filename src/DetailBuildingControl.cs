@@ -310,9 +310,9 @@ namespace Bellanor
 			// Each unlock already granted by lower levels is matched against this level's unlocks.
 			// Matched entries are removed from the list, so the loop after this one shows only
 			// unlocks new at this level.
-			foreach (var _unlocks1 in _unlocks.Values)
+			foreach (var typeUnlocks in _unlocks.Values)
 			{
-				foreach (var unlock in _unlocks1)
+				foreach (var unlock in typeUnlocks)
 				{
 					// SingleOrDefault throws if this level lists the same type and target twice.
 					var newUnlock = unlocks.SingleOrDefault(x => x.type == unlock.type && x.unlock == unlock.unlock);

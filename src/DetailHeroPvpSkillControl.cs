@@ -86,7 +86,7 @@ namespace Bellanor
 			}
 		}
 
-		Customer.PvpPowerInfo p
+		Customer.PvpPowerInfo pvpPowerInfo
 		{
 			get
 			{
@@ -120,9 +120,9 @@ namespace Bellanor
 		{
 			// A skill is selectable once the hero's story progress reaches its storyReq, which
 			// also serves as the skill id sent to the server.
-			if (this.data != null && hero.Story >= p.storyReq)
+			if (this.data != null && hero.Story >= pvpPowerInfo.storyReq)
 			{
-				Game.instance.ServerSend("command", "PvpSetHeroPower", "hero", hero.Uid, "power", p.storyReq);
+				Game.instance.ServerSend("command", "PvpSetHeroPower", "hero", hero.Uid, "power", pvpPowerInfo.storyReq);
 			}
 		}
 
@@ -135,8 +135,8 @@ namespace Bellanor
 		{
 			if (data != null)
 			{
-				name = string.Format("{0}{1}", "DetailHeroPvpSkillControl", p.storyReq);
-				selectionButton.interactable = hero.Story >= p.storyReq && !this.isUnlockMode;
+				name = string.Format("{0}{1}", "DetailHeroPvpSkillControl", pvpPowerInfo.storyReq);
+				selectionButton.interactable = hero.Story >= pvpPowerInfo.storyReq && !this.isUnlockMode;
 				if (_powersDesaturate == null)
 				{
 					// A private copy of the material is made so changing contrast and glow does
@@ -145,43 +145,43 @@ namespace Bellanor
 					_powersDesaturate.SetFloat("_Contrast", 0.5f);
 				}
 
-				string desc = Game.instance.text.GetPvpPowerDescription(p.pvpPowerData);
+				string desc = Game.instance.text.GetPvpPowerDescription(pvpPowerInfo.pvpPowerData);
 				// Descriptions with a % show the value as a percent change from 1: 1.25 gives 25
 				// and 0.8 gives 20.
 				bool isProbability = Utils.FastIndexOf(desc, "%") >= 0;
-				int val = p.pvpPowerData.value > 1f ? Mathf.RoundToInt(p.pvpPowerData.value * 100) - 100 : 100 - Mathf.RoundToInt(p.pvpPowerData.value * 100);
-				description.text = string.Format(desc, isProbability ? val.ToString() : p.pvpPowerData.value.ToString());
+				int val = pvpPowerInfo.pvpPowerData.value > 1f ? Mathf.RoundToInt(pvpPowerInfo.pvpPowerData.value * 100) - 100 : 100 - Mathf.RoundToInt(pvpPowerInfo.pvpPowerData.value * 100);
+				description.text = string.Format(desc, isProbability ? val.ToString() : pvpPowerInfo.pvpPowerData.value.ToString());
 
 				// A trailing digit in the uid is read as the skill level; a uid that does not end
 				// in a digit gives level 0.
-				string uidLevel = p.pvpPowerData.uid.Substring(p.pvpPowerData.uid.Length - 1);
+				string uidLevel = pvpPowerInfo.pvpPowerData.uid.Substring(pvpPowerInfo.pvpPowerData.uid.Length - 1);
 				int level = 0;
 				bool isUidValid = int.TryParse(uidLevel, out level);
 				//HACK: Weapon skills have a level value at the end of the uid but do not have the correct icon
-				image.LoadAsync(isUidValid ? p.pvpPowerData.uid.Substring(0, p.pvpPowerData.uid.Length - 1) + "1" : p.pvpPowerData.uid);
+				image.LoadAsync(isUidValid ? pvpPowerInfo.pvpPowerData.uid.Substring(0, pvpPowerInfo.pvpPowerData.uid.Length - 1) + "1" : pvpPowerInfo.pvpPowerData.uid);
 
 				string L = Utils.FormatToRoman(level);
 				skillLevel.text = L;
-				skill.text = string.Format("{0} {1}", Game.instance.text.GetPvpPowerName(p.pvpPowerData), L);
+				skill.text = string.Format("{0} {1}", Game.instance.text.GetPvpPowerName(pvpPowerInfo.pvpPowerData), L);
 				selectedImage.gameObject.SetActive(false);
 				selectedBackground.gameObject.SetActive(false);
-				if (p.storyReq <= hero.Story || this.isUnlockMode)
+				if (pvpPowerInfo.storyReq <= hero.Story || this.isUnlockMode)
 				{
 					// probability is a fraction, so 0.15 shows as 15%.
-					triggerChance.text = string.Format("{0} {1}%", Game.instance.text.GetText("activation", true, true, false), p.pvpPowerData.probability * 100);
+					triggerChance.text = string.Format("{0} {1}%", Game.instance.text.GetText("activation", true, true, false), pvpPowerInfo.pvpPowerData.probability * 100);
 					unlockLevel.text = string.Empty;
 					skill.SetMaterial(this.isUnlockMode ? "unlock" : "normal");
 					skillLevel.SetMaterial(this.isUnlockMode ? "unlock" : "normal");
 					description.SetMaterial(this.isUnlockMode ? "unlock" : "normal");
 					image.SetMaterial(null);
-					background.material = this.isUnlockMode ? null : (hero.PvpPower == p.storyReq) ? selectedMat : lightMat;
+					background.material = this.isUnlockMode ? null : (hero.PvpPower == pvpPowerInfo.storyReq) ? selectedMat : lightMat;
 					background.color = this.isUnlockMode ? this.unlockBackgroundColor : Color.white;
 					skill.color = Color.white;
 					gridPanel.gameObject.SetActive(true);
 					suggestedSlots.gameObject.SetActive(true);
 					lockedImage.gameObject.SetActive(false);
-					selectedImage.gameObject.SetActive(!this.isUnlockMode && hero.PvpPower == p.storyReq);
-					selectedBackground.gameObject.SetActive(!this.isUnlockMode && hero.PvpPower == p.storyReq);
+					selectedImage.gameObject.SetActive(!this.isUnlockMode && hero.PvpPower == pvpPowerInfo.storyReq);
+					selectedBackground.gameObject.SetActive(!this.isUnlockMode && hero.PvpPower == pvpPowerInfo.storyReq);
 				}
 				else
 				{
@@ -189,17 +189,17 @@ namespace Bellanor
 					gridPanel.gameObject.SetActive(false);
 					suggestedSlots.gameObject.SetActive(false);
 					lockedImage.gameObject.SetActive(true);
-					triggerChance.text = string.Format("{0} {1}%", Game.instance.text.GetText("activation", true, true, false), p.pvpPowerData.probability * 100);
+					triggerChance.text = string.Format("{0} {1}%", Game.instance.text.GetText("activation", true, true, false), pvpPowerInfo.pvpPowerData.probability * 100);
 					// The unlock quest id is the hero uid plus storyReq padded to two digits, so
 					// storyReq 3 gives "<uid>03"; a missing quest makes the level check fail.
-					QuestData quest = (QuestData)Game.instance.data.FindQuest((hero.Uid.value + string.Format("{0:00}", p.storyReq)));
+					QuestData quest = (QuestData)Game.instance.data.FindQuest((hero.Uid.value + string.Format("{0:00}", pvpPowerInfo.storyReq)));
 					if (hero.Level < quest.level)
 					{
 						unlockLevel.text = string.Format(Game.instance.text.GetText("require_lv", true, true, false), quest.level);
 					}
 					else
 					{
-						unlockLevel.text = string.Format(Game.instance.text.GetText("complete_character_mission", true, true, false), Utils.FormatToRoman((int)p.storyReq));
+						unlockLevel.text = string.Format(Game.instance.text.GetText("complete_character_mission", true, true, false), Utils.FormatToRoman((int)pvpPowerInfo.storyReq));
 					}
 					skill.SetMaterial("disabled");
 					skillLevel.SetMaterial("disabled");
@@ -224,10 +224,10 @@ namespace Bellanor
 				block.gameObject.SetActive(false);
 			}
 
-			var isAlly = p.pvpPowerData.targetTeam == "ally";
+			var isAlly = pvpPowerInfo.pvpPowerData.targetTeam == "ally";
 			// targetOffsets is a comma-separated list of integers; a blank or non-numeric entry
 			// throws.
-			var offsets = p.pvpPowerData.targetOffsets.Split(',');
+			var offsets = pvpPowerInfo.pvpPowerData.targetOffsets.Split(',');
 			var offsetsX = new System.Collections.Generic.List<int>();
 			for (int i = 0; i < offsets.Length; i++)
 			{

@@ -110,9 +110,9 @@ namespace Bellanor
 						Utils.DestroyChildren(unlockMasterRecipeItemContent, true);
 
 						//	Retrieve power string
-						string bs = uData.bonus.Substring(uData.bonus.Length - 1);
-						int bcs = 0;
-						bool isRoman = int.TryParse(bs, out bcs);
+						string rankSuffix = uData.bonus.Substring(uData.bonus.Length - 1);
+						int rank = 0;
+						bool isRoman = int.TryParse(rankSuffix, out rank);
 						string powerToUse = isRoman ? uData.bonus.Substring(0, uData.bonus.Length - 1) + "1" : uData.bonus;
 
 						//	Text
@@ -120,8 +120,8 @@ namespace Bellanor
 						string powerName = Game.instance.text.GetPowerName(powerToUse);
 
 						//	Set
-						unlockPowerRank.text = bcs > 0 ? string.Format("<size=-10>{0}", Utils.FormatToRoman(bcs)) : string.Empty;
-						unlockMasterRecipePowerText.text = string.Format("{0}{1}", powerName, bcs > 0 ? string.Format(" {0}", Utils.FormatToRoman(bcs)) : string.Empty);
+						unlockPowerRank.text = rank > 0 ? string.Format("<size=-10>{0}", Utils.FormatToRoman(rank)) : string.Empty;
+						unlockMasterRecipePowerText.text = string.Format("{0}{1}", powerName, rank > 0 ? string.Format(" {0}", Utils.FormatToRoman(rank)) : string.Empty);
 						unlockPowerItemQuality.text = Game.instance.text.GetText("item_quality_" + uData.bonusQuantity);
 						// qualitiesMat must hold an entry for every bonusQuantity value, or this
 						// index throws.
@@ -163,9 +163,9 @@ namespace Bellanor
 						Utils.DestroyChildren(unlockMasterRecipeItemContent, true);
 
 						//	Retrieve power string
-						string bs = uData.bonus.Substring(uData.bonus.Length - 1);
-						int bcs = 0;
-						bool isRoman = int.TryParse(bs, out bcs);
+						string rankSuffix = uData.bonus.Substring(uData.bonus.Length - 1);
+						int rank = 0;
+						bool isRoman = int.TryParse(rankSuffix, out rank);
 						string powerToUse = isRoman ? uData.bonus.Substring(0, uData.bonus.Length - 1) + "1" : uData.bonus;
 
 						//	Text
@@ -174,8 +174,8 @@ namespace Bellanor
 						string powerName = Game.instance.text.GetPvpPowerName(pvpData);
 
 						//	Set
-						unlockPowerRank.text = bcs > 0 ? string.Format("<size=-10>{0}", Utils.FormatToRoman(bcs)) : string.Empty;
-						unlockMasterRecipePowerText.text = string.Format("{0}{1}", powerName, bcs > 0 ? string.Format(" {0}", Utils.FormatToRoman(bcs)) : string.Empty);
+						unlockPowerRank.text = rank > 0 ? string.Format("<size=-10>{0}", Utils.FormatToRoman(rank)) : string.Empty;
+						unlockMasterRecipePowerText.text = string.Format("{0}{1}", powerName, rank > 0 ? string.Format(" {0}", Utils.FormatToRoman(rank)) : string.Empty);
 						unlockPowerItemQuality.text = Game.instance.text.GetText("item_quality_" + uData.bonusQuantity);
 						unlockPowerItemQuality.fontSharedMaterial = qualitiesMat[uData.bonusQuantity];
 

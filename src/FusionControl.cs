@@ -315,14 +315,14 @@ namespace Bellanor
                 var uidProb = new Dictionary<UidQuality, float>();
                 var uidValue = new Dictionary<UidQuality, KeyValuePair<float, float>>();
                 
-                foreach (var uididc in uidCount)
+                foreach (var uidEntry in uidCount)
                 {
-                    foreach (var qualityidc in qualityCount)
+                    foreach (var qualityEntry in qualityCount)
                     {
-                        var uidQuality = new UidQuality(uididc.Key, qualityidc.Key);
+                        var uidQuality = new UidQuality(uidEntry.Key, qualityEntry.Key);
 
                         // Calculate the probability of a uid and quality pair
-                        var prob = uididc.Value / totalUidCount * (qualityidc.Value / totalQualityCount);
+                        var prob = uidEntry.Value / totalUidCount * (qualityEntry.Value / totalQualityCount);
 
                         // Find out the price by uid and quality
                         var price = uidQuality.Price;

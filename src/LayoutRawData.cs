@@ -25,89 +25,89 @@ namespace Bellanor {
 				// Capacity to exactly n, so the loop runs n times. A count of 0 gives an empty
 				// grid and reads no rows.
 				this.b = new List<List<int>>( reader.ReadUInt16() );
-				for( int __i__ = 0; __i__ < this.b.Capacity; __i__ += 1 ) {
+				for( int i = 0; i < this.b.Capacity; i += 1 ) {
 					// Cells are single bytes, so each value is 0 to 255 even though it is held as
 					// an int. A row holds at most 65535 cells.
-					List<int> __var___ = new List<int>( reader.ReadUInt16() );
-					for( int __j__ = 0; __j__ < __var___.Capacity; __j__ += 1 ) {
+					List<int> row = new List<int>( reader.ReadUInt16() );
+					for( int j = 0; j < row.Capacity; j += 1 ) {
 						{
-							int __var__ = reader.ReadByte();
-							__var___.Add( __var__ );
+							int cell = reader.ReadByte();
+							row.Add( cell );
 						}
 					}
-					this.b.Add( __var___ );
+					this.b.Add( row );
 				}
 			}
 			{
 				this.f = new List<List<int>>( reader.ReadUInt16() );
-				for( int __i__ = 0; __i__ < this.f.Capacity; __i__ += 1 ) {
-					List<int> __var___ = new List<int>( reader.ReadUInt16() );
-					for( int __j__ = 0; __j__ < __var___.Capacity; __j__ += 1 ) {
+				for( int i = 0; i < this.f.Capacity; i += 1 ) {
+					List<int> row = new List<int>( reader.ReadUInt16() );
+					for( int j = 0; j < row.Capacity; j += 1 ) {
 						{
-							int __var__ = reader.ReadByte();
-							__var___.Add( __var__ );
+							int cell = reader.ReadByte();
+							row.Add( cell );
 						}
 					}
-					this.f.Add( __var___ );
+					this.f.Add( row );
 				}
 			}
 			{
 				this.t = new List<List<int>>( reader.ReadUInt16() );
-				for( int __i__ = 0; __i__ < this.t.Capacity; __i__ += 1 ) {
-					List<int> __var___ = new List<int>( reader.ReadUInt16() );
-					for( int __j__ = 0; __j__ < __var___.Capacity; __j__ += 1 ) {
+				for( int i = 0; i < this.t.Capacity; i += 1 ) {
+					List<int> row = new List<int>( reader.ReadUInt16() );
+					for( int j = 0; j < row.Capacity; j += 1 ) {
 						{
-							int __var__ = reader.ReadByte();
-							__var___.Add( __var__ );
+							int cell = reader.ReadByte();
+							row.Add( cell );
 						}
 					}
-					this.t.Add( __var___ );
+					this.t.Add( row );
 				}
 			}
 			{
 				this.d = new List<List<int>>( reader.ReadUInt16() );
-				for( int __i__ = 0; __i__ < this.d.Capacity; __i__ += 1 ) {
-					List<int> __var___ = new List<int>( reader.ReadUInt16() );
-					for( int __j__ = 0; __j__ < __var___.Capacity; __j__ += 1 ) {
+				for( int i = 0; i < this.d.Capacity; i += 1 ) {
+					List<int> row = new List<int>( reader.ReadUInt16() );
+					for( int j = 0; j < row.Capacity; j += 1 ) {
 						{
-							int __var__ = reader.ReadByte();
-							__var___.Add( __var__ );
+							int cell = reader.ReadByte();
+							row.Add( cell );
 						}
 					}
-					this.d.Add( __var___ );
+					this.d.Add( row );
 				}
 			}
 			{
 				this.s = new List<List<int>>( reader.ReadUInt16() );
-				for( int __i__ = 0; __i__ < this.s.Capacity; __i__ += 1 ) {
-					List<int> __var___ = new List<int>( reader.ReadUInt16() );
-					for( int __j__ = 0; __j__ < __var___.Capacity; __j__ += 1 ) {
+				for( int i = 0; i < this.s.Capacity; i += 1 ) {
+					List<int> row = new List<int>( reader.ReadUInt16() );
+					for( int j = 0; j < row.Capacity; j += 1 ) {
 						{
-							int __var__ = reader.ReadByte();
-							__var___.Add( __var__ );
+							int cell = reader.ReadByte();
+							row.Add( cell );
 						}
 					}
-					this.s.Add( __var___ );
+					this.s.Add( row );
 				}
 			}
 			{
 				this.e = new List<List<int>>( reader.ReadUInt16() );
-				for( int __i__ = 0; __i__ < this.e.Capacity; __i__ += 1 ) {
-					List<int> __var___ = new List<int>( reader.ReadUInt16() );
-					for( int __j__ = 0; __j__ < __var___.Capacity; __j__ += 1 ) {
+				for( int i = 0; i < this.e.Capacity; i += 1 ) {
+					List<int> row = new List<int>( reader.ReadUInt16() );
+					for( int j = 0; j < row.Capacity; j += 1 ) {
 						{
-							int __var__ = reader.ReadByte();
-							__var___.Add( __var__ );
+							int cell = reader.ReadByte();
+							row.Add( cell );
 						}
 					}
-					this.e.Add( __var___ );
+					this.e.Add( row );
 				}
 			}
 			{
 				// The grid origin as named Int16 coordinates ("x", "y"), after the six grids.
 				int originCount = reader.ReadUInt16();
 				this.origin = new Dictionary<string, int>( originCount );
-				for( int __i__ = 0; __i__ < originCount; __i__ += 1 ) {
+				for( int i = 0; i < originCount; i += 1 ) {
 					string key = reader.ReadString();
 					this.origin[key] = reader.ReadInt16();
 				}

@@ -69,10 +69,10 @@ namespace Bellanor
             base.OnDestroy();
 
             // Closes the view if it still exists when the panel is destroyed.
-            var vv = Game.instance.views.GetView<ViewModules>();
-            if (vv != null)
+            var view = Game.instance.views.GetView<ViewModules>();
+            if (view != null)
             {
-                vv.ViewClose();
+                view.ViewClose();
             }
 
             cardsList.backgroundExitButton.onClick.RemoveListener(OnCloseClick);
