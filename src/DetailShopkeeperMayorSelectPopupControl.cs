@@ -62,9 +62,9 @@ namespace Bellanor
         {
             listView.DeleteAll();
             var idx = 0;
-            foreach(var reward in Game.instance.user.City.members )
+            foreach(var member in Game.instance.user.City.members )
             {
-                listView.AddItem(new DetailShopkeeperMayorSelectItemControl.MemberData(idx++, reward ));
+                listView.AddItem(new DetailShopkeeperMayorSelectItemControl.MemberData(idx++, member ));
             }
         }
 

@@ -269,9 +269,9 @@ namespace Bellanor
 			}
 
 			// Modes with no branch here, such as Trade under a type filter, leave the list empty.
-			foreach (object customerCard in sortedItems)
+			foreach (object item in sortedItems)
 			{
-				listView.AddItem(new InventoryItemCardControl.CardInfo(mode, customerCard, hero, visitor));
+				listView.AddItem(new InventoryItemCardControl.CardInfo(mode, item, hero, visitor));
 			}
 			Game.instance.detailsArray = sortedItems;
 		}

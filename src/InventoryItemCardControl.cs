@@ -685,23 +685,23 @@ namespace Bellanor {
       itemChestControl.data = null;
 
       if (cardInfo.data is InventoryItem) {
-        InventoryItem proxy = cardInfo.data as InventoryItem;
-        string level = proxy.MinQuality > 0 ? Game.instance.data.GetText("item_quality_" + inventoryItem.MinQuality) + " " : string.Empty;
-        if (!string.IsNullOrEmpty(level)) level = string.Format("{0} ", level);
-        itemName.text = string.Format("{0}{1}", Utils.FormatTitle(level), Utils.FormatTitle(inventoryItem.itemData.name));
+        InventoryItem item = cardInfo.data as InventoryItem;
+        string qualityName = item.MinQuality > 0 ? Game.instance.data.GetText("item_quality_" + inventoryItem.MinQuality) + " " : string.Empty;
+        if (!string.IsNullOrEmpty(qualityName)) qualityName = string.Format("{0} ", qualityName);
+        itemName.text = string.Format("{0}{1}", Utils.FormatTitle(qualityName), Utils.FormatTitle(inventoryItem.itemData.name));
 
         if (inventoryItem.itemData.type != "ch") {
-          itemControl.quality = proxy.MinQuality > 0 ? Convert.ToInt32(proxy.MinQuality.value) : 0;
-          itemControl.data = proxy;
+          itemControl.quality = item.MinQuality > 0 ? Convert.ToInt32(item.MinQuality.value) : 0;
+          itemControl.data = item;
         } else {
           itemChestControl.data = inventoryItem.Uid;
         }
 
         name = GetCardName();
       } else if (cardInfo.data is InventoryItemProxy) {
-        string level = inventoryItemProxy.Quality > 0 ? Game.instance.data.GetText("item_quality_" + inventoryItemProxy.Quality) + " " : string.Empty;
-        if (!string.IsNullOrEmpty(level)) level = string.Format("{0} ", level);
-        itemName.text = string.Format("{0}{1}", Utils.FormatTitle(level), Utils.FormatTitle(inventoryItem.itemData.name));
+        string qualityName = inventoryItemProxy.Quality > 0 ? Game.instance.data.GetText("item_quality_" + inventoryItemProxy.Quality) + " " : string.Empty;
+        if (!string.IsNullOrEmpty(qualityName)) qualityName = string.Format("{0} ", qualityName);
+        itemName.text = string.Format("{0}{1}", Utils.FormatTitle(qualityName), Utils.FormatTitle(inventoryItem.itemData.name));
 
         if (inventoryItem.itemData.type != "ch") {
           itemControl.data = cardInfo.data;

@@ -39,7 +39,7 @@ namespace Bellanor {
 			// The first flag depends on the count parity, and each item is inserted at the top, so
 			// the list reverses; for 3 items the flags run false, true, false from top to bottom.
 			var isOdd = !(numberOfItems % 2 == 0);
-			var odd = !isOdd;
+			var evenCount = !isOdd;
 
 			foreach(var broadcast in broadcasts) {
 				listView.InsertItem(new ChatNotificationControl.NotificationData(broadcast, ChatNotificationControl.NotificationData.Target.LoginNotification, false, null, isOdd), 0);
@@ -47,7 +47,7 @@ namespace Bellanor {
 			}
 			// With an even count the flag is flipped once more so the filler rows continue the
 			// alternation.
-			if (odd) {
+			if (evenCount) {
 				isOdd = !isOdd;
 			}
 			// Empty filler rows fill the list up to 7; with 7 or more items none are added.

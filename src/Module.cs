@@ -216,11 +216,11 @@ namespace Bellanor
 		/// </summary>
 		public static Int64 GetUpgradeGemCost(ModuleData moduleData)
 		{
-			Int64 goldCost = GetPurchaseGemCost(moduleData);
+			Int64 purchaseGemCost = GetPurchaseGemCost(moduleData);
 			// The upgrade cost is the purchase cost plus the crafting curve applied to the
 			// module's time, and the total is rounded up.
 			double modifiedUpgradeCost = Utils.applySegmentedCurve(Game.instance.data.craftingCurves, moduleData.time);
-			return (Int64)Math.Ceiling(goldCost + modifiedUpgradeCost);
+			return (Int64)Math.Ceiling(purchaseGemCost + modifiedUpgradeCost);
 		}
 	}
 

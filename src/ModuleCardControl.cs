@@ -186,17 +186,17 @@ namespace Bellanor
                 middlePanel.material = uiBlueMat;
 
                 // The modifier value is read as a discount fraction applied to the upgrade price.
-                float boostLevelUpFlag = System.Convert.ToSingle(Game.instance.user.Modifier.value["boost.upgrade"]);
+                float upgradeBoost = System.Convert.ToSingle(Game.instance.user.Modifier.value["boost.upgrade"]);
 
                 // Example: cost 1000 with a boost of 0.25 gives Floor(750) = 750. A boost of 0
                 // leaves the cost as it is.
-                long discountedGoldCost = System.Convert.ToInt64(Mathf.Floor(shopLevelData.cost * (1 - boostLevelUpFlag)));
+                long discountedGoldCost = System.Convert.ToInt64(Mathf.Floor(shopLevelData.cost * (1 - upgradeBoost)));
                 // "free" depends on the undiscounted cost, so a full discount to 0 still shows the
                 // number 0.
                 goldText.text = shopLevelData.cost == 0 ? Game.instance.text.GetText("free", true) : Utils.FormatNumber(discountedGoldCost, ',');
                 // Red when the gold cannot cover the price, otherwise the boosted material when
                 // any discount applies. Red wins over boosted.
-                goldText.fontSharedMaterial = discountedGoldCost > Game.instance.user.Gold ? redMat : (boostLevelUpFlag > 0f) ? boostedMat : normalMat;
+                goldText.fontSharedMaterial = discountedGoldCost > Game.instance.user.Gold ? redMat : (upgradeBoost > 0f) ? boostedMat : normalMat;
                 gameObject.name = "UpgradeShopCard";
                 levelProgressText.text = string.Empty;
 

@@ -414,12 +414,12 @@ namespace Bellanor
 		/// </summary>
 		void UpdatePointer(Vector3 worldBottomLeft, Vector3 worldTopRight, Camera cam)
 		{
-			Vector3 worldSpacebottomLeft = cam.WorldToScreenPoint(worldBottomLeft);
-			Vector3 worldSpaceTopRight = cam.WorldToScreenPoint(worldTopRight);
+			Vector3 screenBottomLeft = cam.WorldToScreenPoint(worldBottomLeft);
+			Vector3 screenTopRight = cam.WorldToScreenPoint(worldTopRight);
 
-			Vector3 viewPortTopRight = cam.ScreenToViewportPoint(worldSpaceTopRight);
+			Vector3 viewPortTopRight = cam.ScreenToViewportPoint(screenTopRight);
 
-			float height = worldSpaceTopRight.y - worldSpacebottomLeft.y;
+			float height = screenTopRight.y - screenBottomLeft.y;
 			Vector3 finalPos = Vector3.zero;
 			Vector3 finalRotation = Vector3.zero;
 			Vector3 finalScale = new Vector3(_pointerScale, _pointerScale, 1.0f);
@@ -429,23 +429,23 @@ namespace Bellanor
 			{
 				if (viewPortTopRight.y < 0.8f)
 				{
-					finalPos = worldSpaceTopRight;
+					finalPos = screenTopRight;
 				}
 				else
 				{
-					finalPos = worldSpaceTopRight + new Vector3(0, -height, 0);
+					finalPos = screenTopRight + new Vector3(0, -height, 0);
 					finalRotation = new Vector3(0, 0, -90);
 				}
 			}
 			else if (viewPortTopRight.y > 0.8f)
 			{
-				finalPos = worldSpacebottomLeft;
+				finalPos = screenBottomLeft;
 				finalScale = new Vector3(-_pointerScale, _pointerScale, 1.0f);
 				finalRotation = new Vector3(0, 0, 90);
 			}
 			else
 			{
-				finalPos = worldSpacebottomLeft + new Vector3(0, height, 0);
+				finalPos = screenBottomLeft + new Vector3(0, height, 0);
 				finalScale = new Vector3(-_pointerScale, _pointerScale, 1.0f);
 			}
 
