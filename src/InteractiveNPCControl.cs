@@ -60,7 +60,7 @@ namespace Bellanor
 			// keeps a late async result from touching a destroyed object.
 			if (_hd != null)
 			{
-				_hd.OnAsyncResult -= OnSplineLoadingResult;
+				_hd.OnAsyncResult -= OnSpineLoadingResult;
 				_hd.Unload();
 			}
 
@@ -79,10 +79,10 @@ namespace Bellanor
 				OnClose();
 		}
 
-		void OnSplineLoadingResult(LoadResult result)
+		void OnSpineLoadingResult(LoadResult result)
 		{
 			// Unhooked on any result, so the handler runs at most once per load.
-			_hd.OnAsyncResult -= OnSplineLoadingResult;
+			_hd.OnAsyncResult -= OnSpineLoadingResult;
 			if (result == LoadResult.Success)
 			{
 				GameObject prefab = GameObject.Instantiate(_hd.GetAsset<GameObject>());
@@ -104,7 +104,7 @@ namespace Bellanor
 				if (_hd == null)
 				{
 					_hd = new LoadingReference();
-					_hd.OnAsyncResult += OnSplineLoadingResult;
+					_hd.OnAsyncResult += OnSpineLoadingResult;
 					_hd.LoadAsync(NPC.HdAsset, typeof(GameObject));
 				}
 
