@@ -271,7 +271,7 @@ namespace Bellanor
         private void OnLoadBody(LoadResult result)
         {
             // Any result other than Ok leaves the card without a body or animation.
-            if (result == LoadResult.Ok)
+            if (result == LoadResult.Success)
             {
                 _heroBody = _bodyReference.Instanciate<GameObject>();
                 _heroBody.transform.SetParent(heroPrefabHolder.transform, false);

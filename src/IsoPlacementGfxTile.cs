@@ -57,7 +57,7 @@ namespace Bellanor
         {
             // Unhooked on every result, so one load reports at most once.
             _loadRef.OnAsyncResult -= OnAsyncTextureLoad;
-            if (result != LoadResult.Passed)
+            if (result != LoadResult.Success)
                 return;
 
             // The loaded prefab is instanced only to read its texture, then destroyed; this needs
