@@ -498,7 +498,7 @@ namespace Bellanor {
 					}
                statusInfoText.text = healthText;
 
-					healButton.text = Utils.FormatNumber((long)hero.healGemCost, ',');
+					healButton.text = Utils.FormatNumber(hero.healGemCost, ',');
 					// The heal button is disabled while a server call is pending, so a second paid
 					// heal cannot be sent before the first returns.
 					healButton.interactable = !_command.isInCall;

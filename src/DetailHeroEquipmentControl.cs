@@ -255,7 +255,7 @@ namespace Bellanor
 				{
 					// Get viewlist.
 					ViewInventory viewList = Game.instance.views.ViewCreate<ViewInventory>();
-					viewList.contextObject = hero as object;
+					viewList.contextObject = hero;
 
 					// Only types in this slot where the hero holds rank A to D are offered.
 					viewList.itemRestriction = string.Join(",", InventoryItem.ITEM_TYPES[type].Where(x => hero.GetWeaponProficiency(x).rank == "A" || hero.GetWeaponProficiency(x).rank == "B" || hero.GetWeaponProficiency(x).rank == "C" || hero.GetWeaponProficiency(x).rank == "D").ToArray());

@@ -192,7 +192,7 @@ namespace Bellanor
 					triggerChance.text = string.Format("{0} {1}%", Game.instance.text.GetText("activation", true, true, false), pvpPowerInfo.pvpPowerData.probability * 100);
 					// The unlock quest id is the hero uid plus storyReq padded to two digits, so
 					// storyReq 3 gives "<uid>03"; a missing quest makes the level check fail.
-					QuestData quest = (QuestData)Game.instance.data.FindQuest((hero.Uid.value + string.Format("{0:00}", pvpPowerInfo.storyReq)));
+					QuestData quest = Game.instance.data.FindQuest((hero.Uid.value + string.Format("{0:00}", pvpPowerInfo.storyReq)));
 					if (hero.Level < quest.level)
 					{
 						unlockLevel.text = string.Format(Game.instance.text.GetText("require_lv", true, true, false), quest.level);

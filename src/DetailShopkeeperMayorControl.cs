@@ -163,7 +163,7 @@ namespace Bellanor {
 
                 // mayorLastPick is in milliseconds and the cooldown is in seconds, hence the
                 // *1000. For example, a 3600 cooldown adds 3,600,000 ms.
-                var changeTime = (DateTime)Utils.FromUnixTime(Game.instance.user.City.mayorLastPick + Game.instance.data.constants.cityMayorPickCooldown * 1000).ToLocalTime();
+                var changeTime = Utils.FromUnixTime(Game.instance.user.City.mayorLastPick + Game.instance.data.constants.cityMayorPickCooldown * 1000).ToLocalTime();
                 UpdateButtons(changeTime <= DateTime.Now);
             }
             else
@@ -450,7 +450,7 @@ namespace Bellanor {
 
             // This is recomputed every frame. The countdown replaces the confirm label until the
             // cooldown ends, then the buttons are re-enabled once, since _showTimer clears.
-            var changeTime = (DateTime)Utils.FromUnixTime(Game.instance.user.City.mayorLastPick + Game.instance.data.constants.cityMayorPickCooldown * 1000).ToLocalTime();
+            var changeTime = Utils.FromUnixTime(Game.instance.user.City.mayorLastPick + Game.instance.data.constants.cityMayorPickCooldown * 1000).ToLocalTime();
             if (_showTimer)
             {
                 if (changeTime > DateTime.Now)

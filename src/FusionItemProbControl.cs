@@ -56,7 +56,7 @@ namespace Bellanor
                 if (oi.probability == 1) {
                     percentFormat = "{0}%";
                 }
-                double percentValue = (double)oi.probability * 100.0;
+                double percentValue = oi.probability * 100.0;
                 successText.text = String.Format(percentFormat, Math.Min(100.0, percentValue));
 			}
 			else

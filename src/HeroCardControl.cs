@@ -426,7 +426,7 @@ namespace Bellanor
                 if (hero.QuestAt < 0)
                 {
                     string prefix = string.Format("{0}{1}{2}", "<color=red>", Game.instance.text.GetText("quest_preparation_busy", true), "</color>");
-                    TimeSpan subs = (TimeSpan)(_quest.LocalCompleteAt.Get() - DateTime.Now);
+                    TimeSpan subs = _quest.LocalCompleteAt.Get() - DateTime.Now;
                     if((string)_quest.State == "done")
                     {
                         subs = TimeSpan.Zero;
@@ -439,7 +439,7 @@ namespace Bellanor
                     // normal background.
                     _isInCooldown = true;
 
-                    TimeSpan subs = (TimeSpan)(hero.LocalNextQuestAt.Get() - DateTime.Now);
+                    TimeSpan subs = hero.LocalNextQuestAt.Get() - DateTime.Now;
                     string prefix;
                     if (hero.IsInjured)
                     {

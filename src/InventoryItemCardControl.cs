@@ -370,7 +370,7 @@ namespace Bellanor {
             }
           }
 
-          List<string> missingDisciplines = (inventoryItem as InventoryItem).MissingDisciplines;
+          List<string> missingDisciplines = inventoryItem.MissingDisciplines;
           unavailableContent.gameObject.SetActive(missingDisciplines.Count > 0);
           resourcesContent.gameObject.SetActive(missingDisciplines.Count == 0);
           // Only the first missing discipline is shown, because the loop breaks after one pass.
@@ -397,7 +397,7 @@ namespace Bellanor {
           if (mode == InventoryControl.Mode.Craft) {
             // In craft mode, selection depends on owning the disciplines, which overrides the
             // Inventory-only setting made above.
-            selectionButton.enabled = (inventoryItem as InventoryItem).HaveDisciplines(Game.instance.user.CurrentDisciplines);
+            selectionButton.enabled = inventoryItem.HaveDisciplines(Game.instance.user.CurrentDisciplines);
           }
         } else {
           resourcesContent.gameObject.SetActive(false);

@@ -47,7 +47,7 @@ namespace Bellanor
 			protected override void TransitionIn (State previous)
 			{
 				base.TransitionIn (previous);
-				ItemUnlockData unlock = _ii.currentUnlock as ItemUnlockData;
+				ItemUnlockData unlock = _ii.currentUnlock;
 				
 				if(unlock.type != ItemUnlockData.Type.Recipe)
 				{

@@ -383,7 +383,7 @@ namespace Bellanor
                     if (Game.instance.user.HasUnlockedWorkerWithSpeciality(spec.specialityUid))
                     {
                         moduleSpecImage.sprite = Game.instance.assets.GetTexture(spec.specialityUid);
-                        moduleSpecName.text = Utils.FormatTitle(Game.instance.data.GetText((string)spec.specialityUid));
+                        moduleSpecName.text = Utils.FormatTitle(Game.instance.data.GetText(spec.specialityUid));
                         Type type = mData.GetType();
                         FieldInfo fieldInfo = type.GetField(spec.specialityUid);
                         moduleSpecNumeric.text = fieldInfo.GetValue(mData).ToString();
@@ -419,7 +419,7 @@ namespace Bellanor
                     if (improvementData.uid == improvementKey)
                     {
                         moduleSpecImage.sprite = Game.instance.assets.GetTexture(spec.specialityUid);
-                        moduleSpecName.text = Utils.FormatTitle(Game.instance.data.GetText((string)spec.specialityUid));
+                        moduleSpecName.text = Utils.FormatTitle(Game.instance.data.GetText(spec.specialityUid));
                         moduleSpecNumeric.text = mData.capacity.ToString();
                     }
                     else

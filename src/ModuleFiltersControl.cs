@@ -24,7 +24,7 @@ namespace Bellanor
 
         public Action RefreshCallback;
 
-        public string currentFilter { get { return toggleGroup.selected.userData as string; } }
+        public string currentFilter { get { return toggleGroup.selected.userData; } }
 
         protected override void Start()
         {

@@ -208,7 +208,7 @@ namespace Bellanor
                     // Ratio to the even share, e.g. a 0.5 share among 4 members gives 2.
                     var investorRatio = score / evenScore;
 
-                    UpdateInvestorText((float)investorRatio);
+                    UpdateInvestorText(investorRatio);
 
                     DateTime signin = DateTime.MinValue;
                     // A missing signin counts as never signed in; a missing signout defaults to
