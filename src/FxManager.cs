@@ -166,16 +166,15 @@ namespace Bellanor
             Vector3 worldPos = myCamera.ScreenToWorldPoint(screenPos);
 
             var fx = AllocFxFromPool ("CollectGemsFx", "Gems");
-            PlaygroundParticlesC p = fx;
-            ManipulatorObjectC manipulatorObject = p.manipulators[0];
+            ManipulatorObjectC manipulatorObject = fx.manipulators[0];
 
             // One particle per gem.
-            p.particleCount = numGems;
+            fx.particleCount = numGems;
 
             var fxTarget = GetFxTarget (FxTarget.GEMS_TARGET_NAME);
-            fxTarget.RegisterEmitter (p);
+            fxTarget.RegisterEmitter (fx);
 
-            p.manipulators[0].transform.transform = fxTarget.transform;
+            fx.manipulators[0].transform.transform = fxTarget.transform;
 
             // One unit in front of the target on z so the particles draw over it.
             fx.transform.position = new Vector3(worldPos.x, worldPos.y, fxTarget.transform.position.z - 1.0f);
@@ -272,12 +271,11 @@ namespace Bellanor
             Vector3 worldPos = myCamera.ScreenToWorldPoint(screenPos);
 
             var fx = AllocFxFromPool ("SellItemCoinsFx", string.Empty);
-            PlaygroundParticlesC p = fx;
 
             var fxTarget = GetFxTarget (FxTarget.COINS_TARGET_NAME);
-            fxTarget.RegisterEmitter (p);
+            fxTarget.RegisterEmitter (fx);
 
-            p.manipulators[0].transform.transform = fxTarget.transform;
+            fx.manipulators[0].transform.transform = fxTarget.transform;
 
             // z matches the coin target, so the burst is flat with it.
             fx.transform.position = new Vector3(worldPos.x, worldPos.y, GetFxTarget(FxTarget.COINS_TARGET_NAME).transform.position.z);
@@ -328,18 +326,17 @@ namespace Bellanor
             Vector3 worldPos = screenCamera.ScreenToWorldPoint(screenPos);
 
             var fx = AllocFxFromPool ("CollectResourceFx", resource.Uid);
-            PlaygroundParticlesC p = fx;
-            ManipulatorObjectC manipulatorObject = p.manipulators[0];
+            ManipulatorObjectC manipulatorObject = fx.manipulators[0];
 
             // Narrowing cast; counts above int range wrap.
-            p.particleCount = (int)numStore;
+            fx.particleCount = (int)numStore;
 
             var fxTarget = GetFxTarget (resource.Uid);
             // With no target, the manipulator keeps whatever transform the pooled instance last
             // used.
             if (fxTarget != null) {
                 manipulatorObject.transform.transform = fxTarget.transform;
-                fxTarget.RegisterEmitter (p);
+                fxTarget.RegisterEmitter (fx);
             }
 
             Game.instance.assets.SetTextureFromSprite(resource.Uid,fx.particleSystem.renderer.material);
@@ -367,17 +364,16 @@ namespace Bellanor
                 Vector3 worldPos = camera.ScreenToWorldPoint(screenPos);
 
                 var fx = AllocFxFromPool ("CollectResourceFx", SI.Uid);
-                PlaygroundParticlesC p = fx;
-                ManipulatorObjectC manipulatorObject = p.manipulators[0];
+                ManipulatorObjectC manipulatorObject = fx.manipulators[0];
 
                 // Narrowing cast; counts above int range wrap.
-                p.particleCount = (int)numStore;
+                fx.particleCount = (int)numStore;
 
                 var fxTarget = GetFxTarget (SI.Uid);
 
                 if (fxTarget != null) {
                     manipulatorObject.transform.transform = fxTarget.transform;
-                    fxTarget.RegisterEmitter (p);
+                    fxTarget.RegisterEmitter (fx);
                 }
 
                 Game.instance.assets.SetTextureFromSprite(sprite,fx.particleSystem.renderer.material);
@@ -417,15 +413,14 @@ namespace Bellanor
 			Vector3 worldPos = camera.ScreenToWorldPoint(screenPos);
 
 			var fx = AllocFxFromPool ("CollectItemFx", "module");
-			PlaygroundParticlesC p = fx;
-			ManipulatorObjectC manipulatorObject = p.manipulators[0];
+			ManipulatorObjectC manipulatorObject = fx.manipulators[0];
 
 			var fxTarget = GetFxTarget (FxTarget.STORE_MODULE_TARGET_NAME);
 
 			if (fxTarget != null) {
 
 				manipulatorObject.transform.transform = fxTarget.transform;
-				fxTarget.RegisterEmitter (p);
+				fxTarget.RegisterEmitter (fx);
 			}
 
 			Game.instance.assets.SetTextureFromSprite(moduleSprite.sprite,fx.particleSystem.renderer.material);

@@ -130,8 +130,7 @@ namespace Bellanor
 		{
 			// Every 5 levels share one asset. Levels 1 to 5 give 1 and levels 6 to 10 give 2, and
 			// integer division also maps level 0 to 1.
-			Int64 mLevel = ((level - 1) / ASSET_CHANGE_STEP) + 1;
-			return mLevel;
+			return ((level - 1) / ASSET_CHANGE_STEP) + 1;
 		}
 
 		public static String GetAssetName(String family, Int64 level)
