@@ -74,7 +74,7 @@ namespace Bellanor
 
             // The upgrade is offered only above the item's minimum quality and below 5, so quality
             // + 1 is at most 5.
-            if (quality > ii.MinQuality && quality < 5)
+            if (quality > ii.MinQuality && quality < InventoryItem.QUALITY5)
             {
                 upgradeButton.gameObject.SetActive(true);
 

@@ -346,7 +346,7 @@ namespace Bellanor
                     data = Game.instance.data.FindItem(maxUidProb.Key.uid);
                     // The prediction is one quality above the sampled quality, capped at 5:
                     // quality 3 shows 4, and quality 5 stays 5.
-                    result1Item.quality = Mathf.Min((maxUidProb.Key.quality + 1), 5);
+                    result1Item.quality = Mathf.Min((maxUidProb.Key.quality + 1), InventoryItem.QUALITY5);
                     result1Item.data = data;
                     result1Item.gameObject.SetActive(true);
                     // The probability is rounded to a whole percent: 0.667 shows "67%".
@@ -362,7 +362,7 @@ namespace Bellanor
                 if (maxUidValue.Key.uid != null)
                 {
                     data = Game.instance.data.FindItem(maxUidValue.Key.uid);
-                    result2Item.quality = Mathf.Min((maxUidValue.Key.quality + 1), 5);
+                    result2Item.quality = Mathf.Min((maxUidValue.Key.quality + 1), InventoryItem.QUALITY5);
                     result2Item.data = data;
                     result2Item.gameObject.SetActive(true);
                     result2Txt.text = string.Format("{0,0:0}%", maxUidValue.Value.Value * 100);
