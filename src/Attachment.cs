@@ -116,7 +116,7 @@ namespace Bellanor
 		/// </summary>
 		void OnPartLoaded(LoadResult result)
 		{
-			if (result != LoadResult.Ok) {
+			if (result != LoadResult.Success) {
 				return;
 			}
 			

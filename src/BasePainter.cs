@@ -44,7 +44,7 @@ namespace Bellanor
 		{
 			LoadingReference reference = _textureReference;
 			reference.OnAsyncResult -= OnTextureLoaded;
-			if (result != LoadResult.Passed)
+			if (result != LoadResult.Success)
 			{
 				return;
 			}

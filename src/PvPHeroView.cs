@@ -79,7 +79,7 @@ namespace Bellanor
 		void OnSkeletonLoaded(LoadResult result)
 		{
 			_skeletonReference.OnAsyncResult -= OnSkeletonLoaded;
-			if (result != LoadResult.Passed || this == null)
+			if (result != LoadResult.Success || this == null)
 			{
 				return;
 			}

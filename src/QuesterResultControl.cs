@@ -222,7 +222,7 @@ namespace Bellanor
 
 		void OnBodyLoad(LoadResult result)
 		{
-			if (result == LoadResult.SUCCESS)
+			if (result == LoadResult.Success)
 			{
 				GameObject go = _heroBodyRef.Instanciate<GameObject>();
 				if (go != null)

@@ -531,7 +531,7 @@ namespace Bellanor
 			LoadingReference reference = new LoadingReference();
 			reference.OnAsyncResult += delegate (LoadResult result)
 			{
-				if (result != LoadResult.Passed || owner == null)
+				if (result != LoadResult.Success || owner == null)
 				{
 					return;
 				}

@@ -246,7 +246,7 @@ namespace Bellanor
 
         void OnLoadBody(LoadResult result)
 		{
-			if (result == LoadResult.Succeeded)
+			if (result == LoadResult.Success)
 			{
 				GameObject workerBody = _bodyReference.Instanciate<GameObject>();
 				if (workerBody != null)

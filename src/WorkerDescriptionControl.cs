@@ -147,7 +147,7 @@ namespace Bellanor
 
         void OnLoadBody(LoadResult result)
         {
-            if (result == LoadResult.SUCCESSFUL)
+            if (result == LoadResult.Success)
             {
                 GameObject chibiBrayden = _bodyReference.Instanciate<GameObject>();
                 // Holds the first SkeletonAnimation under the card; Update does nothing until it
