@@ -270,7 +270,7 @@ namespace Bellanor
         //
         private void OnLoadBody(LoadResult result)
         {
-            // Any result other than Ok leaves the card without a body or animation.
+            // Any result other than Success leaves the card without a body or animation.
             if (result == LoadResult.Success)
             {
                 _heroBody = _bodyReference.Instanciate<GameObject>();
