@@ -310,8 +310,8 @@ namespace Bellanor
 
 		private void OnButtonPlayer()
 		{
-			// Only opens the player detail view when the window layer is 0.
-			if ((int)WindowManager.instance.currentLayer == 0) {
+			// Only opens the player detail view when no window layer is open.
+			if (WindowManager.instance.currentLayer == WindowStacksManager.UILayer.None) {
 				ViewDetail view = Game.instance.views.ViewCreate<ViewDetail>();
 				view.shopkeeper = Game.instance.user.Shopkeeper;
 				view.ViewShow();

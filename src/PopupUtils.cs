@@ -681,7 +681,7 @@ namespace Bellanor {
 			config.itemQuality = Convert.ToInt32(quality);
 			config.showInfoButton = true;
 			// Only quality 5 and above can be shared.
-			config.shareable = quality >= 5;
+			config.shareable = quality >= InventoryItem.QUALITY5;
 
 			config.button1 = new EventPopupControl.Button();
 			config.button1.mode = EventPopupControl.Button.Mode.Positive;
@@ -693,7 +693,7 @@ namespace Bellanor {
 			// The upgrade offer appears only when the quality is above the item's minimum and
 			// below 5. As a result, quality + 1 never goes past 5 when it is used for the material
 			// index.
-			if (quality > ii.MinQuality && quality < 5) {
+			if (quality > ii.MinQuality && quality < InventoryItem.QUALITY5) {
 				config.button2 = new EventPopupControl.Button();
 				config.button2.mode = EventPopupControl.Button.Mode.Gems;
 				config.button2.gemsCost = gemsCost;

@@ -95,7 +95,7 @@ namespace Bellanor
 							_currentIndex = 0;
 							// Each full lap doubles the tick interval, so the wheel slows: 0.1s,
 							// 0.2s, 0.4s between ticks.
-							_baseSpinDuration *= 2f;
+							_baseSpinDuration *= SPIN_DURATION_MULTIPLIER;
 						}
 
 						_currentSpinTimeLeft = _baseSpinDuration;

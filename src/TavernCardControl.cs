@@ -79,7 +79,7 @@ namespace Bellanor
             selectionButton.onClick.RemoveListener(OnSelection);
             // Removes the ItemControl clones that item and recipe rewards add to the five reward
             // slots.
-            for (int i = 1; i <= 5; ++i)
+            for (int i = 1; i <= Quest.MAX_ADVENTURE_FLOORS; ++i)
             {
                 Utils.DestroyChildren(adventureRewardsContent[i - 1]);
             }
@@ -133,7 +133,7 @@ namespace Bellanor
                     // long because unboxing another numeric type throws. With 3, slots 1 to 3 show
                     // their reward and slots 4 and 5 show the question mark.
                     long val = (long)Game.instance.user.Modifier.value[adventureData.uid + "_max_floor"];
-                    for (int i = 1; i <= 5; ++i)
+                    for (int i = 1; i <= Quest.MAX_ADVENTURE_FLOORS; ++i)
                     {
                         // Cleared on every update so repeated refreshes don't pile up item clones
                         // in the slot.

@@ -15,10 +15,9 @@ namespace Bellanor
 		protected override void OnStart()
 		{
 			// Random.Range with float bounds picks a value inclusive at both ends, so the first
-			// wander happens 15 to 60 seconds after spawn; the literals match
-			// MIN_TIME_IDLE_IN_TAVERN and MAX_TIME_IDLE_IN_TAVERN and must change with them.
+			// wander happens 15 to 60 seconds after spawn.
 			PlayAnimation(IDLE_ANIM, true, null);
-			_nextMove = Random.Range(15f, 60f);
+			_nextMove = Random.Range(MIN_TIME_IDLE_IN_TAVERN, MAX_TIME_IDLE_IN_TAVERN);
 			if (customer != null)
 			{
 				customer.QuestAt.onChange += OnQuestAtChangeCustomer;
@@ -52,10 +51,10 @@ namespace Bellanor
 			// going negative until OnArrivedAtTarget resets it.
 			if (currentPath == null && _nextMove < 0f)
 			{
-				// Random.Range(0, 3) with int bounds excludes the upper bound, giving 0, 1 or 2,
-				// so a customer leaves on one idle timeout in three (CHANCE_TO_LEAVE_TAVERN) and
+				// Random.Range with int bounds excludes the upper bound, giving 0, 1 or 2, so a
+				// customer leaves on one idle timeout in three (CHANCE_TO_LEAVE_TAVERN) and
 				// wanders to another free tavern node otherwise.
-				if (Random.Range(0, 3) == 0)
+				if (Random.Range(0, CHANCE_TO_LEAVE_TAVERN) == 0)
 				{
 					GoOutAndDestroy();
 				}
@@ -71,7 +70,7 @@ namespace Bellanor
 		protected override void OnArrivedAtTarget()
 		{
 			base.OnArrivedAtTarget();
-			_nextMove = Random.Range(15f, 60f);
+			_nextMove = Random.Range(MIN_TIME_IDLE_IN_TAVERN, MAX_TIME_IDLE_IN_TAVERN);
 		}
 	}
 	public class TutorialGirlAI : BaseAI
@@ -158,7 +157,7 @@ namespace Bellanor
 		protected override void OnArrivedAtTarget()
 		{
 			base.OnArrivedAtTarget();
-			_nextMove = Random.Range(5f, 20f);
+			_nextMove = Random.Range(MIN_TIME_IDLE_IN_SHOP, MAX_TIME_IDLE_IN_SHOP);
 		}
 
 		protected override void OnInputMouseUpAsButton()
@@ -563,7 +562,7 @@ namespace Bellanor
 			if (!(_workingModule == null))
 			{
 				SetBackVisible();
-				PlayAnimation("working", true, null);
+				PlayAnimation(WORKING_ANIM, true, null);
 				Spine.AnimationState state = _backAnimation.state;
 				// Each arrival at a module adds another Event handler on the back skeleton and
 				// nothing shown removes it, so particles can fire once per handler per event.

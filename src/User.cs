@@ -529,7 +529,7 @@ namespace Bellanor
             // holding at least minQuantity, so a higher-quality stack can satisfy a lower-quality
             // request. Example: minQuality 3 checks 3, 4, then 5. Returns null when none has
             // enough.
-            for (long i = minQuality; i <= 5; ++i)
+            for (long i = minQuality; i <= InventoryItem.QUALITY5; ++i)
             {
                 KeyValuePair<string, long> key = new KeyValuePair<string, long>(itemUid, i);
 

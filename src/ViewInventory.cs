@@ -243,7 +243,7 @@ namespace Bellanor {
       }
       reqQuantity += penalty;
 
-      for (; reqQuantity > 0 && reqQuality <= 5; reqQuality++) {
+      for (; reqQuantity > 0 && reqQuality <= InventoryItem.QUALITY5; reqQuality++) {
         var iip = Game.instance.user.FindInventoryItemProxyByUid(reqUid, reqQuality);
         if (iip != null && iip.Quantity > 0) {
           if (iip.Quantity >= reqQuantity) {

@@ -83,12 +83,12 @@ namespace Bellanor
 
 		private void CreateSubTiles(FloorType type, int baseX, int baseY, bool createNaveNode)
 		{
-			for (int x = 0; x < 3; x++)
+			for (int x = 0; x < Floor.SUB_TILES; x++)
 			{
-				for (int y = 0; y < 3; y++)
+				for (int y = 0; y < Floor.SUB_TILES; y++)
 				{
 					//Create Subtiles
-					Vector2i pos = new Vector2i(baseX * 3 + x, baseY * 3 + y);
+					Vector2i pos = new Vector2i(baseX * Floor.SUB_TILES + x, baseY * Floor.SUB_TILES + y);
 					_tiles[pos.x, pos.y] = new FloorTile(type, pos.x, pos.y);
 
 					//Create Nav Mesh Nodes
