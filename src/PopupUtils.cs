@@ -339,12 +339,12 @@ namespace Bellanor {
 							// using the local completion time. Example: a 60000 ms span with 15000
 							// ms left gives 0.75. The value can fall below 0 or rise above 1 near
 							// the ends, and the slider clamps it.
-							double progressValue = (double)1 - (time / ((double)slot.End.value - (double)slot.Begin.value));
+							double progressValue = 1 - (time / ((double)slot.End.value - (double)slot.Begin.value));
 							alert.progressBar.value = (float)progressValue;
 						
 							// Past the local completion time the diff is negative, so it shows
 							// "0s" until the server marks the slot done.
-							if (time > (double)0) {
+							if (time > 0) {
 								alert.progressText.text = Utils.FormatTimeSpan(diff, true);
 							} else {
 								alert.progressText.text = "0s";
@@ -375,7 +375,7 @@ namespace Bellanor {
 						var diff = quest.LocalCompleteAt.Get() - DateTime.Now;
 											
 						double time = diff.TotalMilliseconds;
-						double progressValue = (double)1 - (time / ((double)quest.End.value - (double)quest.Begin.value));
+						double progressValue = 1 - (time / ((double)quest.End.value - (double)quest.Begin.value));
 						alert.progressBar.value = (float)progressValue;
 											
 						alert.progressText.text = Utils.FormatTimeSpan(diff, true);

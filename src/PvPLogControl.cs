@@ -274,8 +274,8 @@ namespace Bellanor
 
                         // Each hero's power is taken from attPower when it is an ally and defPower
                         // otherwise.
-                        string targetText = $"{((int)hero.heroType == (int)PvPHero.HeroType.Ally ? allyColor : enemyColor) + hero.hero.data.name} {whiteColor}{(type == Type.Result ? string.Format(powerFormat, Utils.abreviateNumber((int)hero.heroType == (int)PvPHero.HeroType.Ally ? attPower : defPower)) : string.Empty)}";
-                        firstText = $"{(type == Type.Result ? string.Format(powerFormat, Utils.abreviateNumber((int)victoryTarget.heroType == (int)PvPHero.HeroType.Ally ? attPower : defPower)) : string.Empty)} {string.Format(Game.instance.text.GetText("pvp_defeated_target"), targetText)}";
+                        string targetText = $"{(hero.heroType == PvPHero.HeroType.Ally ? allyColor : enemyColor) + hero.hero.data.name} {whiteColor}{(type == Type.Result ? string.Format(powerFormat, Utils.abreviateNumber(hero.heroType == PvPHero.HeroType.Ally ? attPower : defPower)) : string.Empty)}";
+                        firstText = $"{(type == Type.Result ? string.Format(powerFormat, Utils.abreviateNumber(victoryTarget.heroType == PvPHero.HeroType.Ally ? attPower : defPower)) : string.Empty)} {string.Format(Game.instance.text.GetText("pvp_defeated_target"), targetText)}";
                     }
                     else // lose
                     {
@@ -289,7 +289,7 @@ namespace Bellanor
             text.gameObject.SetActive(true);
             // On a win the line is headed by the victor's name and color, otherwise by the acting
             // hero's.
-            text.text = $"{(victoryTarget != null ? (int)victoryTarget.heroType == (int)PvPHero.HeroType.Ally ? allyColor : enemyColor : (int)hero.heroType == (int) PvPHero.HeroType.Ally ? allyColor : enemyColor)}" +
+            text.text = $"{(victoryTarget != null ? victoryTarget.heroType == PvPHero.HeroType.Ally ? allyColor : enemyColor : hero.heroType == PvPHero.HeroType.Ally ? allyColor : enemyColor)}" +
                         $"{(victoryTarget != null ? victoryTarget.hero.data.name : hero.hero.data.name)} " +
                         $"{preColor}{firstText} " +
                         $"{secondColor}{secondText}"; 

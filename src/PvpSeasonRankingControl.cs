@@ -62,7 +62,7 @@ namespace Bellanor
             this.levelIcon.LoadAsync("icon_honor");
 
             // The comparison uses the full name with its suffix, not the trimmed display text.
-            bool user = (string) this.tpData.name == (string) Game.instance.user.PlayerName;
+            bool user = this.tpData.name == (string) Game.instance.user.PlayerName;
             // The player's own row uses its own background; other rows show the normal background
             // only on even indexes, which gives the stripes.
             this.normalBackground.gameObject.SetActive(!this.tpData.isOdd && !user);

@@ -119,8 +119,8 @@ namespace Bellanor
             if (adventureData != null)
             {
                 
-                // The score is scaled by 100 and truncated to a long, so 12.345 becomes 1234.
-                score = (long)(Quest.GetAdventureScore(adventureData, floor) * 100);
+                // The score is scaled by 100.
+                score = Quest.GetAdventureScore(adventureData, floor) * 100;
 
                 double speedRunBoost = 1d;
 
@@ -156,7 +156,7 @@ namespace Bellanor
                             {
                                 if (powerInfo.power.uid.StartsWith("speedrun"))
                                 {
-                                    speedRunBoost = (double)powerInfo.power.modifierValue;
+                                    speedRunBoost = powerInfo.power.modifierValue;
 
                                 }
                             }
@@ -184,7 +184,7 @@ namespace Bellanor
 
                 questXp.text = Utils.FormatNumber(Quest.GetQuestXp(questData), ',');
 
-                score = (long)(Quest.GetQuestScore(questData) * 100);
+                score = Quest.GetQuestScore(questData) * 100;
 
                 if (questInfo.questers != null)
                 {

@@ -165,7 +165,7 @@ namespace Bellanor
 			List<CustomerData> heroes = new List<CustomerData>();
 			foreach (Customer customer in _user.Customers)
 			{
-				if (customer == null || (bool)customer.isLocked)
+				if (customer == null || customer.isLocked)
 					continue;
 				CustomerData data = customer.data;
 				if (data != null && !_user.Flags.HasFlag(data.flag))

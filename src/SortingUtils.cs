@@ -89,7 +89,7 @@ namespace Bellanor
 			if (x == null || y == null)
 				return (x == null).CompareTo(y == null);
 
-			int compare = ((bool)x.isLocked).CompareTo((bool)y.isLocked);
+			int compare = x.isLocked.CompareTo(y.isLocked);
 			if (compare != 0)
 				return compare;
 			compare = ((long)y.Level).CompareTo((long)x.Level);

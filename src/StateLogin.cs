@@ -522,7 +522,7 @@ namespace Bellanor
 					{
 						foreach (Customer customer in Game.instance.user.Customers)
 						{
-							if ((bool)!customer.isLocked)
+							if (!customer.isLocked)
 							{
 								LoadingManager.instance.ForceLoadAssetBundle(((string)(customer.Uid) + "_front"), typeof(GameObject));
 							}
