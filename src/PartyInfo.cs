@@ -91,12 +91,12 @@ public class PartyInfo
                 for (var i = 0; i < _members.Count; ++i)
                 {
                     var hero = _members[i];
-                    var proficiency = powers.heroes[i];
-                    Customer.HeroPowerInfo playerHeroInfo = hero.GetHeroPowerInfo(proficiency);
-                    var powerFloat = playerHeroInfo.power;
+                    var heroPowers = powers.heroes[i];
+                    Customer.HeroPowerInfo heroPowerInfo = hero.GetHeroPowerInfo(heroPowers);
+                    var powerFloat = heroPowerInfo.power;
 
                     // Party bonus
-                    powerFloat *= 1 + proficiency.party_survival * (_members.Count - 1);
+                    powerFloat *= 1 + heroPowers.party_survival * (_members.Count - 1);
 
                     _power += System.Convert.ToInt64(Math.Floor(powerFloat));
 

@@ -489,18 +489,17 @@ namespace Bellanor
 
         void UpdateQuestItem() {
             KeyValuePair<string, long> kv = hero.GetRequiredItem(questData);
-            // Despite its name, heroUid holds the required item's uid. Its value is the required
-            // rarity.
-            string heroUid = kv.Key;
+            // The key is the required item's uid; its value is the required rarity.
+            string itemUid = kv.Key;
             long rarity = kv.Value;
             // If no item is required, the item section is hidden.
-            if (!string.IsNullOrEmpty(heroUid)) {
-                if (!hero.HasRequiredItem(heroUid, rarity)) {
+            if (!string.IsNullOrEmpty(itemUid)) {
+                if (!hero.HasRequiredItem(itemUid, rarity)) {
                     // Items missing from the item data are skipped, which leaves the section's
                     // previous state as it was.
-                    if (Game.instance.data.Items.ContainsKey(heroUid)) {
+                    if (Game.instance.data.Items.ContainsKey(itemUid)) {
                         questContent.gameObject.SetActive(true);
-                        InventoryItemProxy item = Game.instance.user.FindInventoryItemProxy(heroUid, rarity, 1);
+                        InventoryItemProxy item = Game.instance.user.FindInventoryItemProxy(itemUid, rarity, 1);
                         if (item != null && item.Quantity > 0) { 
                            questContent.GetComponent<Image>().color = new Color(1f,1f,1f,1f);
                         }
@@ -517,7 +516,7 @@ namespace Bellanor
                         }
                         itemControl.gameObject.SetActive(true);
                         itemControl.quality = (int) rarity;
-                        ItemData itemData = Game.instance.data.FindItem(heroUid);
+                        ItemData itemData = Game.instance.data.FindItem(itemUid);
                         // Rarity 0 adds no quality word, which leaves just the item name.
                         questItemName.text = Utils.FormatTitle(String.Format("{0} {1}", rarity > 0 ? Game.instance.text.GetText("item_quality_" + rarity) : string.Empty, itemData.name));
          

@@ -133,13 +133,13 @@ namespace Bellanor
 			nextButton.interactable = true;
 			topButton.interactable = true;
 
-			GetUserInfoEvent gminv = e.evt as GetUserInfoEvent;
+			GetUserInfoEvent evt = e.evt as GetUserInfoEvent;
 
-			if (string.IsNullOrEmpty(gminv.id) == false)
+			if (string.IsNullOrEmpty(evt.id) == false)
 			{
 				CityMember cm = new CityMember();
 				cm.isFake = true;
-				cm.UpdateFrom(gminv.data);
+				cm.UpdateFrom(evt.data);
 
 				ViewDetail detailView = Game.instance.views.ViewCreate<ViewDetail>();
 

@@ -451,9 +451,9 @@ namespace Bellanor
 				// hides them completely.
 				item.gameObject.SetActive(c.a == 1f);
 			}
-			foreach (Transform item2 in _backAnimation.transform)
+			foreach (Transform item in _backAnimation.transform)
 			{
-				item2.gameObject.SetActive(c.a == 1f);
+				item.gameObject.SetActive(c.a == 1f);
 			}
 		}
 	}
@@ -520,16 +520,16 @@ namespace Bellanor
 				return;
 			}
 			// The worker's station is the module position plus its anchor offset.
-			Vector2i vector2i = module.IsoPosition + module.anchor;
+			Vector2i station = module.IsoPosition + module.anchor;
 			if (Game.instance.visiting)
 			{
-				Teleport(vector2i);
+				Teleport(station);
 			}
-			Vector2i vector2i2 = new Vector2i(_isoX, _isoY);
+			Vector2i isoStart = new Vector2i(_isoX, _isoY);
 			// Already at the station, no path is built and the working state starts at once.
-			if ((vector2i2 != vector2i))
+			if ((isoStart != station))
 			{
-				currentPath = floor.FindPath(vector2i2, vector2i, this);
+				currentPath = floor.FindPath(isoStart, station, this);
 			}
 			else
 			{

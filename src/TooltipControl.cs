@@ -61,64 +61,64 @@ namespace Bellanor
 
                 Vector3[] v    = new Vector3[4];
                 this._parent.GetWorldCorners(v);
-                // Corner 0 is bottom-left and corner 2 is top-right, despite the tl and br names.
-                Vector3 tlB    = v[0];
-                Vector3 brB    = v[2];
+                // Corner 0 is bottom-left and corner 2 is top-right.
+                Vector3 blB    = v[0];
+                Vector3 trB    = v[2];
 
-                Vector3 tl     = this._parentCamera.WorldToScreenPoint(tlB);
-                Vector3 br     = this._parentCamera.WorldToScreenPoint(brB);
-                Vector3 tlVP   = this._parentCamera.ScreenToViewportPoint(tl);
-                Vector3 brVP   = this._parentCamera.ScreenToViewportPoint(br);
+                Vector3 bl     = this._parentCamera.WorldToScreenPoint(blB);
+                Vector3 tr     = this._parentCamera.WorldToScreenPoint(trB);
+                Vector3 blVP   = this._parentCamera.ScreenToViewportPoint(bl);
+                Vector3 trVP   = this._parentCamera.ScreenToViewportPoint(tr);
 
                 this.rectTransform.GetWorldCorners(v);
-                tlB    = v[0];
-                brB    = v[2];
+                blB    = v[0];
+                trB    = v[2];
 
-                Vector3 aTl    = this._camera.WorldToScreenPoint(tlB);
-                Vector3 aBr    = this._camera.WorldToScreenPoint(brB);
-                Vector3 aTlVP  = this._camera.ScreenToViewportPoint(aTl);
-                Vector3 aBrVP  = this._camera.ScreenToViewportPoint(aBr);
+                Vector3 aBl    = this._camera.WorldToScreenPoint(blB);
+                Vector3 aTr    = this._camera.WorldToScreenPoint(trB);
+                Vector3 aBlVP  = this._camera.ScreenToViewportPoint(aBl);
+                Vector3 aTrVP  = this._camera.ScreenToViewportPoint(aTr);
 
                 Vector3 screenPos   = Vector3.zero;
                 Vector2 pivot       = Vector2.zero;
-                float horizontalWidth = aBr.x - aTl.x;
+                float horizontalWidth = aTr.x - aBl.x;
 
                 // Past the right edge, the tooltip is pinned to the right side of the screen with
                 // a right-hand pivot.
-                if( aBrVP.x > 1 || brVP.x > 1)
+                if( aTrVP.x > 1 || trVP.x > 1)
                 {
-                    screenPos = new Vector3( this._camera.pixelWidth, tl.y, tl.z);
+                    screenPos = new Vector3( this._camera.pixelWidth, bl.y, bl.z);
                     pivot     = new Vector2( 1.0f, 1.0f);
                 }
-                else if( aTlVP.x < 0 || tlVP.x < 0)
+                else if( aBlVP.x < 0 || blVP.x < 0)
                 {
                     if( !this.initOffset)
                     {
-                        screenPos = new Vector3( 0, tl.y, tl.z);
+                        screenPos = new Vector3( 0, bl.y, bl.z);
                         pivot     = new Vector2( 0.0f, 1.0f);
                     }
                     else
                     {
-                        screenPos = tl;
+                        screenPos = bl;
                         pivot     = new Vector2( 0.0f, 1.0f);
 
                         // Too wide to fit from the parent's corner, so it is pinned to the right
                         // edge.
                         if( screenPos.x + horizontalWidth > this._camera.pixelWidth)
                         {
-                            screenPos = new Vector3( this._camera.pixelWidth, tl.y, tl.z);
+                            screenPos = new Vector3( this._camera.pixelWidth, bl.y, bl.z);
                             pivot     = new Vector2( 1.0f, 1.0f);
                         }
                     }
                 }
                 else
                 {
-                    screenPos = tl;
+                    screenPos = bl;
                     pivot     = new Vector2( 0.0f, 1.0f);
 
                     if( screenPos.x + horizontalWidth > this._camera.pixelWidth)
                     {
-                        screenPos = new Vector3( this._camera.pixelWidth, tl.y, tl.z);
+                        screenPos = new Vector3( this._camera.pixelWidth, bl.y, bl.z);
                         pivot     = new Vector2( 1.0f, 1.0f);
                     }
                 }

@@ -665,8 +665,8 @@ namespace Bellanor
 		{
 			// The text key uses the float as written, so only whole slider values yield keys like
 			// "item_quality_2".
-			String item = Game.instance.text.GetText("item_quality_" + value);
-			qualityTextOverSlider.text = item;
+			String qualityName = Game.instance.text.GetText("item_quality_" + value);
+			qualityTextOverSlider.text = qualityName;
 			qualityTextOverSlider.fontSharedMaterial = qualitiesFont[Convert.ToInt32(value)];
 			if (trade != null && itemData != null && itemControl != null)
 			{

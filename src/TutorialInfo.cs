@@ -47,17 +47,17 @@ namespace Bellanor
 		{
 			// The guide character comes from the type of the last non-highlight event; if every
 			// event is a highlight this stays Highlight and the default branch asserts.
-			eTutorialInfoType maxTyperType                    = eTutorialInfoType.Highlight;
+			eTutorialInfoType lastInfoType                    = eTutorialInfoType.Highlight;
 			foreach (var evt in data.events)
 			{
 				if (evt.tutorialType == eTutorialInfoType.Highlight)
 					continue;
 
 				_events.Add(evt);
-				maxTyperType = evt.tutorialType;
+				lastInfoType = evt.tutorialType;
 			}
 
-			switch (maxTyperType)
+			switch (lastInfoType)
 			{
 			case eTutorialInfoType.InfoLeft:
 			case eTutorialInfoType.InfoLeftLowBubble:
@@ -86,7 +86,7 @@ namespace Bellanor
 
 			default:
 				{
-					Debug.Assert(false, "wrong enum" + maxTyperType.ToString());
+					Debug.Assert(false, "wrong enum" + lastInfoType.ToString());
 				}
 				break;
 			}

@@ -364,8 +364,8 @@ namespace Bellanor
                         newPos.Max(_layoutMin);
                         newPos.Min(_startPos + new Vector2i(0, _scaleStartSize - 1));
 
-                        int deltaXPos = newPos.y - _startPos.y;
-                        newSize = _scaleStartSize - deltaXPos;
+                        int deltaPos = newPos.y - _startPos.y;
+                        newSize = _scaleStartSize - deltaPos;
                     }
                     else
                     {
@@ -373,8 +373,8 @@ namespace Bellanor
                         newPos.Max(_layoutMin);
                         newPos.Min(_startPos + _scaleStartSize - new Vector2i(1, 0));
 
-                        int deltaXPos = newPos.x - _startPos.x;
-                        newSize = _scaleStartSize - deltaXPos;
+                        int deltaPos = newPos.x - _startPos.x;
+                        newSize = _scaleStartSize - deltaPos;
                     }
                     break;
                 case PainterController.PainterControllerDirection.eRight:
@@ -384,15 +384,15 @@ namespace Bellanor
                         // room left to the layout maximum, e.g. start 3 and max 8 allow at most 5.
                         newSize = _scaleStartSize + deltaMouse.y;
                         newSize = Mathf.Max(newSize, 1);
-                        int floorLimitAddRightY = _layoutMax.y - _startPos.y;
-                        newSize = Mathf.Min(newSize, floorLimitAddRightY);
+                        int floorLimitAddRight = _layoutMax.y - _startPos.y;
+                        newSize = Mathf.Min(newSize, floorLimitAddRight);
                     }
                     else
                     {
                         newSize = _scaleStartSize + deltaMouse.x;
                         newSize = Mathf.Max(newSize, 1);
-                        int floorLimitAddRightY = _layoutMax.x - _startPos.x;
-                        newSize = Mathf.Min(newSize, floorLimitAddRightY);
+                        int floorLimitAddRight = _layoutMax.x - _startPos.x;
+                        newSize = Mathf.Min(newSize, floorLimitAddRight);
                     }
 
                     break;

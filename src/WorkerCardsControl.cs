@@ -86,12 +86,12 @@ namespace Bellanor
             {
                 if (!Game.instance.user.CanHireAllWorkers())
                 {
-                    // We want to show the farmer after the locked
-                    string farmerUid = "carpenter";
-                    Worker farmerWorker = Game.instance.user.FindWorkerByUid(farmerUid);
-                    if (!_employedWorkers.Contains(farmerWorker))
+                    // We want to show the carpenter after the locked
+                    string carpenterUid = "carpenter";
+                    Worker carpenterWorker = Game.instance.user.FindWorkerByUid(carpenterUid);
+                    if (!_employedWorkers.Contains(carpenterWorker))
                     {
-                        listView.AddItem(farmerWorker);
+                        listView.AddItem(carpenterWorker);
                     }
                 }
 
