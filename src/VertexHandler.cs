@@ -119,7 +119,6 @@ public class VertexHandler : MonoBehaviour {
 	
 	void OnDisable(){
 		// This removes only the handles created by this object.
-		GameObject[] handles = this.handles;
 		foreach(GameObject go in handles){
 			DestroyImmediate(go);
 		}
