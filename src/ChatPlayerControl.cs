@@ -34,6 +34,7 @@ namespace Bellanor {
 		public ButtonController inviteButton;
 		public ButtonController reportButton;
 		public ConfirmSmallControl confirmPrefab;
+		public ChatReportPopupControl reportPrefab;
 
 		bool _isSelected;
 
@@ -151,8 +152,10 @@ namespace Bellanor {
 			confirm.callback += result => {
 				if(result == ConfirmSmallControl.DialogResult.Confirm) {
 					reportButton.interactable = false;
-					Game.instance.infoPanel.PushMessage (Game.instance.text.GetText ("info_report_sent", true), InfoPanel.MessageType.Info);
-					Game.instance.chat.reportedPlayers.Add(broadcast.senderId, 0);
+					// The report popup sends the report, records it and says it was sent.
+					var report = Control.Clone(reportPrefab, false);
+					report.broadcast = broadcast;
+					WindowManager.instance.SetPopupWindow(report, true);
 				}
 				WindowManager.instance.RemovePopupWindow(confirm);
 			};

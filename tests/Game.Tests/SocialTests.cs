@@ -692,6 +692,14 @@ namespace Game.Tests
 				Assert.Contains("ChatPlayerControl/optionsPanel/reportButton: [button]", play.Screen());
 				Assert.DoesNotContain("ChatPlayerControl/optionsPanel/inviteButton", play.Screen());
 
+				// Reporting the sender asks for the offence and sends it
+				play.Do("click ChatPlayerControl/optionsPanel/reportButton", "wait 0.5", "click ConfirmSmallControl/confirmButton", "wait 0.5",
+					"click ChatReportPopupControl/reportSpamButton", "wait 0.5");
+				JsonObject report = play.Sent("ReportPlayer");
+				Assert.Equal("player2", (string)report["playerId"]);
+				Assert.Equal(2, (int)report["offenseId"]);
+				Assert.Contains("ChatPlayerControl/optionsPanel/reportButton: [button] [disabled]", play.Screen());
+
 				play.Do("click ChatPlayerControl/optionsPanel/visitButton");
 				Assert.Equal("alice#2", (string)play.Sent("VisitUser")["playername"]);
 				Assert.True(play.session.RunUntil(() => Play.game.views.IsInReadyLayout<LayoutVisit>(), 10f), "in alice's shop\n" + play.Screen());
