@@ -4,7 +4,7 @@ namespace Bellanor
 	public class CharmChangeEvent : NetworkEvent
 	{
 		/// <summary>
-		/// A missing "uid" key throws here; an unknown uid builds a charm that is not added to the
+		/// A missing "uid" key throws here; an unknown uid builds a new charm and adds it to the
 		/// user.
 		/// </summary>
 		public override NetworkEventExecuteResult Execute()
@@ -14,6 +14,7 @@ namespace Bellanor
 			{
 				charm = new Charm();
 				charm.UpdateFrom(data);
+				Game.instance.user.charms.Add(charm);
 			}
 			else
 				charm.UpdateFrom(data);

@@ -7,7 +7,7 @@ namespace Bellanor
 		public long Index;
 		
 		/// <summary>
-		/// An unknown index builds a team that is not added to the user.
+		/// An unknown index builds a new team and adds it to the user.
 		/// </summary>
 		public override NetworkEventExecuteResult Execute()
 		{
@@ -16,6 +16,7 @@ namespace Bellanor
 			{
 				savedTeam = new Team();
 				savedTeam.UpdateFrom(data);
+				Game.instance.user.SavedTeams.Add(savedTeam);
 			}
 			else
 			{

@@ -332,6 +332,19 @@ namespace Game.Tests
 			}
 		}
 
+		// A charm and a saved team that the server changes for the first time join the player's
+		[Fact]
+		public void ACharmAndASavedTeamPushedForTheFirstTimeAreKept()
+		{
+			using (Play play = new Play())
+			{
+				play.Push("[{\"event\":\"CharmChangeEvent\",\"data\":{\"uid\":\"charm_luck\",\"total\":2}},"
+					+ "{\"event\":\"SavedTeamChangeEvent\",\"data\":{\"index\":1,\"members\":\"blacksmith\"}}]");
+				Assert.Equal(2, (int)Play.game.user.FindCharmByUid("charm_luck").Total);
+				Assert.NotNull(Play.game.user.FindSavedTeamByIndex(1));
+			}
+		}
+
 		[Fact]
 		public void LevelUpsPushedDuringTheSignInShowOnceTheWorkshopIsUp()
 		{
