@@ -140,10 +140,8 @@ namespace Bellanor
 
             foreach (ImprovementLink link in rootNode.childs)
             {
-                // Each child starts at the current column, then the column advances by one per
-                // child.
-                CreateUIFromNodes(link.node, depth + 1 /* depth can only go down */, width /* unchanged */);
-                width += 1;
+                // Each child starts at the column where the previous child's subtree ended.
+                width = CreateUIFromNodes(link.node, depth + 1 /* depth can only go down */, width);
             }
 
             if (rootNode.childs.Count > 0)
@@ -155,7 +153,8 @@ namespace Bellanor
                     building.SetArrowEnbale(-1);
             }
 
-            return width;
+            // A node without children takes one column.
+            return rootNode.childs.Count > 0 ? width : width + 1;
         }
 
         public void OnClose()
