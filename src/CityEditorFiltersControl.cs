@@ -29,10 +29,8 @@ namespace Bellanor
             filters = new Dictionary<string, CityEditorFilterControl>();
             filters.Add("all", toggleGroup.toggles[0].GetComponent<CityEditorFilterControl>());
             filters.Add("town", toggleGroup.toggles[1].GetComponent<CityEditorFilterControl>());
-            // Keys don't follow the label order: toggle 2 is labeled workers but keyed heroes, and
-            // toggle 3 the reverse.
-            filters.Add("heroes", toggleGroup.toggles[2].GetComponent<CityEditorFilterControl>());
-            filters.Add("workers", toggleGroup.toggles[3].GetComponent<CityEditorFilterControl>());
+            filters.Add("workers", toggleGroup.toggles[2].GetComponent<CityEditorFilterControl>());
+            filters.Add("heroes", toggleGroup.toggles[3].GetComponent<CityEditorFilterControl>());
             filters.Add("resources", toggleGroup.toggles[4].GetComponent<CityEditorFilterControl>());
         }
 
