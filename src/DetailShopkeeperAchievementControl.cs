@@ -187,12 +187,12 @@ namespace Bellanor
 			if (_command != null) {
 				_command.onServerResponseEvent -= OnRewardClaimed;
 			}
+			claimButton.interactable = true;
 			// The card may have been cleared while waiting for the server; then there is nothing
 			// left to update.
 			if (data == null)
 				return;
 
-			claimButton.interactable = true;
 			// The claimed reward is always the head of the list, matching the uid sent in OnClaim.
 			unclaimedRewards.RemoveAt(0);
 			UpdateUI ();
