@@ -119,8 +119,8 @@ namespace Bellanor
                 building.Grayout();
             }
 
-            // Centers the parent over its children, e.g. 3 children gives (1.5 - 0.5) * 200 = 200,
-            // the middle child's column.
+            // Centers the parent over its children counted one column each, e.g. 3 leaf children
+            // gives (1.5 - 0.5) * 200 = 200, the middle child's column.
             float widthOffset = rootNode.childs.Count > 0 ? ((rootNode.childs.Count / 2f - 0.5f) * 200f) : 0f;
 
             building.transform.localPosition += new Vector3(width * 200 + widthOffset, depth * -1 * 250, 0);
